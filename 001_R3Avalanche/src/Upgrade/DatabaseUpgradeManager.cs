@@ -1,0 +1,34 @@
+using System.Collections.Generic;
+using R3.Avalanche.Database.NH;
+using R3.Avalanche.Types;
+using NHibernate;
+using Autofac;
+using R3.Avalanche.Types.ManagedVM;
+using System.Windows.Forms;
+using R3.Avalanche.Utils;
+using R3.Avalanche.SimTypes;
+using R3.Avalanche.Store.NH;
+using R3.Avalanche.Compiler.Store.NH;
+using R3.Avalanche.History;
+using R3.Avalanche.Types.Upgrade;
+using R3.Avalanche.Store;
+using R3.Avalanche.Types.Role;
+
+namespace R3.Avalanche.Upgrade
+{
+	public class DatabaseUpgradeManager
+	{
+		/// <summary>
+		/// Highest storage version this code knows; also returned for any software version newer
+		/// than the mapped table.
+		/// </summary>
+		public const int LATEST_STORAGE_VERSION = 27;
+		
+		public const int INITIAL_DB_UPGRADE_VERSION = 19;
+		
+		private int currentStorageVersion;
+		private int runningSoftwareStorageVersion;
+		private Dictionary<int, string> storageVersionNicknames;
+		
+	}
+}

@@ -1,0 +1,22 @@
+using System;
+using System.Windows;
+
+namespace R3.Avalanche
+{
+	/// <summary>
+	/// Provides access to all avalanche Library Styles
+	/// </summary>
+	public static class AvStyles
+	{
+		private static readonly ResourceDictionary _dictionary = new ResourceDictionary
+		{
+			Source = new Uri("pack://application:,,,/SimCommon;component/Avalanche Common Styles.xaml", UriKind.Absolute)
+		};
+
+		/// <summary>
+		/// Style for an ButtonX
+		/// </summary>
+		public static Style ButtonX = (Style)_dictionary["ButtonX"];
+		public static Style ButtonXClear = (Style)_dictionary["ButtonXClear"];
+	}
+}

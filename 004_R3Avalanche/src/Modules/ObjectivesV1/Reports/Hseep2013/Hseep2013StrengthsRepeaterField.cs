@@ -1,0 +1,50 @@
+using System.Collections.Generic;
+using R3.Avalanche.Client.Framework;
+using R3.Avalanche.Client.Reporting.ContentElements;
+using R3.Avalanche.Reporting;
+
+namespace R3.Avalanche.Modules.ObjectivesV1.Reports.Hseep2013
+{
+    public class Hseep2013StrengthsRepeaterField : IRepeaterContentTemplate
+    {
+        public string FieldName
+        {
+            get { return "REPEAT_HSEEP2013Strengths"; }
+        }
+
+        public string Description
+        {
+            get { return "Inserts a list of evaluated strengths, styled using the style applied to the template field e.g. a bullet list"; }
+        }
+
+        /// <summary>
+        /// Blank observations are skipped. With no assessment the list is empty.
+        /// </summary>
+        public IEnumerable<string> GetItems(IReportDataProvider dataProvider)
+        {
+            var assessmentData = dataProvider?.AssessmentCustomData.GetCustomData<ObjectivesV1AssessmentData>();
+
+            var items = new List<string>();
+            if (assessmentData == null)
+            {
+                return items;
+            }
+
+            foreach (var strength in assessmentData.Strengths)
+            {
+                if (!string.IsNullOrWhiteSpace(strength.ObservationStatement))
+                {
+                    // dataProvider cannot be null here, because assessmentData is only non-null
+                    // when dataProvider is.
+                    var roleDesc = dataProvider.GetUserRoleDescription(strength.AppliesToLogin);
+                    // The role appears after two spaces only when one is found, e.g. "Strength
+                    // text  (Role)".
+                    var roleDescStr = roleDesc != null ? $"  ({roleDesc})" : "";
+                    items.Add($"{strength.ObservationStatement}{roleDescStr}");
+                }
+            }
+
+            return items;
+        }
+    }
+}

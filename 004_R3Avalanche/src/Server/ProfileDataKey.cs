@@ -1,0 +1,9 @@
+namespace R3.Avalanche.Server
+{
+    public enum ProfileDataKey
+    {
+        Unknown,
+        DatabaseHostname,
+        DatabasePort
+    }
+}

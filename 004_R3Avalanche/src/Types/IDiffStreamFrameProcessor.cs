@@ -1,0 +1,13 @@
+using R3.Avalanche.Files;
+using R3.Avalanche.ObjectSynchronization;
+
+namespace R3.Avalanche.Types
+{
+    /// <summary>
+    /// Receives diff-stream frames one at a time.
+    /// </summary>
+    public interface IDiffStreamFrameProcessor<T> where T : IDiffValueType
+    {
+        void ProcessFrame(DiffStreamFrame<T> frame);
+    }
+}

@@ -1,0 +1,11 @@
+namespace R3.Avalanche.Types
+{
+    /// <summary>
+    /// BuiltIn is 0, so it is the default provider type.
+    /// </summary>
+    public enum ProviderSourceTypes
+    {
+        BuiltIn,
+        Orchard
+    }
+}

@@ -1,0 +1,14 @@
+namespace R3.Avalanche.Types
+{
+    /// <summary>
+    /// Total is first, so default(ScenarioDetailsChangeType) means Total.
+    /// </summary>
+    public enum ScenarioDetailsChangeType
+    {
+        Total,
+        Core,
+        Features,
+        StartupScript,
+        PlayerSettings,
+    }
+}

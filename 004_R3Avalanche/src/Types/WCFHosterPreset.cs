@@ -1,0 +1,30 @@
+using System.ServiceModel;
+
+namespace R3.Avalanche.Types
+{
+    public enum WCFHosterPreset
+    {
+        /// <summary>
+        /// HttpsBased is 0 and the default preset for an unset field.
+        /// </summary>
+        HttpsBased,
+
+        HttpBased,
+
+        TcpBased,
+
+        SoapHttpBased,
+
+        SoapHttpsBased,
+
+        NetPiped,
+
+        BasicHttp,
+
+        BasicHttps,
+
+        BasicHttpStreaming,
+
+        BasicHttpsStreaming
+    }
+}
