@@ -1,0 +1,59 @@
+using System;
+
+namespace R3.Avalanche
+{
+    /// <summary>
+    /// The program's start: reads the command line that the launcher builds
+    /// ([link file] --server … --login … --encpassword … --startupmode client|server)
+    /// and goes on into the mode asked for.
+    /// </summary>
+    public static class Program
+    {
+        public const string ServerMode = "server";
+        public const string ClientMode = "client";
+
+        [STAThread]
+        public static int Main(string[] args)
+        {
+            var options = new CommandLineOptions();
+            if (!CommandLine.Parser.Default.ParseArguments(args, options))
+            {
+                Console.WriteLine(options.GetUsage());
+                return 1;
+            }
+
+            AvalancheStartupOptions startupOptions = null;
+            if (!String.IsNullOrEmpty(options.LinkFile))
+            {
+                startupOptions = AvalancheStartupOptions.ParseFileByPath(options.LinkFile);
+                if (startupOptions == null || startupOptions.RequestedAction == null)
+                {
+                    Console.WriteLine(@"Cannot read the link file {0}", options.LinkFile);
+                    return 2;
+                }
+                Console.WriteLine(DescribeAction(startupOptions.RequestedAction));
+            }
+
+            var mode = String.IsNullOrEmpty(options.StartupMode) ? ClientMode : options.StartupMode.ToLowerInvariant();
+            if (mode != ClientMode && mode != ServerMode)
+            {
+                Console.WriteLine(@"Unknown startup mode '{0}': use client or server", options.StartupMode);
+                Console.WriteLine(options.GetUsage());
+                return 1;
+            }
+            Console.WriteLine(@"Starting in {0} mode", mode);
+            return 0;
+        }
+
+        public static string DescribeAction(AvalancheLinkAction action)
+        {
+            var start = action as StartScenarioLinkAction;
+            if (start != null)
+                return String.Format(@"Requested action: start scenario {0} version {1} from {2} on server {3}", start.ScenarioId, start.VersionId, start.SourceUrl, start.ServerId);
+            var review = action as ReviewSessionLinkAction;
+            if (review != null)
+                return String.Format(@"Requested action: review session {0} on server {1}", review.SessionId, review.ServerId);
+            return @"Requested action: " + action.GetType().Name;
+        }
+    }
+}
