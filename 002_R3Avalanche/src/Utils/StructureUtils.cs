@@ -5,6 +5,7 @@ using System.Linq;
 using System.Runtime.InteropServices;
 using System.Security;
 using System.Windows.Forms;
+using ISyncEquals = ObjectSynchronization.ISynchronizableValueType;
 
 namespace R3.Avalanche.Utils
 {
@@ -42,7 +43,7 @@ namespace R3.Avalanche.Utils
 		/// <typeparam name="T">type of the elment</typeparam>
 		/// <param name="enumerable">enumerable to perform action over</param>
 		/// <param name="action">action to perform</param>
-		public static void Foreach<T>(IEnumerable<T> enumerable, Action<T> action)
+		public static void Foreach<T>(this IEnumerable<T> enumerable, Action<T> action)
 		{
 			// A null enumerable is a no-op, but a null action throws as soon as there is at least
 			// one element.
@@ -477,7 +478,7 @@ namespace R3.Avalanche.Utils
 		/// <param name="enumerable">list to filter</param>
 		/// <param name="passableCategory">returns true if object is to be included in filtered list</param>
 		/// <returns>new list filtered</returns>
-		public static IList Filter(IEnumerable enumerable, Func<object, bool> passableCategory)
+		public static IList Filter(this IEnumerable enumerable, Func<object, bool> passableCategory)
 		{
 			List<object> ret = new List<object>();
 			if (enumerable != null)
@@ -500,7 +501,7 @@ namespace R3.Avalanche.Utils
 		/// <param name="enumerable">list to filter</param>
 		/// <param name="passableCategory">returns true if object is to be included in filtered list</param>
 		/// <returns>new list filtered</returns>
-		public static List<T> Filter<T>(IEnumerable<T> enumerable, Func<T, bool> passableCategory)
+		public static List<T> Filter<T>(this IEnumerable<T> enumerable, Func<T, bool> passableCategory)
 		{
 			List<T> ret = new List<T>();
 			if (enumerable != null)
@@ -567,7 +568,7 @@ namespace R3.Avalanche.Utils
 		/// <param name="keyFunc">selector function to produce the keys for the dictionary</param>
 		/// <param name="valueFunc">selector function to produce the value for the key for the dictionary</param>
 		/// <returns></returns>
-		public static Dictionary<TKey, TValue> ConvertToDictionary<T, TKey, TValue>(IEnumerable<T> enumerable, Func<T, TKey> keyFunc, Func<T, TValue> valueFunc)
+		public static Dictionary<TKey, TValue> ConvertToDictionary<T, TKey, TValue>(this IEnumerable<T> enumerable, Func<T, TKey> keyFunc, Func<T, TValue> valueFunc)
 		{
 			return ConvertToDictionary(enumerable, keyFunc, valueFunc, false);
 		}
@@ -583,7 +584,7 @@ namespace R3.Avalanche.Utils
 		/// <param name="valueFunc">selector function to produce the value for the key for the dictionary</param>
 		/// <param name="ignoreFailedConversion">sets wheter to ignore selector that generate exceptions</param>
 		/// <returns></returns>
-		public static Dictionary<TKey, TValue> ConvertToDictionary<T, TKey, TValue>(IEnumerable<T> enumerable, Func<T, TKey> keyFunc, Func<T, TValue> valueFunc, bool ignoreFailedConversion)
+		public static Dictionary<TKey, TValue> ConvertToDictionary<T, TKey, TValue>(this IEnumerable<T> enumerable, Func<T, TKey> keyFunc, Func<T, TValue> valueFunc, bool ignoreFailedConversion)
 		{
 			Dictionary<TKey, TValue> ret = new Dictionary<TKey, TValue>();
 			if (enumerable != null)
