@@ -1,4 +1,3 @@
-using R3.Avalanche.Calendar;
 using R3.Avalanche.Types;
 using R3.Avalanche.Common;
 

@@ -10,7 +10,6 @@ using R3.Avalanche.Apps;
 using R3.Avalanche.Core;
 using R3.Avalanche.Plugin;
 using R3.Avalanche.Utils;
-using R3.Utils;
 
 namespace R3.Avalanche.Types
 {

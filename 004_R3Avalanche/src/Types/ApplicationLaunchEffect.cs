@@ -4,7 +4,6 @@ using System.Text;
 using log4net;
 using R3.Avalanche.Plugin;
 using R3.Avalanche.Utils;
-using R3.Utils;
 
 namespace R3.Avalanche.Types
 {

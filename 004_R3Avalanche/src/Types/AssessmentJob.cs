@@ -1,9 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Avalanche.FacilitationModel.SessionEditing;
-using Avalanche.FacilitationModel.Assessment;
 using R3.Avalanche.Utils;
-using Avalanche.FacilitationModel.Assessment.AssessmentTypes;
 using System.Runtime.Serialization;
 
 namespace R3.Avalanche.Types

@@ -1,9 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
-using Avalanche.FacilitationModel.SessionEditing;
 using R3.Avalanche.Utils;
-using Avalanche.FacilitationModel.Assessment.AssessmentTypes;
 
 namespace R3.Avalanche.Types
 {

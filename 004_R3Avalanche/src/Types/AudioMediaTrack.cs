@@ -1,5 +1,4 @@
 using System;
-using R3.Audio;
 
 namespace R3.Avalanche.Types
 {

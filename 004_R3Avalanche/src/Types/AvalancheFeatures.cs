@@ -1,6 +1,5 @@
 using System;
-using R3.Avalanche.Licensing;
-using R3.Avalanche.Licensing.LicenseService;
+using static R3.Avalanche.Licensing.LicenseService;
 
 namespace R3.Avalanche.Types
 {

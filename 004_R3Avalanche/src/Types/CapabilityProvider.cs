@@ -4,7 +4,6 @@ using Amazon;
 using Amazon.EC2;
 using Amazon.S3;
 using R3.Avalanche.Utils;
-using R3.Avalanche.Utils.Host;
 
 namespace R3.Avalanche.Types
 {

@@ -1,5 +1,4 @@
 using System;
-using Avalanche.FacilitationModel.SessionEditing;
 using R3.Avalanche.Utils;
 using System.Runtime.Serialization;
 

@@ -1,11 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.ServiceModel;
-using R3.Avalanche.Messages;
 using R3.Avalanche.Client;
 using R3.Avalanche.Core;
-using R3.Avalanche.Transfer;
-using R3.Avalanche.Clock;
 
 namespace R3.Avalanche.Types
 {

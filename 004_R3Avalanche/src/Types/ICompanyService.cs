@@ -1,6 +1,5 @@
 using System;
 using System.ServiceModel;
-using R3.Avalanche.Transfer;
 
 namespace R3.Avalanche.Types
 {

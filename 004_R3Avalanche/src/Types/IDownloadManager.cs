@@ -1,5 +1,4 @@
 using R3.Avalanche.Core;
-using R3.Avalanche.Storage;
 using R3.Avalanche.Types;
 
 namespace R3.Avalanche.Types

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using R3.Avalanche.Types;
 using R3.Avalanche.Storage.ObjectLocator;
 using R3.Avalanche.Storage.FileSystem;
-using R3.Avalanche.Files;
 
 namespace R3.Avalanche.Types
 {

@@ -1,4 +1,3 @@
-using R3.Avalanche.Transfer;
 
 namespace R3.Avalanche.Types
 {

@@ -1,7 +1,6 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
-using R3.Core;
 
 namespace R3.Avalanche.Types
 {

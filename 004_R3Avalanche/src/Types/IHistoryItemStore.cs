@@ -1,6 +1,4 @@
 using System;
-using R3.Avalanche.History;
-using R3.Avalanche.Messages;
 using R3.Avalanche.Types;
 
 namespace R3.Avalanche.Types

@@ -1,8 +1,6 @@
-using R3.Avalanche.Services;
 using System;
 using System.Collections.Generic;
 using System.ServiceModel;
-using R3.Avalanche.SignalIR;
 using R3.Avalanche.Types;
 using R3.Avalanche.Plugin;
 

@@ -3,12 +3,8 @@ using System.Collections.Generic;
 using System.Xml.Serialization;
 using R3.Avalanche.Extensibility;
 using R3.Avalanche.Types;
-using R3.Avalanche.Data;
 using log4net;
 using R3.Avalanche.Utils;
-using R3.Content;
-using R3.Avalanche.ResourceLibManager;
-using R3.Core;
 
 namespace R3.Avalanche.Types
 {

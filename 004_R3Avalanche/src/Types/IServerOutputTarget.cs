@@ -1,4 +1,4 @@
-using R3.Avalanche.Server.Services;
+using R3.Avalanche.Server;
 
 namespace R3.Avalanche.Types
 {

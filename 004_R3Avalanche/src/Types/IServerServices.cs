@@ -2,10 +2,8 @@ using System;
 using System.Collections.Generic;
 using System.ServiceModel;
 using R3.Avalanche.Cloud;
-using R3.Avalanche.Logger;
-using R3.Avalanche.Logging;
-using R3.Avalanche.ObjectSynchronization;
-using R3.Avalanche.Server.Services;
+using ObjectSynchronization;
+using R3.Avalanche.Server;
 
 
 namespace R3.Avalanche.Types

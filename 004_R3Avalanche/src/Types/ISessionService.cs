@@ -1,7 +1,6 @@
 using System;
 using System.ServiceModel;
 using R3.Avalanche.Types;
-using R3.Setup;
 
 namespace R3.Avalanche.Types
 {

@@ -2,7 +2,6 @@ using System.ServiceModel;
 using R3.Avalanche.Apps;
 using R3.Avalanche.Core;
 using R3.Avalanche.Plugin;
-using R3.Avalanche.SimArenaMessaging;
 
 namespace R3.Avalanche.Types
 {

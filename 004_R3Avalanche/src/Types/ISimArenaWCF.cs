@@ -1,10 +1,8 @@
 using System.ServiceModel;
 using Ionic.Zip;
 using R3.Avalanche.Apps;
-using R3.Avalanche.AppVars;
 using R3.Avalanche.Core;
 using R3.Avalanche.Plugin;
-using R3.Avalanche.SimArenaMessaging;
 using R3.Avalanche.Timeline;
 
 namespace R3.Avalanche.Types

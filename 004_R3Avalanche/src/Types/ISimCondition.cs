@@ -1,7 +1,6 @@
 using R3.Avalanche.SimTypes;
 using R3.Avalanche.Utils;
 using R3.Avalanche.Client;
-using ScenarioContent;
 
 namespace R3.Avalanche.Types
 {

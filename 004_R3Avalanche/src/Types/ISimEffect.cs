@@ -1,7 +1,6 @@
 using System;
 using R3.Avalanche.SimTypes;
 using R3.Avalanche.Utils;
-using ScenarioContent;
 using System.Collections.Generic;
 
 namespace R3.Avalanche.Types

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Xml;
 using R3.Avalanche.Types;
-using ScenarioContent;
 
 namespace R3.Avalanche.Types
 {

@@ -1,9 +1,6 @@
 using System;
-using R3.Avalanche.AppVars;
 using R3.Avalanche.Core;
 using R3.Avalanche.SimVars;
-using R3.Avalanche.SimArenaMessaging;
-using ScenarioContent;
 using SimTypes;
 
 namespace R3.Avalanche.Types

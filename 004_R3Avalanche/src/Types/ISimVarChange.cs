@@ -1,9 +1,7 @@
 using System.ServiceModel;
 using R3.Avalanche.Client;
-using R3.Avalanche.SimArenaMessaging;
 using R3.Avalanche.SimVars;
 using R3.Avalanche.Utils;
-using ScenarioContent;
 
 namespace R3.Avalanche.Types
 {

@@ -1,4 +1,3 @@
-using R3.Avalanche.SimArenaMessaging;
 
 namespace R3.Avalanche.Types
 {

@@ -1,8 +1,6 @@
 using System.ServiceModel;
 using R3.Avalanche.Client;
-using R3.Avalanche.SimArenaMessaging;
 using R3.Avalanche.SimVars;
-using ScenarioContent;
 
 namespace R3.Avalanche.Types
 {

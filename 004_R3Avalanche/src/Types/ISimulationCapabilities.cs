@@ -1,5 +1,4 @@
 using R3.Avalanche.Apps;
-using R3.Avalanche.APIWrapper;
 using R3.Avalanche.Client;
 using R3.Avalanche.Plugin;
 

@@ -1,6 +1,5 @@
 using System.ServiceModel;
 using R3.Avalanche.Utils;
-using ScenarioContent;
 
 namespace R3.Avalanche.Types
 {

@@ -2,9 +2,7 @@ using System;
 using R3.Avalanche.Client;
 using System.Drawing;
 using Autofac;
-using ScenarioContent;
 using R3.Avalanche.Utils;
-using R3.Avalanche.SimScript;
 using R3.Avalanche.Timeline;
 
 namespace R3.Avalanche.Types

@@ -1,5 +1,4 @@
 using System;
-using ScenarioContent;
 
 namespace R3.Avalanche.Types
 {

@@ -1,4 +1,3 @@
-using ScenarioContent;
 
 namespace R3.Avalanche.Types
 {

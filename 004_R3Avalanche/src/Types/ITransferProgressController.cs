@@ -1,4 +1,3 @@
-using R3.Avalanche.API;
 using System;
 
 namespace R3.Avalanche.Types

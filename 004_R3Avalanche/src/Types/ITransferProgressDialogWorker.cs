@@ -1,5 +1,4 @@
 using System;
-using R3.Avalanche.API;
 
 namespace R3.Avalanche.Types
 {

@@ -1,7 +1,5 @@
-using R3.Avalanche.API;
 using System;
 using System.Collections.Generic;
-using R3.Avalanche.Content;
 
 namespace R3.Avalanche.Types
 {

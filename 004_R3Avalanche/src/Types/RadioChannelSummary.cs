@@ -10,7 +10,7 @@ namespace R3.Avalanche.Types
     /// can all be edited after construction.
     /// </summary>
     [Serializable]
-    public class RadioChannelSummary : IRadioChannelInfo
+    public class RadioChannelSummary : IRadioChannelInfo, ILibraryStorableItem, ICategorizableItem, IGuiEditableItem, IGuiViewableItem, IScenarioFeature, ICloneable, System.Runtime.Serialization.ISerializable
     {
         public const string CATEGORY_NAME = "Radio Channels";
         /// <summary>

@@ -1,9 +1,6 @@
 using System;
 using System.Linq;
 using System.Text;
-using R3.Content;
-using R3.Core;
-using R3.Types;
 using R3.Avalanche.Types;
 using R3.Avalanche.Utils;
 using System.Runtime.Serialization;

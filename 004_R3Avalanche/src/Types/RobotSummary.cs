@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Text;
 using R3.Avalanche.SimTypes;
-using R3.Avalanche.Exceptions;
 using R3.Avalanche.Utils;
 using System.Runtime.Serialization;
 using System.Xml;
@@ -16,7 +15,7 @@ namespace R3.Avalanche.Types
     /// </summary>
     [ProtoContract]
     [Serializable]
-    public class RobotSummary : ILibraryStorableItem, ICategorizableItem
+    public class RobotSummary : ILibraryStorableItem, ICategorizableItem, IGuiEditableItem, IGuiViewableItem, IScenarioFeature, ICloneable, ISerializable
     {
         /// <summary>
         /// The placeholder ID given by the parameterless constructor. IsNewItem compares against

@@ -1,6 +1,5 @@
 using System;
 using System.Collections;
-using R3.Avalanche.Exceptions;
 using R3.Avalanche.Utils;
 using System.Runtime.Serialization;
 

@@ -5,7 +5,6 @@ using System.Runtime.Serialization;
 using Autofac;
 using R3.Avalanche.Common;
 using R3.Avalanche.Extensibility;
-using R3.Avalanche.General;
 using R3.Avalanche.SimTypes;
 using R3.Avalanche.Utils;
 

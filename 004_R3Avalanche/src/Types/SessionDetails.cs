@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics.CodeAnalysis;
 using System.Runtime.Serialization;
 using ProtoBuf;
-using R3.Avalanche.UserManagement;
 using R3.Avalanche.Utils;
 
 namespace R3.Avalanche.Types

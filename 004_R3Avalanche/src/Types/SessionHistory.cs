@@ -1,13 +1,10 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
-using R3.Avalanche.UserManagement;
 using R3.Avalanche.Utils;
 using System.Timers;
-using R3.IO;
 using System.Collections;
 using System.Runtime.Serialization;
-using R3.Compression;
 
 namespace R3.Avalanche.Types
 {

@@ -1,6 +1,4 @@
 using R3.Avalanche.Utils;
-using R3.IO;
-using R3.Compression;
 
 namespace R3.Avalanche.Types
 {

@@ -1,10 +1,8 @@
 using System;
 using System.CodeDom.Compiler;
 using System.Linq;
-using R3.Avalanche.LiveMetrics;
 using R3.Avalanche.Utils;
 using R3.Engine.Avalanche.Properties;
-using R3.Utils;
 
 namespace R3.Avalanche.Types
 {

@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.ComponentModel.Design;
 using System.Runtime.Serialization;
 using R3.Lib.Types;
-using R3.Utils;
 using R3.Avalanche.Utils;
 
 namespace R3.Avalanche.Types

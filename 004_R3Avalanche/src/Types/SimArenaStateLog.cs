@@ -4,7 +4,6 @@ using System.Runtime.Serialization;
 using System.Xml.Serialization;
 using R3.Lib.Utils;
 using R3.Avalanche.Utils;
-using R3.Utils;
 
 namespace R3.Avalanche.Types
 {

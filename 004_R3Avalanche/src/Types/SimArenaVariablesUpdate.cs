@@ -1,7 +1,6 @@
 using System;
 using R3.Avalanche.Utils;
 using R3.Lib.Utils;
-using R3.Utils;
 
 namespace R3.Avalanche.Types
 {

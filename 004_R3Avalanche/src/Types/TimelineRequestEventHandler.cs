@@ -1,4 +1,3 @@
-using R3.Avalanche.Simulation;
 using R3.Avalanche.Types;
 
 namespace R3.Avalanche.Types

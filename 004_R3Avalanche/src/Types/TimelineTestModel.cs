@@ -1,7 +1,6 @@
 using System;
 using System.Linq;
 using System.Text;
-using R3.Avalanche.Testing;
 
 namespace R3.Avalanche.Types
 {

@@ -2,7 +2,6 @@ using System;
 using System.Runtime.Serialization;
 using R3.Avalanche.Analysis.Timeline;
 using R3.Avalanche.Utils;
-using R3.Avalanche.Utils.Reporting;
 
 namespace R3.Avalanche.Types
 {

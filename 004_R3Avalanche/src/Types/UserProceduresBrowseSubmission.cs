@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.Serialization;
 using R3.Avalanche.Utils;
-using R3.Avalanche.Utils.Reporting;
 
 namespace R3.Avalanche.Types
 {

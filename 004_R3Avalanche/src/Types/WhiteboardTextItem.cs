@@ -2,7 +2,6 @@ using System;
 using System.Runtime.Serialization;
 using System.Windows;
 using System.Windows.Media;
-using R3.Avalanche.Tools;
 using R3.Avalanche.Whiteboard;
 using R3.Avalanche.Utils;
 namespace R3.Avalanche.Types

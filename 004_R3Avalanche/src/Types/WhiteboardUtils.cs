@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Windows;
 using System.Windows.Media;
 using System.Windows.Ink;
-using R3.Avalanche.Testing;
 using R3.Avalanche.Utils;
 
 namespace R3.Avalanche.Types

@@ -1,0 +1,9 @@
+namespace R3.Avalanche.Types
+{
+    /// <summary>
+    /// The video conferencing of a client.
+    /// </summary>
+    public interface IVideoConferencingManager
+    {
+    }
+}
