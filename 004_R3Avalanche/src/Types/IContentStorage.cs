@@ -1,5 +1,4 @@
 using System.ServiceModel;
-using R3.Avalanche.Storage.ObjectLocator;
 
 namespace R3.Avalanche.Types
 {

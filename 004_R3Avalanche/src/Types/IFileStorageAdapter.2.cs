@@ -1,4 +1,3 @@
-using R3.Avalanche.Storage.ObjectLocator;
 using System.Security.Policy;
 using System.Threading.Tasks;
 

@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using R3.Avalanche.Core;
-using R3.Avalanche.Storage.ObjectLocator;
 
 namespace R3.Avalanche.Types
 {

@@ -1,8 +1,6 @@
 using System.ServiceModel;
 using System.Collections.Generic;
 using R3.Avalanche.Types;
-using R3.Avalanche.Storage.ObjectLocator;
-using R3.Avalanche.Storage.FileSystem;
 
 namespace R3.Avalanche.Types
 {

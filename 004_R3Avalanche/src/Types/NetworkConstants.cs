@@ -6,7 +6,6 @@ using System.ServiceModel;
 using System.ServiceModel.Channels;
 using System.ServiceModel.Description;
 using System.ServiceModel.Web;
-using R3.Avalanche.Services.WCF;
 
 namespace R3.Avalanche.Types
 {

@@ -7,7 +7,6 @@ using System.Text.RegularExpressions;
 using Autofac;
 using Newtonsoft.Json.Linq;
 using R3.Avalanche.Client.Framework;
-using R3.Avalanche.Client.Framework.ScenarioInjects.PluginFramework;
 using R3.Avalanche.Extensibility;
 using R3.Avalanche.SimTypes;
 using R3.Avalanche.Utils;

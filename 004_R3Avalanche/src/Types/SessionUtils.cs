@@ -2,7 +2,6 @@ using System;
 using System.CodeDom.Compiler;
 using System.Linq;
 using R3.Avalanche.Utils;
-using R3.Engine.Avalanche.Properties;
 
 namespace R3.Avalanche.Types
 {

@@ -3,7 +3,6 @@ using System.Collections;
 using System.Collections.Generic;
 using System.ComponentModel.Design;
 using System.Runtime.Serialization;
-using R3.Lib.Types;
 using R3.Avalanche.Utils;
 
 namespace R3.Avalanche.Types

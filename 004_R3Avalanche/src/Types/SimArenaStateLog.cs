@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 using System.Xml.Serialization;
-using R3.Lib.Utils;
 using R3.Avalanche.Utils;
 
 namespace R3.Avalanche.Types

@@ -1,6 +1,5 @@
 using System;
 using R3.Avalanche.Utils;
-using R3.Lib.Utils;
 
 namespace R3.Avalanche.Types
 {

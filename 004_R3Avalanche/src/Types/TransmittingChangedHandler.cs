@@ -1,4 +1,3 @@
-using R3.Avalanche.Simulation.Plugin.Radio.Logic;
 
 namespace R3.Avalanche.Types
 {

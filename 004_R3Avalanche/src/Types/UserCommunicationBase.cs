@@ -1,6 +1,5 @@
 using System;
 using System.Runtime.Serialization;
-using R3.Avalanche.Analysis.Timeline;
 using R3.Avalanche.Utils;
 
 namespace R3.Avalanche.Types
