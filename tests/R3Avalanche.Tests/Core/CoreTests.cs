@@ -1,0 +1,135 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Runtime.Serialization;
+using R3.Avalanche.Types;
+using R3.Avalanche.Utils;
+using Xunit;
+
+namespace R3Avalanche.Tests.Core
+{
+    /// <summary>What an older version of a stored class wrote: only its name.</summary>
+    [Serializable]
+    public class StoredItemOldVersion : ISerializable
+    {
+        public string Name;
+
+        public StoredItemOldVersion() { }
+
+        protected StoredItemOldVersion(SerializationInfo original_info, StreamingContext context)
+        {
+            Name = Versioning.GetDeserializer(original_info, context, typeof(StoredItemOldVersion)).GetString("name");
+        }
+
+        public void GetObjectData(SerializationInfo original_info, StreamingContext context)
+        {
+            var info = Versioning.GetSerializer(original_info, context, typeof(StoredItemOldVersion));
+            info.AddValue("name", Name);
+        }
+    }
+
+    /// <summary>The current version of that class, which added a count.</summary>
+    [Serializable]
+    public class StoredItem : ISerializable
+    {
+        public string Name;
+        public int Count;
+
+        public StoredItem() { }
+
+        protected StoredItem(SerializationInfo original_info, StreamingContext context)
+        {
+            var info = Versioning.GetDeserializer(original_info, context, typeof(StoredItem));
+            Name = info.GetString("name");
+            Count = info.GetInt32("count", 7);
+        }
+
+        public void GetObjectData(SerializationInfo original_info, StreamingContext context)
+        {
+            var info = Versioning.GetSerializer(original_info, context, typeof(StoredItem));
+            info.AddValue("name", Name);
+            info.AddValue("count", Count);
+        }
+    }
+
+    public class CoreTests
+    {
+        [Fact]
+        public void VersionedObjectRoundTripsAndOlderDataReadsTheNewKeyAsItsDefault()
+        {
+            var copy = SerializeUtils<StoredItem>.FromByteArray(SerializeUtils.ToByteArray(new StoredItem { Name = "pump", Count = 3 }));
+            Assert.Equal("pump", copy.Name);
+            Assert.Equal(3, copy.Count);
+
+            // Data written by the older version is read as the current class, as a renamed type
+            // is resolved when stored data is loaded.
+            byte[] oldData = SerializeUtils.ToByteArray(new StoredItemOldVersion { Name = "valve" });
+            TypeResolverMethod resolver = (string assemblyName, string typeName, out Type result) =>
+            {
+                result = typeName == typeof(StoredItemOldVersion).FullName ? typeof(StoredItem) : null;
+                return result != null;
+            };
+            var upgraded = (StoredItem)SerializeUtils.FromText(Convert.ToBase64String(oldData), resolver);
+            Assert.Equal("valve", upgraded.Name);
+            Assert.Equal(7, upgraded.Count);
+        }
+
+        [Fact]
+        public void CorruptTextFailsWithSerializationException()
+        {
+            Assert.Throws<SerializationException>(() => SerializeUtils.FromText("AAAA"));
+        }
+
+        [Fact]
+        public void SetHoldsEachValueOnceAndTravelsSerialized()
+        {
+            var set = new Set<string> { "a", "b" };
+            set.Include("a");
+            set.Exclude("b");
+            set.Exclude("missing");
+            Assert.Equal(new[] { "a" }, set.ToArray());
+
+            var copy = SerializeUtils<Set<string>>.FromByteArray(SerializeUtils.ToByteArray(new Set<string>(new[] { "x", "y", "x" })));
+            Assert.Equal(2, copy.Count);
+            Assert.True(copy.Contains("y"));
+
+            var contract = DataContractSerializeUtils<Set<string>>.FromText(DataContractSerializeUtils<Set<string>>.ToText(copy));
+            Assert.Equal(copy.OrderBy(v => v), contract.OrderBy(v => v));
+
+            Assert.True(Set<int>.Contains(2, 1, 2, 3));
+            Assert.False(Set<int>.Contains(4, 1, 2, 3));
+        }
+
+        [Fact]
+        public void SetDiffReportsWhatEachSideHoldsAlone()
+        {
+            Set<int> onlyInFrom, onlyInTo;
+            StructureUtils.CalculateDiff(new Set<int> { 1, 2 }, new Set<int> { 2, 3 }, out onlyInFrom, out onlyInTo);
+            Assert.Equal(new[] { 1 }, onlyInFrom.ToArray());
+            Assert.Equal(new[] { 3 }, onlyInTo.ToArray());
+        }
+
+        [Fact]
+        public void GuidSubstitutorGivesEachOldIdOneNewId()
+        {
+            var substitutor = new GuidSubstitutor();
+            Guid first = Guid.NewGuid(), second = Guid.NewGuid();
+            Guid newFirst = substitutor.GetSubstitution(first);
+            Assert.NotEqual(first, newFirst);
+            Assert.Equal(newFirst, substitutor.GetSubstitution(first));
+            Assert.NotEqual(newFirst, substitutor.GetSubstitution(second));
+            Assert.Equal(Guid.Empty, substitutor.GetSubstitution(Guid.Empty));
+
+            var byScenarioId = new GuidSubstitutor<int>();
+            Assert.Equal(byScenarioId.GetSubstitution(12), byScenarioId.GetSubstitution(12));
+            Assert.NotEqual(byScenarioId.GetSubstitution(12), byScenarioId.GetSubstitution(13));
+        }
+
+        [Fact]
+        public void ByteArraysAreComparedThroughTheNativeLibrary()
+        {
+            Assert.True(StructureUtils.IsArrayEquals(new byte[] { 1, 2, 3 }, new byte[] { 1, 2, 3 }));
+            Assert.False(StructureUtils.IsArrayEquals(new byte[] { 1, 2, 3 }, new byte[] { 1, 2, 4 }));
+        }
+    }
+}
