@@ -89,7 +89,7 @@ namespace R3.Avalanche.Types
 
         protected AutoAssessRules(SerializationInfo original_info, StreamingContext context)
         {
-            SerializationInfoWrapper info = Versioning.GetDeserializer(original_info, context, typeof(AutoAssessRule));
+            ISerializationInfo info = Versioning.GetDeserializer(original_info, context, typeof(AutoAssessRule));
 
             // Unreadable rule data yields an empty rule list rather than failing the whole guide's
             // load.
@@ -106,7 +106,7 @@ namespace R3.Avalanche.Types
         [System.Security.Permissions.SecurityPermissionAttribute(System.Security.Permissions.SecurityAction.Demand, SerializationFormatter = true)]
         public virtual void GetObjectData(SerializationInfo original_info, StreamingContext context)
         {
-            SerializationInfoWrapper info = Versioning.GetSerializer(original_info, context, typeof(AutoAssessRule));
+            ISerializationInfo info = Versioning.GetSerializer(original_info, context, typeof(AutoAssessRule));
 
             // The "rules" key must match the deserialization constructor.
             info.AddValue("rules", rules);

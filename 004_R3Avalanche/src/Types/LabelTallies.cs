@@ -32,7 +32,7 @@ namespace R3.Avalanche.Types
 
         protected LabelTallies(SerializationInfo original_info, StreamingContext context)
         {
-            SerializationInfoWrapper info = Versioning.GetDeserializer(original_info, context, typeof(LabelTallies));
+            ISerializationInfo info = Versioning.GetDeserializer(original_info, context, typeof(LabelTallies));
 
             // Data stored as a generic dictionary is tried first, with a Hashtable as the fallback
             // form.
@@ -58,7 +58,7 @@ namespace R3.Avalanche.Types
         [System.Security.Permissions.SecurityPermissionAttribute(System.Security.Permissions.SecurityAction.Demand, SerializationFormatter = true)]
         public virtual void GetObjectData(SerializationInfo original_info, StreamingContext context)
         {
-            SerializationInfoWrapper info = Versioning.GetSerializer(original_info, context, typeof(LabelTallies));
+            ISerializationInfo info = Versioning.GetSerializer(original_info, context, typeof(LabelTallies));
 
             info.AddValue("labels", labels);
         }
