@@ -14,7 +14,7 @@ namespace R3.Avalanche.SimVars
 	/// Editor for a change to a text variable. It offers only one operation, so every change it
 	/// writes back is a Set.
 	/// </summary>
-	public class SVStringChangeEditor : SVChangeEditorBase
+	public class SVStringChangeEditor : SVChangeEditorBase, ISimVarChangeEditor
 	{
 		#region Controls
 		private System.Windows.Forms.RadioButton setCombo;

@@ -12,7 +12,7 @@ namespace R3.Avalanche.SimVars
 	/// <summary>
 	/// Shows the current value of a SimVarString as plain text.
 	/// </summary>
-	public class SVStringDisplay : SVDisplayBase
+	public class SVStringDisplay : SVDisplayBase, ISimVarDisplay
 	{
 		private System.ComponentModel.IContainer components;
 

@@ -13,7 +13,7 @@ namespace R3.Avalanche.SimVars
 	/// Edits a change that sets, increases or decreases a duration variable. The checked radio
 	/// button picks the operation, and timespanEditor holds the amount.
 	/// </summary>
-	public class SVTimeSpanChangeEditor : SVChangeEditorBase
+	public class SVTimeSpanChangeEditor : SVChangeEditorBase, ISimVarChangeEditor
 	{
 		#region Controls
 		private System.Windows.Forms.RadioButton setRadioBtn;

@@ -13,7 +13,7 @@ namespace R3.Avalanche.SimVars
 	/// Shows a SimVarTimeSpan's current value and exposes the variable's limits and range to
 	/// callers.
 	/// </summary>
-	public class SVTimeSpanDisplay : SVDisplayBase
+	public class SVTimeSpanDisplay : SVDisplayBase, ISimVarDisplay
 	{
 		private System.ComponentModel.IContainer components;
 		private System.TimeSpan minValue;

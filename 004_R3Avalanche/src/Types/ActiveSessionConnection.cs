@@ -6,7 +6,6 @@ using R3.Avalanche.Client;
 using R3.Avalanche.Plugin.Loader;
 using R3.Avalanche.Timeline;
 using R3.Avalanche.Types;
-using Error = R3.Avalanche.Types.Error;
 
 namespace R3.Avalanche.Types
 {

@@ -1,7 +1,6 @@
 using System;
 using R3.Avalanche.Core;
 using R3.Avalanche.SimVars;
-using SimTypes;
 
 namespace R3.Avalanche.Types
 {
