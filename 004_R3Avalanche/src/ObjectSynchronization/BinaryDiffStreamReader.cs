@@ -1,4 +1,5 @@
 using System.IO;
+using R3.Avalanche.Types;
 
 namespace ObjectSynchronization {
 	/// <summary>

@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using ProtoBuf;
+using R3.Avalanche.Types;
 using R3.Avalanche.Utils;
 
 namespace ObjectSynchronization {

@@ -1,5 +1,6 @@
 using System;
 using R3.Avalanche.Client;
+using R3.Avalanche.Types;
 
 namespace ObjectSynchronization {
     /// <summary>

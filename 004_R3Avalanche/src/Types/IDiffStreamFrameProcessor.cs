@@ -1,5 +1,5 @@
 using R3.Avalanche.Files;
-using R3.Avalanche.ObjectSynchronization;
+using ObjectSynchronization;
 
 namespace R3.Avalanche.Types
 {

@@ -1,7 +1,7 @@
 using System;
 using System.ServiceModel;
 using R3.Avalanche.Files;
-using R3.Avalanche.ObjectSynchronization;
+using ObjectSynchronization;
 
 namespace R3.Avalanche.Types
 {

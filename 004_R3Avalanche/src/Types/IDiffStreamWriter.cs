@@ -1,6 +1,6 @@
 using System;
 using R3.Avalanche.Files;
-using R3.Avalanche.ObjectSynchronization;
+using ObjectSynchronization;
 
 namespace R3.Avalanche.Types
 {

@@ -4,7 +4,7 @@ using System.ServiceModel;
 using R3.Avalanche.Cloud;
 using R3.Avalanche.Logger;
 using R3.Avalanche.Logging;
-using R3.Avalanche.ObjectSynchronization;
+using ObjectSynchronization;
 using R3.Avalanche.Server.Services;
 
 

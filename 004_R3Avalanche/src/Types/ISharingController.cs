@@ -1,5 +1,5 @@
 using System.Collections.Generic;
-using R3.Avalanche.ObjectSynchronization;
+using ObjectSynchronization;
 
 namespace R3.Avalanche.Types
 {

@@ -2,7 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using R3.Avalanche.Cloud.CloudComponents;
-using R3.Avalanche.Cloud.CloudObjects;
+using R3.Avalanche.Cloud.Addon.CloudObjects;
 using R3.Avalanche.Utils;
 
 namespace R3.Avalanche.Cloud.RelayEngine
