@@ -1,6 +1,5 @@
 using System;
 using R3.Avalanche.Cloud.CloudComponents;
-using R3.Avalanche.Common.Proto;
 using R3.Avalanche.Types;
 
 namespace R3.Avalanche.Cloud

@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.ServiceModel;
-using R3.Avalanche.NodeHelperClasses;
-using R3.Avalanche.Sharp;
 using R3.Avalanche.Types;
 using R3.Avalanche.Utils;
 

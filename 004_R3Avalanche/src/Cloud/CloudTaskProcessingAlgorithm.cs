@@ -4,7 +4,6 @@ using NHibernate;
 using NHibernate.Criterion;
 using R3.Avalanche.Cloud;
 using R3.Avalanche.Cloud.CloudComponents;
-using R3.Avalanche.Cloud.NodeComponentMapping;
 using R3.Avalanche.Database.NH;
 using R3.Avalanche.Types;
 using R3.Avalanche.Utils;

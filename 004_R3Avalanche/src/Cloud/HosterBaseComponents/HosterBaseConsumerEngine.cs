@@ -1,5 +1,4 @@
 using R3.Avalanche.Cloud.Addon.CloudObjects;
-using R3.Avalanche.Simulation;
 using R3.Avalanche.Types;
 using R3.Avalanche.Utils;
 using System;

@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.ServiceModel;
 using System.ServiceModel.Web;
-using R3.Avalanche.Cloud.Services.Data;
 
 namespace R3.Avalanche.Cloud.Services
 {

@@ -30,4 +30,12 @@ namespace R3.Avalanche.Cloud.Addon.CloudObjects
 		T CloudObject { get; }
 		TCallback CallbackObject { get; }
 	}
+
+	/// <summary>
+	/// A cloud object source without a callback object.
+	/// </summary>
+	public interface ICloudObjectSource<T> : ICloudObjectSource<T, object>
+		where T : class
+	{
+	}
 }
