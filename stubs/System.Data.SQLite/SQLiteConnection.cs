@@ -31,6 +31,8 @@ namespace System.Data.SQLite
             }
         }
 
+        public static void ClearAllPools() { SqliteConnection.ClearAllPools(); }
+
         public override string Database { get { return Inner.Database; } }
         public override string DataSource { get { return Inner.DataSource; } }
         public override string ServerVersion { get { return Inner.ServerVersion; } }

@@ -1,7 +1,6 @@
 using R3.Avalanche.Database.NH;
 using R3.Avalanche.Store.NH;
 using R3.Avalanche.Types;
-using R3.Avalanche.Types.Profile;
 using R3.Avalanche.Utils;
 
 namespace R3.Avalanche.Server

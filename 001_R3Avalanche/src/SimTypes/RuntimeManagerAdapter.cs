@@ -1,11 +1,9 @@
 using System;
 using R3.Avalanche.Database.NH;
-using R3.Avalanche.Server.Compiler;
 using R3.Avalanche.Types;
 using R3.Avalanche.Server;
 using R3.Avalanche.Cloud;
 using Autofac;
-using R3.Avalanche.Types.ManagedVM;
 using Newtonsoft.Json;
 using R3.Avalanche.Utils;
 
@@ -28,7 +26,7 @@ namespace R3.Avalanche.SimTypes
         /// </summary>
         public RuntimeConfiguration CreateStandardConfigForNonCloud(string applicationName, bool isLocal)
         {
-            IProfileManager profileManager = ProfileUtils.GetDefaultLocalProfileManager(applicationName, writeConfigToLog: true);
+            IProfileManager profileManager = ProfileUtils.GetDefaultLocalProfileManager(applicationName, createIfMissing: true);
             ProfileDBConfig profileConfig = getProfileConfigForNonCloud(applicationName,profileManager);
             return createConfig(profileConfig,false,null,null,isLocal,null, null);
         }

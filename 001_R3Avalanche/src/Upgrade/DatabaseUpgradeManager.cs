@@ -3,16 +3,11 @@ using R3.Avalanche.Database.NH;
 using R3.Avalanche.Types;
 using NHibernate;
 using Autofac;
-using R3.Avalanche.Types.ManagedVM;
 using System.Windows.Forms;
 using R3.Avalanche.Utils;
 using R3.Avalanche.SimTypes;
 using R3.Avalanche.Store.NH;
-using R3.Avalanche.Compiler.Store.NH;
-using R3.Avalanche.History;
-using R3.Avalanche.Types.Upgrade;
 using R3.Avalanche.Store;
-using R3.Avalanche.Types.Role;
 
 namespace R3.Avalanche.Upgrade
 {

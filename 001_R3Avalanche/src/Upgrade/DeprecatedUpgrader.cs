@@ -7,18 +7,12 @@ using FluentMigrator.Runner.Initialization;
 using FluentMigrator.Runner.Processors;
 using NHibernate;
 using NHibernate.SqlCommand;
-using R3.Avalanche.Database.Migrations;
 using R3.Avalanche.Database.NH;
 using R3.Avalanche.SimTypes;
 using R3.Avalanche.Types;
-using R3.Avalanche.Types.ManagedVM;
 using R3.Avalanche.Utils;
 using R3.Avalanche.Store.NH;
 using R3.Avalanche.Store;
-using R3.Avalanche.SimTypes.Stores;
-using R3.Avalanche.BuildConfig;
-using R3.Avalanche.Types.AccessControl;
-using R3.Avalanche.Types.Role;
 
 namespace R3.Avalanche.Upgrade
 {

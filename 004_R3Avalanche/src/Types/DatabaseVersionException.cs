@@ -12,6 +12,11 @@ namespace R3.Avalanche.Types
             DatabaseIsTooNew,
             DatabaseIsInvalid,
             DatabaseNotSupported,
+
+            // The names the migration service gives the types above.
+            ClientIsTooOld = DatabaseIsTooNew,
+            UnknownDatabaseProcessorFactory = DatabaseNotSupported,
+            UpgradeCancelled = DatabaseIsTooOld,
         }
 
         /// <summary>

@@ -36,6 +36,7 @@ namespace R3.Avalanche.Types
         GeneralVideo = 24,
         WhiteboardVideo = 25,
         FlvVideo = 26,
-        OggAudio = 27
+        OggAudio = 27,
+        Notifications = 28
     }
 }

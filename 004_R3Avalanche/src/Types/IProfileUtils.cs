@@ -11,13 +11,13 @@ namespace R3.Avalanche.Types
         /// Ensure that someone using the manager to create a profile on this type of disk
         /// doesn't get any "already exists" type results.
         /// </summary>
-        void EnsureProfileDeleted(IProfileManager manager, ProfileDBConfig suggestedConfig, string serverOwnerName, ICapabilityProvider capabilityProvider);
+        void EnsureProfileDeleted(IProfileManager manager, ProfileDBConfig suggestedConfig, string serverOwnerName = null, ICapabilityProvider capabilityProvider = null);
 
         /// <summary>
         /// isCloudServer defaults to false. Optional defaults are compiled into each caller, so
         /// changing it means rebuilding the callers.
         /// </summary>
-        IDBProfile CreateDBProfile(ProfileDBConfig profileConfig, ICapabilityProvider capabilityProvider, string serverOwnerName, IDatabaseConfigurationInfo managedDbClusterLocation, bool isCloudServer = false);
+        IDBProfile CreateDBProfile(ProfileDBConfig profileConfig, ICapabilityProvider capabilityProvider, string serverOwnerName, IDatabaseConfigurationInfo managedDbClusterLocation = null, bool isCloudServer = false);
 
         db_user CreateNewUser(string username, string email, string firstname, string lastname, string passwordString);
 

@@ -6,6 +6,11 @@ namespace R3.Avalanche.Types
     public enum ProviderSourceTypes
     {
         BuiltIn,
-        Orchard
+        Orchard,
+        Unknown,
+
+        // The names the user store gives a local account.
+        None = BuiltIn,
+        NotAssociated = BuiltIn
     }
 }

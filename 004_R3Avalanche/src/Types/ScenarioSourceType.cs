@@ -13,6 +13,11 @@ namespace R3.Avalanche.Types
         /// <summary>
         /// The source of this instance is a scenario database.
         /// </summary>
-        Store
+        Store,
+
+        /// <summary>
+        /// The source of this instance was not recorded.
+        /// </summary>
+        Unknown
     }
 }

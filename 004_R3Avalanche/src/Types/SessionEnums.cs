@@ -12,7 +12,11 @@ namespace R3.Avalanche.Types
         /// </summary>
         EnsureFalse,
         EnsureTrue,
-        DontCare
+        DontCare,
+
+        // The names the scenario store gives the conditions above.
+        True = EnsureTrue,
+        Unknown = DontCare
     }
 
     /// <summary>
@@ -199,7 +203,13 @@ namespace R3.Avalanche.Types
         /// </summary>
         Local,
         AmazonS3,
-        Temporary
+        Temporary,
+
+        // The names the database layer gives the locations above.
+        LocalFileSystem = Local,
+        StrongFileSystem = Local,
+        PROFILE_UNDEFINED = Local,
+        InMemory = Temporary
     }
 
     /// <summary>

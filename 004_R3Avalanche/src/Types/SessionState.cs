@@ -26,6 +26,11 @@ namespace R3.Avalanche.Types
         BeingAssessed = 0x400,
         BeingDebriefed = 0x800,
         Voided = 0x1000,
-        Finalizing = 0x2000
+        Finalizing = 0x2000,
+
+        // The names the session store gives the states of its locks.
+        CLOSED = Closed,
+        ATTENDING = BeingDebriefed,
+        ASSESSING = BeingAssessed
     }
 }

@@ -39,5 +39,12 @@ namespace R3.Avalanche.Types
         /// Defines a file that represents a session assessment that can play back an existing session. Currently it is done Using timeline XML
         /// </summary>
         SessionAssessment,
+
+        // The names the database migrations give the categories above.
+        CONTENT = Content,
+        SUBMISSION = Submission,
+        SESSION = ActiveSession,
+        ScenarioAssessments = ScenarioAssessmentGuide,
+        CONTENT_ASSESSMENT = SessionAssessment,
     }
 }

@@ -25,6 +25,10 @@ namespace R3.Avalanche.Types
 
         BasicHttpStreaming,
 
-        BasicHttpsStreaming
+        BasicHttpsStreaming,
+
+        // The names the runtime configuration gives a client's presets.
+        Client = HttpBased,
+        ClientSecure = HttpsBased
     }
 }

@@ -6,8 +6,6 @@ using R3.Avalanche.Types;
 using R3.Avalanche.Store.NH;
 using R3.Avalanche.Upgrade;
 using R3.Avalanche.Utils;
-using R3.Avalanche.Version.Upgraders;
-using R3.Avalanche.Version.Upgraders.Impl;
 
 namespace R3.Avalanche.Server.Upgraders
 {

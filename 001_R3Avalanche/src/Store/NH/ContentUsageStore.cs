@@ -6,7 +6,6 @@ using NHibernate.Criterion;
 using R3.Avalanche.SimTypes;
 using R3.Avalanche.Utils;
 using R3.Avalanche.Types;
-using R3.Avalanche.Types.ManagedVM;
 
 namespace R3.Avalanche.Store.NH
 {

@@ -5,7 +5,6 @@ using System.Linq;
 using NHibernate;
 using NHibernate.Criterion;
 using R3.Avalanche.SimTypes;
-using R3.Avalanche.Store.NH.Mappings;
 using R3.Avalanche.Types;
 using R3.Avalanche.Utils;
 

@@ -2,7 +2,6 @@ using System.IO;
 using NHibernate;
 using NHibernate.AutoMigration;
 using NHibernate.Cfg;
-using R3.Avalanche.Database.Mapping;
 using R3.Avalanche.Server;
 using R3.Avalanche.Database;
 using R3.Avalanche.Types;
@@ -16,7 +15,17 @@ namespace R3.Avalanche.Database.NH
 		Postgres,
 		MySQL,
 		MSSQL,
-		InMemory
+		InMemory,
+
+		// The names the engine profiles and the migrations give the types above.
+		ManagedSqlite = SQLite,
+		sqlite = SQLite,
+		NoStatisticsTosqlite = SQLite,
+		Postgres911 = Postgres,
+		DistributedPostgreSQL = Postgres,
+		ExternalMySQL = MySQL,
+		MsSql2012 = MSSQL,
+		SqliteInMemory = InMemory
 	}
 	public interface IDatabaseConfigurationInfo
 	{
@@ -49,7 +58,7 @@ namespace R3.Avalanche.Database.NH
 		/// Upgrades are gated by allowDbUpgrade and requireUpgradeConfirmation. Progress is
 		/// reported to statusTarget.
 		/// </summary>
-		void EnsureDBCompatible(IDatabaseUpgradeStatusTarget statusTarget, bool allowDbUpgrade, ICapabilityProvider capabilityProvider, string serverOwnerName, bool requireUpgradeConfirmation);
+		void EnsureDBCompatible(IDatabaseUpgradeStatusTarget statusTarget = null, bool allowDbUpgrade = true, ICapabilityProvider capabilityProvider = null, string serverOwnerName = null, bool requireUpgradeConfirmation = false);
 		bool DoesDatabaseExist(FileSystemRecordManager fileManager);
 		bool Internal_EnsureDBExists(FileSystemRecordManager fileManager);
 		void Internal_FinalizeInitDB(FileSystemRecordManager fileManager);

@@ -28,7 +28,6 @@ using NHibernate.Mapping.ByCode;
 using NHibernate.Mapping.ByCode.Conformist;
 using NHibernate.Tool.hbm2ddl;
 using NHibernate.Util;
-using R3.Avalanche.Utils.FluentMigrations;
 using SchemaAction = NHibernate.Mapping.SchemaAction;
 
 namespace R3.Avalanche.Database.NH
@@ -562,7 +561,7 @@ namespace R3.Avalanche.Database.NH
             return true;
         }
 
-        public static void SetDatabaseDialect(IDbIntegrationConfigurationProperties dbConfiguration, NHDBType dbType)
+        public static void SetDatabaseDialect(this IDbIntegrationConfigurationProperties dbConfiguration, NHDBType dbType)
         {
             switch (dbType)
             {

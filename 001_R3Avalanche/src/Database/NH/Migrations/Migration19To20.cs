@@ -41,13 +41,38 @@ namespace R3.Avalanche.Database.NH.Migrations
         /// Frozen snapshot of the scenario table at this schema version, kept apart from the live
         /// entity so later model changes cannot alter this migration.
         /// </summary>
-        [Equals]
         public class DbScenario201604130020 : IEquatable<DbScenario201604130020>
         {
             public virtual int scenarioid { get; set; }
             public virtual int vernumber { get; set; }
             public virtual string structure { get; set; }
             public virtual double duration { get; set; }
+
+            public static bool operator ==(DbScenario201604130020 left, DbScenario201604130020 right) { return Object.Equals(left, right); }
+
+            public static bool operator !=(DbScenario201604130020 left, DbScenario201604130020 right) { return !Object.Equals(left, right); }
+
+            static bool EqualsInternal(DbScenario201604130020 left, DbScenario201604130020 right)
+            {
+                if (left.scenarioid != right.scenarioid) return false;
+                if (left.vernumber != right.vernumber) return false;
+                return true;
+            }
+
+            public virtual bool Equals(DbScenario201604130020 other)
+            {
+                if (Object.ReferenceEquals(null, other)) return false;
+                if (Object.ReferenceEquals(this, other)) return true;
+                return EqualsInternal(this, other);
+            }
+
+            public override bool Equals(Object obj)
+            {
+                if (Object.ReferenceEquals(null, obj)) return false;
+                if (Object.ReferenceEquals(this, obj)) return true;
+                if (this.GetType() != obj.GetType()) return false;
+                return EqualsInternal(this, (DbScenario201604130020)obj);
+            }
         }
 
         public class DbScenario201604130020Map : ClassMapping<DbScenario201604130020>

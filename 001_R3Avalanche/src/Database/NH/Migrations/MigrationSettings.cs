@@ -3,6 +3,7 @@ using FluentMigrator;
 using FluentMigrator.Runner;
 using FluentMigrator.Runner.Processors;
 using NHibernate;
+using R3.Avalanche.Database.NH.Utils;
 using R3.Avalanche.Store.NH;
 using R3.Avalanche.Types;
 

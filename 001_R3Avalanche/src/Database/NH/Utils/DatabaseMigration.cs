@@ -1,16 +1,15 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Data.Common;
 using NHibernate;
 using FluentMigrator;
 using NHibernate.Cfg;
 using NHibernate.Engine.Query;
-using R3.Avalanche.Utils.FluentMigrator_Extensions;
 using R3.Avalanche.Utils;
 using R3.Avalanche.Utils.LogWriters;
 using R3.Avalanche.Database.NH;
 using R3.Avalanche.Database.NH.Migrations;
-using R3.Avalanche.Utils.Nhibernate;
 
 namespace R3.Avalanche.Database.NH.Utils
 {
@@ -18,6 +17,7 @@ namespace R3.Avalanche.Database.NH.Utils
     {
         private string _databaseType;
         private IEnumerable<Type> _mappings;
+        private object ApplicationContext;
 
         public override void GetUpExpressions(FluentMigrator.Infrastructure.IMigrationContext context)
         {
@@ -34,6 +34,7 @@ namespace R3.Avalanche.Database.NH.Utils
         private void revealDatabaseType(FluentMigrator.Infrastructure.IMigrationContext context)
         {
 			_databaseType = context.QuerySchema.DatabaseType;  
+			ApplicationContext = context.ServiceProvider.GetService(typeof(MigrationSettings));
 		}
 
         public void SetMappings(IEnumerable<Type>mappings)
@@ -43,7 +44,7 @@ namespace R3.Avalanche.Database.NH.Utils
 
         public ISession GetNHibernateSession(IDbConnection databaseConnection)
         {
-            return AppMigrationSettings.SessionFactory.OpenSession(databaseConnection);
+            return AppMigrationSettings.SessionFactory.OpenSession((DbConnection)databaseConnection);
         }
 
         public ISession GetNHibernateSession<T>(IDbConnection databaseConnection, IEnumerable<Type> mappings)
@@ -64,7 +65,7 @@ namespace R3.Avalanche.Database.NH.Utils
             });
             cfg.AddMapping(hbmMapping);
             ISessionFactory sessionFactory =  cfg.BuildSessionFactory();
-            return sessionFactory.OpenSession(databaseConnection);
+            return sessionFactory.OpenSession((DbConnection)databaseConnection);
         }
 
         public MigrationSettings AppMigrationSettings

@@ -14,8 +14,8 @@ using R3.Avalanche.Database.NH.Migrations;
 using R3.Avalanche.Store.NH;
 using R3.Avalanche.Utils;
 using R3.Avalanche.Utils.LogWriters;
-using R3.Avalanche.Utils.Nhibernate;
-using R3.Avalanche.Utils.FluentMigrator_Extensions;
+using Microsoft.Extensions.DependencyInjection;
+using Microsoft.Extensions.Logging;
 using haom = NHibernate.Mapping.ByCode;
 using FluentMigrator.Runner.Announcers;
 
@@ -44,20 +44,16 @@ namespace R3.Avalanche.Database.NH.Utils
 		    IAnnouncer announcer = migrationSettings.Announcer;
 			Assembly assembly = migrationSettings.Assembly;
 
-			IRunnerContext ctx = new RunnerContext(announcer)
-			{
-				ApplicationContext = migrationSettings
-			};
-
 			if (migrationSettings.MigrationProcessorFactory == null)
 			{
 				throw new DatabaseVersionException(DatabaseVersionException.DatabaseVersionExceptionType.UnknownDatabaseProcessorFactory);
 			}
-            using (var processor = 
-                                    migrationSettings.MigrationProcessorFactory.Create(migrationSettings.DatabaseProfile.DBConfig.ConnectionString, announcer, migrationSettings.MigrationOptions))
-
+            using (var services = new ServiceCollection().AddSingleton(migrationSettings)
+                                    .AddLogging(logging => logging.AddProvider(new AnnouncerLoggerProvider(announcer))).AddFluentMigratorCore()
+                                    .ConfigureRunner(runnerBuilder => migrationSettings.MigrationProcessorFactory.Create(runnerBuilder, migrationSettings.DatabaseProfile.DBConfig.ConnectionString, migrationSettings.MigrationOptions).ScanIn(assembly).For.Migrations())
+                                    .BuildServiceProvider(false))
             {
-                var runner = new MigrationRunner(assembly, ctx, processor);
+                var runner = (MigrationRunner)services.GetRequiredService<IMigrationRunner>();
 
                 var availableMigrations = runner.MigrationLoader.LoadMigrations();
 				var appliedMigrations = runner.VersionLoader.VersionInfo.AppliedMigrations();

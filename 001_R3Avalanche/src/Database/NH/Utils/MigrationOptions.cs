@@ -6,6 +6,6 @@ namespace R3.Avalanche.Database.NH.Utils
     {
         public bool PreviewOnly { get; set; }
         public string ProviderSwitches { get; set; }
-        public int Timeout { get; set; }
+        public int? Timeout { get; set; }
     }
 }

@@ -12,7 +12,6 @@ using R3.Avalanche.Server;
 using R3.Avalanche.SimTypes;
 using R3.Avalanche.Types;
 using R3.Avalanche.Utils;
-using R3.Avalanche.Utils.Backup;
 using ProfileConstants = R3.Avalanche.Types.ProfileConstants;
 using TimeUtils = R3.Avalanche.Types.TimeUtils;
 

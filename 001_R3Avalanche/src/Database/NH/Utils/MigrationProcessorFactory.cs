@@ -1,0 +1,68 @@
+using System;
+using FluentMigrator;
+using FluentMigrator.Runner;
+using FluentMigrator.Runner.Logging;
+using Microsoft.Extensions.Logging;
+
+namespace R3.Avalanche.Database.NH.Utils
+{
+    /// <summary>
+    /// Chooses the engine FluentMigratorDbMigrationService migrates with. FluentMigrator 7 builds its processor
+    /// inside the runner's service collection, so a factory adds its engine, the connection string and the
+    /// options to the runner builder.
+    /// </summary>
+    public interface IMigrationProcessorFactory
+    {
+        IMigrationRunnerBuilder Create(IMigrationRunnerBuilder runnerBuilder, string connectionString, IMigrationProcessorOptions options);
+    }
+
+    public abstract class MigrationProcessorFactory : IMigrationProcessorFactory
+    {
+        protected abstract IMigrationRunnerBuilder AddProcessor(IMigrationRunnerBuilder runnerBuilder);
+
+        public IMigrationRunnerBuilder Create(IMigrationRunnerBuilder runnerBuilder, string connectionString, IMigrationProcessorOptions options)
+        {
+            return AddProcessor(runnerBuilder).WithGlobalConnectionString(connectionString).ConfigureGlobalProcessorOptions(processorOptions =>
+            {
+                if (options == null) return;
+                processorOptions.PreviewOnly = options.PreviewOnly;
+                processorOptions.ProviderSwitches = options.ProviderSwitches;
+                if (options.Timeout.HasValue) processorOptions.Timeout = TimeSpan.FromSeconds(options.Timeout.Value);
+            });
+        }
+    }
+
+    public class PostgresProcessorFactory : MigrationProcessorFactory
+    {
+        protected override IMigrationRunnerBuilder AddProcessor(IMigrationRunnerBuilder runnerBuilder) { return runnerBuilder.AddPostgres(); }
+    }
+
+    public class SQLiteProcessorFactory : MigrationProcessorFactory
+    {
+        protected override IMigrationRunnerBuilder AddProcessor(IMigrationRunnerBuilder runnerBuilder) { return runnerBuilder.AddSQLite(); }
+    }
+
+    public class MySqlProcessorFactory : MigrationProcessorFactory
+    {
+        protected override IMigrationRunnerBuilder AddProcessor(IMigrationRunnerBuilder runnerBuilder) { return runnerBuilder.AddMySql5(); }
+    }
+
+    public class SqlServer2008ProcessorFactory : MigrationProcessorFactory
+    {
+        protected override IMigrationRunnerBuilder AddProcessor(IMigrationRunnerBuilder runnerBuilder) { return runnerBuilder.AddSqlServer2008(); }
+    }
+
+    /// <summary>
+    /// Hands the runner's log messages to the announcer of the migration settings.
+    /// </summary>
+    public class AnnouncerLoggerProvider : ILoggerProvider
+    {
+        private readonly IAnnouncer _announcer;
+
+        public AnnouncerLoggerProvider(IAnnouncer announcer) { _announcer = announcer; }
+
+        public ILogger CreateLogger(string categoryName) { return new AnnouncerFluentMigratorLogger(_announcer); }
+
+        public void Dispose() { }
+    }
+}
