@@ -63,6 +63,8 @@ namespace R3.Avalanche.Server
             });
 
 			builder.RegisterType<FluentMigratorDbMigrationService>().As<IDatabaseMigrationService>().SingleInstance();
+			builder.RegisterType<ProfileUtilsAdapter>().As<IProfileUtils>();
+			builder.RegisterType<ProfileBackup>().AsSelf();
 		}
 	}
 }

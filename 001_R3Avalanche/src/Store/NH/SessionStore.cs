@@ -455,6 +455,33 @@ namespace R3.Avalanche.Store.NH
             }
         }
 
+        /// <summary>
+        /// Replaces the session's competencies with the given ones, saves the changed history items,
+        /// deletes the removed ones and records whether the assessment is finalised, in one transaction.
+        /// </summary>
+        public void UpdateSessionAssessment(int sessionId, bool isFinalised, CompetencyEntry[] competencies, List<HistoryItemDetails> updatedHistoryItems, List<Guid> deletedHistoryItemIds)
+        {
+            using (var session = _sessionFactory.OpenSession())
+            using (var transaction = session.BeginTransaction())
+            {
+                var criteria = session.CreateCriteria<db_competency>().Add(Restrictions.Eq("sessionid", sessionId));
+                foreach (var competency in criteria.List<db_competency>())
+                    session.Delete(competency);
+                session.Flush();
+                foreach (var competency in competencies)
+                    session.Save(CompetencyStore.convertEntryToCompentencyDB(session, competency));
+                foreach (var item in updatedHistoryItems)
+                    session.Merge(HistoryItemStore.ConvertDetailsToDB(session, sessionId, item));
+                foreach (var historyItemId in deletedHistoryItemIds)
+                    session.Delete(session.Load<db_historyitem>(historyItemId.ToString()));
+
+                var avSession = session.Load<db_session>(sessionId);
+                avSession.assessed = isFinalised;
+                session.Update(avSession);
+                transaction.Commit();
+            }
+        }
+
         private static void updateSessionState(ISession session, int sessionId, SessionState sessionState)
         {
             var avSession = session.Load<db_session>(sessionId);
