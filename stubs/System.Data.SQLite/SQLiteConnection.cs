@@ -78,7 +78,7 @@ namespace System.Data.SQLite
         /// </summary>
         public void BackupDatabase(SQLiteConnection destination, string destinationName, string sourceName, int pages, SQLiteBackupCallback callback, int retryMilliseconds)
         {
-            IntPtr source = open(Inner.DataSource), target = open(destination.Inner.DataSource);
+            IntPtr source = open(fileOf(Inner)), target = open(fileOf(destination.Inner));
             try
             {
                 IntPtr backup = sqlite3_backup_init(target, destinationName, source, sourceName);
@@ -100,6 +100,13 @@ namespace System.Data.SQLite
                 sqlite3_close(source);
                 sqlite3_close(target);
             }
+        }
+
+        private static string fileOf(SqliteConnection connection)
+        {
+            var builder = new DbConnectionStringBuilder { ConnectionString = connection.ConnectionString };
+            object file;
+            return builder.TryGetValue("Data Source", out file) || builder.TryGetValue("DataSource", out file) ? Convert.ToString(file) : connection.DataSource;
         }
 
         private static IntPtr open(string file)
