@@ -22,7 +22,7 @@ namespace R3.Avalanche.Account
         public void NotifySuccessfulSubscriptionAccess(SubscriptionAccountDetails accountDetails)
         {
             resetCounters();
-            _lastKnownDetails = _subscriptionLocalStorage.LastKnownAccountDetails;
+            _lastKnownDetails = accountDetails;
         }
 
         public bool RequestOfflineSoftwareAccess(out string reasonWhyNot, out string accessWarning, out int remainingUses)
