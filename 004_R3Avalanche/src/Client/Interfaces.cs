@@ -73,13 +73,6 @@ namespace R3.Avalanche.Client
         Failed
     }
 
-    public enum GiftRepositoryEventType
-    {
-        NewGiftAdded,
-        GiftMarkedOpened,
-        NewSentGiftAdded
-    }
-
     public delegate void GiftRepositoryEventHandler(object sender, GiftRepositoryEventArgs args);
 
     public delegate void ScreenRequestHandler(object sender, ScreenRequest args);

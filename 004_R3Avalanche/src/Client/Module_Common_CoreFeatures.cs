@@ -8,7 +8,7 @@ using R3.Avalanche.Scenario;
 
 namespace R3.Avalanche.Client
 {
-    public class Module_Common_CoreFeatures : Module
+    public class Module_Common_CoreFeatures : Autofac.Module
     {
         protected override void Load(ContainerBuilder builder)
         {

@@ -8,6 +8,7 @@ using System.Linq;
 using System.Text;
 using System.Windows.Forms;
 using R3.Avalanche.Utils;
+using System.Collections;
 
 namespace R3.Avalanche.Controls
 {

@@ -3,6 +3,7 @@ using System.Linq;
 using System.Windows.Forms;
 using R3.Avalanche.Client;
 using R3.Avalanche.Types;
+using R3.Avalanche.Utils;
 
 namespace R3.Avalanche.Facilitator
 {

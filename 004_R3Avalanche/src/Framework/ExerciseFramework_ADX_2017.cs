@@ -11,7 +11,7 @@ namespace R3.Avalanche.Framework
     /// Framework for real-time and guided functional exercises. Assessment here is by comments,
     /// ideas, observations, labels and points, with no capability terminology or preset list.
     /// </summary>
-    public class ExerciseFramework_ADX_2017 : Module, IExerciseFramework
+    public class ExerciseFramework_ADX_2017 : Autofac.Module, IExerciseFramework
     {
         /// <summary>
         /// Public constant so other code can name this framework without repeating the literal.

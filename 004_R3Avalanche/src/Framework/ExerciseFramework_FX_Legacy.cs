@@ -11,7 +11,7 @@ namespace R3.Avalanche.Framework
     /// Same palettes, features and scenario types as the ADX_2017 framework. Only the id and
     /// display name differ.
     /// </summary>
-    public class ExerciseFramework_FX_Legacy : Module, IExerciseFramework
+    public class ExerciseFramework_FX_Legacy : Autofac.Module, IExerciseFramework
     {
         /// <summary>
         /// Public constant so other code can name this framework without repeating the literal.

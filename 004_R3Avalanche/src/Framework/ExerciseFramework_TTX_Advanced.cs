@@ -11,7 +11,7 @@ namespace R3.Avalanche.Framework
     /// Tabletop framework whose assessment uses the objectivesv1 strength, improvement and lesson
     /// items instead of the positive, negative and idea comments of the functional frameworks.
     /// </summary>
-    public class ExerciseFramework_TTX_Advanced : Module, IExerciseFramework
+    public class ExerciseFramework_TTX_Advanced : Autofac.Module, IExerciseFramework
     {
         /// <summary>
         /// The id is "Advanced", not the class name. Anything that looks this framework up by id

@@ -11,7 +11,7 @@ namespace R3.Avalanche.Framework
     /// Tabletop framework under "International Standards", with the same palettes, features and
     /// terminology as TTX_Advanced.
     /// </summary>
-    public class ExerciseFramework_TTX_Australia : Module, IExerciseFramework
+    public class ExerciseFramework_TTX_Australia : Autofac.Module, IExerciseFramework
     {
         /// <summary>
         /// Written as a literal with no public constant, so other code has to repeat the string to

@@ -11,7 +11,7 @@ namespace R3.Avalanche.Framework
     /// Tabletop framework that calls capabilities KPIs throughout, with palettes matching the other
     /// tabletop frameworks.
     /// </summary>
-    public class ExerciseFramework_TTX_Cdem2016 : Module, IExerciseFramework
+    public class ExerciseFramework_TTX_Cdem2016 : Autofac.Module, IExerciseFramework
     {
         /// <summary>
         /// Written as a literal with no public constant, so other code has to repeat the string to

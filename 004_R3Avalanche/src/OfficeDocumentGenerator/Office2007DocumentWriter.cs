@@ -110,6 +110,7 @@ namespace OfficeDocumentGenerator
         private ParagraphStyle currentInlineStyle;
 
         int nextPictureBulletId = 1;
+        int nextStyleId = 1;
         int nextListId = 1;
         Dictionary<int, ListMetadata> metadataPerListId = new Dictionary<int, ListMetadata>();
 
@@ -130,6 +131,31 @@ namespace OfficeDocumentGenerator
             // it; its contents are built in Close.
             wordDocument.MainDocumentPart.AddNewPart<NumberingDefinitionsPart>();
             wordDocument.MainDocumentPart.NumberingDefinitionsPart.Numbering = new Numbering();
+        }
+
+        public string CreateStyle(ParagraphStyle paragraphStyle)
+        {
+            // The new paragraph style is based on the given StyleId (Normal when none) and holds
+            // the spacing, alignment and indentation of the given style.
+            string styleId = "AvalancheStyle" + nextStyleId++;
+            var paragraph_properties = new ParagraphProperties();
+            applyInlineStyleToParagraphProperty(paragraph_properties, new ParagraphStyle(paragraphStyle.HorizontalAlignment)
+            {
+                LeftIndentationInCm = paragraphStyle.LeftIndentationInCm,
+                SpaceBeforeParagraph = paragraphStyle.SpaceBeforeParagraph,
+                SpaceAfterParagraph = paragraphStyle.SpaceAfterParagraph
+            });
+            var style = new Style(
+                new StyleName() { Val = styleId },
+                new BasedOn() { Val = paragraphStyle.StyleId ?? "Normal" },
+                new StyleParagraphProperties(paragraph_properties.ChildElements.Select(element => element.CloneNode(true))))
+            {
+                Type = StyleValues.Paragraph,
+                StyleId = styleId,
+                CustomStyle = true
+            };
+            wordDocument.MainDocumentPart.StyleDefinitionsPart.Styles.Append(style);
+            return styleId;
         }
 
         public void SetStyle(string style)
@@ -597,7 +623,7 @@ namespace OfficeDocumentGenerator
 
         private SimpleField convertFieldRunObjectToSimpleField(ParagraphObject.FieldRunObject fieldRunObject)
         {
-            if (fieldRunObject.FieldType == ParagraphObject.FieldType.Page)
+            if (fieldRunObject.FieldType == ParagraphObject.FieldRunObject.FieldRunType.PageNumber)
             {
                 RunProperties run_property = new RunProperties();
                 // NoProof keeps the placeholder number out of spelling and grammar checks.

@@ -1,6 +1,7 @@
 using R3.Avalanche.SimControls;
 using R3.Avalanche.Types;
 using System.Drawing;
+using R3.Avalanche.Utils;
 
 namespace R3.Avalanche.Client.Editor
 {

@@ -6,6 +6,7 @@ using Autofac;
 using R3.Avalanche.Client.Extensibility;
 using R3.Avalanche.Client.Modules.ObjectivesV1;
 using R3.Avalanche.Types;
+using R3.Avalanche.Client.Common;
 
 namespace R3.Avalanche.Client.Framework
 {

@@ -5,6 +5,7 @@ using R3.Avalanche.Framework;
 using R3.Avalanche.Types;
 using System.Collections.ObjectModel;
 using System.Linq;
+using R3.Avalanche.Client.Common;
 
 namespace R3.Avalanche.Client.Framework
 {

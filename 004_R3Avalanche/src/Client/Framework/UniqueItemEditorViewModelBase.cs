@@ -9,6 +9,7 @@ using R3.Avalanche.SimControls;
 using GalaSoft.MvvmLight.Messaging;
 using R3.Avalanche.Client.Extensibility;
 using Autofac;
+using R3.Avalanche.Client.Common;
 
 namespace R3.Avalanche.Client.Framework
 {

@@ -8,6 +8,7 @@ using R3.Avalanche.Framework;
 using R3.Avalanche.Types;
 using R3.Avalanche.Utils;
 using Autofac;
+using R3.Avalanche.Client.Common;
 
 
 namespace R3.Avalanche.Client.Modules.ObjectivesV1

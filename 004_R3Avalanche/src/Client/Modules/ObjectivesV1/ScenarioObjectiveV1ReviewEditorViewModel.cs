@@ -4,6 +4,7 @@ using System.Linq;
 using Autofac;
 
 using R3.Avalanche.Client.Framework;
+using R3.Avalanche.Client.Common;
 
 namespace R3.Avalanche.Client.Modules.ObjectivesV1
 {
