@@ -1,4 +1,3 @@
-using R3.Core;
 using System;
 
 namespace R3.Avalanche.Types
