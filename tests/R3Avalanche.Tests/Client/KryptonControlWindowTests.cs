@@ -1,0 +1,42 @@
+using System;
+using System.Linq;
+using System.Windows.Forms;
+using ComponentFactory.Krypton.Toolkit;
+using R3.Avalanche.Controls;
+using Xunit;
+
+namespace R3Avalanche.Tests.Client
+{
+    public class KryptonControlWindowTests
+    {
+        [Fact]
+        public void TimeSpanEditorShownInAWindowCarriesMinutesIntoHours()
+        {
+            using (var form = new Form { Width = 400, Height = 120 })
+            {
+                var editor = new TimeSpanEditor { Dock = DockStyle.Fill };
+                form.Controls.Add(editor);
+                form.Show();
+                Application.DoEvents();
+
+                editor.Duration = new TimeSpan(1, 2, 30, 0);
+                var minutes = (KryptonNumericUpDown)editor.Controls.Find("minsEditor", true).Single();
+                var hours = (KryptonNumericUpDown)editor.Controls.Find("hoursEditor", true).Single();
+                Assert.True(minutes.Visible);
+                Assert.Equal(30m, minutes.Value);
+                Assert.Equal("mins", editor.Controls.Find("kryptonLabel3", true).OfType<KryptonLabel>().Single().Values.Text);
+
+                int changes = 0;
+                editor.OnDurationChanged += (sender, e) => changes++;
+                minutes.Value = 90;
+                Application.DoEvents();
+
+                Assert.Equal(new TimeSpan(1, 3, 30, 0), editor.Duration);
+                Assert.Equal(3m, hours.Value);
+                Assert.Equal(30m, minutes.Value);
+                Assert.Equal(1, changes);
+                form.Close();
+            }
+        }
+    }
+}
