@@ -1,5 +1,4 @@
 using R3.Avalanche.Types;
-using R3.Protocol.Serializable.Whiteboard;
 using System;
 using System.Collections.Generic;
 using System.Linq;
