@@ -5,7 +5,6 @@ using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Windows.Forms;
 using System.ComponentModel;
-using R3.Avalanche.Forms;
 using R3.Avalanche.Types;
 using R3.Avalanche.Utils;
 

@@ -2,7 +2,6 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 using System.ComponentModel;
-using R3.Avalanche.UI;
 
 namespace R3.Avalanche.Controls {
   /// <summary>

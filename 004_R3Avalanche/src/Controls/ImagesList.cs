@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Drawing;
 using System.Windows.Forms;
 using System.ComponentModel;
-using R3.Avalanche.Controls.Design;
 
 namespace R3.Avalanche.Controls {
   /// <summary>

@@ -1,5 +1,4 @@
 using System.Windows.Forms;
-using R3.Avalanche.UI;
 
 
 namespace R3.Avalanche.Controls

@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Windows.Forms;
 using R3.Avalanche;
-using R3.Avalanche.UI;
 
 
 namespace R3.Avalanche.Controls

@@ -3,7 +3,6 @@ using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Drawing.Text;
 using System.Windows.Forms;
-using R3.Avalanche.UI;
 
 
 namespace R3.Avalanche.Controls
