@@ -563,15 +563,12 @@ namespace AvalancheLauncher
         {
             if (File.Exists(appBinPath))
             {
-                var aesEncryptedPassword = Convert.ToBase64String(AesUtils.EncryptText(new byte[16], loginPassword));
-
                 try
                 {
                     CurrentActivity = BootstrapperActivity.LoginSucceeded;
 
                     processStartupOptions();
-                    var args = (_commandLineOptions == null || string.IsNullOrEmpty(_commandLineOptions.LinkFile) ? "" : _commandLineOptions.LinkFile);
-                    args += string.Format(" --server \"{0}\" --login \"{1}\" --encpassword \"{2}\"", escapeArgument(serverUri), escapeArgument(loginName), aesEncryptedPassword);
+                    var args = getAvalancheAppArguments(serverUri, loginName, loginPassword);
                     if (Process.Start(appBinPath, args) != null)
                         Process.GetCurrentProcess().Kill();
                     else
@@ -596,6 +593,18 @@ namespace AvalancheLauncher
             }
         }
 
+        /// <summary>
+        /// [link file] --server .. --login .. --encpassword .., each value quoted and escaped for the
+        /// client's command line.
+        /// </summary>
+        internal string getAvalancheAppArguments(string serverUri, string loginName, string loginPassword)
+        {
+            var aesEncryptedPassword = Convert.ToBase64String(AesUtils.EncryptText(new byte[16], loginPassword));
+            var args = (_commandLineOptions == null || string.IsNullOrEmpty(_commandLineOptions.LinkFile) ? "" : "\"" + escapeArgument(_commandLineOptions.LinkFile) + "\"");
+            args += string.Format(" --server \"{0}\" --login \"{1}\" --encpassword \"{2}\"", escapeArgument(serverUri), escapeArgument(loginName), aesEncryptedPassword);
+            return args;
+        }
+
         static string escapeArgument(string value)
         {
             if (value == null)
@@ -604,7 +613,7 @@ namespace AvalancheLauncher
             return Regex.Replace(escaped, @"(\\+)$", @"$1$1");
         }
 
-        void saveSuccessfulLoginAndServerName(string login, string serverUri)
+        internal void saveSuccessfulLoginAndServerName(string login, string serverUri)
         {
             //we don't want duplicates
             try
@@ -887,7 +896,7 @@ namespace AvalancheLauncher
             RememberedServers = servers;
         }
 
-        void loadSettingsFromConfigFile()
+        internal void loadSettingsFromConfigFile()
         {
             var settingsTable = Utilities.GetGlobalConfigValue(LOCAL_GLOBAL_CONFIG);
             rememberedLogin = settingsTable.ContainsKey(LAST_CONNECT_LOGIN) ? settingsTable[LAST_CONNECT_LOGIN] : "";

@@ -6,7 +6,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using System.Windows.Input;
 using AvalancheLauncherDLL;
-using Engine;
 using R3.Avalanche.Client.Common;
 using R3.Avalanche.Controls;
 using R3.Avalanche.Types;

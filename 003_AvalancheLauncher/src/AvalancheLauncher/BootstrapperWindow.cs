@@ -281,6 +281,18 @@ namespace AvalancheLauncher {
             }
         }
 
+        /// <summary>
+        /// PasswordBox.Password is not a dependency property and can't be bound, so each change is
+        /// copied to the view controller here.
+        /// </summary>
+        void passwordTextBox_PasswordChanged(object sender, RoutedEventArgs e) {
+            if (_viewController == null) {
+                return;
+            }
+
+            _viewController.LoginPassword = ((PasswordBox)sender).Password;
+        }
+
         ComboBox getServerAddressBoxForCurrentConnectionMode() {
             switch (_viewController.ConnectionMode) {
                 case BootstrapperConnectionMode.Cloud:

@@ -9,7 +9,6 @@ using System;
 using System.Diagnostics.CodeAnalysis;
 using System.Threading.Tasks;
 using System.Resources;
-using R3.Avalanche.Frondend.ClientLauncher;
 
 #endregion
 
