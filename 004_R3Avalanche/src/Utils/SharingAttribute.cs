@@ -1,4 +1,5 @@
 using System;
+using R3.Avalanche.Types;
 
 namespace R3.Avalanche.Utils
 {
