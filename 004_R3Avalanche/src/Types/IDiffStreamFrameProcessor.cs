@@ -1,5 +1,8 @@
+<<<<<<< HEAD
 using R3.Avalanche.Files;
-using R3.Avalanche.ObjectSynchronization;
+=======
+>>>>>>> part-types
+using ObjectSynchronization;
 
 namespace R3.Avalanche.Types
 {

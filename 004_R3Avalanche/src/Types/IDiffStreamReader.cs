@@ -1,7 +1,10 @@
 using System;
 using System.ServiceModel;
+<<<<<<< HEAD
 using R3.Avalanche.Files;
-using R3.Avalanche.ObjectSynchronization;
+=======
+>>>>>>> part-types
+using ObjectSynchronization;
 
 namespace R3.Avalanche.Types
 {

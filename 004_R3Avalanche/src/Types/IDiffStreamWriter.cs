@@ -1,6 +1,9 @@
 using System;
+<<<<<<< HEAD
 using R3.Avalanche.Files;
-using R3.Avalanche.ObjectSynchronization;
+=======
+>>>>>>> part-types
+using ObjectSynchronization;
 
 namespace R3.Avalanche.Types
 {
