@@ -1,3 +1,7 @@
+<<<<<<< HEAD
+using R3.Avalanche.Files;
+=======
+>>>>>>> part-types
 using ObjectSynchronization;
 
 namespace R3.Avalanche.Types
