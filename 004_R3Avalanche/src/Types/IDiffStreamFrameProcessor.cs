@@ -1,7 +1,3 @@
-<<<<<<< HEAD
-using R3.Avalanche.Files;
-=======
->>>>>>> part-types
 using ObjectSynchronization;
 
 namespace R3.Avalanche.Types

@@ -1,9 +1,5 @@
 using System;
 using System.ServiceModel;
-<<<<<<< HEAD
-using R3.Avalanche.Files;
-=======
->>>>>>> part-types
 using ObjectSynchronization;
 
 namespace R3.Avalanche.Types

@@ -1,8 +1,4 @@
 using System;
-<<<<<<< HEAD
-using R3.Avalanche.Files;
-=======
->>>>>>> part-types
 using ObjectSynchronization;
 
 namespace R3.Avalanche.Types
