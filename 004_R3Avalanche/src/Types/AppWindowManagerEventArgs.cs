@@ -1,5 +1,6 @@
 using System;
 using R3.Avalanche.Plugin;
+using R3.Avalanche.Core;
 
 namespace R3.Avalanche.Types
 {

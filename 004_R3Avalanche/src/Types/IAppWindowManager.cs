@@ -1,5 +1,6 @@
 using R3.Avalanche.Plugin;
 using System.Windows.Forms;
+using R3.Avalanche.Core;
 
 namespace R3.Avalanche.Types
 {

@@ -1,3 +1,4 @@
+using R3.Avalanche.Client;
 namespace R3.Avalanche.Types
 {
     public interface IClientNetworkEventHandler

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using R3.Avalanche.Conversation;
 using R3.Avalanche.Core;
+using R3.Avalanche.Utils;
 
 namespace R3.Avalanche.Types
 {

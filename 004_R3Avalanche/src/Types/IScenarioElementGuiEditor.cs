@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using R3.Avalanche.Client;
 using R3.Avalanche.SimTypes;
+using R3.Avalanche.Plugin;
 
 namespace R3.Avalanche.Types
 {

@@ -1,4 +1,5 @@
 using R3.Avalanche.Client;
+using R3.Avalanche.Utils;
 
 namespace R3.Avalanche.Types
 {

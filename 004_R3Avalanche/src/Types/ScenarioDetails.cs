@@ -9,6 +9,7 @@ using R3.Avalanche.Client;
 using R3.Avalanche.SimTypes;
 using R3.Avalanche.SimVars;
 using R3.Avalanche.Utils;
+using R3.Avalanche.Types.ScriptEffectListDumpVariation;
 
 namespace R3.Avalanche.Types
 {
