@@ -48,6 +48,39 @@ namespace R3.Avalanche.Types
 			items.Remove(value);
 		}
 
+		/// <summary>
+		/// Includes each of the values.
+		/// </summary>
+		public void Include(IEnumerable<T> values)
+		{
+			foreach (T value in values)
+			{
+				Include(value);
+			}
+		}
+
+		/// <summary>
+		/// Excludes each of the values.
+		/// </summary>
+		public void Exclude(IEnumerable<T> values)
+		{
+			foreach (T value in values)
+			{
+				Exclude(value);
+			}
+		}
+
+		/// <summary>
+		/// Includes the value unless it is null.
+		/// </summary>
+		public void AddNonNull(T value)
+		{
+			if (value != null)
+			{
+				Include(value);
+			}
+		}
+
 		public void Add(T value)
 		{
 			Include(value);

@@ -194,6 +194,14 @@ namespace R3.Avalanche.Utils
 		}
 
 		/// <summary>
+		/// The MD5 hash of the text's UTF-8 bytes.
+		/// </summary>
+		public static string CalculateMD5HashFromText(string text)
+		{
+			return CalculateMD5Hash(System.Text.Encoding.UTF8.GetBytes(text ?? ""));
+		}
+
+		/// <summary>
 		/// One hash over the relative names and contents of every file below the directory.
 		/// </summary>
 		public static byte[] GetDirectoryMD5Hash(string directory)

@@ -83,7 +83,7 @@ namespace R3.Avalanche.Utils
 		/// <param name="enumerable">collection containing elements to convert</param>
 		/// <param name="converter">converts element of type T to TOutput</param>
 		/// <returns>a list of converted elements</returns>
-		public static List<TOutput> ConvertAll<T, TOutput>(IEnumerable<T> enumerable, Converter<T, TOutput> converter)
+		public static List<TOutput> ConvertAll<T, TOutput>(this IEnumerable<T> enumerable, Converter<T, TOutput> converter)
 		{
 			// Conversion errors propagate to the caller by default.
 			return ConvertAll(enumerable, converter, false);
@@ -98,7 +98,7 @@ namespace R3.Avalanche.Utils
 		/// <param name="converter">converts element of type T to TOutput</param>
 		/// <param name="skipError">skips elements that produces errors during conversion (cast exception)</param>
 		/// <returns>a list of converted elements</returns>
-		public static List<TOutput> ConvertAll<T, TOutput>(IEnumerable<T> enumerable, Converter<T, TOutput> converter, bool skipError)
+		public static List<TOutput> ConvertAll<T, TOutput>(this IEnumerable<T> enumerable, Converter<T, TOutput> converter, bool skipError)
 		{
 			List<TOutput> ret = new List<TOutput>();
 			if (enumerable != null)

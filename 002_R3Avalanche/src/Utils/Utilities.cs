@@ -106,6 +106,26 @@ namespace R3.Avalanche.Utils
 			return text == null || text.Length <= maxLength ? text : text.Substring(0, maxLength);
 		}
 
+		/// <summary>
+		/// The plain text of a secure string (null for null).
+		/// </summary>
+		public static string ToStringUnsecure(System.Security.SecureString secureString)
+		{
+			if (secureString == null)
+			{
+				return null;
+			}
+			IntPtr pointer = System.Runtime.InteropServices.Marshal.SecureStringToGlobalAllocUnicode(secureString);
+			try
+			{
+				return System.Runtime.InteropServices.Marshal.PtrToStringUni(pointer);
+			}
+			finally
+			{
+				System.Runtime.InteropServices.Marshal.ZeroFreeGlobalAllocUnicode(pointer);
+			}
+		}
+
 		public static string RemoveWhitespace(string text)
 		{
 			return text == null ? null : new string(text.Where(c => !char.IsWhiteSpace(c)).ToArray());

@@ -39,7 +39,7 @@ namespace R3.Avalanche.Types
 		{
 			// The stored value is read as object because saved data may hold either this
 			// dictionary or an older Hashtable.
-			SerializationInfoEnumerator info_enumerator = Versioning.GetDeserializer(original_info, context, typeof(RoleAssignments));
+			ISerializationInfo info_enumerator = Versioning.GetDeserializer(original_info, context, typeof(RoleAssignments));
 
 			var savedRoles = info_enumerator.GetValue("roleListsPerPerson", typeof(object), null);
             // The older format is not a Dictionary<string, string>, so "as" yields null and falls
@@ -66,7 +66,7 @@ namespace R3.Avalanche.Types
 		//  serialize
 		public virtual void GetObjectData(SerializationInfo original_info, StreamingContext context)
 		{
-			SerializationInfoEnumerator info_enumerator = Versioning.GetSerializer(original_info, context, typeof(RoleAssignments));
+			ISerializationInfo info_enumerator = Versioning.GetSerializer(original_info, context, typeof(RoleAssignments));
 			info_enumerator.AddValue("roleListsPerPerson", roleListsPerPerson);
 		}
 

@@ -1,10 +1,10 @@
 using System;
 using System.Drawing;
 using System.Windows.Forms;
-using R3.Avalanche.Plugin;
 using R3.Avalanche.Windows;
+using R3.Avalanche.Core;
 
-namespace R3.Avalanche.Core
+namespace R3.Avalanche.Plugin
 {
 	/// <summary>
 	/// A window of a plugin app, as the host sees it: shown, moved, paused and told about the

@@ -1,7 +1,8 @@
 using System;
 using System.Threading;
+using R3.Avalanche.Utils;
 
-namespace R3.Avalanche.Utils
+namespace R3.Avalanche.Types
 {
 	/// <summary>
 	/// Queues an action on the thread pool; an exception it throws is logged instead of ending

@@ -1,4 +1,4 @@
-namespace R3.Avalanche.Core
+namespace R3.Avalanche.Plugin
 {
 	/// <summary>
 	/// Told when an app window is activated, closed, disposed or changes its caption.

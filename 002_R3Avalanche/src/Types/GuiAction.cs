@@ -1,7 +1,7 @@
 using System;
 using System.ComponentModel;
 
-namespace R3.Avalanche.Utils
+namespace R3.Avalanche.Types
 {
 	/// <summary>
 	/// Runs an action on the GUI thread of Invoker: Do waits for it, DoWithoutBlocking queues it.
