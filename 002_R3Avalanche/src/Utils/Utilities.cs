@@ -595,6 +595,63 @@ namespace R3.Avalanche.Utils
 			}
 		}
 
+		public static void BlockingDownloadWithHttpGet(string url, R3.Avalanche.Types.TransferDetails transferDetails)
+		{
+			BlockingDownloadWithHttpGet(url, transferDetails, true);
+		}
+
+		/// <summary>
+		/// Downloads the URL into a temporary file that becomes the transfer's data file, reporting
+		/// progress, and stops when the transfer is cancelled. On success the transfer is told
+		/// (completion handlers first); a failure throws, and is also told to the transfer when
+		/// notifyFailure (false when another source is tried next).
+		/// </summary>
+		public static void BlockingDownloadWithHttpGet(string url, R3.Avalanche.Types.TransferDetails transferDetails, bool notifyFailure)
+		{
+			try
+			{
+				string tempFile = FileUtils.GetTempFileName();
+				var request = (HttpWebRequest)WebRequest.Create(url);
+				request.Method = "GET";
+				using (var response = (HttpWebResponse)request.GetResponse())
+				using (Stream input = response.GetResponseStream())
+				using (Stream output = File.Create(tempFile))
+				{
+					if (response.ContentLength > 0)
+					{
+						transferDetails.TotalTransferSize = response.ContentLength;
+					}
+					bool cancel = false;
+					long copied = 0;
+					byte[] buffer = new byte[64 * 1024];
+					int read;
+					while (!cancel && (read = input.Read(buffer, 0, buffer.Length)) > 0)
+					{
+						output.Write(buffer, 0, read);
+						copied += read;
+						transferDetails.SizeTransferred = copied;
+						cancel = transferDetails.IsCancelled;
+					}
+					if (cancel)
+					{
+						return;
+					}
+					transferDetails.TotalTransferSize = copied;
+				}
+				transferDetails.SetDataFile(tempFile);
+				transferDetails.FireOnTransferCompletedBeforeCompletedEvent();
+				transferDetails.NotifySucceeded();
+			}
+			catch (Exception e)
+			{
+				if (notifyFailure)
+				{
+					transferDetails.NotifyFailed(e.Message, R3.Avalanche.Types.TransferFailureType.General);
+				}
+				throw;
+			}
+		}
+
 		#endregion
 	}
 }

@@ -39,7 +39,7 @@ namespace R3.Avalanche.Utils
             return Math.Min(Math.Max(minimum, value), maximum);
         }
 
-        public static double ClipToRange(double value, double minimum, double maximum)
+        public static double ClipToRange(this double value, double minimum, double maximum)
         {
             return Math.Min(Math.Max(minimum, value), maximum);
         }
