@@ -12,7 +12,6 @@ using R3.Avalanche.Plugin.Loader;
 using R3.Avalanche.Types;
 using R3.Avalanche.Utils;
 using R3.Avalanche.SimTypes;
-using R3.Avalanche.Utils.DataObjects;
 using R3.Avalanche.SimApps;
 
 namespace R3.Avalanche.Plugin

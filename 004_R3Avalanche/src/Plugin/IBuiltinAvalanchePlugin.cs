@@ -1,6 +1,5 @@
 using System.Collections.Generic;
 using R3.Avalanche.Plugin.Utils;
-using R3.Licensing;
 
 namespace R3.Avalanche.Plugin
 {

@@ -1,23 +1,16 @@
 using System;
 using R3.Avalanche.Core;
-using R3.Avalanche.Log;
 using R3.Avalanche.Plugin;
 using R3.Avalanche.Plugin.Plugin;
 using R3.Avalanche.Types;
-using R3.Avalanche.Events;
-using R3.Avalanche.Files;
-using R3.Avalanche.Helpers;
 using R3.Avalanche.Apps;
 using R3.Avalanche.Windows;
-using R3.Avalanche.Message.Email;
 using Ionic.Zip;
 using System.Data.SqlClient;
 using System.Runtime.Remoting.Lifetime;
 using System.Net.Mime;
 using GalaSoft.MvvmLight.Messaging;
-using R3.Avalanche.Message;
 using System.Windows.Forms;
-using R3.Avalanche.Message.TextMessaging;
 
 namespace R3.Avalanche.Plugin.Loader {
     /// <summary>

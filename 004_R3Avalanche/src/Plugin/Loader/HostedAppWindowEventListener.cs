@@ -1,7 +1,6 @@
 using System;
 using R3.Avalanche.Core;
 using R3.Avalanche.Types;
-using R3.Avalanche.Log;
 using R3.Avalanche.Windows;
 using System.Runtime.Remoting.Channels;
 using System.Runtime.Remoting.Messaging;

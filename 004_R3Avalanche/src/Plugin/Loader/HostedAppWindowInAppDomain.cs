@@ -3,7 +3,6 @@ using System.Drawing;
 using Autofac;
 using R3.Avalanche.Core;
 using R3.Avalanche.Types;
-using R3.Avalanche.Log;
 using System.Windows.Forms;
 using R3.Avalanche.Windows;
 using System.Drawing.Imaging;
