@@ -1,6 +1,5 @@
 using System;
 using System.Collections.Generic;
-using R3.Avalanche.Log;
 using R3.Avalanche.Types;
 using R3.Avalanche.Utils;
 

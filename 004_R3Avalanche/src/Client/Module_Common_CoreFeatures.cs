@@ -2,9 +2,7 @@ using Autofac;
 using System.Reflection;
 using R3.Avalanche.Extensibility;
 using R3.Avalanche.Types;
-using R3.Avalanche.Log;
 using R3.Avalanche.Client.Reporting.ContentElements;
-using R3.Avalanche.Scenario;
 
 namespace R3.Avalanche.Client
 {

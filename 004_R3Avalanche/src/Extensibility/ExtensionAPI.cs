@@ -7,8 +7,6 @@ using System.Windows.Forms;
 using Microsoft.CSharp;
 using R3.Avalanche.Client;
 using R3.Avalanche.Common;
-using R3.Avalanche.Extensibility.Scripting;
-using R3.Avalanche.Extensibility.Scripting.Common;
 using R3.Avalanche.Types;
 
 #endregion

@@ -1,5 +1,4 @@
 using System.Collections.Generic;
-using R3.Avalanche.Logging;
 using R3.Avalanche.Plugin;
 using R3.Avalanche.SimTypes;
 using R3.Avalanche.SimVars;

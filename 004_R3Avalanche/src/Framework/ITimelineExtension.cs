@@ -1,10 +1,6 @@
 using System;
 using System.Collections.Generic;
-using Avalanche.CommonV2;
 using R3.Avalanche.Client.Modules.ObjectivesV1;
-using R3.Avalanche.Logging;
-using R3.Avalanche.ScreenUtilities;
-using R3.Avalanche.Session;
 using R3.Avalanche.SimTypes;
 using R3.Avalanche.Types;
 using R3.Avalanche.Types.Client;

@@ -1,9 +1,7 @@
 using System.Collections.Generic;
 using System.Windows;
 
-using R3.Avalanche.Dialogs;
 using R3.Avalanche.Types;
-using R3.Avalanche.Contracts;
 
 
 

@@ -6,11 +6,8 @@ using System.Windows.Controls;
 using System.Collections.Generic;
 using R3.Avalanche.Types;
 using R3.Avalanche.Client.Framework;
-using R3.Avalanche.Client.Framework.Controls;
 using System.Windows.Input;
 using R3.Avalanche.Client.Common;
-using R3.Avalanche.Client.Common.Converters;
-using R3.Avalanche.Client.Common.Models.Commands;
 
 namespace R3.Avalanche.Client.Extensibility
 { 

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using System.Linq;
 using GalaSoft.MvvmLight.Messaging;
 using R3.Avalanche.Utils;
-using R3.Avalanche.Client.Common.Models;
 
 namespace R3.Avalanche.Client.Extensibility
 {

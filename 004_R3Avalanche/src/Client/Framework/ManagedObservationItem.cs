@@ -3,7 +3,6 @@ using R3.Avalanche.Types;
 using GalaSoft.MvvmLight.Command;
 using log4net;
 using System.ComponentModel.DataAnnotations;
-using R3.Avalanche.SimControls;
 using GalaSoft.MvvmLight.Messaging;
 using R3.Avalanche.Client.Extensibility;
 using Autofac;

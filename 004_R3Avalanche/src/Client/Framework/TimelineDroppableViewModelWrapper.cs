@@ -1,5 +1,4 @@
 using R3.Avalanche.Types;
-using R3.Avalanche.SimControls;
 
 namespace R3.Avalanche.Client.Framework
 {

@@ -1,8 +1,6 @@
 using System;
 using System.Windows;
 using System.Windows.Media;
-using R3.Avalanche.Client.Avail;
-using R3.Avalanche.Client.Graphics;
 using R3.Avalanche.Types;
 using R3.Avalanche.Types.Client;
 using IGuiEditableItem = R3.Avalanche.Types.IGuiEditableItem;

@@ -5,18 +5,13 @@ using Autofac;
 using Autofac.Core;
 
 using R3.Avalanche.Client.Editor;
-using R3.Avalanche.Document;
 using R3.Avalanche.Client.Framework;
-using R3.Avalanche.Client.Framework.Configuration;
 using R3.Avalanche.Engine;
 using R3.Avalanche.Properties;
 using R3.Avalanche.Timeline;
 using R3.Avalanche.Types;
-using R3.Avalanche.UI;
 using R3.Avalanche.Utils;
 
-using R3.Avalanche.Client.Modules.AdvancedTimelineV1;
-using R3.Avalanche.Client.Modules.TasksV1;
 
 namespace R3.Avalanche.Client.Modules.ObjectivesV1
 {

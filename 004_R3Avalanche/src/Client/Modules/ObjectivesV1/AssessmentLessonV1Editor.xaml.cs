@@ -6,7 +6,6 @@ using Autofac.Core;
 
 using R3.Avalanche.Client.Editor;
 using R3.Avalanche.Client.Framework;
-using R3.Avalanche.Client.Framework.Configuration;
 using R3.Avalanche.Engine;
 using R3.Avalanche.Properties;
 using R3.Avalanche.Timeline;

@@ -1,7 +1,6 @@
 using System.Linq;
 using GalaSoft.MvvmLight.Messaging;
 using R3.Avalanche.Client.Modules;
-using R3.Avalanche.Client.Avail;
 using R3.Avalanche.Types;
 using R3.Avalanche.Types.Client;
 using System.Diagnostics;

@@ -1,4 +1,3 @@
-using Avalanche.Utilities;
 using R3.Avalanche.Client.Framework;
 using R3.Avalanche.Framework;
 using R3.Avalanche.Types;

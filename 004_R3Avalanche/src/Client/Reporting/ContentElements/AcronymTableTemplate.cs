@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using System.Xml.Linq;
-using R3.Avalanche.Client.Reporting.Reports;
 using R3.Avalanche.Reporting;
 
 namespace R3.Avalanche.Client.Reporting.ContentElements

@@ -1,7 +1,5 @@
 using System.Collections.Generic;
 using System.Linq;
-using R3.Avalanche.Client.Reporting.Documents;
-using R3.Avalanche.Client.Reporting.Reports;
 using R3.Avalanche.Reporting;
 
 

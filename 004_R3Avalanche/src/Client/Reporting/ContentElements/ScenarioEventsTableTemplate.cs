@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
 using System.Data;
-using R3.Avalanche.Client.Reporting.Documents;
-using R3.Avalanche.Client.Reporting.Reports;
 using R3.Avalanche.Reporting;
 using R3.Avalanche.Types;
 

@@ -2,7 +2,6 @@ using System.Windows.Controls;
 using Autofac;
 using R3.Avalanche.Client.Extensibility;
 using R3.Avalanche.Client.Framework;
-using R3.Avalanche.SimControls;
 using R3.Avalanche.Types;
 using R3.Avalanche.Client.Editor;
 using R3.Avalanche.Client.Screens.SessionMarking;
