@@ -91,7 +91,7 @@ namespace R3Avalanche.Tests.Core
 
             var copy = SerializeUtils<Set<string>>.FromByteArray(SerializeUtils.ToByteArray(new Set<string>(new[] { "x", "y", "x" })));
             Assert.Equal(2, copy.Count);
-            Assert.True(copy.Contains("y"));
+            Assert.Contains("y", copy);
 
             var contract = DataContractSerializeUtils<Set<string>>.FromText(DataContractSerializeUtils<Set<string>>.ToText(copy));
             Assert.Equal(copy.OrderBy(v => v), contract.OrderBy(v => v));
