@@ -18,12 +18,12 @@ namespace R3.Avalanche.Utils
 			get { return Path.Combine(Utilities.GetTempBasePath(), "Obnotix", "Temp Files"); }
 		}
 
-		public static bool FileExists(string path)
+		public static bool FileExists(this string path)
 		{
 			return !string.IsNullOrEmpty(path) && File.Exists(path);
 		}
 
-		public static bool DirectoryExists(string path)
+		public static bool DirectoryExists(this string path)
 		{
 			return !string.IsNullOrEmpty(path) && Directory.Exists(path);
 		}
@@ -39,7 +39,7 @@ namespace R3.Avalanche.Utils
 		/// <summary>
 		/// Deletes the file if it exists; read-only files too.
 		/// </summary>
-		public static void FileDelete(string path)
+		public static void FileDelete(this string path)
 		{
 			if (FileExists(path))
 			{
@@ -48,7 +48,7 @@ namespace R3.Avalanche.Utils
 			}
 		}
 
-		public static void FileDelete(FileInfo file)
+		public static void FileDelete(this FileInfo file)
 		{
 			if (file != null)
 			{
@@ -128,7 +128,7 @@ namespace R3.Avalanche.Utils
 			return Path.Combine(TempDirectory, Guid.NewGuid().ToString("N") + (suffix ?? ""));
 		}
 
-		public static bool IsTempFile(string path)
+		public static bool IsTempFile(this string path)
 		{
 			if (string.IsNullOrEmpty(path))
 			{
@@ -170,7 +170,7 @@ namespace R3.Avalanche.Utils
 			return Path.Combine(directory, Utilities.ConvertToValidFileName(fileName));
 		}
 
-		public static void CopyTimeDetails(string fromFile, string toFile)
+		public static void CopyTimeDetails(this string fromFile, string toFile)
 		{
 			File.SetCreationTimeUtc(toFile, File.GetCreationTimeUtc(fromFile));
 			File.SetLastWriteTimeUtc(toFile, File.GetLastWriteTimeUtc(fromFile));

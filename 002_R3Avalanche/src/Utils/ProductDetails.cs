@@ -52,7 +52,7 @@ namespace R3.Avalanche.Utils
 			return GetShortVersionOfGuid(Guid.NewGuid());
 		}
 
-		public static string GetShortVersionOfGuid(Guid guid)
+		public static string GetShortVersionOfGuid(this Guid guid)
 		{
 			return Convert.ToBase64String(guid.ToByteArray()).Replace('/', '_').Replace('+', '-').TrimEnd('=');
 		}

@@ -89,7 +89,7 @@ namespace R3.Avalanche.Utils
 		/// <summary>
 		/// The text cut to at most maxLength characters, the last three of them "..." when cut.
 		/// </summary>
-		public static string GetCappedString(string text, int maxLength)
+		public static string GetCappedString(this string text, int maxLength)
 		{
 			if (text == null || text.Length <= maxLength)
 			{

@@ -12,7 +12,7 @@ namespace R3.Avalanche.Utils
 	/// Can be deserialized with VersioningWrapper, which adds functionality
 	/// to trigger object upgrading.
 	/// </summary>
-	public class Versioning
+	public static class Versioning
 	{
 		/// <summary>
 		/// Gets a serialization info for an object that was serialized using GetSerializationInfo.
@@ -20,7 +20,7 @@ namespace R3.Avalanche.Utils
 		/// <param name="original_info"></param>
 		/// <param name="context"></param>
 		/// <returns>A serialization info object that will upgrade any objects serialized with a previous program revision.</returns>
-		public static ISerializationInfo GetDeserializer(SerializationInfo original_info, StreamingContext context, Type deserializationType)
+		public static ISerializationInfo GetDeserializer(this SerializationInfo original_info, StreamingContext context, Type deserializationType)
 		{
 			return get_deserializer(new SimpleWrapper(original_info, deserializationType), context);
 		}
@@ -34,7 +34,7 @@ namespace R3.Avalanche.Utils
 		/// <param name="context"></param>
 		/// <param name="serializationType">type to store object version for</param>
 		/// <returns></returns>
-		public static ISerializationInfo GetSerializer(SerializationInfo original_info, StreamingContext context, Type serializationType)
+		public static ISerializationInfo GetSerializer(this SerializationInfo original_info, StreamingContext context, Type serializationType)
 		{
 			return get_serializer(new SimpleWrapper(original_info, serializationType), context);
 		}

@@ -98,7 +98,7 @@ namespace R3.Avalanche.Types
                             RegionEndpoint = RegionEndpoint.USEast1
                         };
 
-                    cachedS3Client = AWSClientFactory.CreateAmazonS3Client(Amazon_AccessKey, Amazon_SecretKey, config);
+                    cachedS3Client = new AmazonS3Client(Amazon_AccessKey, Amazon_SecretKey, config);
                 }
 
                 return cachedS3Client;
@@ -111,7 +111,7 @@ namespace R3.Avalanche.Types
             {
                 if (cachedEC2Client == null)
                 {
-                    cachedEC2Client = AWSClientFactory.CreateAmazonEC2Client(Amazon_AccessKey, Amazon_SecretKey, AmazonEC2Utils.GetRegionByName(Amazon_RegionName));
+                    cachedEC2Client = new AmazonEC2Client(Amazon_AccessKey, Amazon_SecretKey, AmazonEC2Utils.GetRegionByName(Amazon_RegionName));
                 }
 
                 return cachedEC2Client;

@@ -12,7 +12,7 @@ namespace R3.Avalanche.Types
 	/// SimScript wraps a list of SimConditions that determine if the script should run, and a list of SimEffects that should be run when the
 	/// conditions are met.
 	/// </summary>
-	public interface ISimulationScript
+	public interface ISimulationScript : IEnumerable<ISimEffect>
 	{
 		/// <summary>
 		/// Unique ID so that the new location-specific injects can displaced over one another without worry about the substituitons involved.

@@ -629,7 +629,7 @@ namespace R3.Avalanche.Types
 
             if (type == HistoryItemType.ScenarioEvent)
             {
-                if (eventDetails.EventType == ScenarioEventType.ScenarioTimewarp)
+                if (eventDetails.EventType == ScenarioEventType.Timewarp)
                 {
                     return string.Format
                         ("{0}: Timewarp: '{1}' (sent to {2} {3})",

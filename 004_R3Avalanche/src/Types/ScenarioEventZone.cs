@@ -50,6 +50,11 @@ namespace R3.Avalanche.Types
         /// <summary>
         /// None is last, so its value is 8, not 0; default(ScenarioEventZone) is Person.
         /// </summary>
-        None
+        None,
+
+        /// <summary>
+        /// Criterion Responses Prompting zone. Contains the markings that prompt for responses to the assessment criteria.
+        /// </summary>
+        CriterionResponsesPrompting
     }
 }

@@ -53,7 +53,7 @@ namespace R3.Avalanche.Types
 		{
 			var varNames = new List<string>();
 
-			foreach (var varInfo in this)
+			foreach (SimVarSummary varInfo in this)
 			{
 				varNames.Add(varInfo.Name);
 			}

@@ -94,7 +94,7 @@ namespace R3.Avalanche.Types
 		public bool IsChangeInvisibleToDesignerPreview(IScenarioEventContents other, ScenarioEventType injectType)
 		{
 			var other1 = (TimeWarpContent) other;
-			if (injectType != ScenarioEventType.TimeWarp)
+			if (injectType != ScenarioEventType.Timewarp)
 				return true;
 			if (other1 == null) return false;
 			if (ReferenceEquals(this, other1)) return true;

@@ -200,7 +200,7 @@ namespace R3.Avalanche.Utils
             }
         }
 
-        public static void CriticalWriteException( Exception e )
+        public static void CriticalWriteException( this Exception e )
         {
             CriticalWriteException( e, EventLogEntryType.Error );
         }
