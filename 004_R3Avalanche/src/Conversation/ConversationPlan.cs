@@ -214,7 +214,7 @@ namespace R3.Avalanche.Conversation
 		private Set<ConversationSegment> getAllConversationSegments(bool include_discarded_branches)
 		{
 			Set<ConversationSegment> all_conv = new Set<ConversationSegment>();
-			this.addSegmentAndChildren(startSegment, all_conv, include_discarded_branches);
+			addSegmentAndChildren(startSegment, all_conv, include_discarded_branches);
 			return all_conv;
 		}
 

@@ -383,7 +383,7 @@ namespace R3.Avalanche.Types {
 			};
 			ListObjectsResponse response = await s3Client.ListObjectsAsync(request);
 			foreach (S3Object obj in response.S3Objects) {
-				totalFileSize += obj.Size;
+				totalFileSize += obj.Size ?? 0;
 			}
 			return totalFileSize;
 		}

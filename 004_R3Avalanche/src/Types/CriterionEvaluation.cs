@@ -86,7 +86,7 @@ namespace R3.Avalanche.Types
         /// Default constructor, no answer given
         /// </summary>
         public CriterionEvaluation()
-            : this(null) { }
+            : this((string)null) { }
 
         /// <summary>
         /// Constructor - yes/no option
