@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.Windows.Forms;
 using System.ComponentModel;
+using R3.Avalanche.Utils;
 
 namespace R3.Avalanche.Controls {
   /// <summary>

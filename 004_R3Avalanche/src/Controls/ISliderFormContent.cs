@@ -13,6 +13,8 @@ namespace R3.Avalanche.Controls
 		Hidden = 0,
 		Compact = 1,
 		FullSize = 2,
+		// The first profile, before the content has slid in from the edge.
+		Starting = 3,
 	}
 	/// <summary>
 	/// Explicit values run clockwise from Left to Bottom.

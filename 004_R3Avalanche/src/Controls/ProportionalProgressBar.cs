@@ -3,6 +3,7 @@ using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Drawing.Text;
 using System.Windows.Forms;
+using R3.Avalanche.Utils;
 
 
 namespace R3.Avalanche.Controls
