@@ -48,6 +48,16 @@ namespace R3.Avalanche.Types
 			items.Remove(value);
 		}
 
+		public void Include(IEnumerable<T> values)
+		{
+			items.UnionWith(values);
+		}
+
+		public void Exclude(IEnumerable<T> values)
+		{
+			items.ExceptWith(values);
+		}
+
 		public void Add(T value)
 		{
 			Include(value);

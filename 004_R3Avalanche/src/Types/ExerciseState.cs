@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
 using ObjectSynchronization;
+using R3.Avalanche.Utils;
 
 namespace R3.Avalanche.Types
 {

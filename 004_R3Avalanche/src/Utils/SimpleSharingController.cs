@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Threading;
 using ObjectSynchronization;
+using R3.Avalanche.Types;
 
 namespace R3.Avalanche.Utils
 {
