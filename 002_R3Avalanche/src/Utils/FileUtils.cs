@@ -39,7 +39,7 @@ namespace R3.Avalanche.Utils
 		/// <summary>
 		/// Deletes the file if it exists; read-only files too.
 		/// </summary>
-		public static void FileDelete(string path)
+		public static void FileDelete(this string path)
 		{
 			if (FileExists(path))
 			{

@@ -8,5 +8,7 @@ namespace R3.Avalanche.Types
         ServiceNotFound,
 
         NetworkFailure,
+
+        InvalidClientIdOnLookup,
     }
 }

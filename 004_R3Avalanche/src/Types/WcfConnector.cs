@@ -291,7 +291,7 @@ namespace R3.Avalanche.Types
 				catch (ServiceCallFailedException ex)
 				{
 					// The service no longer knows this client id, so retrying would not help.
-					if (ex.Reason == FaultReason.InvalidClientIdOnLookup)
+					if (ex.Reason == ServiceCallFailureReason.InvalidClientIdOnLookup)
 					{
 						signalShutdownBecauseServiceDisappeared = true;
 					}
