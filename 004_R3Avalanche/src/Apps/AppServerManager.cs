@@ -1,14 +1,10 @@
 using R3.Avalanche.Apps;
 using R3.Avalanche.Plugin;
-using R3.Avalanche.Plugin.Legacy;
 using R3.Avalanche.Plugin.Loader;
-using R3.Avalanche.Scratch;
 using ObjectSynchronization;
 using R3.Avalanche.Apps.Base;
 using R3.Avalanche.SimVars;
-using R3.Avalanche.Sounds;
 using R3.Avalanche.Types;
-using R3.Avalanche.Types.BehaviourLinks;
 using R3.Avalanche.Utils;
 using System;
 using System.Collections.Generic;

@@ -5,7 +5,6 @@ using R3.Avalanche.Plugin;
 using R3.Avalanche.Core;
 using R3.Avalanche.SimVars;
 using R3.Avalanche.Utils;
-using R3.Avalanche.Utils.Context;
 
 namespace R3.Avalanche.Apps
 {

@@ -3,16 +3,11 @@ using System.Collections.Generic;
 using System.Windows.Forms;
 using R3.Avalanche.Plugin;
 using R3.Avalanche.Plugin.Loader;
-using R3.Avalanche.Scratch;
 using R3.Avalanche.Types;
 using R3.Avalanche.Utils;
 using R3.Avalanche.Windows;
-using R3.Avalanche.Sounds;
 using System.Threading;
-using R3.Avalanche.Utils.Win32;
-using R3.Avalanche.Utils.Context;
 using R3.Avalanche.Client;
-using R3.Avalanche.Data;
 
 namespace R3.Avalanche.Apps
 {

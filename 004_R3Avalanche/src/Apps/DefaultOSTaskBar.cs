@@ -11,7 +11,6 @@ using R3.Avalanche.Types;
 using R3.Avalanche.Controls;
 using R3.Avalanche.SimApp;
 using R3.Avalanche.Utils;
-using R3.Avalanche.Text;
 
 namespace R3.Avalanche.Apps {	
     public partial class DefaultOSTaskBar : UserControl, IAppWindowsListUI {

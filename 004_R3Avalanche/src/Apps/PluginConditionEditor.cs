@@ -4,7 +4,6 @@ using System.Drawing;
 using System.Windows.Forms;
 
 using R3.Avalanche.Controls;
-using R3.Avalanche.SimControls;
 using R3.Avalanche.Types;
 using R3.Avalanche.Plugin;
 
