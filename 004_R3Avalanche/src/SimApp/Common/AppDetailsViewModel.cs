@@ -1,5 +1,6 @@
 using System.Windows.Media;
 using GalaSoft.MvvmLight.Command;
+using RelayCommand = GalaSoft.MvvmLight.Command.RelayCommand;
 using R3.Avalanche.Client.Common;
 using R3.Avalanche.Controls;
 using R3.Avalanche.Plugin;
