@@ -83,6 +83,28 @@ namespace R3Avalanche.Tests.Plugin
             Assert.Null(plugin.CreateAppServer("NoSuchServer"));
         }
 
+        [Fact]
+        public void WebAppPageTemplate_IsFilledInThePluginsDomain_FromItsVariablesAndFunctions()
+        {
+            var plugin = loadNoticeboardPlugin();
+            var webApp = plugin.CreateWebAppClient("Noticeboard Web");
+            string template = Path.GetTempFileName();
+            File.WriteAllText(template, "<h1>{{title}}</h1><p>{{ greet('Hello') }}</p><p>{{unknown}}</p>");
+            try
+            {
+                var page = plugin.WebAppTemplateSubstitutor.Parse(template, new Dictionary<string, string>(),
+                    new Dictionary<string, string> { { "user", "ann" } }, (ITemplateInfoSource)webApp);
+
+                Assert.StartsWith("<h1>Notices & News</h1><p>Hello, ann (", page);
+                Assert.DoesNotContain(AppDomain.CurrentDomain.FriendlyName + ")", page);
+                Assert.EndsWith(")</p><p>{{unknown}}</p>", page);
+            }
+            finally
+            {
+                File.Delete(template);
+            }
+        }
+
         private static HostedAvalanchePluginInAppDomain loadNoticeboardPlugin()
         {
             var plugin = AppDomainPools.GetNewAppDomain().CreateObject<HostedAvalanchePluginInAppDomain>();

@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using R3.Avalanche.Plugin;
 using R3.Avalanche.Types;
@@ -33,7 +34,10 @@ namespace R3Avalanche.Tests.Plugin
         }
 
         public IAppClientBehaviour CreateAppClient(string appName) { return null; }
-        public IWebAppClientBehaviour CreateWebAppClient(string webAppName) { return null; }
+        public IWebAppClientBehaviour CreateWebAppClient(string webAppName)
+        {
+            return webAppName == "Noticeboard Web" ? new NoticeboardWebApp() : null;
+        }
 
         public IAppServerBehaviour CreateAppServer(string appServerId)
         {
@@ -63,6 +67,37 @@ namespace R3Avalanche.Tests.Plugin
         public InfoTreeNodeCollection GetAssessableStateInfo() { return null; }
 
         public bool EvaluateCondition(AppCondition condition, ref bool result) { return false; }
+    }
+
+    /// <summary>
+    /// The noticeboard's web app: its page templates read the board title and greet the user
+    /// named in the page's get data.
+    /// </summary>
+    public class NoticeboardWebApp : IWebAppClientBehaviour, ITemplateInfoSource
+    {
+        public string[] GetVariableNames() { return new[] { "title" }; }
+
+        public object GetVariableValue(string variableName) { return variableName == "title" ? "Notices & News" : null; }
+
+        public object Call(string functionName, Dictionary<string, string> postData, Dictionary<string, string> getData, object[] args)
+        {
+            return functionName == "greet" ? args[0] + ", " + getData["user"] + " (" + AppDomain.CurrentDomain.FriendlyName + ")" : null;
+        }
+
+        public void Initialise(IWebAppClientCapabilities webCapabilities) { }
+        public void Start() { }
+        public void Stop() { }
+        public void Pause() { }
+        public void Resume() { }
+        public void HandleAppStateChanged(AppStateChange change) { }
+        public void ExecutePluginCommand(AppCommand command) { }
+        public void HandleIncomingEmail(EmailDetails details, ref bool handled) { }
+        public void HandleIncomingTextMessage(TextMessageDetails details, ref bool handled) { }
+        public void HandleIncomingPhoneCall(CallDetails details, PhoneState phoneState) { }
+        public void HandleBrowseRequested(ref BrowseEventArgs args) { }
+        public void HandlePageNotFound(string errorMessage) { }
+        public object HandleWebScriptCall(string methodName, params object[] arguments) { return null; }
+        public bool ScriptErrorsSuppressed { get { return true; } }
     }
 
     [Serializable]
