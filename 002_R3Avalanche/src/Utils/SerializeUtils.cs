@@ -432,12 +432,25 @@ namespace R3.Avalanche.Utils
 			// Use the default runtime type model
 			RuntimeTypeModel model = RuntimeTypeModel.Default;
 
+			// A runtime without WPF (Mono) has none of these types, and serializes all others.
+			try
+			{
+				addWpfTypes(model);
+			}
+			catch (FileNotFoundException)
+			{
+			}
+			return model;
+		}
+
+		[System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
+		private static void addWpfTypes(RuntimeTypeModel model)
+		{
 			// Add certain data types from third-party libraries
 			model.Add(typeof(System.Windows.Media.Color), false).Add("R", "G", "B", "A");
 			model.Add(typeof(System.Windows.Media.SolidColorBrush), false).Add("Color");
 			model.Add(typeof(System.Windows.Rect), false).Add("X", "Y", "Width", "Height");
 			model.Add(typeof(System.Windows.Point), false).Add("X", "Y");
-			return model;
 		}
 
 		/// <summary>

@@ -25,9 +25,13 @@ namespace R3.Avalanche.Utils
 			return SerializeUtils.FromByteArray(data);
 		}
 
+		/// <summary>
+		/// Reads what ProtoSerializerUtils.ToByteArray wrote: the relay's fragments and the master
+		/// repository's pushed updates come this way.
+		/// </summary>
 		public static T FromByteArray<T>(this byte[] data)
 		{
-			return SerializeUtils<T>.FromByteArray(data);
+			return ProtoSerializerUtils.FromByteArray<T>(data);
 		}
 
 		public static byte[] SmartSerialize(this object obj)

@@ -1,0 +1,81 @@
+using System;
+using System.Collections.Concurrent;
+using System.Linq;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
+using R3.Avalanche.Cloud.RelayEngine;
+using R3.Avalanche.Types.FuzzyTransferSystem;
+using R3.Avalanche.Utils;
+using Xunit;
+
+namespace R3.Avalanche.Tests.Sync
+{
+    public class RelayTests
+    {
+        static byte[] payload(int seed, int length)
+        {
+            var data = new byte[length];
+            new Random(seed).NextBytes(data);
+            return data;
+        }
+
+        static byte[] damagedDatagram(UdpFragment fragment, int lostBytes)
+        {
+            var encoded = FECReedSolomon.Encode(ProtoSerializerUtils.ToByteArray(fragment));
+            for (int i = 0; i < lostBytes; i++)
+                encoded[100 + i] = 0;
+            return encoded;
+        }
+
+        [Fact]
+        public void RelayServerCarriesFragmentsBetweenClientsOverUdpAndTheFecRecoversLostBytes()
+        {
+            using (var server = new RelayServer(0))
+            {
+                var serverEndPoint = new IPEndPoint(IPAddress.Loopback, server.Port);
+                var sender = new RelayClient();
+                var receiver = new RelayClient();
+                var received = new BlockingCollection<UdpFragment>();
+                receiver.OnIncomingData += received.Add;
+                sender.Start();
+                receiver.Start();
+                try
+                {
+                    // the receiver makes itself known to the relay
+                    receiver.Send(serverEndPoint, new UdpFragment("receiver", 1, new byte[0], new string[0]));
+                    for (int i = 0; i < 100 && server.EntityCount < 1; i++) Thread.Sleep(20);
+
+                    var first = payload(1, 3000);
+                    sender.Send(serverEndPoint, new UdpFragment("sender", 7, first, new[] { "receiver" }));
+                    UdpFragment fragment;
+                    Assert.True(received.TryTake(out fragment, 5000));
+                    Assert.Equal("sender", fragment.SenderId);
+                    Assert.Equal(7, fragment.SequenceNumber);
+                    Assert.Equal(first, fragment.Data);
+
+                    // 3000 bytes make 14 codewords of 32 parity bytes: a run of 14 * 16 lost bytes is repaired
+                    var second = payload(2, 3000);
+                    using (var raw = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
+                    {
+                        var datagram = damagedDatagram(new UdpFragment("sender", 8, second, new[] { "receiver" }), 14 * 16);
+                        raw.Send(datagram, datagram.Length, serverEndPoint);
+                        Assert.True(received.TryTake(out fragment, 5000));
+                        Assert.Equal(8, fragment.SequenceNumber);
+                        Assert.Equal(second, fragment.Data);
+
+                        // beyond what the parity repairs, the datagram is dropped rather than delivered damaged
+                        datagram = damagedDatagram(new UdpFragment("sender", 9, second, new[] { "receiver" }), 14 * 40);
+                        raw.Send(datagram, datagram.Length, serverEndPoint);
+                        Assert.False(received.TryTake(out fragment, 1000));
+                    }
+                }
+                finally
+                {
+                    sender.Stop();
+                    receiver.Stop();
+                }
+            }
+        }
+    }
+}
