@@ -1,0 +1,53 @@
+using System;
+using System.Collections.Generic;
+using System.Threading;
+using ObjectSynchronization;
+using R3.Avalanche.Types;
+using R3.Avalanche.Utils;
+using Xunit;
+
+namespace R3.Avalanche.Tests.Sync
+{
+    public class SharedObjectSyncTests
+    {
+        static bool waitFor(Func<bool> condition)
+        {
+            for (int i = 0; i < 250 && !condition(); i++) Thread.Sleep(20);
+            return condition();
+        }
+
+        [Fact]
+        public void ChangeOnOneLocalRepositoryReachesTheOtherAndAStaleCommitIsRefused()
+        {
+            var master = new SharedObjectMasterRepository();
+            var first = new SharedObjectLocalRepository(master);
+            var second = new SharedObjectLocalRepository(master);
+            try
+            {
+                var state = new ExerciseState();
+                first.RegisterSyncObject(ExerciseState.EXERCISE_STATE_SYNC_ID, state, null);
+                List<string> errors;
+                var subscribed = (ExerciseState)second.SubscribeToSyncObject(ExerciseState.EXERCISE_STATE_SYNC_ID, null, SharedAccessProtection.ReadWrite, out errors);
+                Assert.True(subscribed.AudioRecordingEnabled);
+
+                state.AudioRecordingEnabled = false;
+                Assert.True(waitFor(() => !subscribed.AudioRecordingEnabled));
+
+                // a commit built on revision 0 after the change above made revision 1
+                var stale = new SynchronizationDiffUpdate(ExerciseState.EXERCISE_STATE_SYNC_ID, 0, 1);
+                stale.FullUpdates["audioRecordingEnabled"] = SerializeUtils.ToByteArray(true);
+                var conflicts = second.MasterRepository.Commit(second.ManagerUniqueId, new List<SynchronizationDiffUpdate> { stale });
+                Assert.Single(conflicts);
+                Thread.Sleep(500);
+                Assert.False(state.AudioRecordingEnabled);
+                Assert.False(subscribed.AudioRecordingEnabled);
+            }
+            finally
+            {
+                first.Dispose();
+                second.Dispose();
+                master.Dispose();
+            }
+        }
+    }
+}
