@@ -10,7 +10,6 @@ using R3.Avalanche.Types;
 using R3.Avalanche.Database.NH;
 using R3.Avalanche.Utils;
 using R3.Avalanche.Cloud;
-using R3.Avalanche.Database.NH.Objects.AddOns;
 using Type = System.Type;
 using NHibernate.Util;
 using Autofac;
