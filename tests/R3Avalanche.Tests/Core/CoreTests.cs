@@ -126,6 +126,20 @@ namespace R3Avalanche.Tests.Core
         }
 
         [Fact]
+        public void TransferBlocksKeepTheirSizeWhenCipheredAndComeBackWithTheSameKeyOnly()
+        {
+            // TransferServer refuses a ciphered chunk that isn't 51200 bytes long.
+            var block = new byte[51200];
+            new Random(1).NextBytes(block);
+            byte[] key = Enumerable.Range(1, 16).Select(i => (byte)i).ToArray();
+            byte[] ciphered = AesUtils.EncryptBytes(key, block);
+            Assert.Equal(51200, ciphered.Length);
+            Assert.NotEqual(block, ciphered);
+            Assert.Equal(block, AesUtils.DecryptCipheredBytes(key, ciphered));
+            Assert.NotEqual(block, AesUtils.DecryptCipheredBytes(new byte[16], ciphered));
+        }
+
+        [Fact]
         public void ByteArraysAreComparedThroughTheNativeLibrary()
         {
             Assert.True(StructureUtils.IsArrayEquals(new byte[] { 1, 2, 3 }, new byte[] { 1, 2, 3 }));
