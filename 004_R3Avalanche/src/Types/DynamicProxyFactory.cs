@@ -54,6 +54,19 @@ namespace R3.Avalanche.Types
 		static ProxyGenerator generator = new ProxyGenerator();
 
 		/// <summary>
+		/// Castle.Core 4 takes an attribute as its constructor and property values: the parameterless
+		/// constructor and every settable property that differs from a new instance.
+		/// </summary>
+		private static CustomAttributeInfo toAttributeInfo(Attribute attribute)
+		{
+			var type = attribute.GetType();
+			var fresh = Activator.CreateInstance(type);
+			var properties = type.GetProperties().Where(p => p.CanRead && p.CanWrite && p.GetIndexParameters().Length == 0
+				&& !Equals(p.GetValue(attribute), p.GetValue(fresh))).ToArray();
+			return new CustomAttributeInfo(type.GetConstructor(Type.EmptyTypes), new object[0], properties, properties.Select(p => p.GetValue(attribute)).ToArray());
+		}
+
+		/// <summary>
 		/// Returns a holder whose Proxy sends each call to whatever Value holds at that moment, so
 		/// Value can be swapped without handing out a new proxy. For interfaces, a proxy without a
 		/// target serves as the initial, changeable target.
