@@ -638,7 +638,7 @@ namespace R3.Avalanche.Utils
 		/// <param name="source"></param>
 		/// <param name="addition"></param>
 		/// <returns></returns>
-		public static Dictionary<TKey, TValue> DictionaryOverride<TKey, TValue>(IDictionary<TKey, TValue> source, IDictionary<TKey, TValue> addition)
+		public static Dictionary<TKey, TValue> DictionaryOverride<TKey, TValue>(this IDictionary<TKey, TValue> source, IDictionary<TKey, TValue> addition)
 		{
 			return DictionaryOverride(source, addition, null);
 		}
@@ -654,7 +654,7 @@ namespace R3.Avalanche.Utils
 		/// <param name="addition"></param>
 		/// <param name="conflictResolver">a function delegate to resolve conflicts</param>
 		/// <returns></returns>
-		public static Dictionary<TKey, TValue> DictionaryOverride<TKey, TValue>(IDictionary<TKey, TValue> source, IDictionary<TKey, TValue> addition, Func<TValue, TValue, TValue> conflictResolver)
+		public static Dictionary<TKey, TValue> DictionaryOverride<TKey, TValue>(this IDictionary<TKey, TValue> source, IDictionary<TKey, TValue> addition, Func<TValue, TValue, TValue> conflictResolver)
 		{
 			// The result is a copy, so neither input is modified. A null source or addition
 			// throws.

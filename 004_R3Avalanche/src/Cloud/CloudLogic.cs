@@ -127,13 +127,13 @@ namespace R3.Avalanche.Cloud
         /// criterion. A provision whose agent is no longer alive matches neither subquery and is
         /// never returned. A null or empty instanceTypeId applies no type filter.
         /// </summary>
-        public static IList<ServerAgentProvision> GetAllValidServerAgentProvision(ISession session, string instanceTypeId, bool? isAllocated, Action<ICriteria> customFilter)
+        public static IList<ServerAgentProvision> GetAllValidServerAgentProvision(ISession session, string serverAgentProvider = null, bool? containsNodeOnly = null, Action<ICriteria> customCriteria = null)
         {
             var allocated_provision = DetachedCriteria.For<ServerAgentProvision>();
             allocated_provision.SetProjection(Projections.Property("ProvisionId"));
-            if (!string.IsNullOrEmpty(instanceTypeId))
+            if (!string.IsNullOrEmpty(serverAgentProvider))
             {
-                allocated_provision.Add(Restrictions.Eq("InstanceTypeId", instanceTypeId));
+                allocated_provision.Add(Restrictions.Eq("InstanceTypeId", serverAgentProvider));
             }
             allocated_provision.Add(Restrictions.IsNotNull("AgentInfo"));
             allocated_provision = allocated_provision.CreateCriteria("AgentInfo");
@@ -143,21 +143,21 @@ namespace R3.Avalanche.Cloud
 
             var no_allocated_provision = DetachedCriteria.For<ServerAgentProvision>();
             no_allocated_provision.SetProjection(Projections.Property("ProvisionId"));
-            if (!string.IsNullOrEmpty(instanceTypeId))
+            if (!string.IsNullOrEmpty(serverAgentProvider))
             {
-                no_allocated_provision.Add(Restrictions.Eq("InstanceTypeId", instanceTypeId));
+                no_allocated_provision.Add(Restrictions.Eq("InstanceTypeId", serverAgentProvider));
             }
             no_allocated_provision.Add(Restrictions.IsNull("AgentInfo"));
             AbstractCriterion isNotAllocatedProvision = Subqueries.PropertyIn("ProvisionId", no_allocated_provision);
 
             ICriteria criteria = session.CreateCriteria<ServerAgentProvision>();
-            if (!isAllocated.HasValue)
+            if (!containsNodeOnly.HasValue)
             {
                 criteria.Add(Restrictions.Or(isAllocatedProvision, isNotAllocatedProvision));
             }
             else
             {
-                if (isAllocated.Value)
+                if (containsNodeOnly.Value)
                 {
                     criteria.Add(isAllocatedProvision);
                 }
@@ -167,13 +167,13 @@ namespace R3.Avalanche.Cloud
                 }
             }
 
-            // Newest provisions come first; customFilter runs after this and can add further
+            // Newest provisions come first; customCriteria runs after this and can add further
             // ordering or limits.
             criteria.AddOrder(Order.Desc("CreatedAt"));
 
-            if (customFilter != null)
+            if (customCriteria != null)
             {
-                customFilter(criteria);
+                customCriteria(criteria);
             }
 
             return criteria.List<ServerAgentProvision>();

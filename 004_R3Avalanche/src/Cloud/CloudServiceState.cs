@@ -10,6 +10,9 @@ namespace R3.Avalanche.Cloud
         CustomInitialisation,
         Running,
         Stopping,
-        Disposed
+        Disposed,
+        Initialized,
+        Terminated,
+        Aborted
     }
 }

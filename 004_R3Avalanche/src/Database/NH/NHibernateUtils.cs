@@ -29,6 +29,7 @@ using NHibernate.Mapping.ByCode.Conformist;
 using NHibernate.Tool.hbm2ddl;
 using NHibernate.Util;
 using SchemaAction = NHibernate.Mapping.SchemaAction;
+using Property = NHibernate.Mapping.Property;
 
 namespace R3.Avalanche.Database.NH
 {
@@ -484,7 +485,7 @@ namespace R3.Avalanche.Database.NH
             return false;
         }
 
-        public static void MapDictionary<TClass, TKey, TValue>(ClassMapping<TClass> classMapping, 
+        public static void MapDictionary<TClass, TKey, TValue>(this ClassMapping<TClass> classMapping, 
             Expression<Func<TClass, IDictionary<TKey, TValue>>> dictMapping, string propertyName) 
             where TClass : class
         {
@@ -525,7 +526,7 @@ namespace R3.Avalanche.Database.NH
                             });
         }
 
-        public static void MapBag<TClass, TItem>(ClassMapping<TClass> classMapping, Expression<Func<TClass, IEnumerable<TItem>>> expression, string propertyName) where TClass : class
+        public static void MapBag<TClass, TItem>(this ClassMapping<TClass> classMapping, Expression<Func<TClass, IEnumerable<TItem>>> expression, string propertyName) where TClass : class
         {
             classMapping.Bag
                 (expression,
