@@ -51,3 +51,46 @@ namespace R3.Avalanche.Tests.Sync
         }
     }
 }
+
+namespace R3.Avalanche.Tests.Sync
+{
+    public class DiffStreamTests
+    {
+        class Collector : IDiffStreamFrameProcessor<SharedDictionary<string, double>>
+        {
+            public readonly List<DiffStreamFrame<SharedDictionary<string, double>>> Frames = new List<DiffStreamFrame<SharedDictionary<string, double>>>();
+            public void ProcessFrame(DiffStreamFrame<SharedDictionary<string, double>> frame) { Frames.Add(frame); }
+        }
+
+        [Fact]
+        public void RecordedDiffStreamPlaysBackEveryState()
+        {
+            var file = System.IO.Path.GetTempFileName();
+            try
+            {
+                var state = new SharedDictionary<string, double> { { "download", 0.1 } };
+                var writer = new BinaryDiffStreamWriter<SharedDictionary<string, double>>();
+                writer.OpenOrCreate(file, state);
+                state["download"] = 0.5;
+                writer.WriteDiff(TimeSpan.FromSeconds(1), "tester", state);
+                state.Remove("download");
+                state["upload"] = 1.0;
+                writer.WriteDiff(TimeSpan.FromSeconds(2), "tester", state);
+                writer.Close();
+
+                var collector = new Collector();
+                new DiffStreamProcessor<SharedDictionary<string, double>>().ProcessStream(file, collector);
+
+                Assert.Equal(3, collector.Frames.Count);
+                Assert.Equal(0.1, collector.Frames[0].NewState["download"]);
+                Assert.Equal(0.5, collector.Frames[1].NewState["download"]);
+                Assert.Equal(TimeSpan.FromSeconds(1), collector.Frames[1].Time);
+                Assert.Equal(new[] { "upload" }, collector.Frames[2].NewState.Keys);
+            }
+            finally
+            {
+                System.IO.File.Delete(file);
+            }
+        }
+    }
+}
