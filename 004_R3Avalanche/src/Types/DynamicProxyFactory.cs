@@ -71,21 +71,6 @@ namespace R3.Avalanche.Types
 		/// Value can be swapped without handing out a new proxy. For interfaces, a proxy without a
 		/// target serves as the initial, changeable target.
 		/// </summary>
-		/// <summary>
-		/// The attribute as Castle rebuilds it on the generated type: its default constructor and the
-		/// properties set to other than their defaults.
-		/// </summary>
-		static CustomAttributeInfo toAttributeInfo(Attribute attribute)
-		{
-			var type = attribute.GetType();
-			var defaults = Activator.CreateInstance(type);
-			var properties = type.GetProperties()
-				.Where(property => property.CanRead && property.CanWrite && !Equals(property.GetValue(attribute), property.GetValue(defaults)))
-				.ToArray();
-			return new CustomAttributeInfo(type.GetConstructor(Type.EmptyTypes), new object[0], properties,
-				properties.Select(property => property.GetValue(attribute)).ToArray());
-		}
-
 		public static WrapperProxy<T> CreateWrapperProxy<T>(Attribute[] additionalAttributes = null,
 			Type[] additionalInterfaces = null) where T : class
 		{
