@@ -9,6 +9,7 @@ using AvalancheLauncherDLL;
 using R3.Avalanche.Client.Common;
 using R3.Avalanche.Controls;
 using R3.Avalanche.Types;
+using CommandManager = System.Windows.Input.CommandManager;
 
 namespace AvalancheLauncher {
     /// <summary>

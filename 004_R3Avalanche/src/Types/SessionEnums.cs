@@ -209,7 +209,13 @@ namespace R3.Avalanche.Types
         LocalFileSystem = Local,
         StrongFileSystem = Local,
         PROFILE_UNDEFINED = Local,
-        InMemory = Temporary
+        InMemory = Temporary,
+
+        // The names the launcher gives a download ticket's location: the server's own transfer
+        // server (the LocalTransferServer keys), or a content file on S3 (a transfer provider that
+        // needs no storage capability).
+        Database = Local,
+        ContentFile = AmazonS3
     }
 
     /// <summary>

@@ -16,5 +16,12 @@ namespace R3.Avalanche.Types
         LocalTransferServer_Port,
 
         LocalTransferServer_SecurityKey,
+
+        // The names the launcher reads the bootstrapper service's download ticket by: the file's
+        // name, then the TransferClient's transfer id, port and key.
+        FileStorageRecordName = LocalTransferServer_FileExtension,
+        BootstrapperServiceFileToken = LocalTransferServer_TransferId,
+        BootstrapperServicePort = LocalTransferServer_Port,
+        BootstrapperServiceDisclosedPassword = LocalTransferServer_SecurityKey,
     }
 }

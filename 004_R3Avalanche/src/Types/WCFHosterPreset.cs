@@ -29,6 +29,12 @@ namespace R3.Avalanche.Types
 
         // The names the runtime configuration gives a client's presets.
         Client = HttpBased,
-        ClientSecure = HttpsBased
+        ClientSecure = HttpsBased,
+
+        // The names the launcher gives the plain and secure HTTP presets; it asks ServerLocation.svc
+        // for a server alias with None as well as with HTTP.
+        HTTP = HttpBased,
+        HTTPS = HttpsBased,
+        None = HttpBased
     }
 }
