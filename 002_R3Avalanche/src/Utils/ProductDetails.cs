@@ -56,5 +56,18 @@ namespace R3.Avalanche.Utils
 		{
 			return Convert.ToBase64String(guid.ToByteArray()).Replace('/', '_').Replace('+', '-').TrimEnd('=');
 		}
+
+		/// <summary>
+		/// The next Guid after this one, read as a 128-bit number; ids made from one id this way stay
+		/// distinct and repeatable.
+		/// </summary>
+		public static Guid Increment(this Guid guid)
+		{
+			byte[] bytes = guid.ToByteArray();
+			for (int i = bytes.Length - 1; i >= 0 && ++bytes[i] == 0; i--)
+			{
+			}
+			return new Guid(bytes);
+		}
 	}
 }

@@ -292,12 +292,12 @@ namespace R3.Avalanche.Utils
 			return true;
 		}
 
-		public static byte[] ConvertDoubleToByteArray(double value)
+		public static byte[] ConvertDoubleToByteArray(this double value)
 		{
 			return BitConverter.GetBytes(value);
 		}
 
-		public static double ConvertByteArrayToDouble(byte[] value)
+		public static double ConvertByteArrayToDouble(this byte[] value)
 		{
 			return BitConverter.ToDouble(value, 0);
 		}

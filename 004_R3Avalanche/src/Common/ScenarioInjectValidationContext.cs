@@ -1,6 +1,5 @@
 using GalaSoft.MvvmLight.Messaging;
 using R3.Avalanche.Types;
-using R3.Avalanche.Types.Scenario;
 
 namespace R3.Avalanche.Common
 {

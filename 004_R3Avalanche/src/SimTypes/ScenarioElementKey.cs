@@ -78,6 +78,11 @@ namespace R3.Avalanche.SimTypes
         public static ScenarioElementKey CreateWhiteboardImageKey(Guid id) { return CreateWhiteboardImageKey(null, id); }
         public static ScenarioElementKey CreateWhiteboardImageKey(ScenarioElementKey parent, Guid id) { return new ScenarioElementKey(ScenarioElementKeyTypes.WhiteboardImage, parent, id); }
 
+        public ScenarioElementKey Clone()
+        {
+            return CopyWithNewParent(parent, this);
+        }
+
         /// <summary>
         /// The same element under another parent. A null key gives null.
         /// </summary>

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using R3.Avalanche.Utils;
 using System.Runtime.Serialization;
+using R3.Avalanche.Client;
 
 namespace R3.Avalanche.Types
 {

@@ -9,6 +9,7 @@ namespace R3.Avalanche.Types
         PartiallyGonnaHappen,
         FullyGonnaHappen,
         AlreadyHappened,
-        DidntHappen
+        DidntHappen,
+        CanceledManually
     }
 }

@@ -8,6 +8,7 @@ namespace R3.Avalanche.Types
         BuiltIn,
         Orchard,
         Unknown,
+        Undefined,
 
         // The names the user store gives a local account.
         None = BuiltIn,

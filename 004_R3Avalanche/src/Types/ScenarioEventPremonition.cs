@@ -235,7 +235,7 @@ namespace R3.Avalanche.Types
 	        {
 	            // PartiallyGonnaHappen replaces the base treatments instead of adding to them.
 	            if (likelihood == PremonitionLikelihood.PartiallyGonnaHappen)
-	                return new TimelineIconTreatment[]{TimelineIconTreatment.Conditional};
+	                return new TimelineIconTreatment[]{TimelineIconTreatment.ConditionsFlag};
 
 	            return base.IconTreatments;
 	        }

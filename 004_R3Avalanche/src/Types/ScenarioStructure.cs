@@ -314,7 +314,7 @@ namespace R3.Avalanche.Types
         {
             // Matches on UniqueItemId across every item of every region and returns the first hit.
             foreach (string regionName in scenarioRegions.Keys) {
-                ICollection<ScenarioEvent> scenarioEvents = GetScenarioRegion (regionName).GetAllItems ();
+                ICollection<ITimelineItem> scenarioEvents = GetScenarioRegion (regionName).GetAllItems ();
                 foreach (ScenarioEvent scenarioEvent in scenarioEvents) {
                     if (scenarioEvent.UniqueItemId == injectGuid) {
                         return scenarioEvent;
@@ -334,7 +334,7 @@ namespace R3.Avalanche.Types
             List<ScenarioEvent> scenarioEventList = new List<ScenarioEvent> ();
 
             foreach (string regionName in scenarioRegions.Keys) {
-                ICollection<ScenarioEvent> scenarioEvents = GetScenarioRegion (regionName).GetAllItems ();
+                ICollection<ITimelineItem> scenarioEvents = GetScenarioRegion (regionName).GetAllItems ();
                 foreach (ScenarioEvent scenarioEvent in scenarioEvents) {
                     if (scenarioEvent.EventType == eventType) {
                         scenarioEventList.Add (scenarioEvent);
@@ -353,7 +353,7 @@ namespace R3.Avalanche.Types
             List<Guid> scenarioEventIDList = new List<Guid> ();
             foreach (string region_name in scenarioRegions.Keys) {
                 ScenarioRegion region = GetScenarioRegion (region_name);
-                ICollection<ScenarioEvent> scenarioEvents = region.GetAllItemsOnTrack (track);
+                ICollection<ITimelineItem> scenarioEvents = region.GetAllItemsOnTrack (track);
                 foreach (ScenarioEvent scenarioEvent in scenarioEvents) {
                     // List.Contains keeps first-seen order but makes this quadratic in the number
                     // of events on the track.
@@ -666,9 +666,9 @@ namespace R3.Avalanche.Types
 
                 foreach (var scenarioPlaybackExtension in scenarioPlaybackExtensions)
                 {
-                    // forBriefingScreen is false because these injects are for the Scenario
+                    // reportingMode is false because these injects are for the Scenario
                     // Details timeline.
-                    foreach (var introductoryTopic in scenarioPlaybackExtension.GetIntroductoryTopics(scenarioDetails, forBriefingScreen: false))
+                    foreach (var introductoryTopic in scenarioPlaybackExtension.GetIntroductoryTopics(scenarioDetails, reportingMode: false))
                     {
                         regenerateSlidesForPurpose(introductoryTopic.Item1, introductoryTopic.Item2, generatedIntroductoryInjects);
                     }

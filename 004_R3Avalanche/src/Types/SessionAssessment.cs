@@ -4,6 +4,7 @@ using System.Runtime.Serialization;
 
 using R3.Avalanche.Utils;
 using Newtonsoft.Json.Linq;
+using R3.Avalanche.Client;
 
 namespace R3.Avalanche.Types
 {

@@ -5,6 +5,7 @@ using R3.Avalanche.Utils;
 using System.Timers;
 using System.Collections;
 using System.Runtime.Serialization;
+using R3.Avalanche.Client;
 
 namespace R3.Avalanche.Types
 {

@@ -131,7 +131,7 @@ namespace R3.Avalanche.Types
 					if (effectServerSide != null)
 					{
 						string errorText = "";
-						effectServerSide.Execute( relatedTrack, relatedUsers, scriptableArena, out errorText );
+						effectServerSide.Execute( relatedTrack, relatedUsers, scriptableArena, ref errorText );
 						if (!string.IsNullOrEmpty(errorText))
 						{
 							list.Add(errorText);
@@ -157,7 +157,7 @@ namespace R3.Avalanche.Types
 					ISimScriptClientEffect effectClientSide = effect as ISimScriptClientEffect;
 					if (effectClientSide != null)
 					{
-						effectClientSide.Execute(clientArena, out errorText);
+						effectClientSide.Execute(clientArena, ref errorText);
 					}
 				}
 			}
