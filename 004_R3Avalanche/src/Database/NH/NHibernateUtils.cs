@@ -12,6 +12,7 @@ using Npgsql;
 using R3.Avalanche.Server;
 using R3.Avalanche.Types;
 using R3.Avalanche.Utils;
+using R3.Avalanche.Database.NH.Utils;
 using NHibernate;
 using NHibernate.AutoMigration;
 using NHibernate.Cfg;
@@ -394,7 +395,7 @@ namespace R3.Avalanche.Database.NH
                 {
                     // Only exported types are scanned, so mapping classes must be public to be
                     // found.
-                    List<Type> mappingTypes = asm.GetExportedTypes().Filter(isMappingType);
+                    List<Type> mappingTypes = new MigrationTypes(asm).MigrationTypeCandidates.Filter(isMappingType);
                     mapper.AddMappings(mappingTypes);
                 }
                 List<Type> additionalMappingTypes = types.Filter(isMappingType);

@@ -48,9 +48,9 @@ namespace R3.Avalanche.Database.NH.Utils
 			{
 				throw new DatabaseVersionException(DatabaseVersionException.DatabaseVersionExceptionType.UnknownDatabaseProcessorFactory);
 			}
-            using (var services = new ServiceCollection().AddSingleton(migrationSettings)
+            using (var services = new ServiceCollection().AddSingleton(migrationSettings).AddSingleton<IMigrationSourceItem>(new MigrationTypes(assembly))
                                     .AddLogging(logging => logging.AddProvider(new AnnouncerLoggerProvider(announcer))).AddFluentMigratorCore()
-                                    .ConfigureRunner(runnerBuilder => migrationSettings.MigrationProcessorFactory.Create(runnerBuilder, migrationSettings.DatabaseProfile.DBConfig.ConnectionString, migrationSettings.MigrationOptions).ScanIn(assembly).For.Migrations())
+                                    .ConfigureRunner(runnerBuilder => migrationSettings.MigrationProcessorFactory.Create(runnerBuilder, migrationSettings.DatabaseProfile.DBConfig.ConnectionString, migrationSettings.MigrationOptions))
                                     .BuildServiceProvider(false))
             {
                 var runner = (MigrationRunner)services.GetRequiredService<IMigrationRunner>();

@@ -1,6 +1,10 @@
 using System;
+using System.Collections.Generic;
+using System.Linq;
+using System.Reflection;
 using FluentMigrator;
 using FluentMigrator.Runner;
+using FluentMigrator.Runner.Initialization;
 using FluentMigrator.Runner.Logging;
 using Microsoft.Extensions.Logging;
 
@@ -64,5 +68,25 @@ namespace R3.Avalanche.Database.NH.Utils
         public ILogger CreateLogger(string categoryName) { return new AnnouncerFluentMigratorLogger(_announcer); }
 
         public void Dispose() { }
+    }
+
+    /// <summary>
+    /// The public types of an assembly that load (under Mono, which has no WPF, the program's assembly loads
+    /// only in part): the runner looks for migrations among them, and NHibernateUtils for mappings.
+    /// </summary>
+    public class MigrationTypes : IMigrationSourceItem
+    {
+        private readonly Assembly _assembly;
+
+        public MigrationTypes(Assembly assembly) { _assembly = assembly; }
+
+        public IEnumerable<Type> MigrationTypeCandidates
+        {
+            get
+            {
+                try { return _assembly.GetExportedTypes(); }
+                catch (ReflectionTypeLoadException exception) { return exception.Types.Where(type => type != null && type.IsPublic); }
+            }
+        }
     }
 }
