@@ -38,5 +38,30 @@ namespace R3Avalanche.Tests.Client
                 form.Close();
             }
         }
+
+        [Fact]
+        public void SearchBoxReportsTrimmedLowerCaseTextAndItsKryptonClearButtonEmptiesIt()
+        {
+            using (var form = new Form { Width = 300, Height = 80 })
+            {
+                var searchBox = new SearchBox();
+                form.Controls.Add(searchBox);
+                form.Show();
+                Application.DoEvents();
+                Assert.Equal("", searchBox.SearchText);
+                Assert.NotNull(searchBox.Controls.OfType<PictureBox>().Single().Image);
+
+                int changes = 0;
+                searchBox.SearchTextChanged += (sender, e) => changes++;
+                searchBox.SearchText = "  Flood Levels ";
+                Assert.Equal("flood levels", searchBox.SearchText);
+
+                searchBox.Controls.OfType<KryptonButton>().Single().PerformClick();
+                Application.DoEvents();
+                Assert.Equal("", searchBox.SearchText);
+                Assert.Equal(2, changes);
+                form.Close();
+            }
+        }
     }
 }
