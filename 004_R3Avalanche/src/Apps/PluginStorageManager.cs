@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Threading;
+using ObjectSynchronization;
 using R3.Avalanche.Apps.Base;
 using R3.Avalanche.Plugin.Loader;
 using R3.Avalanche.Plugin.Plugin;
@@ -17,10 +18,11 @@ namespace R3.Avalanche.Apps
 	/// to those bytes. A change made through the value is stored here and raises OnValueChanged; a
 	/// change that arrives from the synchronisation is pushed into the value.
 	/// </summary>
-	public class PluginStorageManager : SponsoredMarshalByRefObject, IInternalPluginStorage
+	[SharingModeAttribute(SharingMode.ManualSharing)]
+	public class PluginStorageManager : SponsoredMarshalByRefObject, IInternalPluginStorage, ISharedObject
 	{
 		[SharedField]
-		private Dictionary<string, byte[]> storageValues = new Dictionary<string, byte[]>();
+		private SharedDictionary<string, byte[]> storageValues = new SharedDictionary<string, byte[]>();
 
 		private readonly Dictionary<string, SharedObjectWrapper> wrappers = new Dictionary<string, SharedObjectWrapper>();
 
@@ -103,11 +105,21 @@ namespace R3.Avalanche.Apps
 			}
 		}
 
+		/// <summary>
+		/// Set while the storage is shared through a repository; a change is then committed under
+		/// its lock.
+		/// </summary>
+		public ISharingController SharingController { get; set; }
+
 		private void storeValue(string storageName, byte[] contentBytes)
 		{
-			lock (sync)
+			ISharingController controller = SharingController;
+			using (controller != null ? controller.Lock() : null)
 			{
-				storageValues[storageName] = contentBytes;
+				lock (sync)
+				{
+					storageValues[storageName] = contentBytes;
+				}
 			}
 
 			if (OnValueChanged != null)
@@ -180,6 +192,40 @@ namespace R3.Avalanche.Apps
 		}
 
 		#endregion
+
+		/// <summary>
+		/// A value changed here and elsewhere at once: each changed value is handed the last shared
+		/// content and the uncommitted one, and its conflict handler decides.
+		/// </summary>
+		public class ConflictResolver : ISharedObjectConflictResolver
+		{
+			public void ResolvesConflict(ISharedObject sharedObject, List<string> changeDescriptions, Dictionary<string, object> oldBaseState, Dictionary<string, object> uncommitedChanges)
+			{
+				var storage = (PluginStorageManager)sharedObject;
+				object base_values;
+				object working_values;
+				if (!oldBaseState.TryGetValue("storageValues", out base_values) || !uncommitedChanges.TryGetValue("storageValues", out working_values))
+				{
+					return;
+				}
+
+				foreach (var working in (Dictionary<string, byte[]>)working_values)
+				{
+					byte[] base_bytes;
+					((Dictionary<string, byte[]>)base_values).TryGetValue(working.Key, out base_bytes);
+
+					SharedObjectWrapper wrapper;
+					lock (storage.sync)
+					{
+						storage.wrappers.TryGetValue(working.Key, out wrapper);
+					}
+					if (wrapper != null && wrapper.InternalSyncValue != null)
+					{
+						wrapper.InternalSyncValue.SyncHandleConflict(base_bytes, working.Value);
+					}
+				}
+			}
+		}
 
 		private class StorageLock : MarshalByRefObjectPersistent, IPluginStorageLock
 		{
