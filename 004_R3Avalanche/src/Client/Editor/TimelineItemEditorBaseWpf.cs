@@ -1,4 +1,3 @@
-using R3.Avalanche.SimControls;
 using R3.Avalanche.Types;
 using System.Drawing;
 using R3.Avalanche.Utils;
