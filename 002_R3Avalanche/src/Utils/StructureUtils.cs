@@ -133,7 +133,7 @@ namespace R3.Avalanche.Utils
 		/// <param name="added">dictionary containing what need to be added to transform 'from' into 'to'</param>
 		/// <param name="changed">dictionary containing what need to be changed to transform 'from' into 'to'</param>
 		/// <param name="removed">dictionary containing what need to be added to transform 'removed' into 'to'</param>
-		public static void CalculateDiff<T1,T2>(IDictionary<T1,T2> from, IDictionary<T1,T2> to, out Dictionary<T1, T2> added, out Dictionary<T1, ChangedValues<T2>> changed, out Dictionary<T1, T2> removed)
+		public static void CalculateDiff<T1,T2>(this IDictionary<T1,T2> from, IDictionary<T1,T2> to, out Dictionary<T1, T2> added, out Dictionary<T1, ChangedValues<T2>> changed, out Dictionary<T1, T2> removed)
 		{
 			CalculateDiff(from, to, out added, out changed, out removed, null);
 		}
@@ -148,7 +148,7 @@ namespace R3.Avalanche.Utils
 		/// <param name="changed">dictionary containing what need to be changed to transform 'from' into 'to'</param>
 		/// <param name="removed">dictionary containing what need to be added to transform 'removed' into 'to'</param>
 		/// <param name="comparer">(optional)comparer to compare values</param>
-		public static void CalculateDiff<T1,T2>(IDictionary<T1,T2> from, IDictionary<T1,T2> to, out Dictionary<T1, T2> added, out Dictionary<T1, ChangedValues<T2>> changed, out Dictionary<T1, T2> removed, EqualityDelegate comparer)
+		public static void CalculateDiff<T1,T2>(this IDictionary<T1,T2> from, IDictionary<T1,T2> to, out Dictionary<T1, T2> added, out Dictionary<T1, ChangedValues<T2>> changed, out Dictionary<T1, T2> removed, EqualityDelegate comparer)
 		{
 			// Values are compared with Object.Equals unless a comparer is given; keys always use
 			// the dictionaries' own key comparers.
@@ -380,7 +380,7 @@ namespace R3.Avalanche.Utils
 		/// <param name="array1"></param>
 		/// <param name="array2"></param>
 		/// <returns></returns>
-		public static bool IsArrayEquals(Array array1, Array array2)
+		public static bool IsArrayEquals(this Array array1, Array array2)
 		{
 			return IsArrayEquals(array1, array2, null);
 		}
@@ -524,7 +524,24 @@ namespace R3.Avalanche.Utils
 		/// <param name="enumerable">enumeration to consider</param>
 		/// <param name="passableCategory">condition method</param>
 		/// <returns></returns>
-		public static T FindFirst<T>(IEnumerable<T> enumerable, Func<T, bool> passableCategory)
+		/// <summary>
+		/// Makes the target list hold the source's items in the source's order, replacing only the
+		/// entries that differ, so a bound list is not cleared and refilled.
+		/// </summary>
+		public static void SyncList<TTarget, TSource>(this IList<TTarget> target, IList<TSource> source) where TSource : TTarget
+		{
+			for (int i = 0; i < source.Count; i++)
+			{
+				if (i >= target.Count)
+					target.Add(source[i]);
+				else if (!Equals(target[i], source[i]))
+					target[i] = source[i];
+			}
+			while (target.Count > source.Count)
+				target.RemoveAt(target.Count - 1);
+		}
+
+		public static T FindFirst<T>(this IEnumerable<T> enumerable, Func<T, bool> passableCategory)
 		{
 			int index;
 			return FindFirst(enumerable, passableCategory, out index);

@@ -21,7 +21,7 @@ namespace R3.Avalanche.Utils
             return Math.Min(Math.Max(minimum, value), maximum);
         }
 
-        public static int ClipToRange(int value, int minimum, int maximum)
+        public static int ClipToRange(this int value, int minimum, int maximum)
         {
             return Math.Min(Math.Max(minimum, value), maximum);
         }
