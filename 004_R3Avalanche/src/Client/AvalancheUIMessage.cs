@@ -62,15 +62,21 @@ namespace R3.Avalanche.Client
     {
         public EditableItemsChangeRequest(object executor, IEnumerable<IGuiEditableItem> items)
             : base(executor, items) { }
+        public EditableItemsChangeRequest(object executor, params IGuiEditableItem[] items)
+            : base(executor, items) { }
     }
     public class EditableItemsAddRequest : EditableItemsMessage
     {
         public EditableItemsAddRequest(object executor, IEnumerable<IGuiEditableItem> items)
             : base(executor, items) { }
+        public EditableItemsAddRequest(object executor, params IGuiEditableItem[] items)
+            : base(executor, items) { }
     }
     public class EditableItemsDeleteRequest : EditableItemsMessage
     {
         public EditableItemsDeleteRequest(object executor, IEnumerable<IGuiEditableItem> items)
+            : base(executor, items) { }
+        public EditableItemsDeleteRequest(object executor, params IGuiEditableItem[] items)
             : base(executor, items) { }
     }
 

@@ -279,7 +279,7 @@ namespace R3.Avalanche.Controls
 			}
 		}
 
-		public static string ToHexString( this System.Windows.Media.Color c, bool includeHashSymbol )
+		public static string ToHexString( this System.Windows.Media.Color c, bool includeHashSymbol = false )
 		{
 			// Alpha is dropped. For example, R=16, G=32, B=255 with the hash symbol gives
 			// "#1020FF".

@@ -25,7 +25,17 @@ namespace R3.Avalanche.Framework
             base.CopyDetailsFrom(executorId, reference);
 
             // Fires only after the base copy, so listeners see the new details.
-            fireChangeEvent(executorId, TimelineChangeType.AllItemsReplaced);
+            fireChangeEvent(executorId, TimelineChangeType.AllItemsReplaced, null);
+        }
+
+        public void AddItem(string executorId, ITimelineItem item, bool generateEvents)
+        {
+            addItem(executorId, item, false, generateEvents, false);
+        }
+
+        public void ModifyItem(string executorId, ITimelineItem newValue, bool generateEvents)
+        {
+            modifyItem(executorId, newValue, generateEvents, false);
         }
     }
 }

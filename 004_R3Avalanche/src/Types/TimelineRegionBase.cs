@@ -1267,7 +1267,7 @@ namespace R3.Avalanche.Types
 		{
 			modifyItem(executorId, newValue, true, expandDurationToFit);
 		}
-		private void modifyItem(string executorId, ITimelineItem newValue, bool fireChangeEvents, bool expandDurationToFit)
+		protected void modifyItem(string executorId, ITimelineItem newValue, bool fireChangeEvents, bool expandDurationToFit)
 		{
 			// The stored object is found by id, and newValue only supplies values to copy.
 			ITimelineItem existingCopyOfItem = allItems.FirstOrDefault(test_item => test_item.UniqueItemId == newValue.UniqueItemId);

@@ -12,7 +12,7 @@ namespace R3.Avalanche.Client.Extensibility
         /// Each item is shallow-copied and the copy is edited, so the originals stay untouched
         /// until the request is applied. All copies go out in one change request.
         /// </summary>
-        public static void RequestChangeItems<T>(object executor, IEnumerable<T> itemsToChange, Action<T> changeMethod)
+        public static void RequestChangeItems<T>(this object executor, IEnumerable<T> itemsToChange, Action<T> changeMethod)
             where T : class, R3.Avalanche.Types.IGuiEditableItem, new()
         {
             List<T> editedItems = new List<T>();
@@ -27,7 +27,13 @@ namespace R3.Avalanche.Client.Extensibility
             Messenger.Default.Send(new EditableItemsChangeRequest(executor, editedItems));
         }
 
-        public static void RequestAddItems<T>(object executor, IEnumerable<T> itemsToAdd)
+        public static void RequestAddItems<T>(this object executor, T itemToAdd)
+            where T : class, R3.Avalanche.Types.IGuiEditableItem, new()
+        {
+            RequestAddItems(executor, new[] { itemToAdd });
+        }
+
+        public static void RequestAddItems<T>(this object executor, IEnumerable<T> itemsToAdd)
             where T : class, R3.Avalanche.Types.IGuiEditableItem, new()
         {
             // The sequence is passed on without being enumerated here.
@@ -49,6 +55,12 @@ namespace R3.Avalanche.Client.Extensibility
         public static void NotifyItemsChanging(object executor)
         {
             Messenger.Default.Send(new EditableItemsChangingMessage(executor, null));
+        }
+
+        public static void NotifyItemsChanged<T>(object executor, T item)
+            where T : class, R3.Avalanche.Types.IGuiEditableItem
+        {
+            NotifyItemsChanged(executor, new[] { item });
         }
 
         public static void NotifyItemsChanged<T>(object executor, IEnumerable<T> items)
@@ -76,7 +88,7 @@ namespace R3.Avalanche.Client.Extensibility
             Messenger.Default.Send(new DocumentRefreshedMessage(executor));
         }
 
-        public static void NotifyRefreshGUIRequired(object executor)
+        public static void NotifyRefreshGUIRequired(this object executor)
         {
             Messenger.Default.Send(new RefreshGUIRequiredMessage(executor));
         }
@@ -90,7 +102,7 @@ namespace R3.Avalanche.Client.Extensibility
         /// Matches by Guid and replaces only the first match; no match appends. Example with [A, B,
         /// C] and an update B2 of B: moveToEnd false gives [A, B2, C], and true gives [A, C, B2].
         /// </summary>
-        public static void UpdateOrAddToList<T>(List<T> itemList, T updatedItem, bool moveToEnd)
+        public static void UpdateOrAddToList<T>(this List<T> itemList, T updatedItem, bool moveToEnd)
             where T : Client.Framework.ManagedItem
         {
             T item = itemList.FirstOrDefault(o => o.Guid == updatedItem.Guid);

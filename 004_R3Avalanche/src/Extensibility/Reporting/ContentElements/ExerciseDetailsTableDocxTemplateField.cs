@@ -478,8 +478,8 @@ namespace R3.Avalanche.Extensibility.Reporting.ContentElements
         {
             switch (type)
             {
-                case SimulationWarningType.UserInitiatedEnd:
-                case SimulationWarningType.EndedMinutesOverrun:
+                case SimulationWarningType.SessionEndedNormally:
+                case SimulationWarningType.SessionEndedPrematurely:
                     return true;
             }
             return false;
