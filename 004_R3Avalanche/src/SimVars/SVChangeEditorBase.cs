@@ -1,4 +1,5 @@
 using System.Windows.Forms;
+using R3.Avalanche.SimControls;
 using R3.Avalanche.Types;
 
 namespace R3.Avalanche.SimVars

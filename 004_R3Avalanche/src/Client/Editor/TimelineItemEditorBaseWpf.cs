@@ -1,3 +1,4 @@
+using R3.Avalanche.SimControls;
 using R3.Avalanche.Types;
 using System.Drawing;
 using R3.Avalanche.Utils;
