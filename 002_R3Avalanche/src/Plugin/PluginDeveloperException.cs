@@ -81,4 +81,23 @@ namespace R3.Avalanche.Plugin
 			get { return Message; }
 		}
 	}
+	/// <summary>
+	///     Exception type used when a plugin is registered a second time.
+	/// </summary>
+	[Serializable]
+	public class PluginAlreadyRegisteredException : Exception
+	{
+		public PluginAlreadyRegisteredException(string message) : base(message) { }
+		protected PluginAlreadyRegisteredException(SerializationInfo info, StreamingContext context) : base(info, context) { }
+	}
+
+	/// <summary>
+	///     Exception type used when a plugin is asked for that is not loaded.
+	/// </summary>
+	[Serializable]
+	public class PluginNotAvailableException : Exception
+	{
+		public PluginNotAvailableException(string message) : base(message) { }
+		protected PluginNotAvailableException(SerializationInfo info, StreamingContext context) : base(info, context) { }
+	}
 }

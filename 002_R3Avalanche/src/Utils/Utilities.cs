@@ -447,6 +447,7 @@ namespace R3.Avalanche.Utils
 					if (v.Major == 6 && v.Minor == 0) return OSType.WindowsVista;
 					if (v.Major == 6 && v.Minor == 1) return OSType.Windows7;
 					if (v.Major == 6 && v.Minor == 2) return OSType.Windows8;
+					if (v.Major == 10) return v.Build >= 10586 ? OSType.Windows10_1511 : OSType.Windows10;
 					return OSType.Windows8_1;
 				default:
 					return OSType.Other;

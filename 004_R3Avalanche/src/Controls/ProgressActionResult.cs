@@ -28,6 +28,14 @@ namespace R3.Avalanche.Controls
 		}
 
 		/// <summary>
+		/// True for Failure and SilentFailure.
+		/// </summary>
+		public bool IsFailure
+		{
+			get { return ResultType == ProgressActionResultType.Failure || ResultType == ProgressActionResultType.SilentFailure; }
+		}
+
+		/// <summary>
 		/// Silent results close the display without showing the title and message.
 		/// </summary>
 		public bool IsSilent

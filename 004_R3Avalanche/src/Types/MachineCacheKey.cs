@@ -27,7 +27,7 @@ namespace R3.Avalanche.Types
         /// </summary>
         protected MachineCacheKey() { }
 
-        public MachineCacheKey(string filename, string checksum, long length)
+        public MachineCacheKey(string filename, string checksum, long length = 0)
         {
             Filename = filename;
             Checksum = checksum;

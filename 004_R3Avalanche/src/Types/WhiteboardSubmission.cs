@@ -19,7 +19,7 @@ namespace R3.Avalanche.Types
 
         private string[] siteLogins;
 
-        public WhiteboardSubmission(string username, TimeSpan startTime, WhiteboardAction whiteboardAction, WhiteboardKey whiteboardKey, WhiteboardState whiteboardState, string[] siteLogins)
+        public WhiteboardSubmission(string username, TimeSpan startTime, WhiteboardAction whiteboardAction, WhiteboardKey whiteboardKey, WhiteboardState whiteboardState, string[] siteLogins = null)
             : base(username, startTime)
         {
             this.whiteboardAction = whiteboardAction;

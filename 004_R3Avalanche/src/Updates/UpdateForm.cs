@@ -120,7 +120,7 @@ namespace R3.Avalanche.Updates
             MonitoredPackageDetails selectedPackage = getSelectedPackage();
             // A failed download can be retried, so DownloadFailed enables download as well.
             downloadAndInstallButton.Enabled = selectedPackage != null &&
-                ((selectedPackage.State == PackageState.NotDownloaded) ||
+                ((selectedPackage.State == PackageState.New) ||
                 (selectedPackage.State == PackageState.DownloadFailed));
             installPackageButton.Enabled = selectedPackage != null && selectedPackage.State == PackageState.Downloaded;
 
@@ -316,7 +316,7 @@ namespace R3.Avalanche.Updates
                                                         "There was a problem downloading the update:\r\n" +
                                                         package_details.FailureMessage);
                     }
-                    if (package_details.State == PackageState.NotDownloaded)
+                    if (package_details.State == PackageState.New)
                     {
                         return new ProgressActionResult(ProgressActionResultType.Failure,
                                 "Download Canceled",

@@ -26,6 +26,8 @@ namespace R3.Avalanche.Utils
         Windows2008,
         Windows7,
         Windows8,
-        Windows8_1
+        Windows8_1,
+        Windows10,
+        Windows10_1511
     }
 }

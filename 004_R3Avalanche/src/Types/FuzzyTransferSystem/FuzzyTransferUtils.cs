@@ -554,7 +554,7 @@ namespace R3.Avalanche.Types.FuzzyTransferSystem
         }
 
         public static void SendDataViaUDP(UdpClient udpClient, IPEndPoint clientEndPoint, ushort sequenceNumber,
-            string senderId, byte[] data, byte[] securityKey, string[] relayReceiverIds)
+            string senderId, byte[] data, byte[] securityKey, string[] relayReceiverIds = null)
         {
             var seqNumberPerEndPoints = new Dictionary<IPEndPoint, ushort>();
             seqNumberPerEndPoints[clientEndPoint] = sequenceNumber;
