@@ -7,6 +7,7 @@ using ObjectSynchronization;
 using R3.Avalanche.Utils;
 using System.Linq;
 using System.Timers;
+using Humanizer;
 
 namespace R3.Avalanche.Types
 {
