@@ -32,6 +32,20 @@ namespace R3.Avalanche.Utils
 			return value;
 		}
 
+		/// <summary>
+		/// The database that the configuration file names under the connection string of this name:
+		/// its provider name is the NHDBType. Null when there is none.
+		/// </summary>
+		public static R3.Avalanche.Database.NH.NHDBConfiguration GetDbConfig(string name)
+		{
+			ConnectionStringSettings settings = ConfigurationManager.ConnectionStrings[name];
+			if (settings == null)
+			{
+				return null;
+			}
+			return new R3.Avalanche.Database.NH.NHDBConfiguration((R3.Avalanche.Database.NH.NHDBType)Enum.Parse(typeof(R3.Avalanche.Database.NH.NHDBType), settings.ProviderName, true), settings.ConnectionString);
+		}
+
 		public static bool IsAppSettingTrue(string key)
 		{
 			bool result;

@@ -524,7 +524,7 @@ namespace R3.Avalanche.Utils
 		/// <param name="enumerable">enumeration to consider</param>
 		/// <param name="passableCategory">condition method</param>
 		/// <returns></returns>
-		public static T FindFirst<T>(IEnumerable<T> enumerable, Func<T, bool> passableCategory)
+		public static T FindFirst<T>(this IEnumerable<T> enumerable, Func<T, bool> passableCategory)
 		{
 			int index;
 			return FindFirst(enumerable, passableCategory, out index);
@@ -538,7 +538,7 @@ namespace R3.Avalanche.Utils
 		/// <param name="passableCategory">condition method</param>
 		/// <param name="foundIndex">sets the index of the first object that fullfills the condition, set to -1 if no object was found</param>
 		/// <returns></returns>
-		public static T FindFirst<T>(IEnumerable<T> enumerable, Func<T, bool> passableCategory, out int foundIndex)
+		public static T FindFirst<T>(this IEnumerable<T> enumerable, Func<T, bool> passableCategory, out int foundIndex)
 		{
 			foundIndex = -1;
 			int i = 0;

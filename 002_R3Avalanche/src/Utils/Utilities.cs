@@ -101,7 +101,7 @@ namespace R3.Avalanche.Utils
 		/// <summary>
 		/// The text cut to at most maxLength characters.
 		/// </summary>
-		public static string Truncate(string text, int maxLength)
+		public static string Truncate(this string text, int maxLength)
 		{
 			return text == null || text.Length <= maxLength ? text : text.Substring(0, maxLength);
 		}

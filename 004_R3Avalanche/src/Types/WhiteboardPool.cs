@@ -7,7 +7,6 @@ using ObjectSynchronization;
 using R3.Avalanche.Utils;
 using System.Linq;
 using System.Timers;
-using Humanizer;
 
 namespace R3.Avalanche.Types
 {

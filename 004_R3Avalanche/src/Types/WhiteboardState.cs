@@ -65,6 +65,7 @@ namespace R3.Avalanche.Types
         public WhiteboardState(Guid guid, WhiteboardState reference) : this(guid, reference.ownerLogin, reference.boardOrder, reference.items, reference.titleCaption, reference.sourceInjectId, reference.parentBoardId, reference.PageNumber, reference.IsTrashed) { }
         public WhiteboardState(Guid guid, string ownerLogin, WhiteboardState reference) : this(guid, ownerLogin, reference.boardOrder, reference.items, reference.titleCaption, reference.sourceInjectId, reference.parentBoardId, reference.PageNumber, reference.IsTrashed) { }
         public WhiteboardState(WhiteboardKey boardKey, WhiteboardState reference) : this(boardKey.BoardId, boardKey.OwnerLogin, reference.boardOrder, reference.items, reference.titleCaption, reference.sourceInjectId, reference.parentBoardId, reference.PageNumber, reference.IsTrashed) { }
+        public WhiteboardState(Guid guid, string ownerLogin) : this(guid, ownerLogin, -1, null, null, Guid.Empty, Guid.Empty, 0, false) { }
         public WhiteboardState(Guid guid, string ownerLogin, double boardOrder) : this(guid, ownerLogin, boardOrder, null, null, Guid.Empty, Guid.Empty, 0, false) { }
         public WhiteboardState(Guid guid, string ownerLogin, double boardOrder, string titleCaption) : this(guid, ownerLogin, boardOrder, new SharedDictionary<Guid, IWhiteboardItem>(), titleCaption, Guid.Empty, Guid.Empty, 0, false) { }
         /// <summary>
