@@ -52,21 +52,5 @@ namespace R3.Avalanche.Utils
 			bool result;
 			return bool.TryParse(GetConfig(key, false, false), out result) && result;
 		}
-
-		/// <summary>
-		/// The database named in the settings "{name}DbType" (an NHDBType name) and
-		/// "{name}ConnectionString", or null when the connection string is missing.
-		/// </summary>
-		public static NHDBConfiguration GetDbConfig(string name)
-		{
-			string connection_string = GetConfig(name + "ConnectionString", false, false);
-			if (string.IsNullOrEmpty(connection_string))
-			{
-				return null;
-			}
-			string db_type = GetConfig(name + "DbType", false, false);
-			NHDBType type = string.IsNullOrEmpty(db_type) ? NHDBType.Postgres : (NHDBType)Enum.Parse(typeof(NHDBType), db_type, true);
-			return new NHDBConfiguration(type, connection_string);
-		}
 	}
 }

@@ -6,6 +6,7 @@ using System.Windows.Forms;
 using R3.Avalanche.Controls;
 using R3.Avalanche.Types;
 using R3.Avalanche.Plugin;
+using R3.Avalanche.SimControls;
 
 namespace R3.Avalanche.Apps
 {

@@ -271,7 +271,6 @@ namespace R3.Avalanche.Client
         /// </summary>
         public UserSpecifiedContact(string name) : this(name, null, (string)null) { }
         public UserSpecifiedContact(string name, string emailAddress, string phoneNumber) : this(name, name, emailAddress, phoneNumber) { }
-        public UserSpecifiedContact(string id, string displayName, string emailAddress, string phoneNumber) : base(id, id, null, displayName, emailAddress, phoneNumber, true) { }
 
         bool isBlank;
         public bool IsBlank { get { return this.isBlank; } }

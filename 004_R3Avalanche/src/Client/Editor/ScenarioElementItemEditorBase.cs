@@ -118,6 +118,14 @@ namespace R3.Avalanche.SimControls
         }
 
         /// <summary>
+        /// Called by a subclass when it is given a new item: the editors show it.
+        /// </summary>
+        protected void notifyNewItemForEditing()
+        {
+            copyItemToEditors();
+        }
+
+        /// <summary>
         /// Called by a subclass when the user has changed an editor: the editors are copied into
         /// the item between OnItemChanging and OnItemChanged.
         /// </summary>

@@ -71,11 +71,7 @@ namespace R3.Avalanche.SimControls
             set { displayNameLookup = value; }
         }
 
-        public bool AutoScroll
-        {
-            get { return Host.AutoScroll; }
-            set { Host.AutoScroll = value; }
-        }
+        public bool AutoScroll { get; set; }
 
         public virtual void Initialise()
         {
