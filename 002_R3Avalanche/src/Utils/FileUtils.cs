@@ -286,6 +286,7 @@ namespace R3.Avalanche.Utils
 		public static void BlockingCopyDirectory(string fromPath, string toPath, Action<float> progressCallback, ref bool cancel, bool overwrite)
 		{
 			string[] files = Directory.GetFiles(fromPath, "*", SearchOption.AllDirectories);
+			EnsureDirectoryExists(toPath);
 			string root = StandardisePath(fromPath);
 			for (int i = 0; i < files.Length && !cancel; i++)
 			{

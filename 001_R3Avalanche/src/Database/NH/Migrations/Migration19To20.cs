@@ -48,6 +48,7 @@ namespace R3.Avalanche.Database.NH.Migrations
             public virtual string structure { get; set; }
             public virtual double duration { get; set; }
 
+            public override int GetHashCode() { return (scenarioid * 397) ^ vernumber; }
             public static bool operator ==(DbScenario201604130020 left, DbScenario201604130020 right) { return Object.Equals(left, right); }
 
             public static bool operator !=(DbScenario201604130020 left, DbScenario201604130020 right) { return !Object.Equals(left, right); }

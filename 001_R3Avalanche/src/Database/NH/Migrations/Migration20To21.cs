@@ -83,6 +83,7 @@ namespace R3.Avalanche.Database.NH.Migrations
 			public virtual double verdate { get; set; }
 			public virtual double lastmodifiedtime { get; set; }
 
+			public override int GetHashCode() { return (scenarioid * 397) ^ vernumber; }
 			[GeneratedCode("Equals.Fody", "1.6.2.0"), DebuggerNonUserCode()] public static bool operator ==(DbScenario201604130021 left, DbScenario201604130021 right) { return Object.Equals(left, right); }
 
 			[GeneratedCode("Equals.Fody", "1.6.2.0"), DebuggerNonUserCode()] public static bool operator !=(DbScenario201604130021 left, DbScenario201604130021 right) { return !Object.Equals(left, right); }

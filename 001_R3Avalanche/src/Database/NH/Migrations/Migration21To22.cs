@@ -161,6 +161,7 @@ namespace R3.Avalanche.Database.NH.Migrations
 			public virtual double verdate { get; set; }
 			public virtual double lastmodifiedtime { get; set; }
 
+			public override int GetHashCode() { return (scenarioid * 397) ^ vernumber; }
 			[GeneratedCode("Equals.Fody", "1.6.2.0"), DebuggerNonUserCode()] public static bool operator ==(DbScenario201604130022 left, DbScenario201604130022 right) { return Object.Equals(left, right); }
 
 			[GeneratedCode("Equals.Fody", "1.6.2.0"), DebuggerNonUserCode()] public static bool operator !=(DbScenario201604130022 left, DbScenario201604130022 right) { return !Object.Equals(left, right); }
@@ -280,6 +281,7 @@ namespace R3.Avalanche.Database.NH.Migrations
 			public virtual int sessionid { get; set; }
 			public virtual double date { get; set; }
 			public virtual string login { get; set; }
+			public override int GetHashCode() { return (sessionid * 397) ^ (login != null ? login.GetHashCode() : 0); }
 			[GeneratedCode("Equals.Fody", "1.6.2.0"), DebuggerNonUserCode()] public static bool operator ==(DbCompetency201604130022 left, DbCompetency201604130022 right) { return Object.Equals(left, right); }
 
 			[GeneratedCode("Equals.Fody", "1.6.2.0"), DebuggerNonUserCode()] public static bool operator !=(DbCompetency201604130022 left, DbCompetency201604130022 right) { return !Object.Equals(left, right); }

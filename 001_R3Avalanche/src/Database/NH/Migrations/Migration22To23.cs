@@ -490,6 +490,7 @@ namespace R3.Avalanche.Database.NH.Migrations
                 return GetType() == obj.GetType() && EqualsInternal(this, (DbScenario201604130023)obj);
             }
             [global::System.CodeDom.Compiler.GeneratedCode("Equals.Fody", "1.6.2.0"), global::System.Diagnostics.DebuggerNonUserCode]
+            public override int GetHashCode() { return (scenarioid * 397) ^ vernumber; }
             public static bool operator ==(DbScenario201604130023 left, DbScenario201604130023 right)
             {
                 // object.Equals handles null on either side before calling Equals, so comparing

@@ -66,6 +66,7 @@ namespace R3.Avalanche.Database.NH.Migrations
                 return GetType() == obj.GetType() && EqualsInternal(this, (DbScenario201604130024)obj);
             }
 
+            public override int GetHashCode() { return (scenarioid * 397) ^ vernumber; }
             public static bool operator ==(DbScenario201604130024 left, DbScenario201604130024 right)
             {
                 // object.Equals handles a null on either side before calling the overridden

@@ -51,6 +51,7 @@ namespace R3.Avalanche.Database.NH.Migrations
                 return GetType() == obj.GetType() && EqualsInternal(this, (DbScenario201604130026)obj);
             }
 
+            public override int GetHashCode() { return (scenarioid * 397) ^ vernumber; }
             public static bool operator ==(DbScenario201604130026 left, DbScenario201604130026 right)
             {
                 return object.Equals(left, right);

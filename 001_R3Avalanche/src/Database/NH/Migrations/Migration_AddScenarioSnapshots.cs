@@ -454,6 +454,7 @@ namespace R3.Avalanche.Database.NH.Migrations
                 return GetType() == obj.GetType() && EqualsInternal(this, (DbScenario201608010001)obj);
             }
 
+            public override int GetHashCode() { return (scenarioid * 397) ^ vernumber; }
             public static bool operator ==(DbScenario201608010001 left, DbScenario201608010001 right)
             {
                 return object.Equals(left, right);

@@ -117,6 +117,7 @@ namespace R3.Avalanche.Database.NH.Migrations
                 return GetType() == obj.GetType() && EqualsInternal(this, (DbScenario201501010005)obj);
             }
 
+            public override int GetHashCode() { return (scenarioid * 397) ^ vernumber; }
             public static bool operator ==(DbScenario201501010005 left, DbScenario201501010005 right)
             {
                 return object.Equals(left, right);

@@ -28,12 +28,13 @@ namespace R3.Avalanche.Database.NH.Migrations
         {
             // Only this migration's snapshot mapping of the users table is registered. That keeps
             // the update independent of later changes to the live user entity.
-            SetMappings(new List<Type>
+            var mappings = new List<Type>
             {
                 typeof (DbUser201609200000Map)
-            });
+            };
+            SetMappings(mappings);
 
-            using (var session = GetNHibernateSession(databaseConnection))
+            using (var session = GetNHibernateSession<DbUser201609200000>(databaseConnection, mappings))
             using (var transaction = session.BeginTransaction())
             {
                 // The login is the assigned primary key, so Get looks the row up directly by the

@@ -276,8 +276,8 @@ public class Migration_InitialiseDatabase : DatabaseMigration {
 
         Insert.IntoTable("users").Row( new {
             login=       "admin",
-            defaultRole= "Avalanche",
-            firstName=   "Administrator",
+            defaultrole= "Avalanche",
+            firstname=   "Administrator",
             permissions= 1023,
             deletable= false
         });

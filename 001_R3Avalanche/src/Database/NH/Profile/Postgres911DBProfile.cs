@@ -40,15 +40,18 @@ namespace R3.Avalanche.Database.NH
 
         protected override void Configure(IDatabaseConfigurationInfo managedDbClusterLocation, FileStorageRecord profileDirectory)
         {
+            // PersistSecurityInfo: DatabaseMigration reads the password back from the migration's open connection,
+            // which Npgsql 3+ keeps only when asked to.
             if (!string.IsNullOrEmpty(ProfileConfig.DatabaseConnectionString))
             {
-                DBConfig = new NHDBConfiguration(NHDBType.Postgres, ProfileConfig.DatabaseConnectionString);
+                DBConfig = new NHDBConfiguration(NHDBType.Postgres, new NpgsqlConnectionStringBuilder(ProfileConfig.DatabaseConnectionString) { PersistSecurityInfo = true }.ToString());
                 return;
             }
             var cluster = managedDbClusterLocation != null
                 ? new NpgsqlConnectionStringBuilder(managedDbClusterLocation.ConnectionString)
                 : new NpgsqlConnectionStringBuilder { Host = "localhost", Port = MANAGED_PORT, Username = DatabaseConstants.DATABASE_USERNAME, Password = DatabaseConstants.DATABASE_PASSWORD };
             cluster.Database = GenerateDatabaseName(ProfileConfig);
+            cluster.PersistSecurityInfo = true;
             DBConfig = new NHDBConfiguration(NHDBType.Postgres, cluster.ToString());
         }
 

@@ -4,9 +4,13 @@ using System.Linq;
 using System.Reflection;
 using FluentMigrator;
 using FluentMigrator.Runner;
+using FluentMigrator.Runner.Generators;
+using FluentMigrator.Runner.Generators.SQLite;
 using FluentMigrator.Runner.Initialization;
 using FluentMigrator.Runner.Logging;
+using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
+using Microsoft.Extensions.Options;
 
 namespace R3.Avalanche.Database.NH.Utils
 {
@@ -26,7 +30,9 @@ namespace R3.Avalanche.Database.NH.Utils
 
         public IMigrationRunnerBuilder Create(IMigrationRunnerBuilder runnerBuilder, string connectionString, IMigrationProcessorOptions options)
         {
-            return AddProcessor(runnerBuilder).WithGlobalConnectionString(connectionString).ConfigureGlobalProcessorOptions(processorOptions =>
+            // FluentMigrator 1.x generators were loose: what an engine can't do (SQLite's ALTER TABLE ADD FOREIGN KEY) is skipped.
+            AddProcessor(runnerBuilder).Services.Configure<GeneratorOptions>(generatorOptions => generatorOptions.CompatibilityMode = CompatibilityMode.LOOSE);
+            return runnerBuilder.WithGlobalConnectionString(connectionString).ConfigureGlobalProcessorOptions(processorOptions =>
             {
                 if (options == null) return;
                 processorOptions.PreviewOnly = options.PreviewOnly;
@@ -43,7 +49,12 @@ namespace R3.Avalanche.Database.NH.Utils
 
     public class SQLiteProcessorFactory : MigrationProcessorFactory
     {
-        protected override IMigrationRunnerBuilder AddProcessor(IMigrationRunnerBuilder runnerBuilder) { return runnerBuilder.AddSQLite(); }
+        protected override IMigrationRunnerBuilder AddProcessor(IMigrationRunnerBuilder runnerBuilder)
+        {
+            // AddSQLite's own generator ignores the configured GeneratorOptions; this one takes them.
+            runnerBuilder.AddSQLite().Services.AddScoped(serviceProvider => new SQLiteGenerator(new SQLiteQuoter(false), serviceProvider.GetRequiredService<ISQLiteTypeMap>(), serviceProvider.GetRequiredService<IOptions<GeneratorOptions>>()));
+            return runnerBuilder;
+        }
     }
 
     public class MySqlProcessorFactory : MigrationProcessorFactory
@@ -85,8 +96,14 @@ namespace R3.Avalanche.Database.NH.Utils
             get
             {
                 try { return _assembly.GetExportedTypes(); }
-                catch (ReflectionTypeLoadException exception) { return exception.Types.Where(type => type != null && type.IsPublic); }
+                catch (ReflectionTypeLoadException exception) { return exception.Types.Where(type => type != null && type.IsPublic && loads(type)); }
             }
+        }
+
+        private static bool loads(Type type)
+        {
+            try { return typeof(IMigration).IsAssignableFrom(type) || true; }
+            catch (TypeLoadException) { return false; }
         }
     }
 }
