@@ -741,6 +741,7 @@ namespace R3.Avalanche.Database.NH
             migrationGenerator.GenerateMigrationFiles();
 
             configuration.GenerateSchemaUpdateScript(dialect, metaData);
+            connectionHelper.Release();
         }
     }
 }

@@ -3,6 +3,7 @@ using Npgsql;
 using R3.Avalanche.Database.NH.Utils;
 using R3.Avalanche.Server;
 using R3.Avalanche.Types;
+using R3.Avalanche.Utils;
 
 namespace R3.Avalanche.Database.NH
 {
@@ -47,6 +48,8 @@ namespace R3.Avalanche.Database.NH
                 DBConfig = new NHDBConfiguration(NHDBType.Postgres, new NpgsqlConnectionStringBuilder(ProfileConfig.DatabaseConnectionString) { PersistSecurityInfo = true }.ToString());
                 return;
             }
+            // Callers that pass no cluster get the one the connection string "ManagedPostgres" names, else the managed server.
+            managedDbClusterLocation = managedDbClusterLocation ?? ConfigUtils.GetDbConfig("ManagedPostgres");
             var cluster = managedDbClusterLocation != null
                 ? new NpgsqlConnectionStringBuilder(managedDbClusterLocation.ConnectionString)
                 : new NpgsqlConnectionStringBuilder { Host = "localhost", Port = MANAGED_PORT, Username = DatabaseConstants.DATABASE_USERNAME, Password = DatabaseConstants.DATABASE_PASSWORD };
