@@ -1,4 +1,8 @@
 using System;
+using System.Text;
+using R3.Avalanche.Plugin;
+using R3.Avalanche.Types;
+using R3.Avalanche.Utils;
 
 namespace R3.Avalanche
 {
@@ -42,6 +46,49 @@ namespace R3.Avalanche
                 return 1;
             }
             Console.WriteLine(@"Starting in {0} mode", mode);
+
+            CoreUtils.DoStartUpCheck(mode == ServerMode ? AvalancheConstants.DEFAULT_CLOUD_AVALANCHE_SERVER : AvalancheConstants.DEFAULT_CLOUD_AVALANCHE_APP);
+            try
+            {
+                return mode == ServerMode ? runServer() : runClient(options);
+            }
+            finally
+            {
+                CoreUtils.DoShutdown();
+            }
+        }
+
+        /// <summary>
+        /// The server loads the plugins it serves (the customization hub's licence gate decides which).
+        /// </summary>
+        private static int runServer()
+        {
+            string pluginsPath = AvalancheConstants.DefaultPluginsPath;
+            CustomizationHub.InitCustomizationFromPluginsPath(pluginsPath);
+            try
+            {
+                CustomizationHub hub = CustomizationHub.MainInstance;
+                Console.WriteLine(@"Plugins from {0}: {1}", pluginsPath, hub.IsRegistered ? "registered" : "none registered");
+                foreach (string warning in hub.PluginLoadWarnings)
+                    Console.WriteLine(@"Plugin warning: {0}", warning);
+            }
+            finally
+            {
+                CustomizationHub.ShutdownCustomization();
+            }
+            return 0;
+        }
+
+        /// <summary>
+        /// The client takes the login that the launcher hands on; the launcher encrypts the
+        /// password with AesUtils and an all-zero key.
+        /// </summary>
+        private static int runClient(CommandLineOptions options)
+        {
+            string password = String.IsNullOrEmpty(options.EncryptedPassword) ? null
+                : Encoding.UTF8.GetString(AesUtils.DecryptCipheredBytes(new byte[16], Convert.FromBase64String(options.EncryptedPassword)));
+            if (!String.IsNullOrEmpty(options.Server))
+                Console.WriteLine(@"Logging in to {0} as {1}{2}", options.Server, options.Login, password == null ? " (no password given)" : "");
             return 0;
         }
 
