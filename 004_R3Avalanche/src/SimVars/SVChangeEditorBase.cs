@@ -22,5 +22,13 @@ namespace R3.Avalanche.SimVars
         }
 
         public virtual ISimEffect Item { get; set; }
+
+        /// <summary>
+        /// Shows a newly set item in the editor's controls.
+        /// </summary>
+        protected void notifyNewItemForEditing()
+        {
+            copyItemToEditors();
+        }
     }
 }
