@@ -112,7 +112,7 @@ namespace R3.Avalanche.Types
 	            client.Client.Bind(new IPEndPoint(IPAddress.Any, 0));
                 // This empty datagram gives the server the client's endpoint before any real data
                 // is sent.
-                FuzzyTransferUtils.SendDataViaUDP(client, serverEndPoint, nextSequenceNumber, senderId, new byte[] { }, securityKey);
+                FuzzyTransferUtils.SendDataViaUDP(client, serverEndPoint, nextSequenceNumber, senderId, new byte[] { }, securityKey, null);
 	            // The thread captures this UdpClient, so it keeps reading the socket it was
 	            // started with.
 	            listeningThread = new Thread(() => listeningMainThread(client));

@@ -56,7 +56,7 @@ namespace R3.Avalanche.Types
                 {
                     // Frame time 00:00:05 with an offset of 01:00:00 gives a submission at
                     // 01:00:05.
-                    generatedSubmissions.Add(new WhiteboardSubmission(key.OwnerLogin, frame.Time + timeOffset, WhiteboardAction.Modify, key, whiteboardState));
+                    generatedSubmissions.Add(new WhiteboardSubmission(key.OwnerLogin, frame.Time + timeOffset, WhiteboardAction.Modify, key, whiteboardState, null));
                 }
             }
 
