@@ -133,7 +133,7 @@ namespace R3.Avalanche.Utils
 		/// <param name="added">dictionary containing what need to be added to transform 'from' into 'to'</param>
 		/// <param name="changed">dictionary containing what need to be changed to transform 'from' into 'to'</param>
 		/// <param name="removed">dictionary containing what need to be added to transform 'removed' into 'to'</param>
-		public static void CalculateDiff<T1,T2>(IDictionary<T1,T2> from, IDictionary<T1,T2> to, out Dictionary<T1, T2> added, out Dictionary<T1, ChangedValues<T2>> changed, out Dictionary<T1, T2> removed)
+		public static void CalculateDiff<T1,T2>(this IDictionary<T1,T2> from, IDictionary<T1,T2> to, out Dictionary<T1, T2> added, out Dictionary<T1, ChangedValues<T2>> changed, out Dictionary<T1, T2> removed)
 		{
 			CalculateDiff(from, to, out added, out changed, out removed, null);
 		}
@@ -148,7 +148,7 @@ namespace R3.Avalanche.Utils
 		/// <param name="changed">dictionary containing what need to be changed to transform 'from' into 'to'</param>
 		/// <param name="removed">dictionary containing what need to be added to transform 'removed' into 'to'</param>
 		/// <param name="comparer">(optional)comparer to compare values</param>
-		public static void CalculateDiff<T1,T2>(IDictionary<T1,T2> from, IDictionary<T1,T2> to, out Dictionary<T1, T2> added, out Dictionary<T1, ChangedValues<T2>> changed, out Dictionary<T1, T2> removed, EqualityDelegate comparer)
+		public static void CalculateDiff<T1,T2>(this IDictionary<T1,T2> from, IDictionary<T1,T2> to, out Dictionary<T1, T2> added, out Dictionary<T1, ChangedValues<T2>> changed, out Dictionary<T1, T2> removed, EqualityDelegate comparer)
 		{
 			// Values are compared with Object.Equals unless a comparer is given; keys always use
 			// the dictionaries' own key comparers.

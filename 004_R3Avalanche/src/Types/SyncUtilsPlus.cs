@@ -15,7 +15,7 @@ namespace R3.Avalanche.Types {
             IDictionary<TIdentity, TValue> oldValue,
             IDictionary<TIdentity, TValue> uncommittedValue,
             IDictionary<TIdentity, TValue> updatedValue,
-            ConflictResolveHandler<TValue> valueResolver) {
+            ConflictResolveHandler<TValue> valueResolver = null) {
 
             // A null input counts as an empty dictionary, so every key is absent on that side, and
             // a null resolver falls back to keeping the newest value.
