@@ -68,8 +68,9 @@ namespace R3.Avalanche.Cloud.HosterBaseComponents
                                 Devel.DebuggerBreak();
                                 throw new NotImplementedException("The client should always create the callback object");
                             }
-                            throw new NotImplementedException("The next line needs to be ported to WcfConnector");
+                            this.CloudObject = new WcfConnector<T>(wcfReference).Proxy;
                         }
+                        handleObjectReceived();
                     }
                 }
             }
