@@ -29,7 +29,9 @@ namespace R3.Avalanche.Tests.Sync
 
         // Under Mono 6.8 CloudManagement.Initialise never returns: WCFHoster retries hosting for ever, as
         // NetTcpBinding.ReliableSession is null there (NetworkConstants.getDefaultTcpBinding throws
-        // NullReferenceException) and SSLUtils cannot read the built-in certificate resource.
+        // NullReferenceException) and SSLUtils cannot read the built-in certificate resource. Past
+        // those, Mono's ServiceHost.Open leaves an active ambient System.Transactions transaction on
+        // the hosting thread, so the next NHibernate BeginTransaction there fails (Npgsql enlists).
         [Fact(Skip = "Mono 6.8 cannot host the TcpBased WCF binding (no reliable sessions) that CloudManagement and ServerAgent publish on")]
         public void AConsumersRelayRequestIsRunByAServerAgentOnThisMachine()
         {
