@@ -1,4 +1,6 @@
+using System.Globalization;
 using System.Linq;
+using System.Threading;
 using R3.Avalanche.Common;
 using R3.Avalanche.Modules.Injects.SocialMedia;
 using R3.Avalanche.Types;
@@ -33,6 +35,21 @@ namespace R3Avalanche.Tests.Client
 
         [Fact]
         public void APostNeedsItsProfileAndLocationAndAPhotoPlatformAnImage()
+        {
+            // The messages name the post by its English ordinal ("2nd"), which follows the UI culture.
+            var culture = Thread.CurrentThread.CurrentUICulture;
+            Thread.CurrentThread.CurrentUICulture = new CultureInfo("en-US");
+            try
+            {
+                checkPostRules();
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentUICulture = culture;
+            }
+        }
+
+        private static void checkPostRules()
         {
             var data = new SocialMediaInjectData { PostsPlatform = SocialMediaInjectConstants.PlatformInstagram };
             data.Post2.MessageText = "Water over the bridge on Main St";

@@ -71,11 +71,10 @@ namespace R3.Avalanche.SimControls
             set { displayNameLookup = value; }
         }
 
-        public bool AutoScroll
-        {
-            get { return Host.AutoScroll; }
-            set { Host.AutoScroll = value; }
-        }
+        /// <summary>
+        /// Kept for the host; the WPF content scrolls itself where it has a ScrollViewer.
+        /// </summary>
+        public bool AutoScroll { get; set; }
 
         public virtual void Initialise()
         {
