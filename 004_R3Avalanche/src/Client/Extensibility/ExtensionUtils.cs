@@ -90,7 +90,7 @@ namespace R3.Avalanche.Client.Extensibility
         /// Matches by Guid and replaces only the first match; no match appends. Example with [A, B,
         /// C] and an update B2 of B: moveToEnd false gives [A, B2, C], and true gives [A, C, B2].
         /// </summary>
-        public static void UpdateOrAddToList<T>(List<T> itemList, T updatedItem, bool moveToEnd)
+        public static void UpdateOrAddToList<T>(this List<T> itemList, T updatedItem, bool moveToEnd)
             where T : Client.Framework.ManagedItem
         {
             T item = itemList.FirstOrDefault(o => o.Guid == updatedItem.Guid);

@@ -171,7 +171,7 @@ namespace R3.Avalanche.Client.Modules.ObjectivesV1
 				// Any string is stored. AvailableCapabilityLevels is not consulted here.
 				_assessmentData.CapabilityRatings[capabilityId] = rating;
 				_assessment.CustomData.SetCustomData(_assessmentData);
-				ExtensionUtils.NotifyItemsChanged(executor, capability);
+				ExtensionUtils.NotifyItemsChanged(executor, new[] { capability });
 			}
 		}
 
