@@ -5,12 +5,11 @@ using Autofac;
 using R3.Avalanche.Client;
 using R3.Avalanche.Conversation;
 using R3.Avalanche.Extensibility;
-using R3.Types;
+using R3.Avalanche.Types.ScriptEffectListDumpVariation;
 using System.IO;
 using R3.Avalanche.Types;
 using R3.Avalanche.SimTypes;
 using R3.Avalanche.Plugin;
-using R3.Avalanche.Logging;
 using Castle.Core.Internal;
 
 namespace R3.Avalanche.Common
