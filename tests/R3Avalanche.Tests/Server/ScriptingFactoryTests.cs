@@ -1,0 +1,58 @@
+using System.Collections.Generic;
+using System.IO;
+using System.Xml;
+using System.Xml.XPath;
+using R3.Avalanche.Scripting;
+using R3.Avalanche.Types;
+using Xunit;
+
+namespace R3Avalanche.Tests.Server
+{
+    public class ScriptingFactoryTests
+    {
+        // A plug-in's condition factory, as the program that loads the plug-in hands it in.
+        private class RobotConditionFactory : SimConditionFactoryBase
+        {
+            public RobotConditionFactory() : base("Robots", new List<SimConditionInfo>())
+            {
+                SupportedConditions.Add(new SimConditionInfo("Robots", "RobotContacted", "A robot was contacted", typeof(RobotContactedCondition),
+                    () => new RobotContactedCondition(), fromXml, toXml, () => null));
+            }
+
+            static string toXml(string xmlName, ISimCondition condition, XmlWriterSettings settings, List<string> filesToExport)
+            {
+                var text = new StringWriter();
+                using (var writer = XmlWriter.Create(text, settings))
+                {
+                    writer.WriteStartElement(CONDITION_XML_NAME);
+                    writer.WriteAttributeString(CONDITION_XML_TYPE, xmlName);
+                    writer.WriteAttributeString("RobotId", ((RobotContactedCondition)condition).RobotId);
+                    writer.WriteEndElement();
+                }
+                return text.ToString();
+            }
+
+            static ISimCondition fromXml(string xmlName, string xmlParameters)
+            {
+                var navigator = new XPathDocument(new StringReader(xmlParameters)).CreateNavigator();
+                bool negated;
+                parseCommon(navigator, xmlName, out negated);
+                return new RobotContactedCondition { RobotId = navigator.GetAttribute("RobotId", "") };
+            }
+        }
+
+        [Fact]
+        public void AConditionIsWrittenToXmlAndReadBack()
+        {
+            var factory = new ScriptingFactory();
+            factory.RegisterFactory(new RobotConditionFactory(), true);
+
+            var xml = factory.ExportCondition(new RobotContactedCondition { RobotId = "robot-7" }, new XmlWriterSettings(), new List<string>());
+            var read = (RobotContactedCondition)factory.CreateCondition("Robots", "RobotContacted", xml);
+
+            Assert.Equal("robot-7", read.RobotId);
+            Assert.Equal("Robots", read.Provider);
+            Assert.Throws<UnknownProviderException>(() => factory.CreateCondition("Weather", "RobotContacted", xml));
+        }
+    }
+}
