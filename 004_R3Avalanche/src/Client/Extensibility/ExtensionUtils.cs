@@ -12,7 +12,7 @@ namespace R3.Avalanche.Client.Extensibility
         /// Each item is shallow-copied and the copy is edited, so the originals stay untouched
         /// until the request is applied. All copies go out in one change request.
         /// </summary>
-        public static void RequestChangeItems<T>(object executor, IEnumerable<T> itemsToChange, Action<T> changeMethod)
+        public static void RequestChangeItems<T>(this object executor, IEnumerable<T> itemsToChange, Action<T> changeMethod)
             where T : class, R3.Avalanche.Types.IGuiEditableItem, new()
         {
             List<T> editedItems = new List<T>();
@@ -27,7 +27,7 @@ namespace R3.Avalanche.Client.Extensibility
             Messenger.Default.Send(new EditableItemsChangeRequest(executor, editedItems));
         }
 
-        public static void RequestAddItems<T>(object executor, IEnumerable<T> itemsToAdd)
+        public static void RequestAddItems<T>(this object executor, IEnumerable<T> itemsToAdd)
             where T : class, R3.Avalanche.Types.IGuiEditableItem, new()
         {
             // The sequence is passed on without being enumerated here.
@@ -76,7 +76,7 @@ namespace R3.Avalanche.Client.Extensibility
             Messenger.Default.Send(new DocumentRefreshedMessage(executor));
         }
 
-        public static void NotifyRefreshGUIRequired(object executor)
+        public static void NotifyRefreshGUIRequired(this object executor)
         {
             Messenger.Default.Send(new RefreshGUIRequiredMessage(executor));
         }
