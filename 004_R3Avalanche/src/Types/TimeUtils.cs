@@ -50,7 +50,7 @@ namespace R3.Avalanche.Types
         {
             return GetDayDisplayString(dateTime) + ", " + GetDateDisplayString(dateTime) + ", " + dateTime.ToLongTimeString();
         }
-        public static string SessionTimeToString(TimeSpan time)
+        public static string SessionTimeToString(this TimeSpan time)
         {
             int hours = time.Hours;
             int minutes = time.Minutes;
