@@ -252,7 +252,7 @@ namespace R3.Avalanche.Common
             }
             else
             {
-                foreach (var role in involvedFeatures.RolesInvolved)
+                foreach (RoleSummary role in involvedFeatures.RolesInvolved)
                 {
                     // Role titles are compared case-sensitively, unlike location names.
                     if (role != original_role && role.Title == new_role.Title)
@@ -264,7 +264,7 @@ namespace R3.Avalanche.Common
 
             // Only participant roles need a starting location. A missing cached name is shown as
             // an empty string.
-            if (new_role.RoleType == RoleType.Participant)
+            if (new_role.RoleType == RoleType.FunctionalRole)
             {
                 if (new_role.DefaultLocationGuid == Guid.Empty)
                 {
@@ -319,7 +319,7 @@ namespace R3.Avalanche.Common
             }
             else
             {
-                foreach (var robot in scenarioContext.Details.Features.RobotsInvolved)
+                foreach (RobotSummary robot in scenarioContext.Details.Features.RobotsInvolved)
                 {
                     if (robot == original_robot)
                         continue;
@@ -367,7 +367,7 @@ namespace R3.Avalanche.Common
             }
             else
             {
-                foreach (var simVar in scenarioContext.Details.Features.VariablesInvolved)
+                foreach (SimVarSummary simVar in scenarioContext.Details.Features.VariablesInvolved)
                 {
                     if (simVar != originalVariable &&
                         simVar.Name == newVariable.Name)
@@ -387,7 +387,7 @@ namespace R3.Avalanche.Common
             var violations = new ScenarioValidationResult();
             if (radioChannelList != null)
             {
-                foreach (var contact in radioChannelList)
+                foreach (RadioChannelSummary contact in radioChannelList)
                 {
                     violations.AddRange(CheckRadioChannel(contact, scenarioContext));
                 }
@@ -421,7 +421,7 @@ namespace R3.Avalanche.Common
             }
             else
             {
-                foreach (var channel in scenarioContext.Details.Features.RadioChannelsInvolved)
+                foreach (RadioChannelSummary channel in scenarioContext.Details.Features.RadioChannelsInvolved)
                 {
                     if (channel == originalChannel)
                         continue;
@@ -482,7 +482,7 @@ namespace R3.Avalanche.Common
                     violations.AddWarning(new_procedure_document.Key, string.Format("Procedure document '{0}' has not been given a valid URL.", new_procedure_document.DocumentName));
                 }
 
-                foreach (var procedureDocument in scenarioContext.Details.Features.ProcedureDocumentsAvailable)
+                foreach (ProcedureDocumentSummary procedureDocument in scenarioContext.Details.Features.ProcedureDocumentsAvailable)
                 {
                     if (procedureDocument == original_procedure_document)
                     {
@@ -825,7 +825,7 @@ namespace R3.Avalanche.Common
                 // Absolute jumps get two checks. With a start of 09:00:30, a target of 09:00:20 is
                 // flagged as a backward jump. A target of 09:00:35 is flagged as less than 10 s
                 // ahead, while 09:00:40 passes because the comparison is strict.
-                if (timeWarpContent.Type == TimeWarpContent.TimeWarpType.Absolute)
+                if (timeWarpContent.Type == TimeWarpContent.TimeWarpType.AbsoluteTime)
                 {
                     targetTime = timeWarpContent.AbsoluteTime;
                     if (targetTime < lastScenarioTime)

@@ -9,7 +9,7 @@ using R3.Avalanche.Utils;
 
 namespace R3.Avalanche.Types
 {
-    public class ScenarioUtils
+    public static class ScenarioUtils
     {
         public static DateTime NowAsScenarioTime
         {
@@ -44,12 +44,12 @@ namespace R3.Avalanche.Types
             return Comparer<double>.Default.Compare(i1.TimeInSeconds, i2.TimeInSeconds);
         }
 
-        public static bool IsTabletopExercise(ScenarioType scenarioType)
+        public static bool IsTabletopExercise(this ScenarioType scenarioType)
         {
             return scenarioType == ScenarioType.TabletopExercise;
         }
 
-        public static bool IsFunctionalExercise(ScenarioType scenarioType)
+        public static bool IsFunctionalExercise(this ScenarioType scenarioType)
         {
             // Both the guided and the real-time variants count as functional.
             return scenarioType == ScenarioType.GuidedFunctionalExercise || 
