@@ -71,6 +71,9 @@ namespace R3.Avalanche.SimControls
             set { displayNameLookup = value; }
         }
 
+        /// <summary>
+        /// Kept for the host; the WPF content scrolls itself where it has a ScrollViewer.
+        /// </summary>
         public bool AutoScroll { get; set; }
 
         public virtual void Initialise()
