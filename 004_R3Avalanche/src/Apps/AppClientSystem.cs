@@ -6,6 +6,7 @@ using System.Security.Permissions;
 using System.Windows.Forms;
 using Microsoft.VisualStudio.WebHost;
 using R3.Avalanche.Apps.Base;
+using R3.Avalanche.Client;
 using R3.Avalanche.Core;
 using R3.Avalanche.Plugin;
 using R3.Avalanche.Plugin.Loader;

@@ -23,7 +23,7 @@ using R3.Avalanche.Utils;
 
 namespace R3.Avalanche.Apps
 {
-  public partial class BrowserAppWindow : CoreAppWindowBase, IInternalWebAppClientCapabilities
+  public partial class BrowserAppWindow : CoreAppWindowBase, IAppClientBehaviour, IInternalWebAppClientCapabilities
   {
     private List<string> urlHistory = new List<string>();
     private int siteNavigationIndex;
