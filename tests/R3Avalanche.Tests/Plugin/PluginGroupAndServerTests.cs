@@ -1,7 +1,9 @@
 using System;
 using System.Collections.Generic;
+using System.IO;
 using ObjectSynchronization;
 using R3.Avalanche.Apps;
+using R3.Avalanche.Licensing;
 using R3.Avalanche.Plugin;
 using R3.Avalanche.SimApps;
 using R3.Avalanche.Types;
@@ -25,6 +27,29 @@ namespace R3Avalanche.Tests.Plugin
             Assert.Empty(group.SupportedAppCommands);
             Assert.Null(group.CreateAppServer("Noticeboard"));
             group.Shutdown();
+        }
+
+        [Fact]
+        public void OutsideTheSTProducts_TheCustomizationHubLoadsNoPlugin_FromAFolderThatHoldsOne()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "plugins-" + Guid.NewGuid().ToString("N"));
+            Directory.CreateDirectory(folder);
+            File.Copy(typeof(NoticeboardPlugin).Assembly.Location, Path.Combine(folder, "Noticeboard.dll"));
+            try
+            {
+                Assert.False(LicenseService.IsSTProduct);
+                CustomizationHub.InitCustomizationFromPluginsPath(folder);
+                var group = (PluginGroup)CustomizationHub.MainInstance.PluginGroup;
+
+                Assert.Empty(group.PluginClasses);
+                Assert.Empty(group.SupportedAppServerIds);
+                Assert.Null(group.CreateAppServer("Noticeboard"));
+            }
+            finally
+            {
+                CustomizationHub.ShutdownCustomization();
+                Directory.Delete(folder, true);
+            }
         }
 
         [Fact]
