@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using ObjectSynchronization;
 using R3.Avalanche.Apps;
 using R3.Avalanche.Licensing;
@@ -38,8 +39,10 @@ namespace R3Avalanche.Tests.Plugin
             try
             {
                 Assert.False(LicenseService.IsSTProduct);
-                CustomizationHub.InitCustomizationFromPluginsPath(folder);
-                var group = (PluginGroup)CustomizationHub.MainInstance.PluginGroup;
+                // The hub that InitCustomizationFromPluginsPath builds, made here apart from the
+                // program's own instance.
+                var hub = (CustomizationHub)Activator.CreateInstance(typeof(CustomizationHub), BindingFlags.NonPublic | BindingFlags.Instance, null, new object[] { folder }, null);
+                var group = (PluginGroup)hub.PluginGroup;
 
                 Assert.Empty(group.PluginClasses);
                 Assert.Empty(group.SupportedAppServerIds);
@@ -47,7 +50,6 @@ namespace R3Avalanche.Tests.Plugin
             }
             finally
             {
-                CustomizationHub.ShutdownCustomization();
                 Directory.Delete(folder, true);
             }
         }
