@@ -81,6 +81,14 @@ namespace R3Avalanche.Tests.Database
                 Assert.Equal("Lovelace", users.GetUserDetails("ada").LastName);
                 Assert.NotNull(users.GetUserDetails("admin"));
 
+                var storage = new ContentStorageService(ProfileConstants.GetFileStorageDirectory(config), null, null);
+                var scenarios = new ScenarioStore(null, sessionFactory, storage, storage);
+                var details = new ScenarioDetails { Id = -1, Name = "Flood drill", Category = "Drills", Features = new ScenarioFeatures() };
+                int id = scenarios.AddNewScenario(details, new ScenarioStructure(), new AssessmentGuide());
+                var stored = scenarios.GetScenario(new ScenarioKey(id, scenarios.GetLatestVersionNumber(id).Value));
+                Assert.Equal("Flood drill", stored.Details.Name);
+                Assert.NotNull(stored.Structure.GetScenarioRegion(ScenarioStructure.MAIN_TIMELINE_NAME));
+                Assert.NotNull(stored.Assessment);
 
                 // a second run finds nothing to migrate and keeps the data
                 profile.EnsureDBCompatible();
