@@ -140,7 +140,7 @@ namespace R3.Avalanche.Client.Framework
             // Stamped before the add request so the item is added already carrying its time and
             // recipient.
             applyDefaultTimeAndRecipient(newItem);
-            ExtensionUtils.RequestAddItems(this, new[] { newItem });
+            ExtensionUtils.RequestAddItems(this, newItem);
         }
 
         private void applyDefaultTimeAndRecipient(ManagedObservationItem observation)
@@ -155,14 +155,14 @@ namespace R3.Avalanche.Client.Framework
         {
             var newItem = new AssessmentImprovementV1() { CapabilityId = capabilityView.Capability.Guid };
             applyDefaultTimeAndRecipient(newItem);
-            ExtensionUtils.RequestAddItems(this, new[] { newItem });
+            ExtensionUtils.RequestAddItems(this, newItem);
         }
 
         private void addLesson_Execute(ScenarioCapabilityV1ReviewEditorViewModel capabilityView)
         {
             var newItem = new AssessmentLessonV1() { CapabilityId = capabilityView.Capability.Guid };
             applyDefaultTimeAndRecipient(newItem);
-            ExtensionUtils.RequestAddItems(this, new[] { newItem });
+            ExtensionUtils.RequestAddItems(this, newItem);
         }
 
         public string Description

@@ -20,7 +20,7 @@ namespace R3.Avalanche.Client.Modules.ObjectivesV1
 		/// </summary>
 		public bool AllowAddToZone(ScenarioEventZone zone, out string reasonNotAllowed)
 		{
-			if (zone != ScenarioEventZone.Person)
+			if (zone != UserAssignedZoneTypes.Login)
 			{
 				reasonNotAllowed = "Only allowed on tracks for participants";
 				return false;

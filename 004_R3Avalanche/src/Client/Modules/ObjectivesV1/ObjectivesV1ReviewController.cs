@@ -109,7 +109,7 @@ namespace R3.Avalanche.Client.Modules.ObjectivesV1
 
 			// Observations may only sit on participant tracks. The reason text is set only for
 			// this rejection, and other rejections leave it null.
-			if (proposedTrack.ZoneType != ScenarioEventZone.Person)
+			if (proposedTrack.ZoneType != UserAssignedZoneTypes.Login)
 			{
 				reasonNotAllowed = "Only allowed on tracks for participants";
 				return false;
@@ -142,7 +142,7 @@ namespace R3.Avalanche.Client.Modules.ObjectivesV1
 			{
 				// The proposed time is in seconds. For example, 90.5 becomes 00:01:30.5.
 				observation.ObservationTime = TimeSpan.FromSeconds(proposedTime);
-				observation.AppliesToLogin = proposedTrack.ZoneType == ScenarioEventZone.Person ? proposedTrack.ZoneTitle : null;
+				observation.AppliesToLogin = proposedTrack.ZoneType == UserAssignedZoneTypes.Login ? proposedTrack.ZoneTitle : null;
 
 				// Uses the same path as edits, so the move is saved and change notifications are
 				// raised.
@@ -171,7 +171,7 @@ namespace R3.Avalanche.Client.Modules.ObjectivesV1
 				// Any string is stored. AvailableCapabilityLevels is not consulted here.
 				_assessmentData.CapabilityRatings[capabilityId] = rating;
 				_assessment.CustomData.SetCustomData(_assessmentData);
-				ExtensionUtils.NotifyItemsChanged(executor, new[] { capability });
+				ExtensionUtils.NotifyItemsChanged(executor, capability);
 			}
 		}
 

@@ -77,19 +77,19 @@ public class ObjectivesV1ReviewTimelineExtension : IAssessmentScreenTimelineExte
             item.Strength.ObservationTime = TimeSpan.FromSeconds(args.NewTime);
 	        // AppliesToLogin is set only when the item lands on a Login zone track. On any other
 	        // track it is cleared to null.
-	        item.Strength.AppliesToLogin = args.NewTrack.ZoneType == ScenarioEventZone.Person ? args.NewTrack.ZoneTitle : null;
+	        item.Strength.AppliesToLogin = args.NewTrack.ZoneType == UserAssignedZoneTypes.Login ? args.NewTrack.ZoneTitle : null;
 	    }
 
         foreach (var item in supportedImprovementItems)
         {
             item.Improvement.ObservationTime = TimeSpan.FromSeconds(args.NewTime);
-            item.Improvement.AppliesToLogin = args.NewTrack.ZoneType == ScenarioEventZone.Person ? args.NewTrack.ZoneTitle : null;
+            item.Improvement.AppliesToLogin = args.NewTrack.ZoneType == UserAssignedZoneTypes.Login ? args.NewTrack.ZoneTitle : null;
         }
 
         foreach (var item in supportedLessonItems)
         {
             item.Lesson.ObservationTime = TimeSpan.FromSeconds(args.NewTime);
-            item.Lesson.AppliesToLogin = args.NewTrack.ZoneType == ScenarioEventZone.Person ? args.NewTrack.ZoneTitle : null;
+            item.Lesson.AppliesToLogin = args.NewTrack.ZoneType == UserAssignedZoneTypes.Login ? args.NewTrack.ZoneTitle : null;
         }
 
         // Request types not listed here send no request, but the items still have their time and
