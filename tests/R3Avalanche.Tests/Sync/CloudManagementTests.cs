@@ -29,9 +29,11 @@ namespace R3.Avalanche.Tests.Sync
 
         // Under Mono 6.8 CloudManagement.Initialise never returns: WCFHoster retries hosting for ever, as
         // NetTcpBinding.ReliableSession is null there (NetworkConstants.getDefaultTcpBinding throws
-        // NullReferenceException) and SSLUtils cannot read the built-in certificate resource. Past
-        // those, Mono's ServiceHost.Open leaves an active ambient System.Transactions transaction on
-        // the hosting thread, so the next NHibernate BeginTransaction there fails (Npgsql enlists).
+        // NullReferenceException). Past that, Mono's ServiceHost.Open leaves an active ambient
+        // System.Transactions transaction on the hosting thread, so the next NHibernate BeginTransaction
+        // there fails (Npgsql enlists), and Mono's duplex client neither takes a reply without the
+        // operation's reply action (BinaryMessageFormatter sends none) nor gives callback operations
+        // their operation behaviours (so the binary-formatted callbacks fail to read).
         [Fact(Skip = "Mono 6.8 cannot host the TcpBased WCF binding (no reliable sessions) that CloudManagement and ServerAgent publish on")]
         public void AConsumersRelayRequestIsRunByAServerAgentOnThisMachine()
         {
