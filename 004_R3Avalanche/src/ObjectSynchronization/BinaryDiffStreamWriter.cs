@@ -55,7 +55,7 @@ namespace ObjectSynchronization {
 		private void writeItem(object item) {
 			var serializedItem = item.SmartSerialize();
 			Serializer.SerializeWithLengthPrefix(fileStream, serializedItem, PrefixStyle.Base128);
-			fileStream.FlushAsync();
+			fileStream.Flush();
 		}
 
 		public void Close() {
