@@ -21,6 +21,7 @@ namespace SubscriptionService
         private readonly Dictionary<string, string> accessTokens = new Dictionary<string, string>();
         private readonly Dictionary<string, string> refreshTokens = new Dictionary<string, string>();
         private readonly object stateLock = new object();
+        private readonly int port;
         private Thread listenThread;
 
         private string accountDisplayName;
@@ -38,14 +39,33 @@ namespace SubscriptionService
         /// </summary>
         public string BaseUrl { get; private set; }
 
+        /// <summary>
+        /// A stand-in on a free port of 127.0.0.1.
+        /// </summary>
+        public SubscriptionServiceStandIn() : this(0)
+        {
+        }
+
+        /// <summary>
+        /// A stand-in on the given port of 127.0.0.1.
+        /// </summary>
+        public SubscriptionServiceStandIn(int port)
+        {
+            this.port = port;
+        }
+
         public void Start()
         {
-            var probe = new TcpListener(IPAddress.Loopback, 0);
-            probe.Start();
-            var port = ((IPEndPoint)probe.LocalEndpoint).Port;
-            probe.Stop();
+            var listenPort = port;
+            if (listenPort == 0)
+            {
+                var probe = new TcpListener(IPAddress.Loopback, 0);
+                probe.Start();
+                listenPort = ((IPEndPoint)probe.LocalEndpoint).Port;
+                probe.Stop();
+            }
 
-            BaseUrl = "http://127.0.0.1:" + port;
+            BaseUrl = "http://127.0.0.1:" + listenPort;
             listener.Prefixes.Add(BaseUrl + "/");
             listener.Start();
             listenThread = new Thread(listen) { IsBackground = true, Name = "SubscriptionServiceStandIn" };
