@@ -80,8 +80,8 @@ namespace R3.Avalanche
         }
 
         /// <summary>
-        /// The client takes the login that the launcher hands on; the launcher encrypts the
-        /// password with AesUtils and an all-zero key.
+        /// The client takes the login that the launcher hands on (the launcher encrypts the
+        /// password with AesUtils and an all-zero key) and sets the client going (ClientStart).
         /// </summary>
         private static int runClient(CommandLineOptions options)
         {
@@ -89,7 +89,7 @@ namespace R3.Avalanche
                 : Encoding.UTF8.GetString(AesUtils.DecryptCipheredBytes(new byte[16], Convert.FromBase64String(options.EncryptedPassword)));
             if (!String.IsNullOrEmpty(options.Server))
                 Console.WriteLine(@"Logging in to {0} as {1}{2}", options.Server, options.Login, password == null ? " (no password given)" : "");
-            return 0;
+            return new ClientStart(options.Login, password).Run();
         }
 
         public static string DescribeAction(AvalancheLinkAction action)
