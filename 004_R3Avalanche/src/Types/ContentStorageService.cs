@@ -1,4 +1,5 @@
 using System;
+using System.ServiceModel;
 using R3.Avalanche.Client;
 using R3.Avalanche.Types.StorageAdapters;
 
@@ -6,8 +7,12 @@ namespace R3.Avalanche.Types
 {
     /// <summary>
     /// The storage service of a standalone machine: each content category is kept in its own
-    /// content storage under the profile's file storage directory, and transfers are local.
+    /// content storage under the profile's file storage directory, and transfers are local. One
+    /// instance is hosted for every caller.
     /// </summary>
+    [ServiceBehavior(InstanceContextMode = InstanceContextMode.Single,
+        UseSynchronizationContext = false,
+        ConcurrencyMode = ConcurrencyMode.Multiple)]
     public class ContentStorageService : IStorageServiceWCF, ITransferCapability
     {
         private readonly FileStorageRecord _storageDirectory;

@@ -86,6 +86,8 @@ namespace R3.Avalanche.Database.NH
                     return NHDBType.Postgres;
                 case DatabaseEngineType.SQLite:
                     return NHDBType.sqlite;
+                case DatabaseEngineType.SQLite_InMemory:
+                    return NHDBType.SqliteInMemory;
                 default:
                     throw new NotImplementedException(string.Format("Can't find the implementation for" +
                         " database configuration of type {0}", engineType));
