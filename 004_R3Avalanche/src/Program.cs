@@ -50,7 +50,7 @@ namespace R3.Avalanche
             CoreUtils.DoStartUpCheck(mode == ServerMode ? AvalancheConstants.DEFAULT_CLOUD_AVALANCHE_SERVER : AvalancheConstants.DEFAULT_CLOUD_AVALANCHE_APP);
             try
             {
-                return mode == ServerMode ? runServer() : runClient(options);
+                return mode == ServerMode ? runServer(options) : runClient(options);
             }
             finally
             {
@@ -59,9 +59,10 @@ namespace R3.Avalanche
         }
 
         /// <summary>
-        /// The server loads the plugins it serves (the customization hub's licence gate decides which).
+        /// The server loads the plugins it serves (the customization hub's licence gate decides which),
+        /// then serves until its input ends (ServerStart).
         /// </summary>
-        private static int runServer()
+        private static int runServer(CommandLineOptions options)
         {
             string pluginsPath = AvalancheConstants.DefaultPluginsPath;
             CustomizationHub.InitCustomizationFromPluginsPath(pluginsPath);
@@ -71,12 +72,12 @@ namespace R3.Avalanche
                 Console.WriteLine(@"Plugins from {0}: {1}", pluginsPath, hub.IsRegistered ? "registered" : "none registered");
                 foreach (string warning in hub.PluginLoadWarnings)
                     Console.WriteLine(@"Plugin warning: {0}", warning);
+                return new Server.ServerStart(options.DataSourceZipFile).Run();
             }
             finally
             {
                 CustomizationHub.ShutdownCustomization();
             }
-            return 0;
         }
 
         /// <summary>

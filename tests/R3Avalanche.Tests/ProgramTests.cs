@@ -1,6 +1,11 @@
 using System;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
+using System.Threading;
 using R3.Avalanche;
+using R3.Avalanche.Types;
+using R3.Avalanche.Upgrade;
 using Xunit;
 
 namespace R3Avalanche.Tests
@@ -8,13 +13,29 @@ namespace R3Avalanche.Tests
     [Collection("Console")]
     public class ProgramTests
     {
-        private static int RunMain(out string output, params string[] args)
+        private static int RunMain(out string output, TextReader input, params string[] args)
         {
             var writer = new StringWriter();
             var original = Console.Out;
+            var originalInput = Console.In;
             Console.SetOut(writer);
+            Console.SetIn(input);
             try { return Program.Main(args); }
-            finally { Console.SetOut(original); output = writer.ToString(); }
+            finally { Console.SetOut(original); Console.SetIn(originalInput); output = writer.ToString(); }
+        }
+
+        /// <summary>
+        /// Standard input that ends when the test ends it.
+        /// </summary>
+        private class HeldInput : TextReader
+        {
+            public readonly ManualResetEventSlim Ended = new ManualResetEventSlim();
+
+            public override string ReadLine()
+            {
+                Ended.Wait();
+                return null;
+            }
         }
 
         [Fact]
@@ -28,7 +49,9 @@ namespace R3Avalanche.Tests
             try
             {
                 string output;
-                var rc = RunMain(out output, linkFile, "--server", "localhost", "-u", "alice", "--startupmode", "server");
+                // The server serves until its input ends: here at once. Its profile is the in-memory one, apart
+                // from the machine's Profiles.db.
+                var rc = RunMain(out output, new StringReader(""), linkFile, "--server", "localhost", "-u", "alice", "--startupmode", "server", "-d", "none.zip");
                 Assert.Equal(0, rc);
                 Assert.Contains("start scenario scn-42 version 7", output);
                 Assert.Contains("server mode", output);
@@ -40,10 +63,43 @@ namespace R3Avalanche.Tests
         public void BadOptionPrintsTheUsage()
         {
             string output;
-            var rc = RunMain(out output, "--no-such-option");
+            var rc = RunMain(out output, new StringReader(""), "--no-such-option");
             Assert.Equal(1, rc);
             Assert.Contains("--no-such-option", output);
             Assert.Contains("--startupmode", output);
+        }
+
+        [Fact]
+        public void ServerModeMigratesItsProfileAndServesTheTransferPortUntilItsInputEnds()
+        {
+            // With a data source zip file the profile is the in-memory one (SQLite in the temporary folder).
+            var input = new HeldInput();
+            string output = null;
+            int rc = -1;
+            var server = new Thread(() => rc = RunMain(out output, input, "--startupmode", "server", "--datasourcezipfile", "none.zip"));
+            server.Start();
+            bool connected = false;
+            for (int i = 0; i < 1200 && !connected && server.IsAlive; i++)
+            {
+                try
+                {
+                    using (var client = new TcpClient())
+                        client.Connect(IPAddress.Loopback, NetworkConstants.TRANSFER_SERVICE_PORT);
+                    connected = true;
+                }
+                catch (SocketException)
+                {
+                    Thread.Sleep(100);
+                }
+            }
+            input.Ended.Set();
+            Assert.True(server.Join(TimeSpan.FromMinutes(2)));
+
+            Assert.True(connected);
+            Assert.Equal(0, rc);
+            Assert.Contains("storage version " + DatabaseUpgradeManager.LATEST_STORAGE_VERSION, output);
+            Assert.Contains("User: admin", output);
+            Assert.Contains("Server stopped", output);
         }
 
         [Fact]
