@@ -367,6 +367,8 @@ namespace R3.Avalanche.Updates
         private void closeButton_Click(object sender, EventArgs e)
         {
             DialogResult = DialogResult.OK;
+            // Shown as a window of its own (not a dialog), the result alone does not close it.
+            Close();
         }
 
         private void updateListBox_DrawItem(object sender, DrawItemEventArgs e)
