@@ -5,22 +5,28 @@ using System.Text;
 namespace R3.Avalanche.Utils
 {
 	/// <summary>
-	/// AES with the caller's key in counter mode (the counter starting at zero), so that the
-	/// ciphered bytes are exactly as long as the plain ones: the transfers send fixed-size
-	/// blocks. The same call in reverse deciphers.
+	/// AES with the caller's key (CBC from an all-zero IV) and PKCS7 padding: the ciphered bytes
+	/// are the plain ones padded to the next whole 16-byte block (a transfer chunk of 51184 bytes
+	/// is sent as 51200), and deciphering takes the padding off again.
 	/// </summary>
 	public static class AesUtils
 	{
-		private const int BLOCK_SIZE = 16;
-
 		public static byte[] EncryptBytes(byte[] key, byte[] data)
 		{
-			return applyKeyStream(key, data);
+			using (Aes aes = createAes(key))
+			using (ICryptoTransform encryptor = aes.CreateEncryptor())
+			{
+				return encryptor.TransformFinalBlock(data, 0, data.Length);
+			}
 		}
 
 		public static byte[] DecryptCipheredBytes(byte[] key, byte[] cipheredData)
 		{
-			return applyKeyStream(key, cipheredData);
+			using (Aes aes = createAes(key))
+			using (ICryptoTransform decryptor = aes.CreateDecryptor())
+			{
+				return decryptor.TransformFinalBlock(cipheredData, 0, cipheredData.Length);
+			}
 		}
 
 		public static byte[] EncryptText(byte[] key, string text)
@@ -28,42 +34,14 @@ namespace R3.Avalanche.Utils
 			return EncryptBytes(key, Encoding.UTF8.GetBytes(text ?? ""));
 		}
 
-		private static byte[] applyKeyStream(byte[] key, byte[] data)
+		private static Aes createAes(byte[] key)
 		{
-			byte[] result = new byte[data.Length];
-			using (Aes aes = Aes.Create())
-			{
-				aes.Mode = CipherMode.ECB;
-				aes.Padding = PaddingMode.None;
-				aes.Key = key;
-				using (ICryptoTransform encryptor = aes.CreateEncryptor())
-				{
-					byte[] counter = new byte[BLOCK_SIZE];
-					byte[] keyStream = new byte[BLOCK_SIZE];
-					for (int offset = 0; offset < data.Length; offset += BLOCK_SIZE)
-					{
-						encryptor.TransformBlock(counter, 0, BLOCK_SIZE, keyStream, 0);
-						int count = Math.Min(BLOCK_SIZE, data.Length - offset);
-						for (int i = 0; i < count; i++)
-						{
-							result[offset + i] = (byte)(data[offset + i] ^ keyStream[i]);
-						}
-						incrementCounter(counter);
-					}
-				}
-			}
-			return result;
-		}
-
-		private static void incrementCounter(byte[] counter)
-		{
-			for (int i = counter.Length - 1; i >= 0; i--)
-			{
-				if (++counter[i] != 0)
-				{
-					return;
-				}
-			}
+			Aes aes = Aes.Create();
+			aes.Mode = CipherMode.CBC;
+			aes.Padding = PaddingMode.PKCS7;
+			aes.Key = key;
+			aes.IV = new byte[16];
+			return aes;
 		}
 	}
 }

@@ -126,17 +126,30 @@ namespace R3Avalanche.Tests.Core
         }
 
         [Fact]
-        public void TransferBlocksKeepTheirSizeWhenCipheredAndComeBackWithTheSameKeyOnly()
+        public void FilesOfMoreThanOneChunkGoBothWaysThroughTheTransferServerUnchanged()
         {
-            // TransferServer refuses a ciphered chunk that isn't 51200 bytes long.
-            var block = new byte[51200];
-            new Random(1).NextBytes(block);
-            byte[] key = Enumerable.Range(1, 16).Select(i => (byte)i).ToArray();
-            byte[] ciphered = AesUtils.EncryptBytes(key, block);
-            Assert.Equal(51200, ciphered.Length);
-            Assert.NotEqual(block, ciphered);
-            Assert.Equal(block, AesUtils.DecryptCipheredBytes(key, ciphered));
-            Assert.NotEqual(block, AesUtils.DecryptCipheredBytes(new byte[16], ciphered));
+            // The transfers cipher 51184-byte chunks into 51200-byte blocks.
+            var data = new byte[130000];
+            new Random(1).NextBytes(data);
+            var server = new TransferServer(0, Enumerable.Range(1, 16).Select(i => (byte)i).ToArray());
+            string uploaded = null;
+            server.OnTransferFinished += (id, direction, file) => uploaded = file;
+            server.Start();
+            try
+            {
+                Utilities.Wait(TimeSpan.FromSeconds(10), () => server.ListenerPort == 0, new TimeoutException());
+                var client = new TransferClient("127.0.0.1", server.ListenerPort, server.SecurityKey);
+                string source = FileUtils.GetTempFileName();
+                File.WriteAllBytes(source, data);
+
+                client.UploadData(server.PrepareReceivingData(), source).StartAndWait();
+                Assert.Equal(data, File.ReadAllBytes(uploaded));
+
+                var download = client.DownloadData(server.PrepareSendingData(source));
+                download.StartAndWait();
+                Assert.Equal(data, File.ReadAllBytes(download.DataFile));
+            }
+            finally { server.Stop(); }
         }
 
         [Fact]
