@@ -224,7 +224,7 @@ namespace R3.Avalanche.Server
 
         private static void getServerDetails(string serverAlias, out string applicationName, out Version version, out string semanticVersion)
         {
-            applicationName = ProductDetails.ApplicationName;
+            applicationName = AvalancheConstants.DEFAULT_CLOUD_AVALANCHE_APP;
             version = VersionUtils.GetCurrentVersion();
             semanticVersion = null;
         }
