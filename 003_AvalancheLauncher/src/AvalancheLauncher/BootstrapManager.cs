@@ -752,7 +752,7 @@ namespace AvalancheLauncher
             }
 
             serverAlias = null;
-            return WCFClientBuilder.CreateProxy<IAvalancheBootstrapperService>(serverName, 40503, "AvalancheBootstrapper.svc");
+            return WCFClientBuilder.CreateProxy<IAvalancheBootstrapperService>(serverName, 40503, "AvalancheBootstrapper.svc", NetworkConstants.BOOTSTRAPPER_SERVICE_PROTOCOL);
 
         }
 
