@@ -10,7 +10,7 @@ namespace R3.Avalanche
 	{
 		private static readonly ResourceDictionary _dictionary = new ResourceDictionary
 		{
-			Source = new Uri("pack://application:,,,/R3Avalanche;component/src/Avalanche Common Styles.xaml", UriKind.Absolute)
+			Source = new Uri("pack://application:,,,/AvalancheSTApp;component/src/Avalanche Common Styles.xaml", UriKind.Absolute)
 		};
 
 		/// <summary>

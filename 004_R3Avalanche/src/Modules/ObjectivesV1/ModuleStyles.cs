@@ -7,7 +7,7 @@ namespace R3.Avalanche.Modules.ObjectivesV1 {
             = new ResourceDictionary {
                 Source =
                     new Uri(
-                        "pack://application:,,,/R3Avalanche;component/src/Modules/ObjectivesV1/ModuleStyles.xaml",
+                        "pack://application:,,,/AvalancheSTApp;component/src/Modules/ObjectivesV1/ModuleStyles.xaml",
                         UriKind.Absolute)
             };
 

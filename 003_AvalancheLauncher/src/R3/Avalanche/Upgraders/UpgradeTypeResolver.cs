@@ -5,7 +5,7 @@ using R3.Avalanche.Utils;
 namespace R3.Avalanche.Upgraders
 {
     /// <summary>
-    /// Since 4.0 the Avalanche assemblies are built as the one assembly R3Avalanche. Names of the
+    /// Since 4.0 the Avalanche assemblies are built as the one assembly AvalancheSTApp. Names of the
     /// R3.Avalanche.* assemblies that data or references still carry are mapped onto it.
     /// </summary>
     public static class UpgradeTypeResolver
@@ -17,11 +17,11 @@ namespace R3.Avalanche.Upgraders
         static bool isAvalancheAssemblyName(string assemblyName)
         {
             var simpleName = new AssemblyName(assemblyName).Name;
-            return simpleName == "R3Avalanche" || simpleName.StartsWith("R3.Avalanche", StringComparison.Ordinal);
+            return simpleName == "AvalancheSTApp" || simpleName.StartsWith("R3.Avalanche", StringComparison.Ordinal);
         }
 
         /// <summary>
-        /// The R3Avalanche assembly for any Avalanche assembly name, null for any other.
+        /// The AvalancheSTApp assembly for any Avalanche assembly name, null for any other.
         /// </summary>
         public static Assembly MapAssembly(string assemblyName)
         {
@@ -34,7 +34,7 @@ namespace R3.Avalanche.Upgraders
         {
             /// <summary>
             /// "Type, Assembly" with an Avalanche assembly, or a bare type name, is looked up in
-            /// R3Avalanche.
+            /// AvalancheSTApp.
             /// </summary>
             public Type ResolveType(string typeName)
             {
