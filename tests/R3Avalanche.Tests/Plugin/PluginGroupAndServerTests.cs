@@ -31,22 +31,24 @@ namespace R3Avalanche.Tests.Plugin
         }
 
         [Fact]
-        public void OutsideTheSTProducts_TheCustomizationHubLoadsNoPlugin_FromAFolderThatHoldsOne()
+        public void ForTheSTProducts_TheCustomizationHubLoadsThePlugin_FromAFolderThatHoldsOne()
         {
             string folder = Path.Combine(Path.GetTempPath(), "plugins-" + Guid.NewGuid().ToString("N"));
             Directory.CreateDirectory(folder);
             File.Copy(typeof(NoticeboardPlugin).Assembly.Location, Path.Combine(folder, "Noticeboard.dll"));
+            // The hub's machine cache keeps a folder's plugin paths under its files' names and contents.
+            File.WriteAllText(Path.Combine(folder, "folder.txt"), folder);
             try
             {
-                Assert.False(LicenseService.IsSTProduct);
+                // The program, AvalancheSTApp.exe, is the product "Avalanche ST App".
+                Assert.True(LicenseService.IsSTProduct);
                 // The hub that InitCustomizationFromPluginsPath builds, made here apart from the
                 // program's own instance.
                 var hub = (CustomizationHub)Activator.CreateInstance(typeof(CustomizationHub), BindingFlags.NonPublic | BindingFlags.Instance, null, new object[] { folder }, null);
                 var group = (PluginGroup)hub.PluginGroup;
 
-                Assert.Empty(group.PluginClasses);
-                Assert.Empty(group.SupportedAppServerIds);
-                Assert.Null(group.CreateAppServer("Noticeboard"));
+                Assert.Equal(new[] { "Noticeboard" }, group.SupportedAppServerIds);
+                Assert.NotNull(group.CreateAppServer("Noticeboard"));
             }
             finally
             {
