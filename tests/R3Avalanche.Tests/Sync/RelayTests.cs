@@ -54,18 +54,18 @@ namespace R3.Avalanche.Tests.Sync
                     Assert.Equal(7, fragment.SequenceNumber);
                     Assert.Equal(first, fragment.Data);
 
-                    // 3000 bytes make 14 codewords of 32 parity bytes: a run of 14 * 16 lost bytes is repaired
+                    // 3000 bytes make 13 codewords of 16 parity bytes: a run of 13 * 8 lost bytes is repaired
                     var second = payload(2, 3000);
                     using (var raw = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
                     {
-                        var datagram = damagedDatagram(new UdpFragment("sender", 8, second, new[] { "receiver" }), 14 * 16);
+                        var datagram = damagedDatagram(new UdpFragment("sender", 8, second, new[] { "receiver" }), 13 * 8);
                         raw.Send(datagram, datagram.Length, serverEndPoint);
                         Assert.True(received.TryTake(out fragment, 5000));
                         Assert.Equal(8, fragment.SequenceNumber);
                         Assert.Equal(second, fragment.Data);
 
                         // beyond what the parity repairs, the datagram is dropped rather than delivered damaged
-                        datagram = damagedDatagram(new UdpFragment("sender", 9, second, new[] { "receiver" }), 14 * 40);
+                        datagram = damagedDatagram(new UdpFragment("sender", 9, second, new[] { "receiver" }), 13 * 40);
                         raw.Send(datagram, datagram.Length, serverEndPoint);
                         Assert.False(received.TryTake(out fragment, 1000));
                     }

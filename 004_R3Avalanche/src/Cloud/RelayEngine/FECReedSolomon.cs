@@ -6,11 +6,13 @@ namespace R3.Avalanche.Utils
     /// Forward error correction for one UDP datagram: Reed-Solomon over GF(2^8) (polynomial 0x11D),
     /// PARITY_BYTES parity bytes per codeword of at most 255 bytes. The length-prefixed data is split
     /// into equal codewords whose bytes are interleaved, so a run of lost or damaged bytes is spread
-    /// over all codewords; each codeword repairs up to PARITY_BYTES / 2 bad bytes.
+    /// over all codewords; each codeword repairs up to PARITY_BYTES / 2 bad bytes. 16 parity bytes
+    /// per 239 data bytes keep a full UdpFragment (MAX_PAYLOAD_SIZE) with its header within one
+    /// 65507-byte datagram.
     /// </summary>
     public static class FECReedSolomon
     {
-        public const int PARITY_BYTES = 32;
+        public const int PARITY_BYTES = 16;
         const int MAX_CODEWORD = 255;
         const int MAX_DATA_PER_CODEWORD = MAX_CODEWORD - PARITY_BYTES;
         const int LENGTH_PREFIX = 4;
