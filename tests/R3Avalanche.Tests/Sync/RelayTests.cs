@@ -54,6 +54,13 @@ namespace R3.Avalanche.Tests.Sync
                     Assert.Equal(7, fragment.SequenceNumber);
                     Assert.Equal(first, fragment.Data);
 
+                    // a full part of a larger message fits one datagram and arrives as a part
+                    var parts = MultipleUdpFragment.GenerateUdpFragments("sender", 10, payload(3, 2 * UdpFragment.MAX_PAYLOAD_SIZE), new[] { "receiver" });
+                    sender.Send(serverEndPoint, parts[0]);
+                    Assert.True(received.TryTake(out fragment, 5000));
+                    Assert.Equal(2, Assert.IsType<MultipleUdpFragment>(fragment).TotalParts);
+                    Assert.Equal(parts[0].Data, fragment.Data);
+
                     // 3000 bytes make 13 codewords of 16 parity bytes: a run of 13 * 8 lost bytes is repaired
                     var second = payload(2, 3000);
                     using (var raw = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))

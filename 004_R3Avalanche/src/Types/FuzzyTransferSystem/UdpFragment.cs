@@ -5,7 +5,12 @@ using R3.Avalanche.Utils;
 
 namespace R3.Avalanche.Types.FuzzyTransferSystem
 {
+    /// <summary>
+    /// ProtoInclude tag 10000 names MultipleUdpFragment in protobuf data and sits clear of the
+    /// member tags 1–4.
+    /// </summary>
     [ProtoContract]
+    [ProtoInclude(10000, typeof(MultipleUdpFragment))]
     public class UdpFragment
     {
         //max value for a ushort is 65535
