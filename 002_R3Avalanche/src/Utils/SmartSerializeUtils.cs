@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using ProtoBuf;
 using ProtoBuf.Meta;
@@ -23,6 +24,15 @@ namespace R3.Avalanche.Utils
 		public static object FromByteArray(this byte[] data)
 		{
 			return SerializeUtils.FromByteArray(data);
+		}
+
+		/// <summary>
+		/// Writes a dictionary with protobuf-net, as ProtoSerializerUtils reads it back: the
+		/// whiteboard items' diffs come this way.
+		/// </summary>
+		public static byte[] ToByteArray<TKey, TValue>(this Dictionary<TKey, TValue> dictionary)
+		{
+			return ProtoSerializerUtils.ToByteArray(dictionary);
 		}
 
 		/// <summary>
