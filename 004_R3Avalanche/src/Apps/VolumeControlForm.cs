@@ -23,10 +23,10 @@ namespace R3.Avalanche.Apps
 			ShowInTaskbar = false;
 			StartPosition = FormStartPosition.Manual;
 			Text = "Volume";
-			ClientSize = new Size(300, 150);
+			// DefaultOSHub shows it at 100x285: each level's caption above its slider.
+			Size = new Size(100, 285);
 
-			var layout = new TableLayoutPanel { Dock = DockStyle.Fill, ColumnCount = 2, RowCount = 3 };
-			layout.ColumnStyles.Add(new ColumnStyle(SizeType.Absolute, 90));
+			var layout = new TableLayoutPanel { Dock = DockStyle.Fill, ColumnCount = 1, RowCount = 6 };
 			layout.ColumnStyles.Add(new ColumnStyle(SizeType.Percent, 100));
 			addRow(layout, "Playback", playbackVolume, 0);
 			addRow(layout, "Phone", phoneVolume, 1);
@@ -79,9 +79,10 @@ namespace R3.Avalanche.Apps
 
 		private static void addRow(TableLayoutPanel layout, string caption, TrackBar trackBar, int row)
 		{
+			layout.RowStyles.Add(new RowStyle(SizeType.AutoSize));
 			layout.RowStyles.Add(new RowStyle(SizeType.Percent, 33));
-			layout.Controls.Add(new Label { Text = caption, Dock = DockStyle.Fill, TextAlign = ContentAlignment.MiddleLeft }, 0, row);
-			layout.Controls.Add(trackBar, 1, row);
+			layout.Controls.Add(new Label { Text = caption, AutoSize = true, Anchor = AnchorStyles.Left }, 0, 2 * row);
+			layout.Controls.Add(trackBar, 0, 2 * row + 1);
 		}
 	}
 }
