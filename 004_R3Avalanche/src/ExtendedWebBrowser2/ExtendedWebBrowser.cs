@@ -1,5 +1,7 @@
 using System;
-using System.ComponentModel;
+using System.Runtime.InteropServices;
+using System.Text;
+using System.Web;
 using System.Windows.Forms;
 
 namespace ExtendedWebBrowser2
@@ -24,44 +26,70 @@ namespace ExtendedWebBrowser2
 
         private WebBrowserReadyState lastReadyState;
 
-        protected override void OnNavigating(WebBrowserNavigatingEventArgs e)
+        private AxHost.ConnectionPointCookie cookie;
+
+        /// <summary>
+        /// Joins the browser's own events (DWebBrowserEvents2) after WebBrowser's: BeforeNavigate2
+        /// gives StartNavigate the posted data and its headers, NewWindow3 gives StartNewWindow the
+        /// new window's address and takes back the browser that is to show it.
+        /// </summary>
+        protected override void CreateSink()
         {
-            bool childFrame = Document != null && !string.IsNullOrEmpty(e.TargetFrameName);
-            var args = new BrowserExtendedNavigatingEventArgs(e.Url, e.TargetFrameName, childFrame, UrlContext.None);
+            base.CreateSink();
+            cookie = new AxHost.ConnectionPointCookie(ActiveXInstance, new BrowserEvents(this), typeof(DWebBrowserEvents2));
+        }
+
+        protected override void DetachSink()
+        {
+            if (cookie != null)
+            {
+                cookie.Disconnect();
+                cookie = null;
+            }
+            base.DetachSink();
+        }
+
+        private void beforeNavigate(string url, string frame, byte[] postData, string headers, ref bool cancel)
+        {
+            bool childFrame = Document != null && !string.IsNullOrEmpty(frame);
+            var args = new BrowserExtendedNavigatingEventArgs(new Uri(url, UriKind.RelativeOrAbsolute), frame, childFrame, UrlContext.None);
+            // The fields of a url-encoded form, less a trailing NUL.
+            if (postData != null && headers != null && headers.IndexOf("application/x-www-form-urlencoded", StringComparison.OrdinalIgnoreCase) >= 0)
+            {
+                var fields = HttpUtility.ParseQueryString(Encoding.ASCII.GetString(postData).TrimEnd('\0'));
+                foreach (string key in fields.AllKeys)
+                {
+                    if (key != null)
+                    {
+                        args.PostDataInfo[key] = fields[key];
+                    }
+                }
+            }
 
             if (StartNavigate != null)
             {
                 StartNavigate(this, args);
             }
 
-            if (args.Cancel)
+            cancel = args.Cancel;
+            if (args.Cancel && args.ReplacementURL != null)
             {
-                e.Cancel = true;
-                if (args.ReplacementURL != null)
-                {
-                    BeginInvoke((Action)(() => Navigate(args.ReplacementURL, args.Frame)));
-                }
-                return;
+                BeginInvoke((Action)(() => Navigate(args.ReplacementURL, args.Frame)));
             }
-
-            base.OnNavigating(e);
         }
 
-        protected override void OnNewWindow(CancelEventArgs e)
+        /// <summary>
+        /// The host may hand back, as AutomationObject, the browser that is to show the new window.
+        /// </summary>
+        private void newWindow(ref object ppDisp, ref bool cancel, uint flags, string url)
         {
-            Uri url;
-            // WebBrowser does not name the new window's address; the link under the pointer is
-            // the one the status bar shows.
-            if (StartNewWindow != null && Uri.TryCreate(StatusText, UriKind.Absolute, out url))
+            if (StartNewWindow != null)
             {
-                var args = new BrowserExtendedNavigatingEventArgs(url, null, false, UrlContext.UserInited);
+                var args = new BrowserExtendedNavigatingEventArgs(new Uri(url, UriKind.RelativeOrAbsolute), null, false, (UrlContext)flags);
                 StartNewWindow(this, args);
-                // The host opens the window itself.
-                e.Cancel = true;
-                return;
+                ppDisp = args.AutomationObject;
+                cancel = args.Cancel;
             }
-
-            base.OnNewWindow(e);
         }
 
         protected override void OnDocumentCompleted(WebBrowserDocumentCompletedEventArgs e)
@@ -108,5 +136,39 @@ namespace ExtendedWebBrowser2
 
             base.WndProc(ref m);
         }
+
+        [ClassInterface(ClassInterfaceType.None)]
+        private class BrowserEvents : StandardOleMarshalObject, DWebBrowserEvents2
+        {
+            private readonly ExtendedWebBrowser browser;
+
+            public BrowserEvents(ExtendedWebBrowser browser)
+            {
+                this.browser = browser;
+            }
+
+            public void BeforeNavigate2(object pDisp, ref object URL, ref object Flags, ref object TargetFrameName, ref object PostData, ref object Headers, ref bool Cancel)
+            {
+                browser.beforeNavigate((string)URL, TargetFrameName as string, PostData as byte[], Headers as string, ref Cancel);
+            }
+
+            public void NewWindow3(ref object ppDisp, ref bool Cancel, uint dwFlags, string bstrUrlContext, string bstrUrl)
+            {
+                browser.newWindow(ref ppDisp, ref Cancel, dwFlags, bstrUrl);
+            }
+        }
+    }
+
+    /// <summary>
+    /// The browser's events (DWebBrowserEvents2) that ExtendedWebBrowser takes.
+    /// </summary>
+    [ComImport, Guid("34A715A0-6587-11D0-924A-0020AFC7AC4D"), InterfaceType(ComInterfaceType.InterfaceIsIDispatch), TypeLibType(TypeLibTypeFlags.FHidden)]
+    public interface DWebBrowserEvents2
+    {
+        [DispId(250)]
+        void BeforeNavigate2([In, MarshalAs(UnmanagedType.IDispatch)] object pDisp, [In] ref object URL, [In] ref object Flags, [In] ref object TargetFrameName, [In] ref object PostData, [In] ref object Headers, [In, Out] ref bool Cancel);
+
+        [DispId(273)]
+        void NewWindow3([In, Out, MarshalAs(UnmanagedType.IDispatch)] ref object ppDisp, [In, Out] ref bool Cancel, [In] uint dwFlags, [In, MarshalAs(UnmanagedType.BStr)] string bstrUrlContext, [In, MarshalAs(UnmanagedType.BStr)] string bstrUrl);
     }
 }
