@@ -43,7 +43,7 @@ namespace ExtendedWebBrowser2
         /// <summary>
         /// The posted form fields.
         /// </summary>
-        public Dictionary<string, string> PostDataInfo { get; private set; }
+        public Dictionary<string, string> PostDataInfo { get; internal set; }
 
         /// <summary>
         /// For a new window: the browser that is to show it.
@@ -66,13 +66,21 @@ namespace ExtendedWebBrowser2
 
         private static Dictionary<string, string> parseQuery(Uri url)
         {
-            var result = new Dictionary<string, string>();
             if (url == null || !url.IsAbsoluteUri || string.IsNullOrEmpty(url.Query))
             {
-                return result;
+                return new Dictionary<string, string>();
             }
 
-            var fields = HttpUtility.ParseQueryString(url.Query);
+            return ParseFields(url.Query);
+        }
+
+        /// <summary>
+        /// The fields of url-encoded text: a query string or a posted form.
+        /// </summary>
+        internal static Dictionary<string, string> ParseFields(string text)
+        {
+            var result = new Dictionary<string, string>();
+            var fields = HttpUtility.ParseQueryString(text);
             foreach (string key in fields.AllKeys)
             {
                 if (key != null)

@@ -1,7 +1,6 @@
 using System;
 using System.Runtime.InteropServices;
 using System.Text;
-using System.Web;
 using System.Windows.Forms;
 
 namespace ExtendedWebBrowser2
@@ -56,14 +55,7 @@ namespace ExtendedWebBrowser2
             // The fields of a url-encoded form, less a trailing NUL.
             if (postData != null && headers != null && headers.IndexOf("application/x-www-form-urlencoded", StringComparison.OrdinalIgnoreCase) >= 0)
             {
-                var fields = HttpUtility.ParseQueryString(Encoding.ASCII.GetString(postData).TrimEnd('\0'));
-                foreach (string key in fields.AllKeys)
-                {
-                    if (key != null)
-                    {
-                        args.PostDataInfo[key] = fields[key];
-                    }
-                }
+                args.PostDataInfo = BrowserExtendedNavigatingEventArgs.ParseFields(Encoding.ASCII.GetString(postData).TrimEnd('\0'));
             }
 
             if (StartNavigate != null)
