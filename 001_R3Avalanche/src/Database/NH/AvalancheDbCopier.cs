@@ -108,11 +108,11 @@ namespace R3.Avalanche.Database.NH
                 return false;
             }
 
-            // Placeholder {10} comes last in the argument list but first in the text. The
-            // connection values go into the URLs as they are, with no percent-encoding.
-            string command = string.Format("cd {10} & pg_dump postgresql://{0}:{1}@{2}:{3}/{4} | psql postgresql://{5}:{6}@{7}:{8}/{9}",
-                sourceConnection.Username, sourceConnection.Password, sourceConnection.Host, sourceConnection.Port, sourceConnection.Database,
-                targetConnection.Username, targetConnection.Password, targetConnection.Host, targetConnection.Port, targetConnection.Database, pgBinDirectory);
+            // Placeholder {10} comes last in the argument list but first in the text. User names
+            // and passwords are percent-encoded; the other connection values go in as they are.
+            string command = string.Format("cd {10} & pg_dump postgresql://{0}:{1}@{2}:{3}/{4} | psql -v ON_ERROR_STOP=1 postgresql://{5}:{6}@{7}:{8}/{9}",
+                Uri.EscapeDataString(sourceConnection.Username ?? ""), Uri.EscapeDataString(sourceConnection.Password ?? ""), sourceConnection.Host, sourceConnection.Port, sourceConnection.Database,
+                Uri.EscapeDataString(targetConnection.Username ?? ""), Uri.EscapeDataString(targetConnection.Password ?? ""), targetConnection.Host, targetConnection.Port, targetConnection.Database, pgBinDirectory);
 
             try
             {
@@ -125,10 +125,12 @@ namespace R3.Avalanche.Database.NH
 
                 process.StartInfo = startInfo;
                 process.Start();
-                // The wait result is ignored, and so is the exit code. True means only that
-                // cmd.exe started: a dump that fails or runs longer than 600000 ms still returns
-                // true.
-                process.WaitForExit(600000); // 10 minutes
+                // A command that runs longer than 600000 ms or exits with a non-zero code, as psql
+                // does when a statement of the restore fails, returns false.
+                if (!process.WaitForExit(600000) || process.ExitCode != 0) // 10 minutes
+                {
+                    return false;
+                }
 
                 return true;
             }
@@ -193,6 +195,10 @@ namespace R3.Avalanche.Database.NH
                 return sourceValue;
             }
             if (sourceType == typeof (string))
+            {
+                return sourceValue;
+            }
+            if (sourceType.IsValueType)
             {
                 return sourceValue;
             }
