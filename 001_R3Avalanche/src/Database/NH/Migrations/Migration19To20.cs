@@ -215,7 +215,7 @@ namespace R3.Avalanche.Database.NH.Migrations
                 .FromTable("session");
 
             // Stamped last, so a run that fails part way leaves the old version in place.
-            AppMigrationSettings.LegacyStorageVersionService.UpdateStorageVersion(VersionTo, DateTime.Now);
+            Execute.WithConnection((connection, transaction) => AppMigrationSettings.LegacyStorageVersionService.UpdateStorageVersion(VersionTo, DateTime.Now));
         }
 
 
