@@ -70,7 +70,7 @@ namespace R3.Avalanche.Database.NH.Migrations
             // Records the new storage version only after the table has been created and every
             // scenario's links written, so a failure before this point leaves the version at its
             // old value.
-            AppMigrationSettings.LegacyStorageVersionService.UpdateStorageVersion(VersionTo, DateTime.Now);
+            Execute.WithConnection((connection, transaction) => AppMigrationSettings.LegacyStorageVersionService.UpdateStorageVersion(VersionTo, DateTime.Now));
         }
 
         private void migrateUp(IDbConnection dbConnection, IDbTransaction dbTransaction)
@@ -167,8 +167,11 @@ namespace R3.Avalanche.Database.NH.Migrations
         public static string[] GetAllUsedContentIds(ScenarioDetails201604130023 details, ScenarioStructure structure)
         {
             Set<string> contentIds = new Set<string>();
-            contentIds.Include(details.Script.GetAllUsedContentIds());
-            contentIds.Include(details.Features.GetAllUsedContentIds().ToArray());
+            if (details != null)
+            {
+                contentIds.Include(details.Script.GetAllUsedContentIds());
+                contentIds.Include(details.Features.GetAllUsedContentIds().ToArray());
+            }
             if (structure != null)
             {
                 foreach (string regionName in structure.GetScenarioRegionNames())
