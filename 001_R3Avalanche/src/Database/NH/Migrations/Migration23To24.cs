@@ -125,7 +125,7 @@ namespace R3.Avalanche.Database.NH.Migrations
 
         void migrateUp(System.Data.IDbConnection dbConnection, System.Data.IDbTransaction dbTransaction)
         {
-            var mappedTypes = new List<Type> { typeof(DbScenario201604130024) };
+            var mappedTypes = new List<Type> { typeof(DbScenario201604130024Map) };
             
             using (var nhibSession = GetNHibernateSession<DbScenario201604130024>(dbConnection, mappedTypes))
             {
@@ -154,6 +154,8 @@ namespace R3.Avalanche.Database.NH.Migrations
                         nhibSession.Update(scenario);
                     }
                 }
+
+                nhibSession.Flush();
             }
 
         }
