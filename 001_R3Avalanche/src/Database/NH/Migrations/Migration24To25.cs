@@ -71,7 +71,7 @@ namespace R3.Avalanche.Database.NH.Migrations
             // those columns.
             Execute.WithConnection(migrateUp);
 
-            AppMigrationSettings.LegacyStorageVersionService.UpdateStorageVersion(this.VersionTo, DateTime.Now);
+            Execute.WithConnection((dbConnection, dbTransaction) => AppMigrationSettings.LegacyStorageVersionService.UpdateStorageVersion(this.VersionTo, DateTime.Now));
         }
 
         void migrateUp(System.Data.IDbConnection dbConnection, System.Data.IDbTransaction dbTransaction)
