@@ -107,7 +107,7 @@ namespace R3.Avalanche.Database.NH.Migrations
 
             // Recorded last, so a failure before this point leaves the version at 25 and the step
             // runs again.
-            AppMigrationSettings.LegacyStorageVersionService.UpdateStorageVersion(this.VersionTo, DateTime.Now);
+            Execute.WithConnection((connection, transaction) => AppMigrationSettings.LegacyStorageVersionService.UpdateStorageVersion(this.VersionTo, DateTime.Now));
         }
 
         void migrateUp(System.Data.IDbConnection dbConnection, System.Data.IDbTransaction dbTransaction)
