@@ -40,9 +40,9 @@ namespace R3.Avalanche.Database.NH.Migrations
             Execute.WithConnection(migrateUp);
             Delete.Column("assessment").FromTable("session");
             // The legacy storage version is only recorded after both the data move and the column
-            // drop have been issued, so the early-return check in Up sees 27 only once that work
+            // drop have run, so the early-return check in Up sees 27 only once that work
             // is done.
-            AppMigrationSettings.LegacyStorageVersionService.UpdateStorageVersion(VersionTo, DateTime.Now);
+            Execute.WithConnection((connection, transaction) => AppMigrationSettings.LegacyStorageVersionService.UpdateStorageVersion(VersionTo, DateTime.Now));
         }
 
         private void migrateUp(IDbConnection dbConnection, IDbTransaction dbTransaction)
