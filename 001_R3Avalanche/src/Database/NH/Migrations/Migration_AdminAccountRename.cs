@@ -40,9 +40,12 @@ namespace R3.Avalanche.Database.NH.Migrations
                 // The login is the assigned primary key, so Get looks the row up directly by the
                 // string "admin".
                 var adminUser = session.Get<DbUser201609200000>("admin");
-                adminUser.firstname = "System";
-                adminUser.lastname = "Administrator";
-                session.Update(adminUser);
+                if (adminUser != null)
+                {
+                    adminUser.firstname = "System";
+                    adminUser.lastname = "Administrator";
+                    session.Update(adminUser);
+                }
                 // The commit is what writes the change, because the migrator is not wrapping this
                 // work in a transaction.
                 transaction.Commit();
