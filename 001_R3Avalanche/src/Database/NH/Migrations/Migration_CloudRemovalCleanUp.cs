@@ -91,18 +91,20 @@ namespace R3.Avalanche.Database.NH.Migrations
 
             // The loop ends only once every name has been dequeued and has either not existed or
             // been deleted without throwing. A name that keeps throwing is queued again each time.
+            var queuedForDeletion = new HashSet<string>(System.StringComparer.OrdinalIgnoreCase);
             while (cloudRemovalIds.Any())
             {
                 var candidate = cloudRemovalIds.Dequeue();
-                // The existence check also covers names listed twice or in different casing, since
-                // a table already dropped is simply skipped.
-                if (Schema.Table(candidate).Exists())
+                // Names listed twice or in different casing are skipped once a delete has been
+                // queued, since the existence check does not see deletes that are only queued.
+                if (!queuedForDeletion.Contains(candidate) && Schema.Table(candidate).Exists())
                 {
                     try
                     {
                         // If a delete fails, for example while another table still refers to this
                         // one, it is retried after the rest of the queue.
                         Delete.Table(candidate);
+                        queuedForDeletion.Add(candidate);
                     }
                     catch (System.Exception)
                     {
