@@ -118,6 +118,7 @@ namespace R3.Avalanche.Database.NH.Utils
 					{
 						AppMigrationSettings.Announcer
 							.Write("Migrating item failed", false);
+						throw;
 					}
 				}
 			}
@@ -145,6 +146,7 @@ namespace R3.Avalanche.Database.NH.Utils
                     {
                         AppMigrationSettings.Announcer
                             .Write("Migrating item failed", false);
+                        throw;
                     }
                 }
             }
