@@ -390,6 +390,7 @@ namespace R3.Avalanche.Database.NH.Utils
                     {
                         WindowStyle = ProcessWindowStyle.Hidden,
                         FileName = Path.Combine(postgresBinDir, "psql.exe"),
+                        Arguments = "-v ON_ERROR_STOP=1",
                         UseShellExecute = false,
                         RedirectStandardError = true,
                         RedirectStandardInput = true,
