@@ -88,7 +88,7 @@ namespace R3.Avalanche.Store.NH
         {
             DateTime date = DateTime.FromOADate(competency.date);
             db_scenario scenarioKey1 = competency.scenario;
-            ScenarioKey scenarioKey2 = new ScenarioKey(scenarioKey1.scenarioid, scenarioKey1.vernumber);
+            ScenarioKey scenarioKey2 = scenarioKey1 == null ? ScenarioKey.None : new ScenarioKey(scenarioKey1.scenarioid, scenarioKey1.vernumber);
             AssessableEntity entity;
             // Both login and role empty is how the whole-group entity is persisted, so it maps
             // back to ENTIRE_GROUP rather than an entity with blank fields.
