@@ -99,7 +99,7 @@ namespace R3.Avalanche.Store.NH
                 using (var transaction = session.BeginTransaction())
                 {
                     var item = ConvertDetailsToDB(session, sessionID, itemDetails);
-                    // The submission link goes into its own column only here, which lets
+                    // The submission link goes into its own column, which lets
                     // GetHistoryItemWithUserSubmission query it without deserializing data.
                     if (itemDetails.UserSubmission != null)
                         item.usersubmissionid = itemDetails.UserSubmission.UniqueId;
@@ -135,9 +135,11 @@ namespace R3.Avalanche.Store.NH
             {
                 using (var transaction = session.BeginTransaction())
                 {
-                    // The rebuilt item does not set usersubmissionid, so an update replaces the
-                    // stored row without that link.
+                    // The rebuilt item gets usersubmissionid set as in AddNewHistoryItem, so an
+                    // update keeps that link.
                     var item = ConvertDetailsToDB(session, sessionId, itemDetails);
+                    if (itemDetails.UserSubmission != null)
+                        item.usersubmissionid = itemDetails.UserSubmission.UniqueId;
                     session.SaveOrUpdate(item);
                     transaction.Commit();
                 }
