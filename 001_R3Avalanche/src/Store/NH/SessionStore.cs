@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
 using NHibernate;
 using NHibernate.Criterion;
@@ -74,11 +75,14 @@ namespace R3.Avalanche.Store.NH
                         try
                         {
                             var parsedHolder = chunks[0];
-                            // double.Parse uses the current culture, while ToData writes the
-                            // number with string.Format in the current culture. The two must run
-                            // under the same culture or the parse fails and the lock reads as
-                            // free.
-                            var parsedTimestamp = DateTime.FromOADate(double.Parse(chunks[1]));
+                            // ToData writes the number in the writer's culture. A comma, the
+                            // decimal separator of a comma decimal culture, is read as the decimal
+                            // point, so a lock reads the same under either culture. Other values are
+                            // still read in the current culture by the fallback.
+                            double oaDate;
+                            if (!double.TryParse(chunks[1].Replace(',', '.'), NumberStyles.Float, CultureInfo.InvariantCulture, out oaDate))
+                                oaDate = double.Parse(chunks[1]);
+                            var parsedTimestamp = DateTime.FromOADate(oaDate);
                             lockHolder = parsedHolder;
                             timestamp = parsedTimestamp;
                         }
