@@ -242,10 +242,14 @@ namespace R3.Avalanche.Store.NH
                     using (sessionSource.BeginTransaction())
                     {
                         var session = sessionSource.CreateCriteria<SimTypes.db_session>();
-                        // InsensitiveLike with no wildcards matches only when the whole
-                        // peopleinvolved value equals the login, ignoring case. A login that is
-                        // just one name inside a longer list is not matched this way.
-                        session.Add(Restrictions.InsensitiveLike("peopleinvolved", userToBeDeleted));
+                        // peopleinvolved holds the logins joined by single spaces, so the login is
+                        // matched, ignoring case, as the whole value or as one space-separated name
+                        // at its start, end or inside it.
+                        session.Add(Restrictions.Disjunction()
+                            .Add(Restrictions.InsensitiveLike("peopleinvolved", userToBeDeleted))
+                            .Add(Restrictions.InsensitiveLike("peopleinvolved", userToBeDeleted + " ", MatchMode.Start))
+                            .Add(Restrictions.InsensitiveLike("peopleinvolved", " " + userToBeDeleted, MatchMode.End))
+                            .Add(Restrictions.InsensitiveLike("peopleinvolved", " " + userToBeDeleted + " ", MatchMode.Anywhere)));
                         var sessionList = session.List<SimTypes.db_session>();
                         // Deletable only when no session references the user.
                         return sessionList.Count == 0;
