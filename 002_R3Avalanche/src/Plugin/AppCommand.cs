@@ -275,10 +275,10 @@ namespace R3.Avalanche.Plugin
             if (ReferenceEquals(null, obj)) return false;
             if (ReferenceEquals(this, obj)) return true;
 
-            // The paramSpecs dictionaries are compared by reference, so two infos built separately
-            // with the same parameters are unequal.
+            // The paramSpecs dictionaries are compared by content, so two infos built separately
+            // with the same parameters are equal.
             return Equals(obj.commandName, this.commandName)
-                    && Equals(obj.paramSpecs, this.paramSpecs)
+                    && StructureUtils.IsDictionaryEquals(obj.paramSpecs, this.paramSpecs)
                     && Equals(obj.description, this.description)
                     && Equals(obj.helpUsage, this.helpUsage)
                     && obj.versionNumber == this.versionNumber;
@@ -298,9 +298,9 @@ namespace R3.Avalanche.Plugin
             unchecked
             {
                 int result = (commandName != null ? commandName.GetHashCode() : 0);
-                // The hash uses the dictionary reference, which matches the reference comparison
+                // The hash uses the dictionary size, which is consistent with the content comparison
                 // in Equals.
-                result = (result * 397) ^ (paramSpecs != null ? paramSpecs.GetHashCode() : 0);
+                result = (result * 397) ^ (paramSpecs != null ? paramSpecs.Count : 0);
                 result = (result * 397) ^ (description != null ? description.GetHashCode() : 0);
                 result = (result * 397) ^ (helpUsage != null ? helpUsage.GetHashCode() : 0);
                 result = (result * 397) ^ versionNumber;
@@ -326,8 +326,8 @@ namespace R3.Avalanche.Plugin
 
         public AppCommand(AppCommand command)
         {
-            // Cloning deep-copies the info into a new paramSpecs dictionary, so the clone is not
-            // Equal to the source.
+            // Cloning deep-copies the info into a new paramSpecs dictionary with the same
+            // contents as the source.
             this.commandInfo = new AppCommandInfo(command.commandInfo);
             this.parameters = new AppParameterValues(command.parameters);
         }
