@@ -211,10 +211,10 @@ namespace R3.Avalanche.Plugin
             if (ReferenceEquals(null, obj)) return false;
             if (ReferenceEquals(this, obj)) return true;
 
-            // The paramSpecs dictionaries are compared by reference. Two separately built infos
-            // with the same parameters are therefore unequal.
+            // The paramSpecs dictionaries are compared entry by entry. Two separately built infos
+            // with the same parameters are therefore equal.
             return Equals(obj.conditionName, this.conditionName)
-                    && Equals(obj.paramSpecs, this.paramSpecs)
+                    && StructureUtils.IsDictionaryEquals(obj.paramSpecs, this.paramSpecs)
                     && Equals(obj.description, this.description)
                     && Equals(obj.helpUsage, this.helpUsage)
                     && obj.versionNumber == this.versionNumber;
@@ -235,9 +235,9 @@ namespace R3.Avalanche.Plugin
             unchecked
             {
                 int result = (conditionName != null ? conditionName.GetHashCode() : 0);
-                // The hash uses the dictionary reference, which matches the reference comparison
+                // The hash uses the parameter count, which matches the entry-wise comparison
                 // in Equals.
-                result = (result*397) ^ (paramSpecs != null ? paramSpecs.GetHashCode() : 0);
+                result = (result*397) ^ (paramSpecs != null ? paramSpecs.Count : 0);
                 result = (result*397) ^ (description != null ? description.GetHashCode() : 0);
                 result = (result*397) ^ (helpUsage != null ? helpUsage.GetHashCode() : 0);
                 result = (result*397) ^ versionNumber;
@@ -261,8 +261,8 @@ namespace R3.Avalanche.Plugin
         }
         public AppCondition(AppCondition other)
         {
-            // Cloning deep-copies the info. That gives it a new paramSpecs dictionary, so the
-            // clone is not Equal to the source.
+            // Cloning deep-copies the info. That gives it a new paramSpecs dictionary with
+            // equal entries.
             this.conditionInfo = new AppConditionInfo(other.conditionInfo);
             this.parameters = new AppParameterValues(other.parameters);
         }
