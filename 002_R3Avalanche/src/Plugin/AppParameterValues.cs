@@ -44,6 +44,7 @@ namespace R3.Avalanche.Plugin
             catch (Exception)
             {
                 // Don't worry about it.
+                paramSpecs = null;
             }
 
             // See if this is an old version where the parameter specs are just a list not a dictionary
@@ -305,7 +306,7 @@ namespace R3.Avalanche.Plugin
 
         public void SetEnumParam<T>(string paramName, T value)
         {
-            setValue(paramName, AppParameterType.Enum, value);
+            setValue(paramName, AppParameterType.Enum, value == null ? null : value.ToString());
         }
 
 
