@@ -187,6 +187,7 @@ namespace R3.Avalanche.Utils
 			// (this will return right away, which is why we start a new thread to monitor the dialog's results, and call back when it's done)
 			dialog.FormClosing += form_closing_delegate;
 			parent.Activated += bring_to_front_delegate;
+			dialog.DialogResult = DialogResult.None;
 			dialog.Show();
 			trackData.SetEnformentEnabled(enforcementEnabled);
 
