@@ -227,7 +227,7 @@ namespace R3.Avalanche.Utils
 
 		public T GetValue<T>(string name)
 		{
-			return (T)GetValue(name, typeof(T));
+			return GetValue<T>(name, default(T));
 		}
 
 		public bool GetBoolean(string name, bool defaultValue)
