@@ -368,7 +368,7 @@ namespace AvalancheLauncher {
         }
 
         void window_Loaded(object sender, RoutedEventArgs e) {
-            // The fade-in starts only after the first-run animation completes.
+            // The fade-in starts once the first-run animation completes or is skipped.
             if (IsFirstRun) {
                 this._firstRunAnimation.Completed += (object o, EventArgs args) => {
                     this._startupAnimation.Begin();
@@ -387,6 +387,7 @@ namespace AvalancheLauncher {
             // Must name the same containing element passed to Begin. Stopping removes the animated
             // values, so firstRunAnimationArea returns to Collapsed.
             this._firstRunAnimation.Stop(LayoutRoot);
+            this._startupAnimation.Begin();
         }
     }
 }
