@@ -9,7 +9,7 @@ namespace AvalancheLauncher
         public static string LauncherFriendlyName = "Avalanche Launcher";
         public static string ProductName = "Avalanche";
        public static string CopyrightMessage = "© 2004-2018 Vendor. All rights reserved.";
-        public static string SoftwareUpdatesUri = "http://downloads.vendor.example/Launcher";
+        public static string SoftwareUpdatesUri = "https://downloads.vendor.example/Launcher";
 
         public static String ApplyToMessage(string messageText)
         {
