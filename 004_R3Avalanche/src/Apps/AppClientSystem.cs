@@ -282,7 +282,7 @@ namespace R3.Avalanche.Apps
 						foreach(var details in plugin.SupportedWebAppDetails.ConvertToDictionary(d => d.AppName, d => d).Values)
 						{
 							var webAppClient = plugin.CreateWebAppClient(details.AppName);
-							var hostedWebAppClient = (HostedWebAppClientBehaviourInAppDomain)webAppClient;
+							var hostedWebAppClient = webAppClient as HostedWebAppClientBehaviourInAppDomain;
 							if(hostedWebAppClient != null)
 							{
 								hostedWebAppClient.Sponsor = this;
@@ -355,7 +355,7 @@ namespace R3.Avalanche.Apps
 			try
 			{
 				behaviour = pluginGroup.CreateAppClient(appName);
-				var hostedAppClient = (HostedAppClientBehaviourInAppDomain)behaviour;
+				var hostedAppClient = behaviour as HostedAppClientBehaviourInAppDomain;
 				if(hostedAppClient != null)
 				{
 					hostedAppClient.Sponsor = this;
