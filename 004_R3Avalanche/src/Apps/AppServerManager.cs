@@ -117,9 +117,10 @@ namespace R3.Avalanche.Apps
                 {
                     // The cast relies on registerAppServerIfNeeded adding only AppServer
                     // instances.
-                    foreach (AppServer server in appServers.Values)
+                    foreach (KeyValuePair<string, IAppServer> entry in appServers)
                     {
-                        string server_sync_id = SessionUtils.GetLocalStorageSyncId("AS");
+                        AppServer server = (AppServer)entry.Value;
+                        string server_sync_id = SessionUtils.GetLocalStorageSyncId("AS" + entry.Key);
                         PluginStorageManager subServerStorage = getPluginStorageForSubServer(localRepository, server_sync_id);
                         server.Initialise(this, subServerStorage, sharedStorage);
                         // Attaching adds the server's behaviour to the command multicast and
@@ -238,10 +239,9 @@ namespace R3.Avalanche.Apps
 
         public bool ExecutePluginCommand(PluginCommandEffect effect)
         {
-            AppCommandResultsHolder results = new AppCommandResultsHolder();
             AppCommand command = effect.Command;
             byte[] bytes = this.ProcessAppCommand(command);
-            return (results.Result != null);
+            return (bytes != null);
         }
 
         /// <summary>
