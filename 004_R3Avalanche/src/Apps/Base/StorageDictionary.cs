@@ -134,8 +134,6 @@ namespace R3.Avalanche.Apps.Base {
 		public bool TryGetValue(T1 key, out T2 value) {
 		    bool retValue = dataDictionary.TryGetValue(key, out value);
 
-			handleValueChanged();
-
 		    return retValue;
 		}
 		
