@@ -453,13 +453,13 @@ namespace R3.Avalanche.Apps
     public bool MenuBarVisible
     {
       get { return mainMenuStrip.Visible; }
-      set { mainMenuStrip.Visible = false; }
+      set { mainMenuStrip.Visible = value; }
     }
 
     public bool StatusBarVisible
     {
       get { return iExplorerStatusStrip.Visible; }
-      set { iExplorerStatusStrip.Visible = false; }
+      set { iExplorerStatusStrip.Visible = value; }
     }
 
     public object ActiveXInstance
@@ -1071,7 +1071,7 @@ namespace R3.Avalanche.Apps
           {
             string mappedFileSystemFolder = domainMapping.FileSystemPath;
 
-            if (uriFileSystem.StartsWith(mappedFileSystemFolder))
+            if (uriFileSystem.StartsWith(mappedFileSystemFolder.ToLower()))
             {
               String fileSystemPlugin = domainMappingPair.Key;
 
@@ -1181,7 +1181,7 @@ namespace R3.Avalanche.Apps
       else if (domain_mapping_for_domain.DomainMappingType == DomainMappingType.LocalWebServer)
       {
         string webaliasUri = getWebsiteUriForLocalWebServerMapping(domainName, domain_mapping_for_domain).AbsoluteUri.ToLower();
-        var newURI = temp_uri.Replace(domainName, webaliasUri);
+        var newURI = temp_uri.Replace(domainName.ToLower(), webaliasUri);
         newURI = newURI.Replace("//", "/").Replace("http:/", "http://").ToLower();
 
         // A request for the server root itself becomes root + "/index.html".
@@ -1225,7 +1225,7 @@ namespace R3.Avalanche.Apps
     /// </summary>
     private void updateWebPageControlPanel(FloatingContentWindow newFloatingContentWindow, WebPageControlBase newWebpageControl)
     {
-      webPageControlPanel.Visible = (currentWebPageControl != null);
+      webPageControlPanel.Visible = (newWebpageControl != null);
 
       if (currentFloatingContentWindow != null)
       {
