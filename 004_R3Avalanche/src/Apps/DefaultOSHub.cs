@@ -509,9 +509,10 @@ namespace R3.Avalanche.Apps
 
         private void DefaultOSHub_FormClosing(object sender, FormClosingEventArgs e)
         {
-            // Every close is cancelled, so Close only hides in effect. The form is released
-            // through Dispose.
-            e.Cancel = true;
+            // Closes other than application exit and session end are cancelled, so Close only
+            // hides in effect. The form is released through Dispose.
+            e.Cancel = e.CloseReason != CloseReason.ApplicationExitCall
+                && e.CloseReason != CloseReason.WindowsShutDown;
         }
     }
 }
