@@ -41,7 +41,7 @@ namespace R3.Avalanche.Client
                 const int bufferSize = 64 * 1024;
 
                 //open the connection and send the file up in chunks of bufferSize
-                using (var fileReader = File.Open(transferDetails.DataFile, FileMode.Open))
+                using (var fileReader = File.Open(transferDetails.DataFile, FileMode.Open, FileAccess.Read, FileShare.Read))
                 using (var requestStream = httpWebRequest.GetRequestStream())
                 {
                     // The callback sets this captured variable and the same variable is passed by
@@ -73,13 +73,14 @@ namespace R3.Avalanche.Client
                 }
 
                 //make sure we get a response from the remote site and store it in an object
-                var httpWebResponse = httpWebRequest.GetResponse() as HttpWebResponse;
-
-                // A non-OK status becomes an exception, caught below and reported as a General
-                // failure.
-                if (httpWebResponse == null || httpWebResponse.StatusCode != HttpStatusCode.OK)
+                using (var httpWebResponse = httpWebRequest.GetResponse() as HttpWebResponse)
                 {
-                    throw new Remotion.Linq.Utilities.ArgumentEmptyException("Error during uploading content to amazon.");
+                    // A non-OK status becomes an exception, caught below and reported as a General
+                    // failure.
+                    if (httpWebResponse == null || httpWebResponse.StatusCode != HttpStatusCode.OK)
+                    {
+                        throw new Remotion.Linq.Utilities.ArgumentEmptyException("Error during uploading content to amazon.");
+                    }
                 }
 
                 // Set to the full size before the completion events so listeners see 100%.
