@@ -205,6 +205,14 @@ namespace R3.Avalanche.Client
 			ICommunicationContact contact = FindContact(contact_search_string, include_real_contacts, include_fake_contacts);
 			if (contact == null)
 			{
+				foreach (ICommunicationContact c in List)
+				{
+					bool highConfidence;
+					if ((c is UserSpecifiedContact) && c.IsMatch(contact_search_string, out highConfidence) && highConfidence)
+					{
+						return c;
+					}
+				}
 				// Storing the new contact means repeated lookups of the same text return this same
 				// instance instead of building another.
 				contact = new UserSpecifiedContact(contact_search_string);
@@ -305,8 +313,8 @@ namespace R3.Avalanche.Client
 			if (newPersonDetails.IsConnected)
 			{
 				List.Add(newPersonDetails);
+				fireChange(ModificationType.Added, newPersonDetails);
 			}
-			fireChange(ModificationType.Added, newPersonDetails);
 		}
 
 		/// <summary>
