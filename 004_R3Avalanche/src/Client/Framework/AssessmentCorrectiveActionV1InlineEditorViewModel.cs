@@ -80,7 +80,11 @@ namespace R3.Avalanche.Client.Framework
 			RaisePropertyChanged(new[] { "ImprovementId",
 										 "CapabilityElement",
 										 "Description",
-										 "OrganizationPointOfContact" });
+										 "OrganizationPointOfContact",
+										 "PrimaryResponsibleOrganization",
+										 "StartDate",
+										 "CompletionDate",
+										 "Priority" });
 		}
 
 		public ObservableCollection<AssessmentImprovementV1> KnownImprovements
