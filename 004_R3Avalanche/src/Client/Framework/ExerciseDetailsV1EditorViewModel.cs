@@ -67,13 +67,15 @@ namespace R3.Avalanche.Client.Framework
 
 		private void invalidateProperties()
 		{
+			_pointOfContactEditorModel.ExerciseContactId = exerciseDetails.PointOfContactId;
 			RaisePropertyChanged(new[] { "ExecutiveSummary",
 										 "ExerciseLocation",
 										 "ExerciseSponsor",
+										 "ParticipatingOrganizationsSummary",
 										 "MissionAreas",
 										 "ThreatOrHazard",
 										 "OrganizationOrJurisdiction",
-										 "PointOfContactAddress" });
+										 "PointOfContactId" });
 		}
 
 		public string ExecutiveSummary
@@ -177,7 +179,7 @@ namespace R3.Avalanche.Client.Framework
 			set
 			{
 				// Stores the id on the details record only. The nested contact editor's
-				// ExerciseContactId is a separate value.
+				// ExerciseContactId follows it when properties are invalidated.
 				this.RequestChangeItems(new[] { exerciseDetails }, s => s.PointOfContactId = value);
 			}
 		}
