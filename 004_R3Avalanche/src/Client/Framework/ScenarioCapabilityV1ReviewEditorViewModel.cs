@@ -99,7 +99,7 @@ namespace R3.Avalanche.Client.Framework
 
             if (capabilityChanged)
             {
-                RaisePropertyChanged("NotYetEvaluated", "RatingMessage");
+                RaisePropertyChanged("Rating", "NotYetEvaluated", "RatingMessage");
             }
             if (strengthsChanged)
             {
