@@ -30,9 +30,14 @@ namespace R3.Avalanche.Client
             GiftRepositoryEntry e = new GiftRepositoryEntry(timeReceived, gift);
 
             // Store the new gift in our list.  //
+            GiftRepositoryEntry previous;
+            if (incomingGifts.TryGetValue(gift, out previous))
+            {
+                giftEntries.Remove(previous);
+            }
             giftEntries.Add(e);
-            // Adding the same gift again appends a second list entry, so it counts twice in
-            // UnopenedGiftCount, while the map points only at the newest entry.
+            // Adding the same gift again replaces its earlier list entry, so the list and the
+            // map both hold only the newest entry.
             incomingGifts[gift] = e;
 
             fireChangedEvent(GiftRepositoryEventType.NewGiftAdded, gift, isSilent);
