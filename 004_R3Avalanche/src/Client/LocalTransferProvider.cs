@@ -39,7 +39,7 @@ namespace R3.Avalanche.Client
 
                 bool isCancelling = false;
 
-                using (var inputStream = new FileStream(oldName, FileMode.Open))
+                using (var inputStream = new FileStream(oldName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite))
                 using (var outputStream = new FileStream(tempName, FileMode.Create))
                 {
                     Action<float> updateTransferDetails = (progress_percentage) =>
