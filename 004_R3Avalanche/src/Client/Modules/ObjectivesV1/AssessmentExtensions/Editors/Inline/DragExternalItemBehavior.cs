@@ -24,9 +24,10 @@ namespace R3.Avalanche.Client.Modules.ObjectivesV1.AssessmentExtensions.Editors.
 
         private void handleMouseLeave(object sender, MouseEventArgs e)
         {
-            // Set by a left press on the element and cleared by a left release on it.
+            // Set by a left press on the element and cleared by a left release on it or by leaving it.
             if (_isMouseDown)
             {
+                _isMouseDown = false;
                 // Only elements whose DataContext is ITimelineDroppableViewModel start a drag.
                 // Others ignore the gesture.
                 var viewModel = AssociatedObject.DataContext as ITimelineDroppableViewModel;
