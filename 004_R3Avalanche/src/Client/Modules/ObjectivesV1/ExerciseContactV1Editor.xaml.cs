@@ -10,7 +10,7 @@ namespace R3.Avalanche.Client.Modules.ObjectivesV1
 	public partial class ExerciseContactV1Editor : ExtensionEditorBaseWpf
 	{
 		public static readonly DependencyProperty ViewModelProperty =
-			DependencyProperty.Register("ViewModel", typeof(ExerciseContactV1EditorViewModel), typeof(ExerciseContactV1Editor));
+			DependencyProperty.Register("ViewModel", typeof(ExerciseContactV1EditorViewModel), typeof(ExerciseContactV1Editor), new PropertyMetadata(handleViewModelChanged));
 
 		/// <summary>
 		/// When d is an ExerciseContactV1Editor, the new value becomes its DataContext; any other
@@ -29,17 +29,14 @@ namespace R3.Avalanche.Client.Modules.ObjectivesV1
 			InitializeComponent();
 		}
 
-		private ExerciseContactV1EditorViewModel _viewModel;
-
         public ExerciseContactV1EditorViewModel ViewModel
         {
-            get { return _viewModel; }
+            get { return (ExerciseContactV1EditorViewModel)GetValue(ViewModelProperty); }
             // Setting ViewModel also makes it the DataContext, so XAML bindings resolve against it
             // from then on.
             set
             {
-                _viewModel = value;
-                DataContext = value;
+                SetValue(ViewModelProperty, value);
             }
         }
 	}
