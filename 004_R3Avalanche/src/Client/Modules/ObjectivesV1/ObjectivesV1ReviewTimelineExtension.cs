@@ -231,10 +231,13 @@ public class ObjectivesV1ReviewTimelineExtension : IAssessmentScreenTimelineExte
         }
 
 		// The view model is built on the calling thread, and the timeline is updated on a
-		// thread-pool task. Tasks started for several items in one message have no guaranteed
-		// order.
-		Task.Run(() =>
+		// thread-pool task. Tasks run one at a time, in the order they were started.
+		lock (_queueLock)
 		{
+		_pendingTimelineUpdate = _pendingTimelineUpdate.ContinueWith(_ =>
+		{
+			lock (_timelineLock)
+			{
 			if (updatedViewModel != null)
 			{   
 				// A null result here, from the lookup or from Clone, means the item is added
@@ -265,7 +268,9 @@ public class ObjectivesV1ReviewTimelineExtension : IAssessmentScreenTimelineExte
 					}
 				}
 			}
-		});
+			}
+		}, TaskScheduler.Default);
+		}
 	}
 
 	private void handleItemChanged(EditableItemsChangedMessage itemChangedEvent)
@@ -278,9 +283,18 @@ public class ObjectivesV1ReviewTimelineExtension : IAssessmentScreenTimelineExte
 
 	private void refreshFromDocument(RefreshGUIRequiredMessage args)
 	{
-		rebuildViewModelTimelineFromCustomData();
+		lock (_timelineLock)
+		{
+			rebuildViewModelTimelineFromCustomData();
+		}
 	}
 
 	private readonly ObjectivesV1ReviewController _controller;
+
+	private readonly object _queueLock = new object();
+
+	private readonly object _timelineLock = new object();
+
+	private Task _pendingTimelineUpdate = Task.FromResult(true);
 }
 }
