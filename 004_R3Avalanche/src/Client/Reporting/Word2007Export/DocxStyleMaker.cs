@@ -54,7 +54,7 @@ namespace R3.Avalanche.Client.Reporting.Word2007Export
             {
                 return;
             }
-            if (!IsStyleIdInDocument(doc, styleId, StyleValues.Character))
+            if (doc.StyleDefinitionsPart == null || !IsStyleIdInDocument(doc, styleId, StyleValues.Character))
             {
                 return;
             }
