@@ -161,7 +161,7 @@ namespace R3.Avalanche.Client.Reporting.Word2007Export
 
             Italic = 0x02,
 
-            Underline = 0x03,
+            Underline = 0x04,
         }
     }
 }
