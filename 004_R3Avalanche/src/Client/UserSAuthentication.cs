@@ -26,6 +26,7 @@ namespace R3.Avalanche.Client
     /// <summary>
     /// Client and server not compatible.
     /// </summary>
+    [Serializable]
     public class ClientServerVersionIncompatible : Exception
     {
         public ClientServerVersionIncompatible()
