@@ -140,6 +140,7 @@ namespace R3.Avalanche.Client
             if (!_supportsDragScrolling) return;
 
             _mouseDownLocation = e.GetPosition(this);
+            _momentum = 0.0;
             _dragging = true;
             // Capture keeps MouseMove and MouseUp arriving while the pointer is outside the
             // control, so a drag always ends in OnMouseUp.
