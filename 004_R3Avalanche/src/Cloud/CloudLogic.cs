@@ -943,11 +943,12 @@ namespace R3.Avalanche.Cloud
             }
 
             var agent_info = serverAgentProvision.AgentInfo;
+            var session_factory = session.SessionFactory;
             // The remote request runs on the thread pool, so the caller does not wait on the
             // agent.
             ThreadPoolInvoker.Queue(() =>
             {
-                ShutdownServerAgent((ISessionFactory)null, agent_info);
+                ShutdownServerAgent(session_factory, agent_info);
             });
         }
 
