@@ -806,9 +806,9 @@ namespace R3.Avalanche.Cloud
                 return nodeIds;
             }
 
-            // An id counts as valid only when its agent confirms it. This includes unknown ids,
-            // nodes on an unreachable agent, and everything left once filterToValidNodeIds hits an
-            // unexpected exception, all of which fall into the invalid set below.
+            // An id counts as valid only when its agent confirms it. This includes unknown ids and
+            // nodes on an unreachable agent, which fall into the invalid set below. An unexpected
+            // exception in filterToValidNodeIds propagates, so nothing is marked destroyed.
             var valid_node_ids = filterToValidNodeIds(nodeIds);
 
             var invalidNodeIds = nodeIds.Filter(node_id => !valid_node_ids.Contains(node_id));
@@ -885,8 +885,10 @@ namespace R3.Avalanche.Cloud
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                Devel.CriticalWriteException(ex);
+                throw;
                 
             }
             return result;
