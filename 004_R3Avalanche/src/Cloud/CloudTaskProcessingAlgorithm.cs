@@ -737,7 +737,7 @@ namespace R3.Avalanche.Cloud
                     var server = kvp.Key;
                     var value = kvp.Value;
 
-                    if (value.GreaterThan(preAllocateRequirement))
+                    if (!foundAllocatorForPreAllocationBuffer && value.GreaterThan(preAllocateRequirement))
                     {
                         value.Substract(preAllocateRequirement);
                         foundAllocatorForPreAllocationBuffer = true;
@@ -1000,7 +1000,7 @@ namespace R3.Avalanche.Cloud
             ICloudInstanceManager provider = getCloudInstanceManager(provision.InstanceTypeId, cloudManagement);
 
             //Check if provider actually support server agent creation
-            if (provider != null && !provider.SupportInstanceCreation)
+            if (provider == null || !provider.SupportInstanceCreation)
             {
                 return;
             }
