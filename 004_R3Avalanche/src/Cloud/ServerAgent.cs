@@ -859,6 +859,7 @@ namespace R3.Avalanche.Cloud
 				if (activeNodes.ContainsKey(node_id))
 				{
 					activeNodes[node_id].CloudNodeRuntime.AssertValidNodeInfo();
+					return true;
 				}
 			}
 			catch (Exception)
