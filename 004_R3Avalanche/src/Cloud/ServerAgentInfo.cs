@@ -7,6 +7,7 @@ using NHibernate.Mapping.ByCode;
 using NHibernate.Mapping.ByCode.Conformist;
 using NHibernate.Type;
 using R3.Avalanche.Database.NH;
+using R3.Avalanche.Utils;
 using ProtoBuf;
 
 namespace R3.Avalanche.Cloud
@@ -178,7 +179,7 @@ namespace R3.Avalanche.Cloud
                 string.Equals(InstanceTypeId, other.InstanceTypeId) &&
                 LastUpdateTimestamp.Equals(other.LastUpdateTimestamp) &&
                 LastConnectedCloudUniqueId.Equals(other.LastConnectedCloudUniqueId) &&
-                Equals(CustomInformation, other.CustomInformation) &&
+                StructureUtils.IsDictionaryEquals(CustomInformation, other.CustomInformation) &&
                 LastIdleTimestamp.Equals(other.LastIdleTimestamp) &&
                 IsDestroyed.Equals(other.IsDestroyed) && CreatedAt.Equals(other.CreatedAt) && 
                 string.Equals(Version, other.Version);
@@ -207,7 +208,7 @@ namespace R3.Avalanche.Cloud
                 hashCode = (hashCode*397) ^ (InstanceTypeId != null ? InstanceTypeId.GetHashCode() : 0);
                 hashCode = (hashCode*397) ^ LastUpdateTimestamp.GetHashCode();
                 hashCode = (hashCode*397) ^ LastConnectedCloudUniqueId.GetHashCode();
-                hashCode = (hashCode*397) ^ (CustomInformation != null ? CustomInformation.GetHashCode() : 0);
+                hashCode = (hashCode*397) ^ (CustomInformation != null ? CustomInformation.Count : 0);
                 hashCode = (hashCode * 397) ^ LastIdleTimestamp.GetHashCode();
                 hashCode = (hashCode*397) ^ IsDestroyed.GetHashCode();
                 hashCode = (hashCode*397) ^ CreatedAt.GetHashCode();
