@@ -268,7 +268,7 @@ namespace R3.Avalanche.Common {
         /// "#[3]Item" gives "Item" and 3; "#[0]Item" after 3 gives "[0]Item" and 4.
         /// </summary>
         public static string DetectAndRemoveNumberingMarkup(string markup_line, int previous_list_index, out int next_list_index) {
-            var rx = new System.Text.RegularExpressions.Regex(@"^#\[(.*)\]");
+            var rx = new System.Text.RegularExpressions.Regex(@"^#\[([^\]]*)\]");
             System.Text.RegularExpressions.Match m = rx.Match(markup_line);
 
             int specifiednumber;
