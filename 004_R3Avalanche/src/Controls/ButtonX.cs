@@ -324,8 +324,8 @@ namespace R3.Avalanche.Controls
 		{
 			// Text written here becomes the painted title via XText; base.Text stays blank so
 			// Krypton draws no text of its own.
-			get { return base.Text; }
-			set { xText = value; }
+			get { return xText; }
+			set { xText = value; this.Invalidate(); }
 		}
 
 		#endregion
