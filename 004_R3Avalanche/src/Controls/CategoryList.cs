@@ -251,6 +251,8 @@ namespace R3.Avalanche.Controls
 
 			listBox.BeginUpdate();
 			rebuildingList = true;
+			try
+			{
 
 			//remember old selection
 			object oldSelection = listBox.SelectedItem;
@@ -366,10 +368,14 @@ namespace R3.Avalanche.Controls
 				listBox.TopIndex = Math.Min(oldTop, listBox.Items.Count - 1);
 			}
 
+			}
+			finally
+			{
 			// Cleared before the event is raised, so a SelectionChanged handler can change the
 			// list without hitting the re-entry check.
 			rebuildingList = false;
 			listBox.EndUpdate();
+			}
 
 			//fire event for changed selection if causes by rebuild (otherwise is done elsewhere and hooking this flag is b0rked).
 			if (selectionChanged && SelectionChanged != null)
