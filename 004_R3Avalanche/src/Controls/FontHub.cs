@@ -20,6 +20,9 @@ namespace R3.Avalanche.Controls {
 		
 		private Dictionary<string, PrivateFontCollection> privateFontCollections = 
 			new Dictionary<string, PrivateFontCollection>();
+
+		// Font data handed to the collections; it must stay allocated while they are in use.
+		private List<IntPtr> fontDataPointers = new List<IntPtr>();
 		
 		
 		/// <summary>
@@ -59,8 +62,8 @@ namespace R3.Avalanche.Controls {
 				Marshal.Copy(font_data, 0, pointerToFontData, font_data.Length);
 				collection.AddMemoryFont(pointerToFontData, font_data.Length);
 
-				// Deallocate!
-				Marshal.FreeCoTaskMem(pointerToFontData);
+				// Keep the font data allocated for as long as the collection is used.
+				this.fontDataPointers.Add(pointerToFontData);
                 
 				// Map with provided key:
 				this.fontFamilies[font_name] = collection.Families[0];
