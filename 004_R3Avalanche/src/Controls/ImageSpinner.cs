@@ -28,6 +28,7 @@ namespace R3.Avalanche.Controls {
       // at a time (about 20 frames per second).
       animationTimer = new Timer(50);
       animationTimer.AutoReset = false;
+      animationTimer.SynchronizingObject = this;
       animationTimer.Elapsed += new ElapsedEventHandler(handleAnimationTimerElapsed);
     }
 
