@@ -116,7 +116,7 @@ namespace R3.Avalanche.Controls {
     
     private void enforceLimitsAndPrecision() {
       // Wraps by the range width. Example: minimum 5, maximum 15: 17 becomes 7 and 3 becomes 13.
-      if (cyclical) {
+      if (cyclical && maximum > minimum) {
         while (currentValue > maximum) {
           currentValue -= (maximum - minimum);
         }
@@ -295,11 +295,11 @@ namespace R3.Avalanche.Controls {
 
     int dragStartY;
     private void handleClickUpOrDown(MouseEventArgs e) {
-      // A release within 2 px of the press counts as a click: a press above half of this control's
-      // height steps up by one increment, below it steps down. With the default height of 32,
-      // presses above y = 16 step up.
+      // A release within 2 px of the press counts as a click: a press above half of the button's
+      // height steps up by one increment, below it steps down. With the default button height of 20,
+      // presses above y = 10 step up.
       if (Math.Abs(dragStartY - e.Y) <= 2) {
-        float direction = dragStartY < Height / 2 ? 1 : -1;
+        float direction = dragStartY < scrollButton.Height / 2 ? 1 : -1;
         currentValue = valueBeforeDrag + direction * getSingleIncrement();
         enforceLimitsAndPrecision();
         updateTextBoxFromValue();
