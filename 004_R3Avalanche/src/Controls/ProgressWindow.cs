@@ -34,7 +34,7 @@ namespace R3.Avalanche.Controls
             }
             set
             {
-                if ((double)value == -1d && this.progressBar.Visible)
+                if ((double)value == -1d)
                 {
                     // The bar keeps its last value while hidden.
                     this.progressBar.Hide();
