@@ -168,9 +168,9 @@ namespace R3.Avalanche.Controls
         private void handleIncreaseButtonMouseDown(object sender, EventArgs e)
         {
             Value += smallStep;
-            // The target lies past the end of the track, so the timer keeps stepping up every 40
-            // ms until the mouse is released.
-            scrollingToMouseCoord = orientation == Orientation.Horizontal ? Width : Height;
+            // The target lies past the end of the track the slider moves towards, so the timer
+            // keeps stepping up every 40 ms until the mouse is released.
+            scrollingToMouseCoord = inverseDirection ? 0 : (orientation == Orientation.Horizontal ? Width : Height);
             startScrollTimer(400);
         }
 
@@ -178,8 +178,8 @@ namespace R3.Avalanche.Controls
         {
             Value -= smallStep;
             // Target 0 stops the stepping once the slider reaches the start, because 0 is not less
-            // than a slider left of 0.
-            scrollingToMouseCoord = 0;
+            // than a slider left of 0. With InverseDirection the target is the far end instead.
+            scrollingToMouseCoord = inverseDirection ? (orientation == Orientation.Horizontal ? Width : Height) : 0;
             startScrollTimer(400);
         }
 
@@ -390,7 +390,7 @@ namespace R3.Avalanche.Controls
                 if (!args.Handled)
                 {
                     // Increment
-                    this.Value += largeStep;
+                    this.Value += inverseDirection ? -largeStep : largeStep;
                     scrollingToMouseCoord = mouseXorY;
                     // When the scroll button is first held down, it auto-scrolls more slowly than once it's established that 
                     // the user wants to scroll to a specific position
@@ -405,7 +405,7 @@ namespace R3.Avalanche.Controls
                 if (!args.Handled)
                 {
                     // Decrement
-                    this.Value -= largeStep;
+                    this.Value -= inverseDirection ? -largeStep : largeStep;
                     scrollingToMouseCoord = mouseXorY;
                     // When the scroll button is first held down, it auto-scrolls more slowly than once it's established that
                     // the user wants to scroll to a specific position
@@ -439,14 +439,14 @@ namespace R3.Avalanche.Controls
                 if (mouseCoord < sliderLeftOrTop)
                 {
                     // Moving the slider will cause it to scroll to reach the coord
-                    this.Value -= smallStep;
+                    this.Value -= inverseDirection ? -smallStep : smallStep;
 
                     // after the initial delay, we scroll continuously quickly
                     startScrollTimer(40);
                 }
                 else if (mouseCoord > (sliderLeftOrTop + sliderWidthOrHeight))
                 {
-                    this.Value += smallStep;
+                    this.Value += inverseDirection ? -smallStep : smallStep;
 
                     // after the initial delay, we scroll continuously quickly
                     startScrollTimer(40);
@@ -608,16 +608,16 @@ namespace R3.Avalanche.Controls
                 if (dragging)
                 {
                     if (horizontal)
-                        barSkin.PaintDownTo(g, sliderLeftOrTop, 3, sliderWidthOrHeight, Height - 2 * 3);
+                        barSkin.PaintDownTo(g, InnerRectangle.Left + sliderLeftOrTop, 3, sliderWidthOrHeight, Height - 2 * 3);
                     else
-                        barSkin.PaintDownTo(g, 3, sliderLeftOrTop, Width - 2 * 3, sliderWidthOrHeight);
+                        barSkin.PaintDownTo(g, 3, InnerRectangle.Top + sliderLeftOrTop, Width - 2 * 3, sliderWidthOrHeight);
                 }
                 else
                 {
                     if (horizontal)
-                        barSkin.PaintUpTo(g, sliderLeftOrTop, 3, sliderWidthOrHeight, Height - 2 * 3);
+                        barSkin.PaintUpTo(g, InnerRectangle.Left + sliderLeftOrTop, 3, sliderWidthOrHeight, Height - 2 * 3);
                     else
-                        barSkin.PaintUpTo(g, 3, sliderLeftOrTop, Width - 2 * 3, sliderWidthOrHeight);
+                        barSkin.PaintUpTo(g, 3, InnerRectangle.Top + sliderLeftOrTop, Width - 2 * 3, sliderWidthOrHeight);
                 }
             }
         }
