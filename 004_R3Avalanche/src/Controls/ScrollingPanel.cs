@@ -215,7 +215,7 @@ namespace R3.Avalanche.Controls
 		{
 			controlSizes[(object)control] = preferredSize;
 
-			if (!autosizing)
+			if (autosizing)
 				updateSizing();
 		}
 
@@ -223,6 +223,11 @@ namespace R3.Avalanche.Controls
 		{
 			this.controls.Remove(control);
 			this.controlSizes.Remove(control);
+
+			control.MouseDown -= new MouseEventHandler(ContentsPanel_MouseDown);
+			control.MouseUp -= new MouseEventHandler(ContentsPanel_MouseUp);
+			control.MouseMove -= new MouseEventHandler(ContentsPanel_MouseMove);
+			control.Parent = null;
 
 			updateSizing();
 		}
@@ -412,6 +417,7 @@ namespace R3.Avalanche.Controls
 			{
 				this.dragStart = e.X;
 				this.totalMoved = 0;
+				this.wasScrolling = this.ScrollTimer.Enabled;
 
 				this.dragging = true;
 			}
@@ -426,9 +432,9 @@ namespace R3.Avalanche.Controls
 				// Auto-scroll resumes in the drag's net direction. A zero net drag resumes
 				// rightwards.
 				this.scrollDir = (this.totalMoved < 0) ? -1 : 1;
-			}
 
-			this.ScrollTimer.Enabled = this.wasScrolling;
+				this.ScrollTimer.Enabled = this.wasScrolling;
+			}
 		}
 
 		private void ScrollingPanel_SizeChanged(object sender, System.EventArgs e)
