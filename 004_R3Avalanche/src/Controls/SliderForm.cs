@@ -77,8 +77,8 @@ namespace R3.Avalanche.Controls
 			set
 			{
 				invoker = value;
-				// Timer ticks are then marshalled to the new invoker instead of this form.
-				slideTimer.SynchronizingObject = value;
+				// Timer ticks are then marshalled to the new invoker, or to this form when it is null.
+				slideTimer.SynchronizingObject = value ?? this;
 			}
 		}
 		
