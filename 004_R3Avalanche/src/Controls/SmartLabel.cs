@@ -392,10 +392,13 @@ namespace R3.Avalanche.Controls
 		private Size getAutoSizeHeightSizing()
 		{
 			Font drawingFont = this.getDesiredFont();
-			StringFormat sf = this.getStringFormat();
+			SizeF size;
+			using (StringFormat sf = this.getStringFormat())
 			// Reading Handle creates the window handle if it doesn't exist yet.
-			Graphics g = Graphics.FromHwnd(this.Handle);
-			var size = g.MeasureString(this.Text, drawingFont, this.Bounds.Width, sf);
+			using (Graphics g = Graphics.FromHwnd(this.Handle))
+			{
+				size = g.MeasureString(this.Text, drawingFont, this.Bounds.Width, sf);
+			}
 			
 			// A MaximumSize height of 0 means no cap. A 2 px margin is added. For example, a
 			// measured 47.6 gives 47, capped to 40 by a maximum of 40, then 42.
