@@ -44,8 +44,8 @@ namespace R3.Avalanche.Controls
         private ProportionScrollBar vScrollBar;
         readonly List<int> itemHeights = new List<int>();
         /// <summary>
-        /// Stays -1 until a paint finds an item whose top lies inside the control. OnPaint sets it
-        /// only while it is still -1.
+        /// Reset to -1 by each paint, which then sets it to the first item whose top lies inside the
+        /// control.
         /// </summary>
         private int topMostItem = -1;
         private int itemHeight = 16;
@@ -136,6 +136,7 @@ namespace R3.Avalanche.Controls
             var itemBounds = new Rectangle();
 
             var scrollY = currentScrollTopLeft.Y;
+            this.topMostItem = -1;
             // totalItemsHeight is rebuilt during this pass; the old value decides at the end
             // whether to paint again.
             var prevTotalItemHeight = this.totalItemsHeight;
@@ -270,7 +271,11 @@ namespace R3.Avalanche.Controls
         {
             // Needs every height, since the target's top is the sum of the heights above it.
             if (!this.ensureItemHeightsCreated(this.items.Count))
+            {
+                if (this.Created)
+                    GuiThreadInvoker.CallSafely(this, () => this.ensureItemTopMost(index));
                 return;
+            }
 
             if (index > this.items.Count - 1)
             {
