@@ -55,6 +55,7 @@ namespace R3.Avalanche.Controls
                 itemWidths.Add(e.ItemWidth);
                 totalItemsWidth += e.ItemWidth;
             }
+            graphics.Dispose();
         }
 
         protected override void Dispose(bool disposing)
@@ -77,6 +78,7 @@ namespace R3.Avalanche.Controls
             Rectangle bounds = new Rectangle();
             int x = currentScrollTopLeft.X;
             totalItemsWidth = 0;
+            leftMostItem = -1;
             graphics.Clear(BackColor);
             for (int index = 0; index < items.Count; ++index)
             {
