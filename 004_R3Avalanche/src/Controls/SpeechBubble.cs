@@ -397,7 +397,11 @@ namespace R3.Avalanche.Controls
       if (ControlUtils.IsHostedInFormsDesigner)
         return;
       if (this.bitmap == null || this.bitmap.Width != this.Width || this.bitmap.Height != this.Height)
+      {
+        if (this.bitmap != null)
+          this.bitmap.Dispose();
         this.bitmap = new Bitmap(this.Width, this.Height);
+      }
       Graphics graphics = Graphics.FromImage((Image) this.bitmap);
       graphics.Clear(Color.Transparent);
       this.bubbleSkin.PaintTo(graphics, 0, 0, this.Width, this.Height);
@@ -422,6 +426,7 @@ namespace R3.Avalanche.Controls
           graphics.DrawImage(arrowImageTop, this.arrowX - arrowImageTop.Width / 2 + num, 0, arrowImageTop.Width, arrowImageTop.Height);
         }
       }
+      graphics.Dispose();
       this.SelectBitmap(this.bitmap);
     }
 
