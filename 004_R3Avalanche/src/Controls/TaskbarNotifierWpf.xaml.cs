@@ -173,6 +173,8 @@ namespace R3.Avalanche.Controls
 
         void scheduleHideAfter(TimeSpan delayBeforeHide)
         {
+            if (delayBeforeHide == TimeSpan.MaxValue)
+                return;
             // The delay completes off the UI thread, so the state change is marshaled through the
             // Dispatcher. Earlier timers are not cancelled: with 8 s, a mouse leave at 5 s
             // schedules another hide at 13 s, and the first one still fires at 8 s.
