@@ -62,6 +62,7 @@ namespace R3.Avalanche.Controls
 			var memoryStream = new MemoryStream();
 			// Saving as PNG keeps the alpha channel across the conversion.
 			image.Save( memoryStream, System.Drawing.Imaging.ImageFormat.Png );
+			memoryStream.Position = 0;
 
 			var src = new BitmapImage();
 
@@ -262,7 +263,7 @@ namespace R3.Avalanche.Controls
 		/// </summary>
 		public static void WaitForBindingsToComplete()
 		{
-			Dispatcher.CurrentDispatcher.Invoke( ( () => { return DispatcherPriority.Background; } ) );
+			Dispatcher.CurrentDispatcher.Invoke( DispatcherPriority.Background, new Action( () => { } ) );
 		}
 
 		public static void MoveFocusToNextControl()
