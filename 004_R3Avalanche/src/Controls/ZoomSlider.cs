@@ -28,7 +28,7 @@ namespace R3.Avalanche.Controls
 
 		protected override void Dispose( bool disposing )
 		{
-
+			base.Dispose( disposing );
 		}
 
 		private void InitializeComponent()
