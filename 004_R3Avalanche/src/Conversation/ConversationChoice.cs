@@ -62,6 +62,7 @@ namespace R3.Avalanche.Conversation
             this.fullPrompt = reference.fullPrompt;
             this.targetSegment = reference.targetSegment;
             this.recurring = reference.recurring;
+            this.autoSelectIfLastChoice = reference.autoSelectIfLastChoice;
             type = reference.type;
         }
 
