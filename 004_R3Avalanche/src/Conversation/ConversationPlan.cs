@@ -705,12 +705,18 @@ namespace R3.Avalanche.Conversation
 		/// <param name="potentialDescendant">The conversation choice which may be a descendent of the specified segment.</param>
 		public bool IsAncestor(ConversationSegment potentialAncestor, ConversationChoice potentialDescendant)
 		{
-			if (potentialAncestor == null) return false;
+			return isAncestor(potentialAncestor, potentialDescendant, new Set<ConversationSegment>());
+		}
+
+		private bool isAncestor(ConversationSegment potentialAncestor, ConversationChoice potentialDescendant, Set<ConversationSegment> visited)
+		{
+			if (potentialAncestor == null || visited.Contains(potentialAncestor)) return false;
+			visited.Include(potentialAncestor);
 			
 			foreach (ConversationChoice choice in potentialAncestor.Choices)
 			{
 				if (choice == potentialDescendant) return true;
-				if (IsAncestor(choice.TargetSegment, potentialDescendant)) return true;
+				if (isAncestor(choice.TargetSegment, potentialDescendant, visited)) return true;
 			}
 
 			return false;
@@ -724,13 +730,20 @@ namespace R3.Avalanche.Conversation
 		/// <param name="potentialDescendant">The conversation segment in question, which may be a descendant of the specified choice.</param>
 		public bool IsAncestor(ConversationChoice potentialAncestor, ConversationSegment potentialDescendant)
 		{
+			return isAncestor(potentialAncestor, potentialDescendant, new Set<ConversationSegment>());
+		}
+
+		private bool isAncestor(ConversationChoice potentialAncestor, ConversationSegment potentialDescendant, Set<ConversationSegment> visited)
+		{
 			if (potentialAncestor == null) return false;
 			if (potentialAncestor.TargetSegment == null) return false;
 			if (potentialAncestor.TargetSegment == potentialDescendant) return true;
+			if (visited.Contains(potentialAncestor.TargetSegment)) return false;
+			visited.Include(potentialAncestor.TargetSegment);
 
 			foreach (ConversationChoice choice in potentialAncestor.TargetSegment.Choices)
 			{
-				if (IsAncestor(choice, potentialDescendant)) return true;
+				if (isAncestor(choice, potentialDescendant, visited)) return true;
 			}
 
 			return false;
