@@ -131,7 +131,7 @@ namespace R3.Avalanche.Database.NH
         {
             try
             {
-                Devel.LogInfo("Preparing connection to database using '{0}'...", connectionString);
+                Devel.LogInfo("Preparing connection to database...");
                 configuration.DataBaseIntegration(c =>
                                                       {
                                                           c.ConnectionString = connectionString;
@@ -244,8 +244,12 @@ namespace R3.Avalanche.Database.NH
             foreach (NHibernate.Mapping.Column col in table.ColumnIterator)
             {
                 IColumnMetadata columnInfo = tableMetadata.GetColumnMetadata(col.Name);
+                if (columnInfo == null)
+                    throw new HibernateException(string.Format("Missing column: {0} in {1}", col.Name, table.Name));
                 string sqlType = col.GetSqlType(dialect, mapping);
                 bool typesAreNotEqual = !sqlType.StartsWith(columnInfo.TypeName, StringComparison.OrdinalIgnoreCase);
+                if (typesAreNotEqual)
+                    throw new HibernateException(string.Format("Wrong column type in {0} for column {1}. Found: {2}, Expected {3}", table.Name, col.Name, columnInfo.TypeName.ToLowerInvariant(), sqlType));
             }
         }
 
@@ -517,7 +521,7 @@ namespace R3.Avalanche.Database.NH
                                 Type valueType = typeof (TValue);
                                 if (isCustomType(Type.GetTypeFromHandle(valueType.TypeHandle)))
                                     mapping.ManyToMany();
-
+                                else
                                 mapping.Element(
                                     elem =>
                                         {
@@ -542,7 +546,7 @@ namespace R3.Avalanche.Database.NH
                          Type valueType = typeof(TItem);
                          if (isCustomType(valueType))
                              action.ManyToMany();
-                         
+                         else
                          action.Element(map => 
                                             {
                                                 map.Length(1000000000);
@@ -669,7 +673,7 @@ namespace R3.Avalanche.Database.NH
             HashSet<Property> properties = new HashSet<Property>(persistentClass.PropertyClosureIterator);
 
             Component cidMapper   = persistentClass.Identifier as Component;
-            Property  cidProperty = persistentClass.Identifier as Property;
+            Property  cidProperty = persistentClass.IdentifierProperty;
 
             if (cidMapper != null)
             {
