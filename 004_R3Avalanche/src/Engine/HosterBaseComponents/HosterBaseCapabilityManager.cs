@@ -44,7 +44,7 @@ namespace R3.Avalanche.Engine.HosterBaseComponents
         {
             base.GetServiceInformation(session, serviceData, out activeProvisions, out creationFailedProvisions, out nextPoll);
 
-            if (creationFailedProvisions.Count > 0)
+            if (creationFailedProvisions.Count > 0 && activeProvisions.Count == 0)
             {
                 // if all we have is creation failures - destroy
                 serviceData.IsDestroyed = true;
