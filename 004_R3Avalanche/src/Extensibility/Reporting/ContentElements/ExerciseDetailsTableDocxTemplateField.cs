@@ -124,7 +124,8 @@ namespace R3.Avalanche.Extensibility.Reporting.ContentElements
                 // Left margin is 142 twips, the table's default, plus 400 per level, so level 1
                 // gives 542. The result is cast to short, so keep levels at or below 81; level 82
                 // gives 32942, which wraps.
-                cellCell.AppendChild(new TableCellMargin(new TableCellLeftMargin(){Width = (short)(142+indentationLevel*400), Type = TableWidthValues.Dxa}));
+                var cellProperties = cellCell.GetFirstChild<TableCellProperties>() ?? cellCell.AppendChild(new TableCellProperties());
+                cellProperties.AppendChild(new TableCellMargin(new TableCellLeftMargin(){Width = (short)(142+indentationLevel*400), Type = TableWidthValues.Dxa}));
             }
             cellCell.Append(
                 toItemCaptionParagraph(itemCaption, captionColor),
@@ -144,12 +145,15 @@ namespace R3.Avalanche.Extensibility.Reporting.ContentElements
             // Indentation is added at 400 twips per level here, while single-item rows widen the
             // cell's left margin instead.
             var detailsCell = new List<OpenXmlElement>();
-            if(indentationLevel > 0)
-            {
-                detailsCell.Add(createIndentation(indentationLevel));
-            }
             detailsCell.Add(toItemCaptionParagraph(itemsCaption));
             detailsCell.AddRange(toItemDetailsParagraphs(itemsDetails));
+            if(indentationLevel > 0)
+            {
+                foreach (var paragraph in detailsCell.OfType<Paragraph>())
+                {
+                    paragraph.ParagraphProperties.Indentation = createIndentation(indentationLevel);
+                }
+            }
 
             var newCell = new TableCell();
             // Transparent adds no shading, so the cell keeps the table's default background. The
@@ -334,16 +338,16 @@ namespace R3.Avalanche.Extensibility.Reporting.ContentElements
                         float dotsPerCm = GraphicsUtils.DotsPerCmFromDpi(whiteboardImageGenerator.DotsPerInch);
                         var whiteboardState = whiteboardSheetFromTemplate.State;
 
-                        string ownerLogin = whiteboardState.WhiteboardKey.OwnerLogin;
-                        var ownerGuid = roleAssignments.GetRoleIdForPerson(ownerLogin, rolesInvolved);
-                        var whiteboardOwner = rolesInvolved.GetRoleDisplayText(ownerGuid);
-                        var whiteboardPosition = whiteboardState.BoardOrder;
-                        // Owner text here comes through GetRoleIdForPerson and GetRoleDisplayText,
-                        // while text whiteboards use GetMainRoleForPerson.
-                        var exposurePrefix = $"The following was on {whiteboardOwner}'s whiteboard (#{whiteboardPosition}):";
-
                         if (whiteboardState != null)
                         {
+                            string ownerLogin = whiteboardState.WhiteboardKey.OwnerLogin;
+                            var ownerGuid = roleAssignments.GetRoleIdForPerson(ownerLogin, rolesInvolved);
+                            var whiteboardOwner = rolesInvolved.GetRoleDisplayText(ownerGuid);
+                            var whiteboardPosition = whiteboardState.BoardOrder;
+                            // Owner text here comes through GetRoleIdForPerson and GetRoleDisplayText,
+                            // while text whiteboards use GetMainRoleForPerson.
+                            var exposurePrefix = $"The following was on {whiteboardOwner}'s whiteboard (#{whiteboardPosition}):";
+
                             var bitmap = whiteboardImageGenerator.GetImageFromSnapShot(whiteboardSheetFromTemplate, WhiteboardConstants.WhiteboardBitmapDimensionsForReporting);
                             var sizeForRendering = GraphicsUtils.ApplyScaleToSizeF(bitmap.Size, dotsPerCm, 0.75f);
                             // The returned element goes into the same cell, after the caption
@@ -517,7 +521,6 @@ namespace R3.Avalanche.Extensibility.Reporting.ContentElements
             Table table = new Table();
 
             TableProperties tableProperties = new TableProperties(
-                new CantSplit(),
                 new TableWidth() { Width = "0", Type = TableWidthUnitValues.Auto },
                 new TableBorders(
                     new TopBorder() { Val = BorderValues.Single, Color = "2E74B5", ThemeColor = ThemeColorValues.Accent1, ThemeShade = "BF", Size = 4U, Space = 0U },
@@ -553,7 +556,7 @@ namespace R3.Avalanche.Extensibility.Reporting.ContentElements
               tableProperties,
               tableGrid);
 
-            var tableRow = new TableRow();
+            var tableRow = new TableRow(new TableRowProperties(new CantSplit()));
             for (int i = 0; i < columnHeaderText.Length; i++)
             {
                 var headerCell = new TableCell(
