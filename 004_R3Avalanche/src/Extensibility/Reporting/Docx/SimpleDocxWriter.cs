@@ -221,9 +221,9 @@ namespace R3.Avalanche.Extensibility.Reporting.Docx {
                         ancestorParagraph.InsertAt(av, index++);
                     }
 
-                    // The placeholder must be a direct child of the paragraph for RemoveChild to
-                    // succeed.
-                    ancestorParagraph.RemoveChild(placeholder);
+                    // The placeholder is detached from its own parent, which may be the paragraph
+                    // or an element nested inside it.
+                    placeholder.Remove();
                 }
                 catch (Exception exception) {
                     Console.WriteLine(exception.ToString());
