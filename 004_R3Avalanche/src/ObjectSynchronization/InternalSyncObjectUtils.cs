@@ -455,7 +455,7 @@ namespace ObjectSynchronization
 
             for (int i = 0; i < newValueArray.Length; i++)
             {
-                if (itemsDiff.ContainsKey(i))
+                if (itemsDiff != null && itemsDiff.ContainsKey(i))
                 {
                     var diffBinaryInTuple = itemsDiff[i];
                     if (diffBinaryInTuple == null || diffBinaryInTuple.Length == 0)
