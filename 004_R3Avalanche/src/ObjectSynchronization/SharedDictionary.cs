@@ -171,7 +171,7 @@ namespace ObjectSynchronization
             Dictionary<ElementKey, byte[]> mergedElements = mergedElementsBin != null ? (Dictionary<ElementKey, byte[]>)customSerializerGroup.FromByteArray(mergedElementsBin) : new Dictionary<ElementKey, byte[]>();
             byte[] deletedElementsBin = SerializeUtilsRawElement.DeserializeBytes(diff, ref offset);
             Set<ElementKey> deletedElements = deletedElementsBin != null ? (Set<ElementKey>)customSerializerGroup.FromByteArray(deletedElementsBin) : new Set<ElementKey>();
-            SharedDictionary<ElementKey, ElementValue> result = new SharedDictionary<ElementKey, ElementValue>(this);
+            SharedDictionary<ElementKey, ElementValue> result = new SharedDictionary<ElementKey, ElementValue>(this, this.Comparer);
             foreach (KeyValuePair<ElementKey, byte[]> elementBin in mergedElements)
             {
                 byte[] partial_normalBin = elementBin.Value;
