@@ -759,7 +759,11 @@ namespace ObjectSynchronization
                     {
                         foreach (var syncUniqueId in syncIdCommited)
                         {
-                            var syncDataLocal = subscribedObjects[syncUniqueId];
+                            SyncObjectDataLocal syncDataLocal;
+                            if (!subscribedObjects.TryGetValue(syncUniqueId, out syncDataLocal))
+                            {
+                                continue;
+                            }
                             bool isCommitted = !commitConflictMap.ContainsKey(syncUniqueId);
                             var controller = syncDataLocal.controller;
                             using (controller.ReadLock())
@@ -867,6 +871,7 @@ namespace ObjectSynchronization
             // Overwrites the shared object's fields with the new state. From here on, the local
             // uncommitted edits survive only in diffUpdate and in what is handed to the resolver.
             populateSyncDataWithLatestState(syncDataLocal, newInternalState, oldInternalState, newRevision, true);
+            syncDataLocal.controller.FireCommitCallbacks(false);
             syncDataLocal.controller.ResetCommitCallbackProperty();
             try
             {
@@ -1168,7 +1173,7 @@ namespace ObjectSynchronization
             {
                 get
                 {
-                    lock (syncLock)
+                    lock (localRepository.sync)
                     {
                         // Valid only while subscribed. The dictionary indexer throws
                         // KeyNotFoundException once the entry is removed.
@@ -1186,7 +1191,7 @@ namespace ObjectSynchronization
             {
                 get
                 {
-                    lock (syncLock)
+                    lock (localRepository.sync)
                     {
                         var previousState = localRepository.subscribedObjects[syncUniqueId].PreviousInternalState;
                         if (previousState == null)
@@ -1456,7 +1461,7 @@ namespace ObjectSynchronization
             public void FireSharedObjectChanged()
             {
                 SyncObjectDataLocal data = null;
-                lock (syncLock)
+                lock (localRepository.sync)
                 {
                     data = localRepository.subscribedObjects[this.syncUniqueId];
                 }
