@@ -254,7 +254,7 @@ namespace ObjectSynchronization
         protected SharedObjectMasterRepository(SerializationInfo original_info, StreamingContext context)
         {
             ISerializationInfo info = Versioning.GetDeserializer(original_info, context, typeof(SharedObjectMasterRepository));
-            registeredObjects = new Dictionary<string, SyncObjectDataCentral>();
+            registeredObjects = null;
             byte[] byteArray = (byte[])info.GetValue("registeredObjects", typeof(byte[]));
             if (byteArray != null)
             {
@@ -262,7 +262,8 @@ namespace ObjectSynchronization
             }
             if (registeredObjects == null)
             {
-                backcompatibility_registeredObjects_old_2 = (Dictionary<string, SyncObjectDataCentral>)info.GetValue("registeredObjects", typeof(Dictionary<string, SyncObjectDataCentral>), new Dictionary<string, SyncObjectDataCentral>());
+                registeredObjects = new Dictionary<string, SyncObjectDataCentral>();
+                backcompatibility_registeredObjects_old_2 = (Dictionary<string, SyncObjectDataCentral>)info.GetValue("registeredObjects", typeof(Dictionary<string, SyncObjectDataCentral>));
                 if (backcompatibility_registeredObjects_old_2 == null)
                 {
                     backcompatibility_registeredObjects_old_1 = (Dictionary<Guid, SyncObjectDataCentral>)info.GetValue("registeredObjects", typeof(Dictionary<Guid, SyncObjectDataCentral>), new Dictionary<Guid, SyncObjectDataCentral>());
@@ -929,13 +930,10 @@ namespace ObjectSynchronization
                 {
                     byte[] updates_bin = ProtoSerializerUtils.ToByteArray(updates);
 
-                    updates.ForEach(update =>
-                    {
-                        updateBroadcaster.ForEach(receipient =>
-                            {
-                                receipient.HandlePushUpdates(updates_bin);
-                            });
-                    });
+                    updateBroadcaster.ForEach(receipient =>
+                        {
+                            receipient.HandlePushUpdates(updates_bin);
+                        });
                 }
             }
         }
