@@ -332,9 +332,9 @@ namespace Obnotix.Account
         {
             bool authenticatedScopesChanged = false;
 
-            // This is a reference comparison. Passing null when the details are already null skips
-            // the storage write, but the event below still fires.
-            if (_authenticationDetails != newAuthentication)
+            // This is a reference comparison. Passing null when the details and tokens are already
+            // null skips the storage write, but the event below still fires.
+            if (_authenticationDetails != newAuthentication || (newAuthentication == null && (_refreshToken != null || _authenticationToken != null)))
             {
                 if (isAuthenticatedScopeChanged(_authenticationDetails, newAuthentication))
                 {
