@@ -1060,7 +1060,7 @@ namespace OfficeDocumentGenerator
                 if (writer_style.LeftIndentationInCm.HasValue)
                 {
                     paragraph_properties.Append(
-                       new Indentation() { Left = string.Format("{0}", cmToPoint(writer_style.LeftIndentationInCm.Value)*10 /*Also need to be multiplied by 10*/) }
+                       new Indentation() { Left = ((int)(cmToPoint(writer_style.LeftIndentationInCm.Value)*10 /*Also need to be multiplied by 10*/)).ToString() }
                     );
                 }
             }
