@@ -127,7 +127,7 @@ namespace R3.Avalanche.Plugin
         public AppDetails[] SupportedWebAppDetails
         {
             // Keeps only the apps whose startup type is web app.
-            get { return customisation.SupportedAppClients.Filter( app_details => app_details.StartupType == AppStartUpType.WebApp ).ToArray(); }
+            get { return this.SupportedAppClients.Filter( app_details => app_details.StartupType == AppStartUpType.WebApp ).ToArray(); }
         }
 
         #endregion
