@@ -612,7 +612,7 @@ namespace R3.Avalanche.Scripting
             // at least one selected index, or indexing [0] throws IndexOutOfRangeException.
             return questionResponses.Any(r =>
                                          (r.UserLogin == test_user || test_user == null)
-                                         && r.MultiChoiceIndexesSelected[0] == matchedAnswerIndexes[0]);
+                                         && matchedAnswerIndexes.Contains(r.MultiChoiceIndexesSelected[0]));
         }
 
         protected bool Equals(QuestionAnswerCondition other)
