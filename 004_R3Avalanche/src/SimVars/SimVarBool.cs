@@ -63,7 +63,7 @@ namespace R3.Avalanche.SimVars
             }
 
             Boolean val = c.Value;
-            currentValue = applyOperation(c.Operation, currentValue, val);
+            applyOperation(c.Operation, currentValue, val);
         }
 
         public override void ApplyChange(ISimVarChange change)
