@@ -137,9 +137,9 @@ namespace R3.Avalanche.SimVars
         {
             try
             {
-                // This is an unboxing cast, so a boxed int such as 5 or a null falls into the
-                // catch and sets 0 instead of the given value.
-                currentValue = (double)value;
+                // Any numeric type is converted, so a boxed int such as 5 sets 5. A null sets 0,
+                // and a value that cannot be converted falls into the catch and sets 0.
+                currentValue = Convert.ToDouble(value);
             }
             catch
             {
