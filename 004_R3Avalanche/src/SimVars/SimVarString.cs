@@ -51,7 +51,7 @@ namespace R3.Avalanche.SimVars
 
             string val = strChange.Value;
 
-            currentValue = applyOperation(strChange.Operation, currentValue, val);
+            applyOperation(strChange.Operation, currentValue, val);
         }
 
         public override void ApplyChange(ISimVarChange change)
