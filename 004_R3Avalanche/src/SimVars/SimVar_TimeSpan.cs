@@ -190,8 +190,8 @@ namespace R3.Avalanche.SimVars
 
         public override object AnimateValue(object from, object to, double progress)
         {
-            double diff = (double)to - (double)from;
-            double result = (double)from + diff * progress;
+            double diff = ((System.TimeSpan)to - (System.TimeSpan)from).Ticks;
+            System.TimeSpan result = System.TimeSpan.FromTicks((long)(((System.TimeSpan)from).Ticks + diff * progress));
             return result;
         }
 
