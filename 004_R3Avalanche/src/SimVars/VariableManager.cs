@@ -338,7 +338,7 @@ namespace R3.Avalanche.SimVars
             {
                 // relatedTrack must not be null. List.Remove drops only the first matching zone
                 // title, and the event fires only when something was removed.
-                if (visibleLocations.ContainsKey(varName) && visibleLocations[varName].Contains(relatedTrack.ZoneTitle))
+                if (visibleLocations.ContainsKey(varName) && visibleLocations[varName] != null && visibleLocations[varName].Contains(relatedTrack.ZoneTitle))
                 {
                     visibleLocations[varName].Remove(relatedTrack.ZoneTitle);
                     fireVariableManagerEvent(VariableManagerEventType.VariablesChanged, new string[] { varName });
@@ -346,7 +346,7 @@ namespace R3.Avalanche.SimVars
             }
             else
             {
-                if (!visibleLocations.ContainsKey(varName))
+                if (!visibleLocations.ContainsKey(varName) || visibleLocations[varName] == null)
                 {
                     visibleLocations[varName] = new List<string>();
                 }
@@ -387,9 +387,13 @@ namespace R3.Avalanche.SimVars
                 result.variables[k.Key] = k.Value.Clone();
             }
 
-            // The dictionary is new, but its lists are the same instances as this manager's. An
-            // Add or Remove through UpdateSimVarVisibility on either manager shows in both.
-            result.visibleLocations = new Dictionary<string, List<string>>(visibleLocations);
+            // The dictionary and its lists are new, so visibility edits on either manager do not
+            // show in the other. A null list stays null.
+            result.visibleLocations = new Dictionary<string, List<string>>();
+            foreach (KeyValuePair<string, List<string>> k in visibleLocations)
+            {
+                result.visibleLocations[k.Key] = k.Value == null ? null : new List<string>(k.Value);
+            }
 
             return result;
         }
