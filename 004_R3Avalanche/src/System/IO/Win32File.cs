@@ -59,7 +59,7 @@ namespace System.IO
         [DllImport("kernel32.dll", SetLastError = true, CharSet = CharSet.Unicode)]
         static extern uint SetFilePointer(
             [In] SafeFileHandle hFile,
-            [In] long lDistanceToMove,
+            [In] int lDistanceToMove,
             [In] IntPtr lpDistanceToMoveHigh,
             [In] uint dwMoveMethod
             );
@@ -212,9 +212,10 @@ namespace System.IO
             // error.
             int err = Marshal.GetLastWin32Error();
 
-            // Append accepts ERROR_ALREADY_EXISTS (183), which Win32 reports when an existing file
-            // is opened successfully. Any other nonzero code is an error, as is an invalid handle.
-            if ((err > 0 && ((mode != FileMode.Append) || (err != ERROR_ALREADY_EXISTS))) || (handle.IsInvalid))
+            // Append, Create and OpenOrCreate accept ERROR_ALREADY_EXISTS (183), which Win32 reports
+            // when an existing file is opened successfully. Any other nonzero code is an error, as is
+            // an invalid handle.
+            if ((err > 0 && ((mode != FileMode.Append && mode != FileMode.Create && mode != FileMode.OpenOrCreate) || (err != ERROR_ALREADY_EXISTS))) || (handle.IsInvalid))
             {
                 throw new Exception("Error opening file Win32 Error:" + err);
             }
@@ -351,10 +352,11 @@ namespace System.IO
 
         private static void createDirectoryRecursively(string path)
         {
-            // convert dblslashes to single
-            path = path.Replace(@"\\", @"\").TrimEnd('\\') + @"\";
+            // convert dblslashes to single, keeping the leading pair of a UNC path
+            bool unc = path.StartsWith(@"\\");
+            path = (unc ? @"\" : "") + path.Replace(@"\\", @"\").TrimEnd('\\') + @"\";
 
-            int startIndex = path.IndexOf(@":\", 0) + @":\".Length;
+            int startIndex = unc ? path.IndexOf('\\', 2) : path.IndexOf(@":\", 0) + @":\".Length;
             if (startIndex == -1)
                 throw new ArgumentException(string.Format(@"Failed to create path {0}", path));
             do
@@ -365,7 +367,7 @@ namespace System.IO
                 if (startIndex != -1)
                 {
                     string trimmedpath = path.Substring(0, startIndex).Trim('\\');
-                    Win32API.CreateDirectory(@"\\?\" + trimmedpath, new Win32API.SECURITY_ATTRIBUTES());
+                    Win32API.CreateDirectory((unc ? @"\\?\UNC\" : @"\\?\") + trimmedpath, new Win32API.SECURITY_ATTRIBUTES());
                 }
             } while (startIndex != -1);
         }
