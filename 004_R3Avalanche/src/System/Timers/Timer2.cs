@@ -66,7 +66,7 @@ namespace System.Timers
             // The next countdown starts only after the handler has returned.
             lock (syncRoot)
             {
-                if (autoReset)
+                if (autoReset && isEnabled && !isDisposed)
                 {
                     stopInternalTimer();
                     startInternalTimer();
