@@ -22,6 +22,7 @@ namespace Thumbs
             Loaded += (s, e) =>
             {
                 var parentHandle = ((HwndSource)PresentationSource.FromVisual(this)).Handle;
+                _parentWindowHandle = parentHandle;
 
                 while (parentHandle != IntPtr.Zero)
                 {
@@ -43,6 +44,7 @@ namespace Thumbs
             {
                 _viewModel.Dispose();
                 _viewModel = null;
+                _topLevelParent = null;
             };
 
             SizeChanged += (s, e) =>
