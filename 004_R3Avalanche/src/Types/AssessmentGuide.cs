@@ -402,6 +402,9 @@ namespace R3.Avalanche.Types
             if (!autoAssessRules.Equals(entity.autoAssessRules))
                 return false;
 
+            if (assessCriteriaPerEntity.Count != entity.assessCriteriaPerEntity.Count)
+                return false;
+
             foreach (var key in assessCriteriaPerEntity.Keys)
             {
                 if (!entity.assessCriteriaPerEntity.ContainsKey(key))
