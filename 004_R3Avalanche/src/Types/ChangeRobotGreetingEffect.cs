@@ -216,8 +216,8 @@ namespace R3.Avalanche.Types
         /// </summary>
         public override string[] RequiredParameters
         {
-            // This is the name of robotId's runtime type ("String"), not the robot ID itself.
-            get { return new string[1] { robotId.GetType().Name }; }
+            // This is the name of robotId's type ("String"), not the robot ID itself.
+            get { return new string[1] { typeof(string).Name }; }
         }
 
         /// <summary>
