@@ -51,8 +51,8 @@ namespace R3.Avalanche.Types
             // Every key read below must match the one written in GetObjectData.
             ISerializationInfo info = Versioning.GetDeserializer(original_info, context, typeof(CriterionEvaluation));
 
-            timeOfEvent = info.GetInt32("CriterionEvaluation_timeOfEvent");
-            timeOfMatch = info.GetInt32("CriterionEvaluation_timeOfMatch");
+            timeOfEvent = info.GetDouble("CriterionEvaluation_timeOfEvent");
+            timeOfMatch = info.GetDouble("CriterionEvaluation_timeOfMatch");
             assessorResponse = info.GetString("CriterionEvaluation_assessorResponse");
             pointsFromEvaluation = info.GetInt32("CriterionEvaluation_pointsFromEvaluation");
             labelFromEvaluation = info.GetString("CriterionEvaluation_labelFromEvaluation");
@@ -110,7 +110,11 @@ namespace R3.Avalanche.Types
         /// <param name="reference"></param>
         public CriterionEvaluation(CriterionEvaluation reference)
             : this(reference.assessorResponse, reference.pointsFromEvaluation, reference.labelFromEvaluation,
-                reference.commentTypeFromEvaluation, reference.commentFromEvaluation) { }
+                reference.commentTypeFromEvaluation, reference.commentFromEvaluation)
+        {
+            timeOfEvent = reference.timeOfEvent;
+            timeOfMatch = reference.timeOfMatch;
+        }
 
         /// <summary>
         /// Constructor
