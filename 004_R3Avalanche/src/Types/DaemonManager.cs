@@ -114,9 +114,12 @@ namespace R3.Avalanche.Types
                 if (!registeredTasks.ContainsKey(task.TaskId))
                 {
                     registeredTasks[task.TaskId] = task;
+                    task.RefreshExecution();
                 }
-
-                task.RefreshExecution();
+                else
+                {
+                    task.Dispose();
+                }
             }
         }
 
