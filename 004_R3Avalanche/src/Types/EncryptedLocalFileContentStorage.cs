@@ -74,7 +74,7 @@ namespace R3.Avalanche.Types
 
         public bool IsContentExists(string contentId)
         {
-            return FileUtils.FileExists(this.getContentStorage(contentId));
+            return getExistingStorageFilePath(contentId) != null;
         }
 
         #endregion IContentStorage implementation
@@ -97,6 +97,7 @@ namespace R3.Avalanche.Types
                 {
                     // decrypt and encrypt again
                     copyEncryptedContentStorage(fromContent, toContent);
+                    FileUtils.FileDelete(getStorageUnencryptedFilePath(toContent));
 
                 }
             }
