@@ -96,6 +96,10 @@ namespace R3.Avalanche.Types
 				// avoids it. Entities without a login still reach the lookup, with an empty
 				// string.
 				UserDetails user=userDetailsLookup.GetUserDetails(entity.Login);
+				if (user==null)
+				{
+					return string.Format("Review {0}'s performance as {1}",entity.Login,entity.Role);
+				}
 				// For example, first name F, last name L and role R give "Review F L's performance
 				// as R".
 				return string.Format("Review {0} {1}'s performance as {2}",user.FirstName,user.LastName,entity.Role);
