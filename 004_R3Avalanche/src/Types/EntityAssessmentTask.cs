@@ -33,6 +33,10 @@ namespace R3.Avalanche.Types
             // The evaluation lives under the "tasks" key; keep it identical to GetObjectData.
             evaluation = info.GetValue("EntityAssessmentTask_tasks", typeof(EntityEvaluation)) as EntityEvaluation;
             completed = info.GetBoolean("EntityAssessmentTask_completed");
+            if (evaluation != null)
+            {
+                evaluation.OnChange += HandleEvaluationChange;
+            }
 		}
 
 		/// <summary>
