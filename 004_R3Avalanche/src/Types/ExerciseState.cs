@@ -365,8 +365,8 @@ namespace R3.Avalanche.Types
                 {
                     var old = (SharedList<QuestionResponse>) oldBaseState["questionResponses"];
                     var uncommited = (SharedList<QuestionResponse>) uncommitedChanges["questionResponses"];
-                    // Join the old and uncommitted entries, keeping one entry per response id
-                    var newlist = (from x in old.Union(uncommited)
+                    // Join the old, uncommitted and current entries, keeping one entry per response id
+                    var newlist = (from x in old.Union(uncommited).Union(exerciseState.questionResponses)
                                    group x by x.Id
                                        into g
                                        select g.First());
