@@ -44,7 +44,7 @@ namespace R3.Avalanche.Types
 
         public static string CreateDefaultXamlForText(string new_text)
         {
-            return "<FlowDocumentReader xmlns=\"http://schemas.microsoft.com/winfx/2006/xaml/presentation\" xmlns:x=\"http://schemas.microsoft.com/winfx/2006/xaml\"><FlowDocument><Paragraph>" + System.Security.SecurityElement.Escape(new_text) + "</Paragraph></FlowDocument></FlowDocumentReader>";
+            return "<FlowDocument xmlns=\"http://schemas.microsoft.com/winfx/2006/xaml/presentation\" xmlns:x=\"http://schemas.microsoft.com/winfx/2006/xaml\"><Paragraph>" + System.Security.SecurityElement.Escape(new_text) + "</Paragraph></FlowDocument>";
         }
     }
 }
