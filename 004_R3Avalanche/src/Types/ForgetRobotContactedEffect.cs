@@ -127,7 +127,7 @@ namespace R3.Avalanche.Types
         /// </summary>
         public override string[] RequiredParameters
         {
-            get { return new string[1] { robotId.GetType().Name }; }
+            get { return new string[1] { typeof(string).Name }; }
         }
 
         /// <summary>
