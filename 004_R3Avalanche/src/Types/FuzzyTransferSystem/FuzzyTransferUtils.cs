@@ -75,7 +75,7 @@ namespace R3.Avalanche.Types.FuzzyTransferSystem
                             }
                             else if (readByteCount == 0)
                             {
-                                Thread.Sleep(1);
+                                throw new ArgumentException("The connection was closed before all data was received.");
                             }
                             else
                             {
