@@ -269,7 +269,15 @@ namespace R3.Avalanche.Types
                     catch (Exception e)
                     {
                         // Exclusion depends only on FailingSince, not on this count.
-                        taskData.BroadcastFailureCount++;
+                        bool isCurrentListener;
+                        lock (_sync)
+                        {
+                            isCurrentListener = ReferenceEquals(taskData.Listener, listener);
+                            if (isCurrentListener)
+                            {
+                                taskData.BroadcastFailureCount++;
+                            }
+                        }
 
                         if (taskFailure != null)
                         {
@@ -278,7 +286,14 @@ namespace R3.Avalanche.Types
                         }
 
                         //Listener might have crashed
-                        taskData.NotifyListenerMissing();
+                        lock (_sync)
+                        {
+                            // A listener replaced while this call was in flight is left unmarked.
+                            if (ReferenceEquals(taskData.Listener, listener))
+                            {
+                                taskData.NotifyListenerMissing();
+                            }
+                        }
                     }
                 }
                 else
