@@ -113,7 +113,7 @@ namespace R3.Avalanche.Types
        {
            if (obj == null) return false;
            if (ReferenceEquals(this, obj)) return true;
-           if (obj.GetType() != typeof (GiftBase)) return false;
+           if (obj.GetType() != GetType()) return false;
            return Equals((GiftBase) obj);
        }
 
