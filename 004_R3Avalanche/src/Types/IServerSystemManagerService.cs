@@ -110,7 +110,7 @@ namespace R3.Avalanche.Types
     void UpdateProfileDetails(ProfileDBConfig config);
 
     [WebInvoke(BodyStyle = WebMessageBodyStyle.Wrapped)]
-    [OperationContract(AsyncPattern = true)]
+    [OperationContract]
     Task<long> GetProfileSize(Guid profileId);
 
     /// <summary>
