@@ -9,7 +9,7 @@ namespace R3.Avalanche.Types
 		public static ScenarioEventZone[] ControlOnly = new ScenarioEventZone[] { ScenarioEventZone.Control };
 		public static ScenarioEventZone[] GlobalOnly = new ScenarioEventZone[] { ScenarioEventZone.Global };
 		public static ScenarioEventZone[] AnyRecipientGroup = new ScenarioEventZone[] { ScenarioEventZone.Global, ScenarioEventZone.Location, ScenarioEventZone.Role };
-		public static ScenarioEventZone[] PersonsOnly = new ScenarioEventZone[1];
+		public static ScenarioEventZone[] PersonsOnly = new ScenarioEventZone[] { ScenarioEventZone.Person };
 		public static ScenarioEventZone[] AllTracks = new ScenarioEventZone[] { ScenarioEventZone.Global, ScenarioEventZone.Location, ScenarioEventZone.Role, ScenarioEventZone.Person };
 	}
 }
