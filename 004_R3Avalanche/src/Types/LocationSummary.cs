@@ -297,7 +297,7 @@ namespace R3.Avalanche.Types
             {
                 return false;
             }
-            if (!description.Equals(otherLocation.description))
+            if (!string.Equals(description, otherLocation.description))
             {
                 return false;
             }
