@@ -233,13 +233,19 @@ namespace R3.Avalanche.Types
 	        // SequenceEqual is order-sensitive, so the same items in a different order compare
 	        // unequal. This applies to both lists and dictionaries.
 	        return 
-                alreadyOccurredEvents.SequenceEqual(other.alreadyOccurredEvents) &&
-	               upcomingEvents.SequenceEqual(other.upcomingEvents) &&
-	               injectsBeingHeldOn.SequenceEqual(other.injectsBeingHeldOn) &&
-	               overdueInjects.SequenceEqual(other.overdueInjects) &&
+                SequencesEqual(alreadyOccurredEvents, other.alreadyOccurredEvents) &&
+	               SequencesEqual(upcomingEvents, other.upcomingEvents) &&
+	               SequencesEqual(injectsBeingHeldOn, other.injectsBeingHeldOn) &&
+	               SequencesEqual(overdueInjects, other.overdueInjects) &&
 	               remainingDuration.Equals(other.remainingDuration) &&
 	               holdingAtTime.Equals(other.holdingAtTime) &&
 	               totalSecondsElapsed.Equals(other.totalSecondsElapsed);
+	    }
+
+	    private static bool SequencesEqual<T>(IEnumerable<T> first, IEnumerable<T> second)
+	    {
+	        if (first == null || second == null) return first == null && second == null;
+	        return first.SequenceEqual(second);
 	    }
 
         public override bool Equals(object obj)
@@ -302,7 +308,7 @@ namespace R3.Avalanche.Types
             // Returns the last ScenarioEventPremonition among the occurred events. For example,
             // with [premonition A, other, premonition B] it returns B; it returns null when the
             // list is empty or nothing matches.
-            return !AlreadyOccurredEvents.Any()
+            return AlreadyOccurredEvents == null || !AlreadyOccurredEvents.Any()
                 ? null
                 : AlreadyOccurredEvents.LastOrDefault(e => e is ScenarioEventPremonition);
         }
