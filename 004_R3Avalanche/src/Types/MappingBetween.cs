@@ -30,11 +30,17 @@ namespace R3.Avalanche.Types
                 {
                     if (!reverseLookup[value].Equals(key))
                     {
-                        // Only logged, then written anyway. After map[a]=x and map[b]=x, forward
-                        // is {a:x, b:x} while reverse is {x:b}. Reassigning map[a]=y after
-                        // map[a]=x likewise leaves x→a in reverse.
+                        // Logged, then the earlier key that mapped to this value is dropped so that
+                        // both directions stay one-to-one.
                         Devel.DebugWriteLine("MappingBetween supports one-to-one mapping - you are trying to add an A,B mapping where B already exists as a target value");
+                        forwardLookup.Remove(reverseLookup[value]);
                     }
+                }
+
+                T2 oldValue;
+                if (forwardLookup.TryGetValue(key, out oldValue))
+                {
+                    reverseLookup.Remove(oldValue);
                 }
 
                 forwardLookup[key] = value;
