@@ -103,9 +103,9 @@ namespace R3.Avalanche.Types
             }
 
             IList<TItem> list = dictionary[key];
-            // A key holding one item is removed whole, without comparing that item to value.
+            // A key whose only item is value is removed whole.
             // Otherwise an absent value is ignored without error.
-            if (list == null || list.Count == 1)
+            if (list == null || (list.Count == 1 && list.Contains(value)))
             {
                 dictionary.Remove(key);
             }
