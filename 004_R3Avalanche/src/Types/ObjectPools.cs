@@ -39,8 +39,8 @@ namespace R3.Avalanche.Types
 
         /// <summary>
         /// Runs on the daemon and fills the queue up to maxObjectInPools. The factory is called
-        /// outside the lock, so GetFreeObject is not held up while an object is built. Failed
-        /// builds are dropped.
+        /// outside the lock, so GetFreeObject is not held up while an object is built. A failed
+        /// build ends this run; the daemon tries again on its next run.
         /// </summary>
         private void refreshObjectInPools()
         {
@@ -64,6 +64,7 @@ namespace R3.Avalanche.Types
                 }
                 catch (Exception)
                 {
+                    break;
                 }
             }
         }
