@@ -13,7 +13,7 @@ namespace R3.Avalanche.Types
     public class PreviewScenarioTimeManager : ISessionToScenarioTimeConverter
     {
         private TimeWarp scenarioStartTimeWarp;
-        private List<TimeWarp> timeWarps;
+        private List<TimeWarp> timeWarps = new List<TimeWarp>();
         private readonly object syncRoot = new object();
 
         public PreviewScenarioTimeManager(DateTime scenarioStartTime, ScenarioType scenarioType, Dictionary<TimeSpan, TimeWarpContent> timeWarpParameters)
