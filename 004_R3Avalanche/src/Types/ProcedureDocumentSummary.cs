@@ -266,17 +266,17 @@ namespace R3.Avalanche.Types
                 return false;
             }
 
-            if (!this.documentName.Equals(reference.documentName))
+            if (!string.Equals(this.documentName, reference.documentName))
             {
                 return false;
             }
 
-            if (!this.description.Equals(reference.description))
+            if (!string.Equals(this.description, reference.description))
             {
                 return false;
             }
 
-            if (!this.documentUrl.Equals(reference.documentUrl)) {
+            if (!string.Equals(this.documentUrl, reference.documentUrl)) {
                 return false;
             }
 
@@ -320,7 +320,7 @@ namespace R3.Avalanche.Types
         public bool IsMatch(string search_text)
         {
             string search_text_lower = search_text.ToLower();
-            return documentName.ToLower().Contains(search_text_lower) || documentUrl.ToLower().Contains(search_text_lower);
+            return (documentName != null && documentName.ToLower().Contains(search_text_lower)) || (documentUrl != null && documentUrl.ToLower().Contains(search_text_lower));
         }
     }
 }
