@@ -54,7 +54,7 @@ namespace R3.Avalanche.Types
                 // and wraps inside unchecked.
                 hashCode = (hashCode*397) ^ (UserLogin != null ? UserLogin.GetHashCode() : 0);
                 hashCode = (hashCode*397) ^ (QuestionId != null ? QuestionId.GetHashCode() : 0);
-                hashCode = (hashCode*397) ^ (MultiChoiceIndexesSelected != null ? MultiChoiceIndexesSelected.GetHashCode() : 0);
+                hashCode = (hashCode*397) ^ (MultiChoiceIndexesSelected != null ? MultiChoiceIndexesSelected.Aggregate(0, (h, i) => (h * 397) ^ i) : 0);
                 hashCode = (hashCode*397) ^ (TextEntered != null ? TextEntered.GetHashCode() : 0);
                 return hashCode;
             }
