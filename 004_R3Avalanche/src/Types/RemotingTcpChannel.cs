@@ -83,7 +83,7 @@ namespace R3.Avalanche.Types {
 			using (new SpeedProfiler("RemotingTcpChannel.registerChannel() - Part 2")) {
 				// We configure our channel to encode messages with a binary formatter:
 				BinaryServerFormatterSinkProvider binarySinkProvider = new BinaryServerFormatterSinkProvider();
-				binarySinkProvider.TypeFilterLevel = TypeFilterLevel.Full;
+				binarySinkProvider.TypeFilterLevel = TypeFilterLevel.Low;
 
 				IDictionary props = new Dictionary<string, string>();
 				props["name"] = channelName;
