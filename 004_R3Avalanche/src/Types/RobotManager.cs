@@ -198,12 +198,27 @@ namespace R3.Avalanche.Types {
                 // create a new copy (in case it gets modified in the future these lines need to change)
                 knownRobotsTable = new Dictionary<string,RobotSummary>(knownRobotsTable),
                 // create a new copy (in case it gets modified in the future these lines need to change)
-                peopleWhoCanSeeEachRobot = new Dictionary<string,UniqueStringCollection>(peopleWhoCanSeeEachRobot),
+                peopleWhoCanSeeEachRobot = copyPeopleWhoCanSeeEachRobot(),
                 // create a new copy (in case it gets modified in the future these lines need to change)
                 robotSounds = new Dictionary<RobotSoundKey,string>(robotSounds),
                 // create a new copy (in case it gets modified in the future these lines need to change)
                 robotsGreetingType = new Dictionary<string,ChangeRobotGreetingEffectType>(robotsGreetingType),
             };
+        }
+
+        private Dictionary<string, UniqueStringCollection> copyPeopleWhoCanSeeEachRobot() {
+            var copy = new Dictionary<string, UniqueStringCollection>();
+            foreach ( var pair in peopleWhoCanSeeEachRobot ) {
+                UniqueStringCollection people = null;
+                if ( pair.Value != null ) {
+                    people = new UniqueStringCollection();
+                    foreach ( string login in pair.Value.ToStringArray() ) {
+                        people.Add(login);
+                    }
+                }
+                copy.Add(pair.Key, people);
+            }
+            return copy;
         }
 
         /// <param name="reason">a string indicating why this snapshot is being taken (useful for debugging to see context in the log)</param>
