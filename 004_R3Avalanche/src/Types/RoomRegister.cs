@@ -317,7 +317,17 @@ namespace R3.Avalanche.Types
                     SyncUtilsPlus.MergeDictionary(oldBaseRoomData, unCommitedRoomData, currentScriptedData,
                                                   handleMergeRoomData);
 
-                realsharedObject.roomData = new SharedDictionary<string, RoomData>(mergedRoomData);
+                SharedDictionary<string, RoomData> newRoomData = new SharedDictionary<string, RoomData>(mergedRoomData);
+                Dictionary<string, RoomData> addedEntries;
+                Dictionary<string, ChangedValues<RoomData>> changedEntries;
+                Dictionary<string, RoomData> removedEntries;
+                (currentScriptedData as IDictionary<string, RoomData>).CalculateDiff(
+                    newRoomData, out addedEntries, out changedEntries, out removedEntries);
+                roomNamesChanged.Include(addedEntries.Keys);
+                roomNamesChanged.Include(changedEntries.Keys);
+                roomNamesChanged.Include(removedEntries.Keys);
+
+                realsharedObject.roomData = newRoomData;
                 realsharedObject.fireOnGroupChanged(roomNamesChanged);
             }
 
