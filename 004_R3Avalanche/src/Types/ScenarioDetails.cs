@@ -311,6 +311,7 @@ namespace R3.Avalanche.Types
                 if (playerSettings == null)
                 {
                     playerSettings = new PlayerSettings();
+                    subscribePlayerSettings(playerSettings);
                 }
                 playerSettings.CopySettingsFrom(reference.PlayerSettings);
                 changeDetected = true;
@@ -448,6 +449,11 @@ namespace R3.Avalanche.Types
 				sharingEnabled = reference.SharingEnabled;
 				changeDetected = true;
 			}
+			if (duration != reference.Duration)
+			{
+				duration = reference.Duration;
+				changeDetected = true;
+			}
 			if (lastModifiedTime != reference.lastModifiedTime)
 			{
 				lastModifiedTime = reference.lastModifiedTime;
@@ -469,9 +475,10 @@ namespace R3.Avalanche.Types
                 changeDetected = true;
             }
 
-            if (!Equals(_customData, reference._customData))
+            if (!JToken.DeepEquals(_customData, reference._customData))
             {
-                _customData = new JObject(reference._customData);
+                _customData = reference._customData != null ? new JObject(reference._customData) : null;
+                changeDetected = true;
             }
 
             return changeDetected;
@@ -579,7 +586,7 @@ namespace R3.Avalanche.Types
             info.AddValue("ScenarioDetails_versionuniqueid", versionuniqueid);
             // Written as JSON text so that it round-trips through the JObject.Parse in the
             // deserialization constructor.
-            info.AddValue("ScenarioDetails_customData", _customData.ToString());
+            info.AddValue("ScenarioDetails_customData", _customData?.ToString());
         }
 
 
@@ -1254,7 +1261,7 @@ namespace R3.Avalanche.Types
                 return false;
             }
 
-            if (!Equals(_customData, reference._customData))
+            if (!JToken.DeepEquals(_customData, reference._customData))
             {
                 return false;
             }
