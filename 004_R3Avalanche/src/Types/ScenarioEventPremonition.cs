@@ -36,6 +36,8 @@ namespace R3.Avalanche.Types
 			likelihood = reference.likelihood;
 
             isEnabled = reference.isEnabled;
+            eventContents = reference.eventContents;
+            facilitatorNotes = reference.facilitatorNotes;
         }
         #region serialization
 
@@ -144,7 +146,10 @@ namespace R3.Avalanche.Types
                 synopsis != toRef.synopsis ||
                 details != toRef.details ||
 
-                likelihood != toRef.likelihood;
+                likelihood != toRef.likelihood ||
+                isEnabled != toRef.isEnabled ||
+                !Equals(eventContents, toRef.eventContents) ||
+                facilitatorNotes != toRef.facilitatorNotes;
 
             // A null result with true means no change. ApplyDiff answers a null diff by returning
             // the same instance.
