@@ -101,8 +101,8 @@ namespace R3.Avalanche.Types
             // The key spelling must stay as written to match GetObjectData and existing data.
             isTrashed = info.GetBoolean("SessionDetails_isThrashed", false);
             roleAssignments = info.GetValue("SessionDetails_roleAssignments", new RoleAssignments());
-			// Unlike the fields above, the snapshot id is read with no fallback.
-			scenarioSnapshotId = (Guid)info.GetValue("SessionDetails_scenarioSnapshotId", typeof(Guid));
+			// Like the fields above, the snapshot id falls back to Guid.Empty when absent.
+			scenarioSnapshotId = (Guid)info.GetValue("SessionDetails_scenarioSnapshotId", typeof(Guid), Guid.Empty);
 		}
 
 		[SuppressMessage("Microsoft.Design", "CA1033:InterfaceMethodsShouldBeCallableByChildTypes")]
