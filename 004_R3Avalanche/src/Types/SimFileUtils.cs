@@ -143,6 +143,8 @@ namespace R3.Avalanche.Types
                     return "WAV Audio";
                 case FileType.OggAudio:
                     return "OGG Audio";
+                case FileType.AVIVideo:
+                    return "AVI Video";
 	        }
 	        throw new NotImplementedException(string.Format("Can't get user readable string for file type {0}", type));
         }
