@@ -136,6 +136,7 @@ namespace R3.Avalanche.Types
                                                                                                GlobalSyncRepository,
                                                                                            preset))
                                 };
+                _allTasks.AddRange(tasks);
                 // Waits at most 60 * 1000 ms = 60 s. On timeout it only logs, and the constructor
                 // returns while tasks still run, so some properties may still be null. If any
                 // publish task faults, Wait throws an AggregateException out of the constructor.
