@@ -126,7 +126,11 @@ namespace R3.Avalanche.Types
 	            {
 	                ConnectionSession session = connectionSessionPerConnectionId[connectionId];
 	                connectionSessionPerConnectionId.Remove(connectionId);
-	                connectionSessionPerLogin.Remove(session.Login);
+	                ConnectionSession loginSession;
+	                if (connectionSessionPerLogin.TryGetValue(session.Login, out loginSession) && loginSession == session)
+	                {
+	                    connectionSessionPerLogin.Remove(session.Login);
+	                }
 	                // Clearing IsRunning ends the session's listen loop, after which its
 	                // connection is closed.
 	                session.IsRunning = false;
@@ -250,12 +254,19 @@ namespace R3.Avalanche.Types
 
         private void executeMainSession(ConnectionSession session)
         {
-            Socket socket = session.Connection.Client;
+            TcpClient connection = session.Connection;
+            Socket socket = connection.Client;
             FuzzyTransferUtils.BlockAndListenIncomingData(ref session.IsRunning, 
                 (data) => fireOnIncomingData(session.Login, data), () => socket);
-            // The session leaves both maps once its loop ends, so the client must be registered
-            // again before it can reconnect.
-            unregisterConnectionSession(session.ConnectionId);
+            // The session leaves both maps once the loop of its current connection ends, so the
+            // client must be registered again before it can reconnect.
+            lock (sync)
+            {
+                if (session.Connection == connection)
+                {
+                    unregisterConnectionSession(session.ConnectionId);
+                }
+            }
         }
 
         private void fireOnIncomingData(string login, byte[] received_bytes)
