@@ -66,7 +66,7 @@ namespace R3.Avalanche.Types
                 {
                     if (newline < 0)
                     {
-                        text = "";
+                        text = text.Length > 120 ? text.Substring(120) : "";
                     }
                     else
                     {
