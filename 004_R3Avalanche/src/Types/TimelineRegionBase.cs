@@ -180,7 +180,7 @@ namespace R3.Avalanche.Types
 		{
 			ISerializationInfo info = Versioning.GetDeserializer(original_info, context, typeof(TimelineRegionBase));
 			guid = (Guid)info.GetValue("TimelineRegionBase_guid", typeof(Guid), Guid.Empty);
-			duration = info.GetInt32("TimelineRegionBase_duration");
+			duration = info.GetDouble("TimelineRegionBase_duration");
 			allItems = info.GetValue( "TimelineRegionBase_allItems", typeof( List<ITimelineItem> ) ) as List<ITimelineItem>;
 
 			// should only happen if we loaded old (invalid) data - new records will always have valid GUIDS
@@ -286,7 +286,7 @@ namespace R3.Avalanche.Types
 		            return false;
 
                 // test if items at this time location are same
-		        if (!itemsLookupByTime[key].Equals(other.itemsLookupByTime[key]))
+		        if (!itemsLookupByTime[key].SequenceEqual(other.itemsLookupByTime[key]))
 		            return false;
 		    }
 
@@ -301,8 +301,10 @@ namespace R3.Avalanche.Types
 		{
 			guid = guidSubstitutor.GetSubstitution(guid);
 
+			var timeLookupByNewGuid = new Dictionary<Guid, double>();
 			foreach (var item in allItems)
 			{
+				double recordedTime = itemTimeLookupByGuid[item.UniqueItemId];
 				item.ApplyGuidSubstitution(lifetimeScope, guidSubstitutor);
 
 				// The track is read into a local, changed and assigned back. This is needed if
@@ -313,11 +315,13 @@ namespace R3.Avalanche.Types
 					track.TrackId = guidSubstitutor.GetSubstitution(track.TrackId);
 					item.Track = track;
 				}
+				timeLookupByNewGuid[item.UniqueItemId] = recordedTime;
 			}
 
-			// Item ids may have changed above, so the id lookup is rebuilt from allItems. Entries
-			// under the old ids would no longer match.
+			// Item ids may have changed above, so the id lookups are rebuilt, keeping the recorded
+			// times. Entries under the old ids would no longer match.
 			createItemLookupByGuidFromAllItems();
+			itemTimeLookupByGuid = timeLookupByNewGuid;
 		}
 
 		/// <summary>
@@ -1373,13 +1377,14 @@ namespace R3.Avalanche.Types
 
 			// The bucket is found through the recorded time, because the item's TimeInSeconds may
 			// already have changed.
-			List<ITimelineItem> itemsAtTime = getItemsListForTime(itemTimeLookupByGuid[item.UniqueItemId], false);
+			double recordedTime = itemTimeLookupByGuid[item.UniqueItemId];
+			List<ITimelineItem> itemsAtTime = getItemsListForTime(recordedTime, false);
 
 			itemsAtTime.Remove(item);
 
 			if (itemsAtTime.Count == 0)
 			{
-				itemsLookupByTime.Remove(item.TimeInSeconds);
+				itemsLookupByTime.Remove(recordedTime);
 			}
 			allItems.Remove(existingCopyOfItem);
 			itemLookupByGuid.Remove(item.UniqueItemId);
@@ -1575,10 +1580,10 @@ namespace R3.Avalanche.Types
 				throw new TimelineException("Item doesn't exists in timeline - cannot change its time");
 			}
 
-			bool isSameTime = existingCopyOfItem.TimeInSeconds == newTime;
 			// The old bucket is found from the recorded time, not the item's property, for the
 			// same reason as in modifyItem.
 			double itemToMoveOldTime = itemTimeLookupByGuid[existingCopyOfItem.UniqueItemId];
+			bool isSameTime = itemToMoveOldTime == newTime;
 			List<ITimelineItem> itemsAtOldTime = getItemsListForTime(itemToMoveOldTime, false);
 			List<ITimelineItem> eventsAtNewTime = getItemsListForTime(newTime, true);
 
