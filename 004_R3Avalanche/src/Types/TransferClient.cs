@@ -109,7 +109,7 @@ namespace R3.Avalanche.Types
                             Array.Clear(buffer, 0, buffer.Length);
                             int size = fsSource.Read(buffer, 0, buffer.Length);
                             if (size == 0)
-                                return;
+                                throw new TransferAbortedException("Source file ended before the announced size was sent.");
 
                             byte[] transmitBuffer = AesUtils.EncryptBytes(aesKey, buffer);
                             if (transmitBuffer.Length != 51200)
@@ -247,7 +247,7 @@ namespace R3.Avalanche.Types
                                 else
                                 {
                                     StatisticsCollector.AddStatistic("Sleep one", 1);
-                                    Thread.Sleep(1);
+                                    throw new TransferAbortedException("Connection closed before the whole chunk was received.");
                                 }
                             }
 
