@@ -280,7 +280,7 @@ namespace R3.Avalanche.Types
                             }
                             else
                             {
-                                Thread.Sleep(1);
+                                throw new IOException("Connection closed by remote peer.");
                             }
                         }
                         byte[] receivedBlock = AesUtils.DecryptCipheredBytes(aes16ByteKey, buffer);
