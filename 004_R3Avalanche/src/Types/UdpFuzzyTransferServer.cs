@@ -151,7 +151,10 @@ namespace R3.Avalanche.Types
                 {
                     ConnectionSession session = connectionSessionPerConnectionId[connectionId];
                     connectionSessionPerConnectionId.Remove(connectionId);
-                    connectionSessionPerLogin.Remove(session.Login);
+                    if (connectionSessionPerLogin.ContainsKey(session.Login) && connectionSessionPerLogin[session.Login] == session)
+                    {
+                        connectionSessionPerLogin.Remove(session.Login);
+                    }
                     session.IsRunning = false;
                 }
             }
