@@ -58,8 +58,11 @@ namespace R3.Avalanche.Types
             if (externalAccountInfo != null)
             {
                 userDetails = localUserStore.GetUserDetailsByAccountInfo(externalAccountInfo);
-                UserUtils.UpdateUserDetailsWithExternalInfo(userDetails, externalAccountInfo);
-                return true;
+                if (userDetails != null)
+                {
+                    UserUtils.UpdateUserDetailsWithExternalInfo(userDetails, externalAccountInfo);
+                    return true;
+                }
             }
             userDetails = null;
             return false;
