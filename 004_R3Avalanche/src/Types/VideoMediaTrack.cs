@@ -30,7 +30,7 @@ namespace R3.Avalanche.Types {
             }
             set
             {
-                if (embeddedVideo == null)
+                if (value == null)
                     throw new ArgumentException(@"Embedded Video can't be null");
                 embeddedVideo = value;
             }
