@@ -67,7 +67,28 @@ namespace R3.Avalanche.Types
 		{
 			Devel.LogInfo("Disposing WCFProxy to remote service");
 			if (remoteProxy as IClientChannel != null)
-				(remoteProxy as IClientChannel).Close();
+			{
+				var channel = remoteProxy as IClientChannel;
+				if (channel.State == CommunicationState.Faulted)
+				{
+					channel.Abort();
+				}
+				else
+				{
+					try
+					{
+						channel.Close();
+					}
+					catch (CommunicationException)
+					{
+						channel.Abort();
+					}
+					catch (TimeoutException)
+					{
+						channel.Abort();
+					}
+				}
+			}
 		}
     }
 
