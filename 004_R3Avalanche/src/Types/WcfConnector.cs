@@ -22,6 +22,7 @@ namespace R3.Avalanche.Types
 		private readonly TCallback _callbackObject;
 		private readonly IReconnectibleClient _callbackObjectReconnectible;
 		private readonly WCFServiceReference _serviceReference;
+		private bool _connectionEstablishedBeforeProxyReady;
 		private string _clientId;
 		private TService _proxy;
 		private IReconnectibleService _proxyReconnectible;
@@ -116,6 +117,10 @@ namespace R3.Avalanche.Types
 			    }
 			    _proxyReadyEvent.Set();
 			    CurrentState = WcfConnectorState.Connected;
+			    if (_connectionEstablishedBeforeProxyReady)
+			    {
+			        connectToService();
+			    }
 			});
 		}
 
@@ -166,6 +171,11 @@ namespace R3.Avalanche.Types
 		private void handleProxyConnectionEstablished()
 		{
 			logInfo("Connection established");
+			if (_proxyReadyEvent.WaitOne(0) == false)
+			{
+				_connectionEstablishedBeforeProxyReady = true;
+				return;
+			}
 			connectToService();
 		}
 
