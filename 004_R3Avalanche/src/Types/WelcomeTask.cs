@@ -31,7 +31,7 @@ namespace R3.Avalanche.Types
 		/// </summary>
 		/// <param name="original_info">Serialization data</param>
 		/// <param name="context">Serialization context</param>
-		protected WelcomeTask(SerializationInfo original_info,StreamingContext context)
+		protected WelcomeTask(SerializationInfo original_info,StreamingContext context) : base(original_info,context)
 		{
 			ISerializationInfo info=Versioning.GetDeserializer(original_info,context,typeof(CriterionEvaluationTask));
 			// This key name is part of saved archives.
