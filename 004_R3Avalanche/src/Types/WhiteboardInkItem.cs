@@ -240,6 +240,11 @@ namespace R3.Avalanche.Types
                 return false;
             }
 
+            if (!base.Equals(obj))
+            {
+                return false;
+            }
+
             if (strokes.Count != other.strokes.Count)
             {
                 return false;
@@ -259,7 +264,7 @@ namespace R3.Avalanche.Types
 
             if (strokes != null)
             {
-                hash = hash + strokes.GetHashCode();
+                hash = hash + strokes.Count;
                 hash = hash * strokes.Count;
             }
 
