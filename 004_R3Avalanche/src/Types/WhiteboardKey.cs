@@ -72,6 +72,7 @@ namespace R3.Avalanche.Types
                 legacyBoardNumber = legacyBoardNumber == -1 ? info.GetInt32("BoardNumber", -1) : legacyBoardNumber;
 
                 boardId = GenerateReproducableBoardIdFromOldVersion33OwnerLoginAndBoardNumber(legacyOwnerLogin, legacyBoardNumber);
+                ownerLogin = legacyOwnerLogin;
             }
         }
 
@@ -85,7 +86,7 @@ namespace R3.Avalanche.Types
         {
             if (board_number >= 0)
             {
-                return new Guid(String.Format("{0:00000000000000000000000000}{1:000000}", owner_login.GetHashCode(), board_number));
+                return new Guid(String.Format("{0:00000000000000000000000000}{1:000000}", unchecked((uint)owner_login.GetHashCode()), board_number));
             }
 
             throw new SerializationException("Trying to generate a GUID boardId from a non-version-3.3 whiteboard. The board's board number is less than zero.");
