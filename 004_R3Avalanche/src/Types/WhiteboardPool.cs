@@ -17,7 +17,7 @@ namespace R3.Avalanche.Types
     /// </summary>
     [Serializable]
     [SharingModeAttribute(SharingMode.ManualSharing)]
-    public class WhiteboardPool : ISharedObject, ISerializable, IDiffValueType
+    public class WhiteboardPool : ISharedObject, ISerializable, IDeserializationCallback, IDiffValueType
     {
         /// <summary>
         /// Map of which whiteboards belong to a particular (super) user. 
@@ -30,6 +30,12 @@ namespace R3.Avalanche.Types
         /// </summary>
         [SharedField]
         SharedDictionary<string, WhiteboardKey> whiteboardVisiblePerLogin;
+
+        /// <summary>
+        /// Holds the boards read from a stream that stored them as lists, until OnDeserialization
+        /// can key them by Guid.
+        /// </summary>
+        Dictionary<String, List<WhiteboardState>> backcompatibility_old_type_whiteboards;
 
         /// <summary>
         /// Event recording state change
@@ -1097,12 +1103,8 @@ namespace R3.Avalanche.Types
                 if( whiteboardsPerLogin == null )
                 {
                     // legacy support for previous version of Whiteboard pool (where guid keyed dictionaries where not required)
-                    Dictionary<String, SharedDictionary<Guid, WhiteboardState>> whiteboards_per_login_legacy = (Dictionary<String, SharedDictionary<Guid, WhiteboardState>>)info.GetValue( "whiteboardsPerLogin", typeof( Dictionary<string, List<WhiteboardState>> ) );
+                    backcompatibility_old_type_whiteboards = (Dictionary<String, List<WhiteboardState>>)info.GetValue( "whiteboardsPerLogin", typeof( Dictionary<string, List<WhiteboardState>> ) );
                     whiteboardsPerLogin = new SharedDictionary<string, SharedDictionary<Guid, WhiteboardState>>();
-                    foreach( var login_pair in whiteboards_per_login_legacy )
-                    {
-                        whiteboardsPerLogin[login_pair.Key] = new SharedDictionary<Guid, WhiteboardState>( login_pair.Value );
-                    }
                 }
                 // A stream without the visibility entry yields an empty visibility map.
                 whiteboardVisiblePerLogin = (SharedDictionary<string, WhiteboardKey>)
@@ -1112,6 +1114,28 @@ namespace R3.Avalanche.Types
             {
                 whiteboardsPerLogin = new SharedDictionary<string, SharedDictionary<Guid, WhiteboardState>>();
                 whiteboardVisiblePerLogin = new SharedDictionary<string, WhiteboardKey>();
+            }
+        }
+
+        /// <summary>
+        /// Runs after the whole object graph is deserialized, when the legacy dictionary is filled
+        /// and each legacy board's Guid can be read.
+        /// </summary>
+        public void OnDeserialization(object sender)
+        {
+            if (backcompatibility_old_type_whiteboards != null)
+            {
+                backcompatibility_old_type_whiteboards.OnDeserialization(sender);
+                foreach( var login_pair in backcompatibility_old_type_whiteboards )
+                {
+                    SharedDictionary<Guid, WhiteboardState> owners_boards = new SharedDictionary<Guid, WhiteboardState>();
+                    foreach( var board in login_pair.Value )
+                    {
+                        owners_boards[board.Guid] = board;
+                    }
+                    whiteboardsPerLogin[login_pair.Key] = owners_boards;
+                }
+                backcompatibility_old_type_whiteboards = null;
             }
         }
 
@@ -1374,12 +1398,15 @@ namespace R3.Avalanche.Types
 
             static NullableValue<IWhiteboardItem> resolveWhiteboardItem(NullableValue<IWhiteboardItem> oldValue, NullableValue<IWhiteboardItem> uncommittedValue, NullableValue<IWhiteboardItem> newValue, string ownerLogin)
             {
-                // Ownership of an item is judged from the CreatedBy of the base value. Items the
-                // owner created keep local edits; anyone else's items take the new value.
+                // Ownership of an item is judged from the CreatedBy of the base value, or of the
+                // value that exists when there is no base value. Items the owner created keep
+                // local edits; anyone else's items take the new value.
+                IWhiteboardItem baseItem = oldValue.HasValue ? oldValue.Value : uncommittedValue.HasValue ? uncommittedValue.Value : newValue.HasValue ? newValue.Value : null;
+                bool createdByOwner = baseItem != null && baseItem.CreatedBy == ownerLogin;
                 if (uncommittedValue.HasValue && !newValue.HasValue)
                 {
                     // only a local value exists, keep it only if the item was created by the owner
-                    if (oldValue.Value.CreatedBy == ownerLogin)
+                    if (createdByOwner)
                     {
                         return uncommittedValue;
                     }
@@ -1388,7 +1415,7 @@ namespace R3.Avalanche.Types
                 else if (!uncommittedValue.HasValue && newValue.HasValue)
                 {
                     // only the new value exists, keep it unless the item was created by the owner
-                    if (oldValue.Value.CreatedBy == ownerLogin)
+                    if (createdByOwner)
                     {
                         return null;
                     }
@@ -1396,7 +1423,7 @@ namespace R3.Avalanche.Types
                 }
                 else if (uncommittedValue.HasValue && newValue.HasValue)
                 {
-                    if (oldValue.Value.CreatedBy == ownerLogin)
+                    if (createdByOwner)
                     {
                         // Owner's own item, the local edit wins
                         return uncommittedValue;
