@@ -98,7 +98,7 @@ namespace R3.Avalanche.Types
 
             guid = new Guid(info.GetString("WhiteboardState_guid", Guid.Empty.ToString()));
             ownerLogin = info.GetString("WhiteboardState_ownerLogin", null);
-            boardOrder = info.GetInt32("WhiteboardState_boardOrder", -1);
+            boardOrder = info.GetDouble("WhiteboardState_boardOrder", -1);
             // Streams using the older "boardNumber" key lack "boardOrder", so the -1 default sends
             // the read to the legacy key.
             if (boardOrder == -1) { boardOrder = info.GetInt32("WhiteboardState_boardNumber", -1); /* legacy boardOrder property */ }
