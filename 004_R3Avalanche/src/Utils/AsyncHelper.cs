@@ -78,12 +78,16 @@ namespace R3.Avalanche.Utils {
 
             // 2. Do the actual work on a thread from the thread pool.
             ThreadPoolInvoker.Queue(() => {
-                // Unlike the untyped version, nothing catches a failure of the final invoke on the
-                // pool thread.
+                // As in the untyped version, a failure of the final invoke on the pool thread is
+                // logged and dropped.
                 T result = workAction();
 
                 // 3. Do anything you want on GUI thread
-                GuiThreadInvoker<T>.Invoke(invoker, guiAfterTasks, result);
+                try {
+                    GuiThreadInvoker<T>.Invoke(invoker, guiAfterTasks, result);
+                } catch (Exception e) {
+                    Devel.DebugWriteLine("Attempting to finish job of ASyncHelper. However, invoker get disposed. The following exception can be ignored safely. \r\n" + e.ToString());
+                }
             });
         }
 
