@@ -29,6 +29,8 @@ namespace R3.Avalanche.Utils
         private static string _logInfoInSeparateFilesPath = null;
 
         private const string UNKNOWN_CONSTANTS = "<Unknown>";
+        [ThreadStatic]
+        private static bool _inDebuggerBreak;
         /// <summary>
         /// Evaluated on every read. IsDebuggerAttached always returns false, so code guarded by
         /// this property takes the non-debug branch.
@@ -359,6 +361,9 @@ namespace R3.Avalanche.Utils
         /// </summary>
         public static void DebuggerBreak()
         {
+            if ( _inDebuggerBreak )
+                return;
+            _inDebuggerBreak = true;
             string stackTraceWhereDebuggerBreakWasCalled = "";
             try
             {
@@ -367,6 +372,10 @@ namespace R3.Avalanche.Utils
             }
             catch ( Exception )
             {
+            }
+            finally
+            {
+                _inDebuggerBreak = false;
             }
         }
 
