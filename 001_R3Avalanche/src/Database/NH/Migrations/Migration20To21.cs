@@ -29,7 +29,7 @@ namespace R3.Avalanche.Database.NH.Migrations
 			
 			Create.Column("lastmodifiedtime").OnTable("scenario").AsDouble().Nullable();
 			Execute.WithConnection(migrateUp);
-			AppMigrationSettings.LegacyStorageVersionService.UpdateStorageVersion(VersionTo, DateTime.Now);
+			Execute.WithConnection((connection, transaction) => AppMigrationSettings.LegacyStorageVersionService.UpdateStorageVersion(VersionTo, DateTime.Now));
 		}
 
 		#region Put NHibernate mappings and migration code that needs nhibernate here...
