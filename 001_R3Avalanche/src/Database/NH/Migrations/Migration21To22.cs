@@ -32,7 +32,7 @@ namespace R3.Avalanche.Database.NH.Migrations
 			if (AppMigrationSettings.LegacyStorageVersion >= VersionTo) return;
 
 			Execute.WithConnection(migrateUp);
-			AppMigrationSettings.LegacyStorageVersionService.UpdateStorageVersion(VersionTo, DateTime.Now);
+			Execute.WithConnection((connection, transaction) => AppMigrationSettings.LegacyStorageVersionService.UpdateStorageVersion(VersionTo, DateTime.Now));
 		}
 
 		#region Put NHibernate mappings and migration code that needs nhibernate here...
