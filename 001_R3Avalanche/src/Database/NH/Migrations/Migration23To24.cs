@@ -120,7 +120,7 @@ namespace R3.Avalanche.Database.NH.Migrations
 
             // Recorded only after the row updates return; if they throw, the version stays at 23
             // and the step runs again.
-            AppMigrationSettings.LegacyStorageVersionService.UpdateStorageVersion(this.VersionTo, DateTime.Now);
+            Execute.WithConnection((connection, transaction) => AppMigrationSettings.LegacyStorageVersionService.UpdateStorageVersion(this.VersionTo, DateTime.Now));
         }
 
         void migrateUp(System.Data.IDbConnection dbConnection, System.Data.IDbTransaction dbTransaction)
