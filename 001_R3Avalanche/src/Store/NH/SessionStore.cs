@@ -475,7 +475,14 @@ namespace R3.Avalanche.Store.NH
                 foreach (var competency in competencies)
                     session.Save(CompetencyStore.convertEntryToCompentencyDB(session, competency));
                 foreach (var item in updatedHistoryItems)
-                    session.Merge(HistoryItemStore.ConvertDetailsToDB(session, sessionId, item));
+                {
+                    // The submission link is set as in HistoryItemStore.AddNewHistoryItem, so the
+                    // merge keeps it.
+                    var dbItem = HistoryItemStore.ConvertDetailsToDB(session, sessionId, item);
+                    if (item.UserSubmission != null)
+                        dbItem.usersubmissionid = item.UserSubmission.UniqueId;
+                    session.Merge(dbItem);
+                }
                 foreach (var historyItemId in deletedHistoryItemIds)
                     session.Delete(session.Load<db_historyitem>(historyItemId.ToString()));
 
