@@ -1033,17 +1033,17 @@ namespace R3.Avalanche.Apps
 
         public void OpenNewTextMessageComposeWindow(CommunicationContactInfo[] recipients, string messageText)
         {
-            GuiThreadInvoker.CallSafely(syncInvoker, () => openNewTextMessageComposeWindow(recipients));
+            GuiThreadInvoker.CallSafely(syncInvoker, () => openNewTextMessageComposeWindow(recipients, messageText));
         }
 
-        private void openNewTextMessageComposeWindow(CommunicationContactInfo[] recipients)
+        private void openNewTextMessageComposeWindow(CommunicationContactInfo[] recipients, string messageText)
         {
             if (isStopped)
             {
                 return;
             }
 
-            TextMessageComposeRequest request = new TextMessageComposeRequest(createContacts(recipients));
+            TextMessageComposeRequest request = new TextMessageComposeRequest(createContacts(recipients), messageText);
             appClientSystem.SimulationCapabilities.HandleTextMessageComposeRequested(this, request);
         }
 

@@ -13,6 +13,7 @@ namespace R3.Avalanche.Client
 	{
         RealPersonContact[] realRecipients;
         ICommunicationContact[] fakeRecipients;
+        string messageText;
 
         /// <summary>
         /// Leaves both arrays null, so IsNoRecipientSpecified is true.
@@ -25,6 +26,12 @@ namespace R3.Avalanche.Client
             this.fakeRecipients = fakeRecipients;
         }
 
+        public TextMessageComposeRequest(ICommunicationContact[] fakeRecipients, string messageText)
+        {
+            this.fakeRecipients = fakeRecipients;
+            this.messageText = messageText;
+        }
+
         public TextMessageComposeRequest(RealPersonContact[] realRecipients, ICommunicationContact[] fakeRecipients)
         {
             this.realRecipients = realRecipients;
@@ -34,6 +41,8 @@ namespace R3.Avalanche.Client
         public RealPersonContact[] RealRecipients   {   get { return this.realRecipients;   }   }
 
         public ICommunicationContact[] FakeRecipients    {   get { return this.fakeRecipients;    }   }
+
+        public string MessageText    {   get { return this.messageText;    }   }
 
         public bool IsNoRecipientSpecified  
         {
