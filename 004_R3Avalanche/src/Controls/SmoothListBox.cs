@@ -109,6 +109,7 @@ namespace R3.Avalanche.Controls
 
                 this.totalItemsHeight += itemArgs.ItemHeight;
             }
+            graphics.Dispose();
         }
         protected override void Dispose(bool disposing)
         {
