@@ -804,18 +804,20 @@ namespace R3.Avalanche.Cloud
                         else
                         {
                             // No provision wants this machine. If the provider can create
-                            // instances, the machine is surplus and is shut down on a pool thread
-                            // without a session. Otherwise it was started by hand and gets a new
-                            // provision with its full capacity.
+                            // instances, the machine is surplus and is shut down on a pool thread,
+                            // which opens its own session if the machine cannot be reached.
+                            // Otherwise it was started by hand and gets a new provision with its
+                            // full capacity.
                             if (getCloudInstanceManager(machine.InstanceTypeId, cloudManagement).SupportInstanceCreation)
                             {
                                 //A machine can be supported if it is at disposable state.
                                 //It may also be in the proccess of shutting down to be re-created again.
                                 var local_agent_info = machine;
+                                var session_factory = session.SessionFactory;
                                 logger("Shutting down machine", new Dictionary<string, string>() { { "Machine", machine.GatewayId.ToString() } });
                                 ThreadPoolInvoker.Queue(delegate
                                 {
-                                    CloudLogic.ShutdownServerAgent(null, local_agent_info);
+                                    CloudLogic.ShutdownServerAgent(session_factory, local_agent_info);
                                 });
                             }
                             else
