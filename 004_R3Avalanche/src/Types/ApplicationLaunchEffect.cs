@@ -116,9 +116,8 @@ namespace R3.Avalanche.Types
 		/// </summary>
 		public override string[] RequiredParameters
 		{
-			// Reports the type name of the value, "String", not the value itself. applicationName
-			// must be non-null.
-			get { return new[] {applicationName.GetType().Name}; }
+			// Reports the type name of the value, "String", not the value itself.
+			get { return new[] {typeof(string).Name}; }
 		}
 
 		/// <summary>
