@@ -597,8 +597,8 @@ namespace ObjectSynchronization
             var itemRemoval = (List<byte[]>)ProtoSerializerUtils.FromByteArray(typeof(List<byte[]>), itemRemovalBinary);
 
             // This copies the entries of fromValue, so the caller's dictionary is left unchanged.
-            // The copy uses the default key comparer, not the comparer of fromValue.
-            var newValueMap = new Dictionary<T, T2>(fromValue);
+            // The copy keeps the key comparer of fromValue.
+            var newValueMap = new Dictionary<T, T2>(fromValue, fromValue.Comparer);
             if (itemAddition != null)
             {
                 foreach (var itemAdditionKey in itemAddition.Keys)
