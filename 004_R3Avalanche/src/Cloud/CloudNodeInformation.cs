@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Runtime.Serialization;
 using ProtoBuf;
+using R3.Avalanche.Utils;
 
 namespace R3.Avalanche.Cloud
 {
@@ -91,14 +92,14 @@ namespace R3.Avalanche.Cloud
 		}
 
 		/// <summary>
-		/// CustomInformation is compared by reference, so separate dictionaries with the same
-		/// entries make records unequal; a copy never equals its source. Parent is not compared.
+		/// CustomInformation is compared by its entries, so a copy equals its source. Parent is not
+		/// compared.
 		/// </summary>
 		protected bool Equals(CloudNodeInformation other)
 		{
 			return string.Equals(AgentId, other.AgentId) 
 				&& string.Equals(AgentIP, other.AgentIP) 
-				&& object.Equals(CustomInformation, other.CustomInformation) 
+				&& StructureUtils.IsDictionaryEquals(CustomInformation, other.CustomInformation) 
 				&& IsDestroyed.Equals(other.IsDestroyed) 
 				&& string.Equals(InstanceTypeId, other.InstanceTypeId) 
 				&& string.Equals(CapabilityId, other.CapabilityId) 
@@ -126,7 +127,7 @@ namespace R3.Avalanche.Cloud
 			{
 				var hashCode = (AgentId != null ? AgentId.GetHashCode() : 0);
 				hashCode = (hashCode*397) ^ (AgentIP != null ? AgentIP.GetHashCode() : 0);
-				hashCode = (hashCode*397) ^ (CustomInformation != null ? CustomInformation.GetHashCode() : 0);
+				hashCode = (hashCode*397) ^ (CustomInformation != null ? CustomInformation.Count : 0);
 				hashCode = (hashCode*397) ^ (IsDestroyed.GetHashCode());
 				hashCode = (hashCode*397) ^ (InstanceTypeId != null ? InstanceTypeId.GetHashCode() : 0);
 				hashCode = (hashCode*397) ^ (CapabilityId != null ? CapabilityId.GetHashCode() : 0);
