@@ -1,4 +1,5 @@
 using System;
+using Newtonsoft.Json.Linq;
 
 namespace R3.Avalanche.Types
 {
@@ -52,8 +53,9 @@ namespace R3.Avalanche.Types
                 {
                     return false;
                 }
-                // Contents and custom data are compared only when this side has a value. Each uses
-                // its own Equals, so an inject type's Equals decides whether its changes count.
+                // Contents and custom data are compared only when this side has a value. Contents
+                // use their own Equals, so an inject type's Equals decides whether its changes
+                // count; custom data is compared by its JSON content.
                 if (this.ScenarioEvent.EventContents != null && !this.ScenarioEvent.EventContents.Equals(scenarioEvent2.EventContents))
                 {
                     return false;
@@ -70,7 +72,7 @@ namespace R3.Avalanche.Types
                 {
                     return false;
                 }
-                 if(this.ScenarioEvent._customData != null && !this.ScenarioEvent._customData.Equals(scenarioEvent2._customData))
+                 if(this.ScenarioEvent._customData != null && !JToken.DeepEquals(this.ScenarioEvent._customData, scenarioEvent2._customData))
                 {
                     return false;
                 }
