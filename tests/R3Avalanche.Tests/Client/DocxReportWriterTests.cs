@@ -59,5 +59,59 @@ namespace R3Avalanche.Tests.Client
                 File.Delete(file);
             }
         }
+
+        [Fact]
+        public void BoldItalicAndUnderlinedRunsKeepTheirOwnFormatting()
+        {
+            var file = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".docx");
+            try
+            {
+                var writer = new Office2007DocumentWriter(file);
+                writer.WriteParagraph(new ParagraphObject(
+                    new ParagraphObject.TextRunObject("Key finding", ParagraphObject.TextRunObjectStyle.Bold | ParagraphObject.TextRunObjectStyle.Italic),
+                    new ParagraphObject.TextRunObject("Action owner", ParagraphObject.TextRunObjectStyle.Underline)));
+                writer.Close();
+
+                using (var document = WordprocessingDocument.Open(file, false))
+                {
+                    var runs = document.MainDocumentPart.Document.Body.Descendants<Run>().ToList();
+                    var finding = runs.Single(r => r.InnerText == "Key finding").RunProperties;
+                    Assert.NotNull(finding.Bold);
+                    Assert.NotNull(finding.Italic);
+                    Assert.Null(finding.Underline);
+                    var owner = runs.Single(r => r.InnerText == "Action owner").RunProperties;
+                    Assert.Null(owner.Bold);
+                    Assert.Null(owner.Italic);
+                    Assert.NotNull(owner.Underline);
+                }
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
+
+        [Fact]
+        public void AnInlineLeftIndentationIsWrittenAsAWholeNumber()
+        {
+            var file = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName() + ".docx");
+            try
+            {
+                var writer = new Office2007DocumentWriter(file);
+                writer.SetInlineStyle(new ParagraphStyle { LeftIndentationInCm = 1 });
+                writer.WriteParagraph(ParagraphObject.CreateSimpleText("Recommendations"));
+                writer.Close();
+
+                using (var document = WordprocessingDocument.Open(file, false))
+                {
+                    var paragraph = document.MainDocumentPart.Document.Body.Elements<Paragraph>().Single(p => p.InnerText == "Recommendations");
+                    Assert.Equal("283", paragraph.ParagraphProperties.Elements<Indentation>().Single().Left.Value);
+                }
+            }
+            finally
+            {
+                File.Delete(file);
+            }
+        }
     }
 }

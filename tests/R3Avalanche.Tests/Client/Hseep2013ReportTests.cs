@@ -44,5 +44,23 @@ namespace R3Avalanche.Tests.Client
                 File.Delete(file);
             }
         }
+
+        [Fact]
+        public void AParagraphReplacesAPlaceholderInsideAContentControl()
+        {
+            using (var stream = new MemoryStream())
+            using (var document = WordprocessingDocument.Create(stream, DocumentFormat.OpenXml.WordprocessingDocumentType.Document))
+            {
+                var main = document.AddMainDocumentPart();
+                var placeholder = new SimpleField { Instruction = " MERGEFIELD ExerciseName " };
+                main.Document = new Document(new Body(new Paragraph(new SdtRun(new SdtContentRun(placeholder)))));
+
+                new DocxBuilder(document).InsertElement(placeholder, new Paragraph(new Run(new Text("Harbour Flood"))));
+
+                var paragraph = main.Document.Body.Elements<Paragraph>().Single();
+                Assert.Empty(paragraph.Descendants<SimpleField>());
+                Assert.Equal("Harbour Flood", paragraph.InnerText);
+            }
+        }
     }
 }

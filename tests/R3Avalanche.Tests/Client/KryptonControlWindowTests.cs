@@ -1,5 +1,6 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using System.Windows.Forms;
 using ComponentFactory.Krypton.Toolkit;
 using R3.Avalanche.Controls;
@@ -60,6 +61,50 @@ namespace R3Avalanche.Tests.Client
                 Application.DoEvents();
                 Assert.Equal("", searchBox.SearchText);
                 Assert.Equal(2, changes);
+                form.Close();
+            }
+        }
+
+        [Fact]
+        public void ProgressWindowShowsNoBarUntilAPercentageIsSet()
+        {
+            using (var window = new ProgressWindow())
+            {
+                window.ProgressPercentage = -1;
+                window.Show();
+                Application.DoEvents();
+                Assert.Equal(-1f, window.ProgressPercentage);
+
+                window.ProgressPercentage = 0.5f;
+                Assert.Equal(0.5f, window.ProgressPercentage);
+                window.Close();
+            }
+        }
+
+        [Fact]
+        public void NumberEditorStepsDownOnAClickInTheLowerHalfOfItsButton()
+        {
+            using (var form = new Form { Width = 200, Height = 80 })
+            {
+                // The size the script parameter editors give it: 32 high, with a 20 px button.
+                var editor = new NumberEditor { Size = new System.Drawing.Size(101, 32), Value = 5 };
+                form.Controls.Add(editor);
+                form.Show();
+                Application.DoEvents();
+                var button = editor.Controls.Find("scrollButton", true).Single();
+                MethodInfo onMouseDown = typeof(Control).GetMethod("OnMouseDown", BindingFlags.Instance | BindingFlags.NonPublic);
+                MethodInfo onMouseUp = typeof(Control).GetMethod("OnMouseUp", BindingFlags.Instance | BindingFlags.NonPublic);
+                Action<int> click = y =>
+                {
+                    var args = new MouseEventArgs(MouseButtons.Left, 1, 5, y, 0);
+                    onMouseDown.Invoke(button, new object[] { args });
+                    onMouseUp.Invoke(button, new object[] { args });
+                };
+
+                click(13);
+                Assert.Equal(4f, editor.Value);
+                click(3);
+                Assert.Equal(5f, editor.Value);
                 form.Close();
             }
         }

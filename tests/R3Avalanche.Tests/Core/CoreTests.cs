@@ -1,7 +1,10 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Runtime.Serialization;
+using System.Threading;
 using R3.Avalanche.Types;
 using R3.Avalanche.Utils;
 using Xunit;
@@ -72,6 +75,44 @@ namespace R3Avalanche.Tests.Core
             var upgraded = (StoredItem)SerializeUtils.FromText(Convert.ToBase64String(oldData), resolver);
             Assert.Equal("valve", upgraded.Name);
             Assert.Equal(7, upgraded.Count);
+        }
+
+        [Fact]
+        public void ASessionStoredBeforeItHadASnapshotIdStillLoads()
+        {
+            var context = new StreamingContext(StreamingContextStates.All);
+            var stored = new SerializationInfo(typeof(SessionDetails), new FormatterConverter());
+            new SessionDetails(4, new DateTime(2020, 1, 1), "ada", "Flood drill", new ScenarioKey(1, 1), ScenarioType.RealTimeFunctionalExercise,
+                false, new List<string> { "ada" }).GetObjectData(stored, context);
+            var older = new SerializationInfo(typeof(SessionDetails), new FormatterConverter());
+            foreach (SerializationEntry entry in stored)
+            {
+                if (entry.Name != "SessionDetails_scenarioSnapshotId") older.AddValue(entry.Name, entry.Value, entry.ObjectType);
+            }
+
+            var loaded = (SessionDetails)Activator.CreateInstance(typeof(SessionDetails), BindingFlags.Instance | BindingFlags.NonPublic, null,
+                new object[] { older, context }, null);
+            Assert.Equal("Flood drill", loaded.Description);
+            Assert.Equal(Guid.Empty, loaded.ScenarioSnapshotId);
+        }
+
+        [Fact]
+        public void APoolWhoseFactoryFailsTriesAgainOnlyOnItsNextRun()
+        {
+            int attempts = 0;
+            var pool = new ObjectPools<object>(() =>
+            {
+                Interlocked.Increment(ref attempts);
+                throw new InvalidOperationException("database unavailable");
+            }, 1);
+            pool.Initialise();
+            try
+            {
+                Utilities.Wait(TimeSpan.FromSeconds(5), () => attempts == 0, new TimeoutException());
+                Thread.Sleep(300);
+                Assert.InRange(attempts, 1, 3);
+            }
+            finally { pool.Dispose(); }
         }
 
         [Fact]
@@ -148,6 +189,30 @@ namespace R3Avalanche.Tests.Core
                 var download = client.DownloadData(server.PrepareSendingData(source));
                 download.StartAndWait();
                 Assert.Equal(data, File.ReadAllBytes(download.DataFile));
+            }
+            finally { server.Stop(); }
+        }
+
+        [Fact]
+        public void AnUploadWhoseFileEndsBeforeItsAnnouncedSizeFails()
+        {
+            var server = new TransferServer(0, Enumerable.Range(1, 16).Select(i => (byte)i).ToArray());
+            string uploaded = null;
+            server.OnTransferFinished += (id, direction, file) => uploaded = file;
+            server.Start();
+            try
+            {
+                Utilities.Wait(TimeSpan.FromSeconds(10), () => server.ListenerPort == 0, new TimeoutException());
+                var client = new TransferClient("127.0.0.1", server.ListenerPort, server.SecurityKey);
+                string source = FileUtils.GetTempFileName();
+                File.WriteAllBytes(source, new byte[130000]);
+
+                // The size is taken when the upload is made; the file is then cut to 60000 bytes.
+                var upload = client.UploadData(server.PrepareReceivingData(), source);
+                File.WriteAllBytes(source, new byte[60000]);
+
+                Assert.Throws<ArgumentException>(() => upload.StartAndWait());
+                Assert.Null(uploaded);
             }
             finally { server.Stop(); }
         }

@@ -1,9 +1,19 @@
 using System;
+using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
+using System.Threading;
 using Autofac;
+using FluentMigrator.Runner;
+using FluentMigrator.Runner.Initialization;
+using Microsoft.Extensions.DependencyInjection;
+using NHibernate;
 using R3.Avalanche.Database.NH;
+using R3.Avalanche.Database.NH.Migrations;
+using R3.Avalanche.Database.NH.Migrations.Announcers;
 using R3.Avalanche.Database.NH.Utils;
 using R3.Avalanche.Server;
+using R3.Avalanche.SimTypes;
 using R3.Avalanche.Store.NH;
 using R3.Avalanche.Types;
 using R3.Avalanche.Upgrade;
@@ -57,6 +67,59 @@ namespace R3Avalanche.Tests.Database
             profile.Internal_EnsureDBExists(_fileManager);
             profile.EnsureDBCompatible();
             return profile;
+        }
+
+        /// <summary>
+        /// Runs the program's migrations on the profile's database up to and including the given one, the way
+        /// FluentMigratorDbMigrationService runs them all: a later call is a later start of the program.
+        /// </summary>
+        private static void migrateTo(IDBProfile profile, long version)
+        {
+            var storageVersions = new StorageVersionStore(NHibernateUtils.CreateSessionFactory(profile.DBConfig, false, typeof(db_scenarioMap).Assembly));
+            var settings = new MigrationSettings
+            {
+                DatabaseProfile = profile,
+                Announcer = new UiTextWriterAnnouncer(message => { }),
+                LegacyStorageVersion = storageVersions.GetCurrentStorageVersion(),
+                LegacyStorageVersionService = storageVersions,
+                Assembly = typeof(DBProfileBase).Assembly,
+                MigrationOptions = new MigrationOptions(),
+                MigrationProcessorFactory = ((DBProfileBase)profile).MigrationProcessorFactory
+            };
+            using (var services = new ServiceCollection().AddSingleton(settings).AddSingleton<IMigrationSourceItem>(new MigrationTypes(settings.Assembly))
+                                    .AddLogging().AddFluentMigratorCore()
+                                    .ConfigureRunner(runnerBuilder => settings.MigrationProcessorFactory.Create(runnerBuilder, profile.DBConfig.ConnectionString, settings.MigrationOptions))
+                                    .BuildServiceProvider(false))
+            {
+                services.GetRequiredService<IMigrationRunner>().MigrateUp(version);
+            }
+        }
+
+        private static void executeSql(IDBProfile profile, string sql)
+        {
+            using (var session = NHibernateUtils.CreateSessionFactory(profile.DBConfig, false, typeof(db_scenarioMap).Assembly).OpenSession())
+            {
+                session.CreateSQLQuery(sql).ExecuteUpdate();
+            }
+        }
+
+        private static object querySql(IDBProfile profile, string sql)
+        {
+            using (var session = NHibernateUtils.CreateSessionFactory(profile.DBConfig, false, typeof(db_scenarioMap).Assembly).OpenSession())
+            {
+                return session.CreateSQLQuery(sql).UniqueResult();
+            }
+        }
+
+        /// <summary>A stored session of a new scenario, with the given people involved.</summary>
+        private static int newSession(ISessionFactory sessionFactory, ProfileDBConfig config, params string[] peopleInvolved)
+        {
+            var storage = new ContentStorageService(ProfileConstants.GetFileStorageDirectory(config), null, null);
+            var scenarios = new ScenarioStore(null, sessionFactory, storage, storage);
+            int scenarioId = scenarios.AddNewScenario(new ScenarioDetails { Id = -1, Name = "Flood drill", Category = "Drills", Creator = "ada", Features = new ScenarioFeatures() }, new ScenarioStructure(), new AssessmentGuide());
+            var key = new ScenarioKey(scenarioId, scenarios.GetLatestVersionNumber(scenarioId).Value);
+            Guid snapshotId;
+            return new SessionStore(sessionFactory).AddNewSession(new SessionDetails(-1, DateTime.UtcNow, "ada", "Drill", key, ScenarioType.RealTimeFunctionalExercise, true, new List<string>(peopleInvolved)), out snapshotId);
         }
 
         private static UserDetails newUser(string login)
@@ -149,6 +212,183 @@ namespace R3Avalanche.Tests.Database
             {
                 source.EnsureDBDeleted(_fileManager);
                 target.EnsureDBDeleted(_fileManager);
+            }
+        }
+        [Fact]
+        public void AFailedLegacyMigrationLeavesTheStorageVersionUnrecorded()
+        {
+            var config = newConfig(DatabaseEngineType.SQLite);
+            var profile = _profileUtils.CreateDBProfile(config, null, null, null);
+            profile.Internal_EnsureDBExists(_fileManager);
+            try
+            {
+                migrateTo(profile, 201501010005);
+                // a scenario stored without a structure: the move to version 20 finds no main timeline in it
+                executeSql(profile, "insert into scenario (id, vernumber) values (1, 1)");
+
+                Assert.Throws<NullReferenceException>(() => migrateTo(profile, 201604130020));
+
+                Assert.True(new StorageVersionStore(profile.CreateNewSessionFactory()).GetCurrentStorageVersion() < 20);
+            }
+            finally
+            {
+                profile.EnsureDBDeleted(_fileManager);
+            }
+        }
+
+        [Fact]
+        public void TheMoveToVersion23PassesAScenarioWhoseFeaturesCannotBeRead()
+        {
+            var config = newConfig(DatabaseEngineType.SQLite);
+            var profile = _profileUtils.CreateDBProfile(config, null, null, null);
+            profile.Internal_EnsureDBExists(_fileManager);
+            try
+            {
+                migrateTo(profile, 201604130022);
+                executeSql(profile, "insert into scenario (id, vernumber, features) values (1, 1, 'not serialized features')");
+
+                migrateTo(profile, 201604130023);
+
+                Assert.Equal(23, new StorageVersionStore(profile.CreateNewSessionFactory()).GetCurrentStorageVersion());
+            }
+            finally
+            {
+                profile.EnsureDBDeleted(_fileManager);
+            }
+        }
+
+        [Fact]
+        public void TheMoveToVersion24GivesEachStoredScenarioItsUniqueIds()
+        {
+            var config = newConfig(DatabaseEngineType.SQLite);
+            var profile = _profileUtils.CreateDBProfile(config, null, null, null);
+            profile.Internal_EnsureDBExists(_fileManager);
+            try
+            {
+                migrateTo(profile, 201604130023);
+                executeSql(profile, "insert into scenario (id, vernumber) values (1, 1)");
+
+                migrateTo(profile, 201604130024);
+                Assert.NotNull(querySql(profile, "select scenariouniqueid from scenario where id = 1"));
+                Assert.NotNull(querySql(profile, "select versionuniqueid from scenario where id = 1"));
+                Assert.Equal((long)ScenarioSourceType.Unknown, Convert.ToInt64(querySql(profile, "select source from scenario where id = 1")));
+                Assert.Equal(24, new StorageVersionStore(profile.CreateNewSessionFactory()).GetCurrentStorageVersion());
+            }
+            finally
+            {
+                profile.EnsureDBDeleted(_fileManager);
+            }
+        }
+
+        [Fact]
+        public void ADatabaseWithoutTheAdminAccountIsMigrated()
+        {
+            var config = newConfig(DatabaseEngineType.SQLite);
+            var profile = _profileUtils.CreateDBProfile(config, null, null, null);
+            profile.Internal_EnsureDBExists(_fileManager);
+            try
+            {
+                migrateTo(profile, 201608180000);
+                executeSql(profile, "delete from users where login = 'admin'");
+
+                profile.EnsureDBCompatible();
+
+                Assert.Equal(DatabaseUpgradeManager.LATEST_STORAGE_VERSION, new StorageVersionStore(profile.CreateNewSessionFactory()).GetCurrentStorageVersion());
+            }
+            finally
+            {
+                profile.EnsureDBDeleted(_fileManager);
+            }
+        }
+
+        [Fact]
+        public void TheCloudRemovalDropsALeftOverCloudTable()
+        {
+            var config = newConfig(DatabaseEngineType.SQLite);
+            var profile = _profileUtils.CreateDBProfile(config, null, null, null);
+            profile.Internal_EnsureDBExists(_fileManager);
+            try
+            {
+                migrateTo(profile, 201608010001);
+                executeSql(profile, "create table subscriptionrecord (id integer primary key)");
+
+                migrateTo(profile, 201608180000);
+
+                Assert.Equal(0L, Convert.ToInt64(querySql(profile, "select count(*) from sqlite_master where type = 'table' and name = 'subscriptionrecord'")));
+            }
+            finally
+            {
+                profile.EnsureDBDeleted(_fileManager);
+            }
+        }
+
+        [Fact]
+        public void AUserListedWithOthersInASessionCannotBeDeleted()
+        {
+            var config = newConfig(DatabaseEngineType.SQLite);
+            var profile = migratedProfile(config);
+            try
+            {
+                var sessionFactory = profile.CreateNewSessionFactory();
+                newSession(sessionFactory, config, "ada", "grace", "alan");
+                var users = new UserStore(sessionFactory);
+
+                Assert.False(users.CanUserBeDeleted("grace"));
+                Assert.False(users.CanUserBeDeleted("ada"));
+                Assert.False(users.CanUserBeDeleted("alan"));
+                // a login that is only part of a listed one
+                Assert.True(users.CanUserBeDeleted("ace"));
+            }
+            finally
+            {
+                profile.EnsureDBDeleted(_fileManager);
+            }
+        }
+
+        [Fact]
+        public void ALockTakenUnderACommaDecimalCultureHoldsUnderADotDecimalCulture()
+        {
+            var config = newConfig(DatabaseEngineType.SQLite);
+            var profile = migratedProfile(config);
+            var culture = Thread.CurrentThread.CurrentCulture;
+            try
+            {
+                var sessionFactory = profile.CreateNewSessionFactory();
+                var sessions = new SessionStore(sessionFactory);
+                int first = newSession(sessionFactory, config, "ada");
+
+                Thread.CurrentThread.CurrentCulture = new CultureInfo("de-DE");
+                sessions.AcquireAssessmentLock(first, "ada");
+                Thread.CurrentThread.CurrentCulture = new CultureInfo("en-US");
+                Assert.Throws<SessionLockedException>(() => sessions.AcquireAssessmentLock(first, "grace"));
+            }
+            finally
+            {
+                Thread.CurrentThread.CurrentCulture = culture;
+                profile.EnsureDBDeleted(_fileManager);
+            }
+        }
+
+        [Fact]
+        public void ACompetencyRecordedForAScenarioVersionWithoutARowIsReadBack()
+        {
+            var config = newConfig(DatabaseEngineType.SQLite);
+            var profile = migratedProfile(config);
+            try
+            {
+                var sessionFactory = profile.CreateNewSessionFactory();
+                int sessionId = newSession(sessionFactory, config, "ada");
+                var entry = new CompetencyEntry(DateTime.UtcNow, sessionId, new ScenarioKey(999, 1), new AssessableEntity("ada", "Lead"), "Competent", "Calm");
+                new SessionStore(sessionFactory).UpdateSessionAssessment(sessionId, true, new[] { entry }, new List<HistoryItemDetails>(), new List<Guid>());
+
+                var read = new CompetencyStore(sessionFactory).GetCompetenciesForSession(sessionId);
+
+                Assert.Equal("Competent", Assert.Single(read).Competency);
+                Assert.Equal(ScenarioKey.None, read[0].ScenarioKey);
+            }
+            finally
+            {
+                profile.EnsureDBDeleted(_fileManager);
             }
         }
     }

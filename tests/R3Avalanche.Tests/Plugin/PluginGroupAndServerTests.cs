@@ -7,6 +7,7 @@ using R3.Avalanche.Apps;
 using R3.Avalanche.Licensing;
 using R3.Avalanche.Plugin;
 using R3.Avalanche.SimApps;
+using R3.Avalanche.SimVars;
 using R3.Avalanche.Types;
 using R3.Avalanche.Utils;
 using Xunit;
@@ -80,6 +81,9 @@ namespace R3Avalanche.Tests.Plugin
                 Assert.Equal(1, posted.Count);
                 Assert.NotEqual(AppDomain.CurrentDomain.FriendlyName, posted.AppDomainName);
                 Assert.True(manager.HasStateChangedSinceLastCheck);
+
+                // A scripted plugin command effect runs the same way and reports whether it ran.
+                Assert.True(manager.ExecutePluginCommand(new PluginCommandEffect(command)));
 
                 manager.Shutdown();
                 Assert.Null(manager.ProcessAppCommand(command));

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Net;
+using System.Net.Sockets;
 using System.Security;
 using System.Threading;
 using Obnotix.Account;
@@ -66,6 +68,40 @@ namespace R3Avalanche.Tests.Server
                 Assert.Equal("5", manager.AccountFeatures["MaxSessions"]);
                 Assert.False(manager.IsOfflineAccessGranted);
             }
+        }
+
+        [Fact]
+        public void ResettingToFirstLogin_WhileTheServerIsUnreachable_ForgetsTheCachedSignIn()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "subcache-" + Guid.NewGuid());
+            new SubscriptionLocalStorage(folder).LastKnownAuthentication = new AuthenticationDetails
+            {
+                UserLogin = "alice", AuthenticationToken = "token", RefreshToken = "refresh", AuthenticationExpiry = TimeSpan.FromHours(1)
+            };
+            // A port that nothing listens on: the cached sign-in cannot be refreshed.
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            string unreachable = "http://127.0.0.1:" + ((IPEndPoint)listener.LocalEndpoint).Port + "/";
+            listener.Stop();
+
+            var authentication = startOffline(folder, unreachable);
+            Assert.Equal(LocalAccountStatus.AuthenticationUnavailable, authentication.CurrentStatus);
+            authentication.ResetToFirstLogin();
+            authentication.Stop();
+
+            Assert.Equal(LocalAccountStatus.FirstLogin, startOffline(folder, unreachable).CurrentStatus);
+        }
+
+        private static SubscriptionAuthenticationManager startOffline(string folder, string serverUrl)
+        {
+            var authentication = new SubscriptionAuthenticationManager(new ThisMachine(),
+                new SubscriptionAuthenticationClient(serverUrl, "client-id", "client-secret"), new SubscriptionLocalStorage(folder));
+            authentication.Start();
+            for (int i = 0; i < 100 && authentication.CurrentStatus == LocalAccountStatus.Initialising; i++)
+            {
+                Thread.Sleep(100);
+            }
+            return authentication;
         }
     }
 }

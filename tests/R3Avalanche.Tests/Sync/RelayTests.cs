@@ -1,10 +1,13 @@
 using System;
 using System.Collections.Concurrent;
+using System.Collections.Generic;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
 using System.Threading;
 using R3.Avalanche.Cloud.RelayEngine;
+using R3.Avalanche.Types;
 using R3.Avalanche.Types.FuzzyTransferSystem;
 using R3.Avalanche.Utils;
 using Xunit;
@@ -82,6 +85,77 @@ namespace R3.Avalanche.Tests.Sync
                     sender.Stop();
                     receiver.Stop();
                 }
+            }
+        }
+
+        [Fact]
+        public void ListenerStopsWhenThePeerClosesInTheMiddleOfAMessage()
+        {
+            var listener = new TcpListener(IPAddress.Loopback, 0);
+            listener.Start();
+            try
+            {
+                using (var peer = new TcpClient())
+                {
+                    peer.Connect(IPAddress.Loopback, ((IPEndPoint)listener.LocalEndpoint).Port);
+                    using (var socket = listener.AcceptSocket())
+                    {
+                        // one whole message, then one announced as 10 bytes of which 2 come
+                        peer.Client.Send(Encoding.ASCII.GetBytes("3|abc10|ab"));
+                        peer.Client.Shutdown(SocketShutdown.Send);
+                        var received = new List<byte[]>();
+                        bool running = true;
+                        var thread = new Thread(() => FuzzyTransferUtils.BlockAndListenIncomingData(ref running, received.Add, () => socket));
+                        thread.IsBackground = true;
+                        thread.Start();
+                        try
+                        {
+                            Assert.True(thread.Join(5000));
+                            Assert.Equal(new[] { Encoding.ASCII.GetBytes("abc") }, received);
+                        }
+                        finally
+                        {
+                            running = false;
+                        }
+                    }
+                }
+            }
+            finally
+            {
+                listener.Stop();
+            }
+        }
+
+        [Fact]
+        public void ALoginSignedInAgainKeepsReceivingBroadcastsWhenItsOldConnectionIsDropped()
+        {
+            var key = Enumerable.Range(1, 16).Select(i => (byte)i).ToArray();
+            int port = NetworkUtils.GetFreeLocalPort();
+            var server = new UdpFuzzyTransferServer(port, key);
+            server.RegisterConnectionSession("first", "alice");
+            server.RegisterConnectionSession("second", "alice");
+            server.UnregisterConnectionSession("first");
+            server.Start();
+            var client = new UdpFuzzyTransferClient("second", "127.0.0.1", port, key);
+            var received = new BlockingCollection<byte[]>();
+            client.OnIncomingData += received.Add;
+            client.Start();
+            try
+            {
+                // the server learns the client's endpoint from the client's first datagram
+                var data = payload(4, 100);
+                byte[] got = null;
+                for (int i = 0; i < 50 && got == null; i++)
+                {
+                    server.Broadcast("bob", new[] { "alice" }, data);
+                    received.TryTake(out got, 100);
+                }
+                Assert.Equal(data, got);
+            }
+            finally
+            {
+                client.Stop();
+                server.Stop();
             }
         }
     }

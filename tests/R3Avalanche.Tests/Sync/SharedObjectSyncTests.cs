@@ -49,6 +49,90 @@ namespace R3.Avalanche.Tests.Sync
                 master.Dispose();
             }
         }
+
+        class PushCounter : ISharedObjectLocalRepositoryWCF
+        {
+            public int Batches;
+            public string UniqueClientId { get { return "counter"; } }
+            public void NotifyConnectedToService(Type serviceType) { }
+            public void HandlePushUpdates(byte[] updateBin) { Interlocked.Increment(ref Batches); }
+        }
+
+        [Fact]
+        public void OneCommitOfTwoObjectsReachesASubscribedManagerAsOneBatch()
+        {
+            var master = new SharedObjectMasterRepository();
+            var first = new SharedObjectLocalRepository(master);
+            var counter = new PushCounter();
+            try
+            {
+                var ids = new[] { "first state", "second state" };
+                foreach (var id in ids)
+                    first.RegisterSyncObject(id, new ExerciseState(), null);
+                master.RegisterLocalManager("counter", counter);
+                master.SubscribeToSyncObjects("counter", ids);
+
+                var commit = new List<SynchronizationDiffUpdate>();
+                foreach (var id in ids)
+                {
+                    var update = new SynchronizationDiffUpdate(id, 0, 1);
+                    update.FullUpdates["audioRecordingEnabled"] = new CustomSerializerGroup().ToByteArray(false);
+                    commit.Add(update);
+                }
+                Assert.Null(master.Commit(first.ManagerUniqueId, commit));
+
+                Assert.True(waitFor(() => counter.Batches > 0));
+                Thread.Sleep(500);
+                Assert.Equal(1, counter.Batches);
+            }
+            finally
+            {
+                first.Dispose();
+                master.Dispose();
+            }
+        }
+
+        [Fact]
+        public void AConflictKeepsTheResponsesOtherUsersAdded()
+        {
+            var state = new ExerciseState();
+            var theirs = new QuestionResponse("observer", "q1", new[] { 1 });
+            state.SubmitQuestionResponse(theirs);
+            var mine = new QuestionResponse("trainee", "q1", new[] { 0 });
+
+            new ExerciseState.ExerciseStateConflictResolver().ResolvesConflict(state, new List<string>(),
+                new Dictionary<string, object> { { "questionResponses", new SharedList<QuestionResponse>() } },
+                new Dictionary<string, object> { { "questionResponses", new SharedList<QuestionResponse> { mine } } });
+
+            var responses = state.GetQuestionResponsesSnapshot();
+            Assert.Equal(2, responses.Count);
+            Assert.Contains(theirs, responses);
+            Assert.Contains(mine, responses);
+        }
+
+        [Fact]
+        public void AListenerRegisteredAgainWhileItsOldChannelFailsGetsTheUpdate()
+        {
+            var dispatcher = new GenericDispatcher<List<string>>();
+            dispatcher.AbsenceTimeout = TimeSpan.FromMilliseconds(300);
+            List<string> oldChannel = new List<string>(), newChannel = new List<string>();
+            dispatcher.AddListener("ada", oldChannel);
+
+            bool finished = dispatcher.ForEach(listener =>
+            {
+                if (listener == oldChannel)
+                {
+                    // ada reconnects while the update to her old channel is under way
+                    dispatcher.AddListener("ada", newChannel);
+                    throw new InvalidOperationException("channel closed");
+                }
+                listener.Add("update");
+            }).Wait(5000);
+
+            Assert.True(finished);
+            Assert.Equal(new[] { "update" }, newChannel);
+            Assert.Same(newChannel, dispatcher.GetListener("ada"));
+        }
     }
 }
 

@@ -1,6 +1,9 @@
 using System;
 using Autofac;
+using System.Collections.Generic;
 using Newtonsoft.Json.Linq;
+using R3.Avalanche.SimVars;
+using ObjectSynchronization;
 using R3.Avalanche.Types;
 using R3.Avalanche.Utils;
 using Xunit;
@@ -46,6 +49,18 @@ namespace R3Avalanche.Tests.Types
         }
 
         [Fact]
+        public void ACloneOfTheDetailsEqualsTheOriginal()
+        {
+            RoleSummary role;
+            ScenarioEvent inject;
+            ScenarioDetails details = newScenario(out role, out inject).Details;
+            details.Duration = TimeSpan.FromMinutes(90);
+            details.CustomData["region"] = "north";
+
+            Assert.Equal(details, details.Clone());
+        }
+
+        [Fact]
         public void ImportWithNewGuidsKeepsEveryReference()
         {
             RoleSummary role;
@@ -65,6 +80,22 @@ namespace R3Avalanche.Tests.Types
         }
 
         [Fact]
+        public void AnInjectCanBeRemovedAfterAnImportWithNewGuids()
+        {
+            RoleSummary role;
+            ScenarioEvent inject;
+            Scenario scenario = newScenario(out role, out inject);
+            var region = scenario.Structure.GetScenarioRegion(ScenarioStructure.MAIN_TIMELINE_NAME);
+
+            using (var scope = new ContainerBuilder().Build())
+                scenario.ApplyGuidSubstitution(scope, new GuidSubstitutor());
+            region.RemoveItem("test", inject);
+
+            Assert.False(region.ContainsItem(inject.UniqueItemId));
+            Assert.Empty(region.GetAllItems());
+        }
+
+        [Fact]
         public void TimelineRefusesAnInjectOverlappingAnotherOnItsTrack()
         {
             var region = new ScenarioStructure().GetScenarioRegion(ScenarioStructure.MAIN_TIMELINE_NAME);
@@ -77,6 +108,27 @@ namespace R3Avalanche.Tests.Types
             Assert.Equal("Another item is already at this time on this track.", reason);
             Assert.Throws<TimelineException>(() => region.AddItem("test", second, true));
             Assert.True(region.IsNewItemAllowedAt(second, second.Track, 90, out reason));
+        }
+
+        [Fact]
+        public void APremonitionDiffCarriesItsNotesAndItsEnabledState()
+        {
+            var serializers = new CustomSerializerGroup();
+            var diffs = new DiffGeneratorGroup(serializers);
+            var inject = newInject("Water rises", new TrackReference(ScenarioEventZone.Role, "Mayor", Guid.NewGuid()), 60);
+            inject.FacilitatorNotes = "Call the mayor first";
+            var before = new ScenarioEventPremonition(inject, PremonitionLikelihood.FullyGonnaHappen);
+            byte[] diff;
+
+            var moved = new ScenarioEventPremonition(inject, PremonitionLikelihood.FullyGonnaHappen) { TimeInSeconds = 90 };
+            Assert.True(before.GenerateDiff(diffs, serializers, moved, out diff));
+            var applied = (ScenarioEventPremonition)before.ApplyDiff(diffs, serializers, diff);
+            Assert.Equal(90, applied.TimeInSeconds);
+            Assert.Equal("Call the mayor first", applied.FacilitatorNotes);
+
+            var disabled = new ScenarioEventPremonition(inject, PremonitionLikelihood.FullyGonnaHappen) { IsEnabled = false };
+            Assert.True(before.GenerateDiff(diffs, serializers, disabled, out diff));
+            Assert.False(((ScenarioEventPremonition)before.ApplyDiff(diffs, serializers, diff)).IsEnabled);
         }
 
         [Fact]
@@ -93,6 +145,36 @@ namespace R3Avalanche.Tests.Types
             Assert.True(permissions.SatisfyPermission(new Set<ScenarioPermission> { ScenarioPermission.Play, ScenarioPermission.Review }));
             permissions.PerformPermissionJoin(ScenarioPermissions.CreateFullPermissions());
             Assert.False(permissions.SatisfyPermission(new Set<ScenarioPermission> { ScenarioPermission.Edit }));
+        }
+
+        [Fact]
+        public void CheckingVariableChangesLeavesTheVariablesUntilTheChangesAreApplied()
+        {
+            var variables = new VariableManager();
+            variables.DeclareSimVariable(new SimVarSummary("alarm", SimVarType.Boolean, "Alarm", "", false));
+            variables.DeclareSimVariable(new SimVarSummary("status", SimVarType.String, "Status", "", "calm"));
+            var changes = new List<ISimVarChange>
+            {
+                new SVBoolChange { VarName = "alarm", Operation = SVBoolOperation.Set, Value = true },
+                new SVStringChange { VarName = "status", Operation = SVStringOperation.Set, Value = "flooding" },
+            };
+
+            variables.AssertChangesValid(changes);
+            Assert.Equal(false, variables.GetSimVar("alarm").CurrentValue);
+            Assert.Equal("calm", variables.GetSimVar("status").CurrentValue);
+
+            variables.ApplyChanges(changes);
+            Assert.Equal(true, variables.GetSimVar("alarm").CurrentValue);
+            Assert.Equal("flooding", variables.GetSimVar("status").CurrentValue);
+        }
+
+        [Fact]
+        public void ANumberVariableStartsAtAWholeNumberDefault()
+        {
+            var variables = new VariableManager();
+            variables.DeclareSimVariable(new SimVarSummary("sandbags", SimVarType.Number, "Sandbags", "", 5));
+
+            Assert.Equal(5d, variables.GetSimVar("sandbags").CurrentValue);
         }
     }
 }

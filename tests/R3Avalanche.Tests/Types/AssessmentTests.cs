@@ -1,0 +1,22 @@
+using R3.Avalanche.Types;
+using R3.Avalanche.Utils;
+using Xunit;
+
+namespace R3Avalanche.Tests.Types
+{
+    public class AssessmentTests
+    {
+        [Fact]
+        public void ASavedEvaluationReadsBackItsTimes()
+        {
+            var evaluation = new CriterionEvaluation("yes");
+            evaluation.SetTimeOfEvent("assessor", 61.5);
+            evaluation.SetTimeOfMatch("assessor", 75.25);
+
+            var loaded = (CriterionEvaluation)SerializeUtils.FromByteArray(SerializeUtils.ToByteArray(evaluation));
+
+            Assert.Equal(61.5, loaded.TimeOfEvent);
+            Assert.Equal(75.25, loaded.TimeOfMatch);
+        }
+    }
+}
