@@ -120,12 +120,12 @@ namespace R3.Avalanche.Database.NH.Migrations
 
             // Recorded only after the row updates return; if they throw, the version stays at 23
             // and the step runs again.
-            AppMigrationSettings.LegacyStorageVersionService.UpdateStorageVersion(this.VersionTo, DateTime.Now);
+            Execute.WithConnection((connection, transaction) => AppMigrationSettings.LegacyStorageVersionService.UpdateStorageVersion(this.VersionTo, DateTime.Now));
         }
 
         void migrateUp(System.Data.IDbConnection dbConnection, System.Data.IDbTransaction dbTransaction)
         {
-            var mappedTypes = new List<Type> { typeof(DbScenario201604130024) };
+            var mappedTypes = new List<Type> { typeof(DbScenario201604130024Map) };
             
             using (var nhibSession = GetNHibernateSession<DbScenario201604130024>(dbConnection, mappedTypes))
             {
@@ -154,6 +154,8 @@ namespace R3.Avalanche.Database.NH.Migrations
                         nhibSession.Update(scenario);
                     }
                 }
+
+                nhibSession.Flush();
             }
 
         }
