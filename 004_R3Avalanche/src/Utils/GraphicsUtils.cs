@@ -742,7 +742,8 @@ namespace R3.Avalanche.Utils
     
         public static void DrawAmplitudeList(Graphics g, Rectangle bounds, double loadingProgress, double mediaDurationInSeconds, Func<TimeSpan, int?> amplitudeSource, Color waveColor, Color backColorTop, Color backColorBottom, Color blockColorTop, Color blockColorBottom, Color blockColorSurround, bool showLoadingProgressAnimation, string loadingText)
         {
-            waveColor = Color.Yellow;
+            if (waveColor.IsEmpty)
+                waveColor = Color.Yellow;
 
             // Only the size of bounds is used. Everything is drawn from (0, 0), so it lands on
             // bounds only if the Graphics origin is already there.
