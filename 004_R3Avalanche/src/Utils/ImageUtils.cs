@@ -34,7 +34,16 @@ namespace R3.Avalanche.Utils
                 byte[] file_data = new byte[fs.Length];
                 fs.Read(file_data,0, (int)fs.Length);
                 fs.Close();
-                ensureValidImage(file_data);
+                try
+                {
+                    ensureValidImage(file_data);
+                }
+                catch (ArgumentException invalid)
+                {
+                    if (!use_default_if_invalid)
+                        throw;
+                    throw new IOException(invalid.Message, invalid);
+                }
                 return file_data;
             }
             catch (IOException ex)
@@ -164,7 +173,7 @@ namespace R3.Avalanche.Utils
             {
                 using (Bitmap origImage = new Bitmap(mem))
                 {
-                    Bitmap newImage = rescaleImage(origImage, toWidth, toHeight);
+                    Bitmap newImage = rescaleImage(origImage, toHeight, toWidth);
                     using (MemoryStream newMem = new MemoryStream())
                     {
                         newImage.Save(newMem, ImageFormat.Jpeg);
@@ -186,7 +195,7 @@ namespace R3.Avalanche.Utils
             double newH = toHeight;
 
             //source image is more portrait than target aspect ratio
-            if (sourceImage.Height > sourceImage.Width)
+            if ((long)sourceImage.Height * toWidth > (long)sourceImage.Width * toHeight)
                 newH = toWidth * ((float)(sourceImage.Height)/(float)(sourceImage.Width));
             //source image is more landscape than target aspect ratio
             else
