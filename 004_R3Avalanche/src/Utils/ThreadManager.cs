@@ -71,9 +71,9 @@ namespace R3.Avalanche.Utils
 			{
 				try
 				{
-					// Equality excludes other state flags; a thread inside Sleep or Wait reports
-					// WaitSleepJoin and is not aborted.
-					if ( thread.ThreadState == ThreadState.Running )
+					// Any live thread is aborted, including one inside Sleep or Wait
+					// (WaitSleepJoin).
+					if ( thread.IsAlive )
 					{
 						// no point killing it otherwise
 						thread.Abort();
