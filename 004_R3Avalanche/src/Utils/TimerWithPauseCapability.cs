@@ -94,6 +94,10 @@ namespace R3.Avalanche.Utils
 		{
 			get
 			{
+				if ( paused )
+				{
+					return remainingInterval;
+				}
 				// Int subtraction stays correct across TickCount wraparound, since unchecked
 				// overflow cancels out.
 				int elapsedSinceResume = Environment.TickCount - lastResumeTime;
@@ -160,6 +164,21 @@ namespace R3.Avalanche.Utils
 
 		private void handleElapsed( object sender, ElapsedEventArgs e )
 		{
+			if ( !actualTimer.AutoReset )
+			{
+				enabled = false;
+				remainingInterval = 0;
+			}
+			else
+			{
+				lastResumeTime = Environment.TickCount;
+				remainingInterval = intendedInterval;
+				if ( actualTimer.Interval != intendedInterval )
+				{
+					actualTimer.Interval = intendedInterval;
+				}
+			}
+
 			if ( Elapsed != null )
 			{
 				if ( synchronizingObject != null )
