@@ -8,6 +8,7 @@ using WcfClientProxyGenerator;
 using R3.Avalanche.Types;
 using System.ServiceModel.Security;
 using System.Security.Cryptography.X509Certificates;
+using System.IdentityModel.Selectors;
 
 namespace R3.Avalanche.Utils
 {
@@ -39,7 +40,8 @@ namespace R3.Avalanche.Utils
                 X509Certificate2 cert = SSLUtils.BuiltInCertificate;
                 c.ChannelFactory.Credentials.ClientCertificate.Certificate = cert;
                 c.ChannelFactory.Credentials.ServiceCertificate.DefaultCertificate = cert;
-                c.ChannelFactory.Credentials.ServiceCertificate.Authentication.CertificateValidationMode = X509CertificateValidationMode.None;
+                c.ChannelFactory.Credentials.ServiceCertificate.Authentication.CertificateValidationMode = X509CertificateValidationMode.Custom;
+                c.ChannelFactory.Credentials.ServiceCertificate.Authentication.CustomCertificateValidator = new BuiltInOrChainTrustValidator(cert);
                 c.ChannelFactory.Credentials.ServiceCertificate.Authentication.TrustedStoreLocation = StoreLocation.LocalMachine;
             }
 
@@ -90,7 +92,7 @@ namespace R3.Avalanche.Utils
                 }
             }
             c.RetryFailureExceptionFactory((retryAttempts, lastException, invocationInfo) => new ServiceCallFailedException(string.Format("The service call to {0} failed after {1} attempts. See inner exception for underlying cause.",
-                invocationInfo.MethodName, retryAttempts), lastException));
+                invocationInfo.MethodName, retryAttempts), lastException) { Reason = ServiceCallFailureReason.NetworkFailure });
 
 
             c.OnBeforeInvoke += (sender, args) =>
@@ -183,6 +185,25 @@ namespace R3.Avalanche.Utils
             {
                 sslStreamBindingElement.IdentityVerifier = new TrustAllIdentityVerifier();
 
+            }
+        }
+
+        private class BuiltInOrChainTrustValidator : X509CertificateValidator
+        {
+            private readonly X509Certificate2 trusted;
+
+            public BuiltInOrChainTrustValidator(X509Certificate2 trusted)
+            {
+                this.trusted = trusted;
+            }
+
+            public override void Validate(X509Certificate2 certificate)
+            {
+                if (certificate != null && trusted != null && string.Equals(certificate.Thumbprint, trusted.Thumbprint, StringComparison.OrdinalIgnoreCase))
+                {
+                    return;
+                }
+                X509CertificateValidator.ChainTrust.Validate(certificate);
             }
         }
 
