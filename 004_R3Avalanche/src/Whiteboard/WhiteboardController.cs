@@ -455,7 +455,7 @@ namespace R3.Avalanche.Whiteboard
                     return "Whiteboard";
                 }
 
-                string ownerName = GetDisplayNameForUser(relativeToLogin);
+                string ownerName = GetDisplayNameForUser(board.OwnerLogin);
                 return ownerName + "'s Whiteboard";
             }
             return "";
