@@ -111,7 +111,7 @@ namespace R3.Avalanche.Types
 			ISerializationInfo info = Versioning.GetDeserializer(original_info, context, typeof (AppInteraction));
 			// Type is stored at this level because the base class does not serialize it.
 			type = (AppInteractionType) info.GetValue("AppInteraction_type", typeof (AppInteractionType));
-			synopsis = (string) info.GetString("AppInteraction_synopsis");
+			synopsis = info.GetString("AppInteraction_synopsis");
 			// Null details are written as null and come back null.
 			details = (Dictionary<string, object>)info.GetValue("AppInteraction_details", typeof(Dictionary<string, object>));
 		}

@@ -51,7 +51,7 @@ namespace R3.Avalanche.Types
 
             // The keys CI, CT, CF, CS and CD must match those written in GetObjectData. Renaming
             // one breaks reading payloads that were already sent or stored.
-            contactUniqueId = (string) info.GetString("CI");
+            contactUniqueId = info.GetString("CI");
             dataType = (ClientNetworkDataType) info.GetValue("CT", typeof(ClientNetworkDataType));
             dataFormat = (FileType)info.GetValue("CF", typeof(FileType));
             timestamp = (DateTime)info.GetValue("CS", typeof(DateTime)); 

@@ -54,7 +54,7 @@ namespace R3.Avalanche.Types
         /// struct, so Clone yields an equal value.
         /// </summary>
         public EntityAssessmentContainerTask(EntityAssessmentContainerTask reference)
-            : base((TaskContainerTask)reference)
+            : base(reference)
         {
             this.entity = reference.entity.Clone();
         }

@@ -77,10 +77,10 @@ namespace R3.Avalanche.Types
 
             lock (_sync)
             {
-                if (_listeners.ContainsKey((string)id))
+                if (_listeners.ContainsKey(id))
                 {
-                    listener = _listeners[(string)id].Listener;
-                    _listeners.Remove((string)id);
+                    listener = _listeners[id].Listener;
+                    _listeners.Remove(id);
                 }
             }
 

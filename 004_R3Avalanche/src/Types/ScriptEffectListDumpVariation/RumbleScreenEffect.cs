@@ -99,7 +99,7 @@ namespace R3.Avalanche.Types.ScriptEffectListDumpVariation {
         /// Type names of the two parameters: "Boolean" and "Int32".
         /// </summary>
         public override string[] RequiredParameters {
-            get { return new string[] { ((object)makeRumbleNoise).GetType().Name, ((object)durationInSeconds).GetType().Name }; }
+            get { return new string[] { makeRumbleNoise.GetType().Name, durationInSeconds.GetType().Name }; }
         }
 
         public void Execute(ISimScriptableClientArena clientArena, ref string failureMessage) {
