@@ -168,8 +168,7 @@ namespace R3.Avalanche.Types
         {
             get
             {
-                string path = Path.Combine(Utilities.GetUserSpecificProductApplicationData(ProductDetails.ApplicationName), @"Plugins");
-                return path;
+                return Path.Combine(Utilities.GetUserSpecificProductApplicationData(ProductDetails.ApplicationName), @"Plugins");
             }
         }
 

@@ -52,14 +52,12 @@ namespace R3.Avalanche.Types
         private static object deserializeAnObject(Stream inStream)
         {
             var value = Serializer.DeserializeWithLengthPrefix<byte[]>(inStream, PrefixStyle.Base128);
-            var result = value.SmartDeserialize();
-            return result;
+            return value.SmartDeserialize();
         }
 
         private static void serializeAnObject(Stream outStream, object value)
         {
-            var smartSerializeAnObject = value.SmartSerialize();
-            Serializer.SerializeWithLengthPrefix(outStream, smartSerializeAnObject, PrefixStyle.Base128);
+            Serializer.SerializeWithLengthPrefix(outStream, value.SmartSerialize(), PrefixStyle.Base128);
         }
 
         #region Request

@@ -43,8 +43,7 @@ namespace R3.Avalanche.Types
             existingAccountInfo = UserUtils.ConvertUserDetailsToAccountInfo(existingUserDetails);
             // Only the username decides the result. existingAccountInfo is filled from the store
             // lookup whatever the result.
-            bool retval = !userStore.CheckUsernameExists(accountInfo.UserName);
-            return retval;
+            return !userStore.CheckUsernameExists(accountInfo.UserName);
         }
 
         /// <summary>
@@ -79,8 +78,7 @@ namespace R3.Avalanche.Types
                 AccountType = ProviderSourceTypes.BuiltIn,
                 UserName = username
             };
-            var userDetails = userStore.GetUserDetailsByAccountInfo(userAccountInformation);
-            return userDetails;
+            return userStore.GetUserDetailsByAccountInfo(userAccountInformation);
         }
     }
 

@@ -115,8 +115,7 @@ namespace R3.Avalanche.Types
 	    {
 	    	// The extension is appended so that the constructor can derive the file type back from
 	    	// the path.
-	    	var tempFile = string.Format( "{0}.{1}", FileUtils.GetTempFileName(), SimFileUtils.GetExtensionForFileType( fileType ) );
-		    return tempFile;
+	    	return string.Format( "{0}.{1}", FileUtils.GetTempFileName(), SimFileUtils.GetExtensionForFileType( fileType ) );
 	    }
 
 		public FileType FileType { get { return fileType; } }
