@@ -7,7 +7,6 @@ using Amazon.S3;
 using Amazon.S3.Model;
 using Amazon.S3.Transfer;
 using R3.Avalanche.Utils;
-using S3Object = Amazon.S3.Model.S3Object;
 
 #endregion
 
