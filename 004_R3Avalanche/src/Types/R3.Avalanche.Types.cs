@@ -65,12 +65,12 @@ namespace R3.Avalanche.Types
             {
                 // Every value of the enum is visited, so values that neither side mentions are
                 // left exactly as they were.
-                bool iAmDiningAtTheDeniedTable = Denied.Contains(scenarioPermission);
+                bool thisPermissionIsDenied = Denied.Contains(scenarioPermission);
                 bool otherPermissionIsDenied = additionalPermission.Denied.Contains(scenarioPermission);
 
                 // When either side denies, the result is denied even if the other side allowed it.
                 // Removing it from Allowed keeps a joined permission from sitting in both sets.
-                if (iAmDiningAtTheDeniedTable || otherPermissionIsDenied)
+                if (thisPermissionIsDenied || otherPermissionIsDenied)
                 {
                     // Honour the denial!
                     Allowed.Exclude(scenarioPermission);
