@@ -110,7 +110,7 @@ namespace R3.Avalanche.Types
                 bool ImParticipant = role.ParentRoleId != Guid.Empty;
                 // True only when every role is a presentation site. The "(Projector)" suffix
                 // therefore appears only in mixed collections.
-                bool ImPresentationPod = this.All(r => r.RoleType == RoleType.PresentationSite);
+                bool allRolesArePresentationSites = this.All(r => r.RoleType == RoleType.PresentationSite);
                 if (ImParticipant && role.RoleType == RoleType.TabletopParticipant)
                 {
                     RoleSummary parentRole = GetRoleByGuid(role.ParentRoleId);
@@ -125,7 +125,7 @@ namespace R3.Avalanche.Types
                     return "Participant";
                 }
 
-                if (!ImPresentationPod && role.RoleType == RoleType.PresentationSite)
+                if (!allRolesArePresentationSites && role.RoleType == RoleType.PresentationSite)
                 { 
                     return $"{role.Title} (Projector)";
                 }

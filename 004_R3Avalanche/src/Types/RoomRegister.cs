@@ -309,19 +309,19 @@ namespace R3.Avalanche.Types
                 Set<string> roomNamesChanged = new Set<string>();
 
 
-                SharedDictionary<string, RoomData> currentScriptedData = realsharedObject.roomData;                                
+                SharedDictionary<string, RoomData> currentRoomData = realsharedObject.roomData;                                
                 SharedDictionary<string, RoomData> oldBaseRoomData = (SharedDictionary<string, RoomData>) oldBaseState["roomData"];
                 SharedDictionary<string, RoomData> unCommitedRoomData = (SharedDictionary<string, RoomData>) uncommitedChanges["roomData"];
 
                 IDictionary<string, RoomData> mergedRoomData =
-                    SyncUtilsPlus.MergeDictionary(oldBaseRoomData, unCommitedRoomData, currentScriptedData,
+                    SyncUtilsPlus.MergeDictionary(oldBaseRoomData, unCommitedRoomData, currentRoomData,
                                                   handleMergeRoomData);
 
                 SharedDictionary<string, RoomData> newRoomData = new SharedDictionary<string, RoomData>(mergedRoomData);
                 Dictionary<string, RoomData> addedEntries;
                 Dictionary<string, ChangedValues<RoomData>> changedEntries;
                 Dictionary<string, RoomData> removedEntries;
-                (currentScriptedData as IDictionary<string, RoomData>).CalculateDiff(
+                (currentRoomData as IDictionary<string, RoomData>).CalculateDiff(
                     newRoomData, out addedEntries, out changedEntries, out removedEntries);
                 roomNamesChanged.Include(addedEntries.Keys);
                 roomNamesChanged.Include(changedEntries.Keys);

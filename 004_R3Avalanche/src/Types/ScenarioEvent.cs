@@ -1657,14 +1657,14 @@ namespace R3.Avalanche.Types
                         }
                         else if ( displayType == ScenarioEventType.Whiteboard )
                         {
-                            WhiteboardInjectData am = new WhiteboardInjectData(uniqueId);
-                            am.Whiteboard.TitleCaption = details;
+                            WhiteboardInjectData whiteboardData = new WhiteboardInjectData(uniqueId);
+                            whiteboardData.Whiteboard.TitleCaption = details;
                             return new ScenarioEvent
                             {
                                 UniqueItemId = newUniqueId,
                                 Synopsis = details,
                                 EventType = displayType,
-                                EventContents = am
+                                EventContents = whiteboardData
                             };
                         }
                     }

@@ -227,10 +227,10 @@ namespace R3.Avalanche.Types
         {
 	        get
 	        {
-		        var limiter = base.IconNickname;
+		        var nickname = base.IconNickname;
                 //for future types of premonitions, put limiters here (i.e., append something to the end)
 
-                return limiter;
+                return nickname;
 	        }
         }
 
@@ -255,18 +255,18 @@ namespace R3.Avalanche.Types
 	        {
                 // DidntHappen gets the prefix "Skipped: " and CanceledManually gets "Skipping: ".
                 // Other likelihoods return the base caption unchanged.
-                var iconParenthetical = base.LongCaption;
+                var baseCaption = base.LongCaption;
                 if (likelihood == PremonitionLikelihood.DidntHappen) // Only did NOT happen
                 {
-                    return "Skipped: " + iconParenthetical;
+                    return "Skipped: " + baseCaption;
                 }
                 else if (likelihood == PremonitionLikelihood.CanceledManually)
                 {
-                    return "Skipping: " + iconParenthetical;                    
+                    return "Skipping: " + baseCaption;                    
                 }
                 else
                 {
-                    return iconParenthetical;
+                    return baseCaption;
                 }
 			}
         }

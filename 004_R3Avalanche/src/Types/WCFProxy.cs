@@ -143,10 +143,10 @@ namespace R3.Avalanche.Types
         {
             if (directProxy != null) return directProxy;
 
-            WCFProxyFactory<T, object> genericnessInDisguise = this as WCFProxyFactory<T, object>;
+            WCFProxyFactory<T, object> nonDuplexFactory = this as WCFProxyFactory<T, object>;
             if ((this is WCFProxyFactory<T, object>) == false) throw new ArgumentException("You can't use duplex factory to create non-duplex proxy.");
             
-            return new WCFProxy<T>(genericnessInDisguise);
+            return new WCFProxy<T>(nonDuplexFactory);
         }
 
         public void NotifyFaultyChannel()
