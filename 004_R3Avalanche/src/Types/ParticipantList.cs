@@ -237,7 +237,7 @@ namespace R3.Avalanche.Types
 		{
 			// List enumerators throw InvalidOperationException if AddPerson or DeletePerson runs
 			// during enumeration.
-			return (IEnumerator)people.GetEnumerator();
+			return people.GetEnumerator();
 		}
 
 		// returns information about all people involved.

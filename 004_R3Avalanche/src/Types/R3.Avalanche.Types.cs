@@ -836,7 +836,7 @@ namespace R3.Avalanche.Types
                     : userSubmission != null ? userSubmission.LongCaption
                     : appInteraction != null ? appInteraction.LongCaption
                     : simulationWarning != null ? simulationWarning.Synopsis
-                    : arenaStateLog != null ? (string)arenaStateLog.UpdatesSynopsis
+                    : arenaStateLog != null ? arenaStateLog.UpdatesSynopsis
                     : null;
             }
         }
