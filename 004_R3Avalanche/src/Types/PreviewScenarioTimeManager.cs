@@ -56,8 +56,7 @@ namespace R3.Avalanche.Types
                             group inject by inject.TimeInSeconds into injectsPerTimeSlot     // only one time warp per inject timeslot can occur, so if already a timewarp in this timeslot, skip others 
                             select injectsPerTimeSlot.First();
 
-            var timeWarpParameters = timewarps.ToDictionary(inject => TimeSpan.FromSeconds(inject.TimeInSeconds), inject => inject.TimewarpContent);
-            return timeWarpParameters;
+            return timewarps.ToDictionary(inject => TimeSpan.FromSeconds(inject.TimeInSeconds), inject => inject.TimewarpContent);
         }
 
         private void AddTimeWarps(ScenarioType scenarioType, Dictionary<TimeSpan, TimeWarpContent> timeWarpParameters)

@@ -26,8 +26,7 @@ namespace R3.Avalanche.Types
         public static FileInfo GetDefaultLocalProfileDBFile(string applicationName)
         {
             string root_dir = getRootProfileDirectoryForApplicationName(applicationName);
-            var file = new FileInfo(Path.Combine(root_dir, CONFIGURATION_FILENAME));
-            return file;
+            return new FileInfo(Path.Combine(root_dir, CONFIGURATION_FILENAME));
         }
 
         /// <summary>
@@ -36,8 +35,7 @@ namespace R3.Avalanche.Types
         public static FileInfo OLD_GetDefaultLocalProfileDBFile(string applicationName)
         {
             string root_dir = getRootProfileDirectoryForApplicationName(applicationName);
-            FileInfo config_file = new FileInfo(Path.Combine(root_dir, OLD_CONFIGURATION_FILENAME));
-            return config_file;
+            return new FileInfo(Path.Combine(root_dir, OLD_CONFIGURATION_FILENAME));
         }
 
         public static NHDBConfiguration ProfileDBFromConfigFile

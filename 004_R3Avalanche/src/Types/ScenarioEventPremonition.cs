@@ -193,8 +193,7 @@ namespace R3.Avalanche.Types
                 var newTime = time.ConvertByteArrayToDouble();
                 
                 // A new instance is returned and this one is left unmodified.
-                var clone = new ScenarioEventPremonition(this) { secondsIntoRegion = newTime };
-                return clone;
+                return new ScenarioEventPremonition(this) { secondsIntoRegion = newTime };
             }
             
             // full object serialization

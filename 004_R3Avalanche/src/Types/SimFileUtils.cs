@@ -240,8 +240,7 @@ namespace R3.Avalanche.Types
             
             // CreateNew throws rather than overwriting if the file appeared after the existence
             // check. The caller owns the returned stream and must dispose it.
-            var str = File.Open(outfile, FileMode.CreateNew);
-            return str;
+            return File.Open(outfile, FileMode.CreateNew);
         }
 
         public static string GetFileDialogFilterForContentType( ContentType contentType )
