@@ -112,16 +112,16 @@ namespace R3.Avalanche.Types
                                 throw new TransferAbortedException("Source file ended before the announced size was sent.");
 
                             byte[] transmitBuffer = AesUtils.EncryptBytes(aesKey, buffer);
-                            if (transmitBuffer.Length != 51200)
+                            if (transmitBuffer.Length != NetworkConstants.CHUNK_SIZE_BYTES)
                             {
                                 Devel.DebuggerBreak();
                                 throw new Exception("The encryption used doesn't produce the same output block size as input block size.");
                             }
 
                             int acknowledgedSize = 0;
-                            while (acknowledgedSize < 51200)
+                            while (acknowledgedSize < NetworkConstants.CHUNK_SIZE_BYTES)
                             {
-                                int bufferSent = connection.Client.Send(transmitBuffer, acknowledgedSize, 51200 - acknowledgedSize, SocketFlags.None);
+                                int bufferSent = connection.Client.Send(transmitBuffer, acknowledgedSize, NetworkConstants.CHUNK_SIZE_BYTES - acknowledgedSize, SocketFlags.None);
                                 if (bufferSent > 0)
                                 {
                                     acknowledgedSize += bufferSent;
@@ -207,7 +207,7 @@ namespace R3.Avalanche.Types
 
                 transferDetails.TotalTransferSize = resultSize;
 
-                byte[] buffer = new byte[51200];
+                byte[] buffer = new byte[NetworkConstants.CHUNK_SIZE_BYTES];
                 byte[] aes16BytesKey = generateAes16BytesKey(transferDetails.TransferId);
 
                 string tempFileName = FileUtils.GetTempFileName();
@@ -230,10 +230,10 @@ namespace R3.Avalanche.Types
                             
                             Stopwatch sw = new Stopwatch();
                             int acknowledgedBytes = 0;
-                            while (acknowledgedBytes < 51200)
+                            while (acknowledgedBytes < NetworkConstants.CHUNK_SIZE_BYTES)
                             {
                                 sw.Restart();
-                                int bytesRead = connection.Client.Receive(buffer, acknowledgedBytes, 51200 - acknowledgedBytes, SocketFlags.None);
+                                int bytesRead = connection.Client.Receive(buffer, acknowledgedBytes, NetworkConstants.CHUNK_SIZE_BYTES - acknowledgedBytes, SocketFlags.None);
                                 long timeElapsed = sw.ElapsedMilliseconds;
                                 StatisticsCollector.AddStatistic("Receive piece of chunk", timeElapsed);
                                 if (bytesRead > 0)

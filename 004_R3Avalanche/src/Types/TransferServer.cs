@@ -189,16 +189,16 @@ namespace R3.Avalanche.Types
                         return;
 
                     byte[] transmitBuffer = AesUtils.EncryptBytes(aes16BytesKey, buffer);
-                    if (transmitBuffer.Length != 51200)
+                    if (transmitBuffer.Length != NetworkConstants.CHUNK_SIZE_BYTES)
                     {
                         Devel.DebuggerBreak();
                         throw new ArgumentException("Encrypted block is not same as chunk size.");
                     }
 
                     int send = 0;
-                    while (send < 51200)
+                    while (send < NetworkConstants.CHUNK_SIZE_BYTES)
                     {
-                        int bufferSent = connection.Client.Send(transmitBuffer, send, 51200 - send, SocketFlags.None);
+                        int bufferSent = connection.Client.Send(transmitBuffer, send, NetworkConstants.CHUNK_SIZE_BYTES - send, SocketFlags.None);
                         if (bufferSent > 0)
                         {
                             send += bufferSent;
@@ -248,7 +248,7 @@ namespace R3.Avalanche.Types
         /// </summary>
         private void handleIncomingUpload(string transferId, TcpClient connection)
         {
-            byte[] buffer = new byte[51200];
+            byte[] buffer = new byte[NetworkConstants.CHUNK_SIZE_BYTES];
             byte[] aes16ByteKey = generateAes16BytesKey(transferId);
 
             // Wait for file size. After file size (in bytes), there will be a '|' symbol.
@@ -267,9 +267,9 @@ namespace R3.Avalanche.Types
                     while (transferred < resultSize)
                     {
                         int acknowledgedBufferSize = 0;
-                        while (acknowledgedBufferSize < 51200)
+                        while (acknowledgedBufferSize < NetworkConstants.CHUNK_SIZE_BYTES)
                         {
-                            int bufferReceived = connection.Client.Receive(buffer, acknowledgedBufferSize, 51200 - acknowledgedBufferSize, SocketFlags.None);
+                            int bufferReceived = connection.Client.Receive(buffer, acknowledgedBufferSize, NetworkConstants.CHUNK_SIZE_BYTES - acknowledgedBufferSize, SocketFlags.None);
                             if (bufferReceived > 0)
                             {
                                 acknowledgedBufferSize += bufferReceived;
