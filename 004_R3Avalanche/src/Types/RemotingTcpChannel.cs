@@ -88,13 +88,13 @@ namespace R3.Avalanche.Types {
 				IDictionary props = new Dictionary<string, string>();
 				props["name"] = channelName;
 				props["port"] = channelPort.ToString();
-				props["priority"] = "1";
-				props["timeout"] = "60000";
-				props["InvocationTimeout"] = "20000";
+				props["priority"] = NetworkConstants.NETWORK_PRIORITY;
+				props["timeout"] = NetworkConstants.NETWORK_INACTIVITY_TIMEOUT_IN_MS;
+				props["InvocationTimeout"] = NetworkConstants.NETWORK_INVOCATION_TIMEOUT_IN_MS;
 				props["TcpReadRequestBeforeProcessing"] = "false";
 				props["TcpDisableNagling"] = "true";
 				props["TcpPreventDelayedAck"] = "true";
-				props["PersistentConnectionSendPingAfterInactivity"] = "40000";
+				props["PersistentConnectionSendPingAfterInactivity"] = NetworkConstants.NETWORK_KEEP_ALIVE_INTERVAL_IN_MS;
 				props["ReconnectionTries"] = "0";
 				props["NoSizeChecking"] = "true";
 
