@@ -16,7 +16,6 @@ using R3.Avalanche.Utils;
 using R3.Avalanche.Utils.LogWriters;
 using Microsoft.Extensions.DependencyInjection;
 using Microsoft.Extensions.Logging;
-using haom = NHibernate.Mapping.ByCode;
 using FluentMigrator.Runner.Announcers;
 
 namespace R3.Avalanche.Database.NH.Utils
