@@ -184,9 +184,9 @@ namespace R3.Avalanche.Store.NH
         private static IList<ScenarioDetails> enquireScenarioDetails(ICriteria criteria)
         {
             var proj = Projections.ProjectionList();
-            foreach (var nhIYeah in ScenarioDetailsNhibernateProperties)
+            foreach (var propertyName in ScenarioDetailsNhibernateProperties)
             {
-                proj.Add(Projections.Property(nhIYeah), nhIYeah);
+                proj.Add(Projections.Property(propertyName), propertyName);
             }
 
             criteria.SetProjection(proj);
