@@ -96,11 +96,11 @@ namespace R3.Avalanche.Store.NH
             var criteria = session.CreateCriteria<db_scenario>();
             criteria.Add(Restrictions.Eq("scenarioid", scenarioId));
             criteria.Add(Restrictions.Eq("vernumber", scenarioVersion));
-            var forFirstOrDefault = enquireScenarioDetails(criteria);
+            var matches = enquireScenarioDetails(criteria);
 
-            if (forFirstOrDefault.Count > 0)
+            if (matches.Count > 0)
             {
-                return forFirstOrDefault[0];
+                return matches[0];
             }
             return null;
         }
