@@ -180,17 +180,17 @@ namespace R3.Avalanche.Database.NH.Migrations
         {
             // parse exerciseObjectives into CustomDataObject
 
-            var objS = scenario.exerciseobjectives;
+            var objectivesText = scenario.exerciseobjectives;
             var objCustomData = new ObjectivesV1ScenarioData();
 
             // A null or blank objectives text still gets an empty ObjectivesV1ScenarioData written
             // into customdata, so every scenario leaves this step with the same shape.
-            if (!string.IsNullOrWhiteSpace(objS))
+            if (!string.IsNullOrWhiteSpace(objectivesText))
             {
                 // Line endings are normalised first so text written with CRLF, lone CR or LF
                 // splits the same way. Blank and whitespace-only lines are skipped, so
                 // "a\r\n\r\nb" gives two objectives, not three.
-                foreach (var line in objS.Replace("\r\n", "\n").Replace("\r", "\n").Split('\n'))
+                foreach (var line in objectivesText.Replace("\r\n", "\n").Replace("\r", "\n").Split('\n'))
                 {
                     if (!string.IsNullOrWhiteSpace(line))
                     {
