@@ -87,8 +87,8 @@ namespace R3.Avalanche.Store.NH
         private CompetencyEntry convertDBObjectToCompetencyEntry(db_competency competency)
         {
             DateTime date = DateTime.FromOADate(competency.date);
-            db_scenario scenarioKey1 = competency.scenario;
-            ScenarioKey scenarioKey2 = scenarioKey1 == null ? ScenarioKey.None : new ScenarioKey(scenarioKey1.scenarioid, scenarioKey1.vernumber);
+            db_scenario dbScenario = competency.scenario;
+            ScenarioKey scenarioKey = dbScenario == null ? ScenarioKey.None : new ScenarioKey(dbScenario.scenarioid, dbScenario.vernumber);
             AssessableEntity entity;
             // Both login and role empty is how the whole-group entity is persisted, so it maps
             // back to ENTIRE_GROUP rather than an entity with blank fields.
@@ -100,7 +100,7 @@ namespace R3.Avalanche.Store.NH
             {
                 entity = new AssessableEntity(competency.login, competency.role);
             }
-            return new CompetencyEntry(date, competency.sessionid, scenarioKey2, entity, competency.competencyText, competency.notes);
+            return new CompetencyEntry(date, competency.sessionid, scenarioKey, entity, competency.competencyText, competency.notes);
         }
 
         /// <summary>
