@@ -412,7 +412,7 @@ namespace R3.Avalanche.Store.NH
                     data.Add(avSession);
                 }
 
-                var details = data.ConvertAll<db_session, SessionDetails>(details1 => convertDBObjectToDetails(details1));
+                var details = data.ConvertAll<db_session, SessionDetails>(avSession => convertDBObjectToDetails(avSession));
 
                 return details.ToArray();
             }
