@@ -55,8 +55,7 @@ namespace R3.Avalanche.Store.NH
             ICriteria criteria = session.CreateCriteria<db_competency>();
             criteria.Add(Restrictions.Eq("sessionid", sessionId));
 
-            IList<db_competency> competenciesDB = criteria.List<db_competency>();
-            return competenciesDB;
+            return criteria.List<db_competency>();
         }
 
 

@@ -42,8 +42,7 @@ namespace R3.Avalanche.Store.NH
 
                     // With no rows the max is null, and reading it as int is expected to fail into
                     // the catch below.
-                    var currentVersion = criteria.UniqueResult<int>();
-                    return currentVersion;
+                    return criteria.UniqueResult<int>();
                 }
             }
             catch (Exception)

@@ -19,9 +19,7 @@ namespace R3.Avalanche.Plugin.Utils
 			encoder.Frames.Add(BitmapFrame.Create(icon));
 			encoder.Save(ms);
 			ms.Flush();
-			Image iconImage = Image.FromStream(ms);
-
-			return iconImage;
+			return Image.FromStream(ms);
 		}
 
 	}

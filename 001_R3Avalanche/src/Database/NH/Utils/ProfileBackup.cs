@@ -472,8 +472,7 @@ namespace R3.Avalanche.Database.NH.Utils
             try
             {
                 var jsonText = File.ReadAllText(backupConfigFile);
-                var backupConfig = JsonConvert.DeserializeObject<ProfileBackupFormatInfo>(jsonText);
-                return backupConfig;
+                return JsonConvert.DeserializeObject<ProfileBackupFormatInfo>(jsonText);
             }
             catch (IOException ex)
             {
