@@ -483,7 +483,7 @@ namespace R3.Avalanche.Plugin.UI
 				} else {
 					// The double cast only compiles; a non-bitmap ImageSource would throw at run
 					// time.
-					return Icon == null ? DEFAULT_ICON : R3.Avalanche.Plugin.Utils.GraphicsUtils.BitmapSourceToImage((BitmapSource)(object)Icon);
+					return Icon == null ? DEFAULT_ICON : R3.Avalanche.Plugin.Utils.GraphicsUtils.BitmapSourceToImage((BitmapSource)Icon);
 				}
 			} else {
 				return DEFAULT_ICON;

@@ -510,7 +510,7 @@ private void paintDownBG(Graphics g, int x, int y, int w, int h)
 	        g.DrawRectangle(new Pen(new SolidBrush(colorDownHilite)), x+5, y+5, w-10, h-10);
 	    }
     } else {
-        RectangleF ButtonBounds = new RectangleF((float)x, (float)y, (float)w, (float)h);
+        RectangleF ButtonBounds = new RectangleF(x, y, w, h);
         drawButtonFace(g, ButtonBounds, true, true);
         drawButtonBorder(g, ButtonBounds);
     }
@@ -580,7 +580,7 @@ private void paintUpBG(Graphics g, int x, int y, int w, int h)
     if ( skin != null ) {
 	    skin.PaintUpTo(g, x, y, w, h);
     } else {
-        RectangleF ButtonBounds = new RectangleF((float)x, (float)y, (float)w, (float)h);
+        RectangleF ButtonBounds = new RectangleF(x, y, w, h);
         drawButtonFace(g, ButtonBounds, true, false);
         drawButtonBorder(g, ButtonBounds);
     }
