@@ -105,9 +105,9 @@ namespace R3.Avalanche.SimTypes
             {
                 // These fixed ports are set only outside a cloud server; a cloud server keeps
                 // whatever ServerConfiguration gives by default.
-                serverConfiguration.BootstrapperWcfPort = 40503;
-                serverConfiguration.MainRelayPort = 40502;
-                serverConfiguration.TransferPort = 40504;    
+                serverConfiguration.BootstrapperWcfPort = NetworkConstants.BOOTSTRAPPER_SERVICE_PORT;
+                serverConfiguration.MainRelayPort = NetworkConstants.SERVER_RELAY_MAIN_PORT;
+                serverConfiguration.TransferPort = NetworkConstants.TRANSFER_SERVICE_PORT;    
             }
 
             CapabilityProvider capabilityProvider = CloudConstants.GetCapabilityProviderFromConfigFile();
