@@ -12,6 +12,7 @@ using R3.Avalanche.Types;
 using R3.Avalanche.SimTypes;
 using R3.Avalanche.Database.NH.Migrations;
 using R3.Avalanche.Store.NH;
+using R3.Avalanche.Upgrade;
 using R3.Avalanche.Utils;
 using R3.Avalanche.Utils.LogWriters;
 using Microsoft.Extensions.DependencyInjection;
@@ -35,7 +36,7 @@ namespace R3.Avalanche.Database.NH.Utils
 		    var storageVersion = migrationSettings.LegacyStorageVersionService.GetCurrentStorageVersion();
 
             // Prevent opening databases stored in a legacy format that needs a separate migration.
-		    if (storageVersion > 0 && storageVersion < 19)
+		    if (storageVersion > 0 && storageVersion < DatabaseUpgradeManager.INITIAL_DB_UPGRADE_VERSION)
 		    {
 		        throw new DatabaseUpgradeFailedeException("Your database version requires migration to the new database format. Obnotix provides a separate utility that can carry out this migration for you. Please contact support@obnotix.com for more information.");
 		    }
