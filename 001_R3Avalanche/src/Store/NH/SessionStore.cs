@@ -425,9 +425,9 @@ namespace R3.Avalanche.Store.NH
         private AbstractCriterion getOrStateRestrictions(params SessionState[] states)
         {
             AbstractCriterion restriction = null;
-            foreach (var stateChunk in states)
+            foreach (var state in states)
             {
-                var newRestriction = Restrictions.Eq("state", (int)stateChunk);
+                var newRestriction = Restrictions.Eq("state", (int)state);
                 if (restriction == null)
                     restriction = newRestriction;
                 else
