@@ -241,16 +241,16 @@ namespace R3.Avalanche.Store.NH
             using (var sessionSource = sessionFactory.OpenSession())
                     using (sessionSource.BeginTransaction())
                     {
-                        var session = sessionSource.CreateCriteria<SimTypes.db_session>();
+                        var criteria = sessionSource.CreateCriteria<SimTypes.db_session>();
                         // peopleinvolved holds the logins joined by single spaces, so the login is
                         // matched, ignoring case, as the whole value or as one space-separated name
                         // at its start, end or inside it.
-                        session.Add(Restrictions.Disjunction()
+                        criteria.Add(Restrictions.Disjunction()
                             .Add(Restrictions.InsensitiveLike("peopleinvolved", userToBeDeleted))
                             .Add(Restrictions.InsensitiveLike("peopleinvolved", userToBeDeleted + " ", MatchMode.Start))
                             .Add(Restrictions.InsensitiveLike("peopleinvolved", " " + userToBeDeleted, MatchMode.End))
                             .Add(Restrictions.InsensitiveLike("peopleinvolved", " " + userToBeDeleted + " ", MatchMode.Anywhere)));
-                        var sessionList = session.List<SimTypes.db_session>();
+                        var sessionList = criteria.List<SimTypes.db_session>();
                         // Deletable only when no session references the user.
                         return sessionList.Count == 0;
                     }
