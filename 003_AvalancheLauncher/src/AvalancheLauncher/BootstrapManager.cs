@@ -389,7 +389,7 @@ namespace AvalancheLauncher
             try
             {
                 var serverGuid = Guid.Parse(result["referrer"]);
-                using (var proxy = WCFClientBuilder.CreateProxy<IServerLocationService>(ReleaseConstants.OBNOTIX_CLOUD_SERVICE_ADDRESS, 11000, "ServerLocation.svc", WCFHosterPreset.None).NewProxy())
+                using (var proxy = WCFClientBuilder.CreateProxy<IServerLocationService>(ReleaseConstants.OBNOTIX_CLOUD_SERVICE_ADDRESS, NetworkConstants.SERVER_MANAGER_WCF_PORT, "ServerLocation.svc", WCFHosterPreset.None).NewProxy())
                 {
                     serverAddress = proxy.Object.GetServerAlias(serverGuid) + "."
                                     + ReleaseConstants.OBNOTIX_CLOUD_SERVICE_ADDRESS;
@@ -738,7 +738,7 @@ namespace AvalancheLauncher
                 {
                     try
                     {
-                        var bootstrapperService = WCFClientBuilder.CreateProxy<IAvalancheBootstrapperService>(baseDomain, 11000, "AvalancheBootstrapper.svc");
+                        var bootstrapperService = WCFClientBuilder.CreateProxy<IAvalancheBootstrapperService>(baseDomain, NetworkConstants.SERVER_MANAGER_WCF_PORT, "AvalancheBootstrapper.svc");
                         using (var proxy = bootstrapperService.NewProxy())
                             proxy.Object.GetAvalancheAppDownloadParameters();
                         return bootstrapperService;
@@ -752,7 +752,7 @@ namespace AvalancheLauncher
             }
 
             serverAlias = null;
-            return WCFClientBuilder.CreateProxy<IAvalancheBootstrapperService>(serverName, 40503, "AvalancheBootstrapper.svc", NetworkConstants.BOOTSTRAPPER_SERVICE_PROTOCOL);
+            return WCFClientBuilder.CreateProxy<IAvalancheBootstrapperService>(serverName, NetworkConstants.BOOTSTRAPPER_SERVICE_PORT, "AvalancheBootstrapper.svc", NetworkConstants.BOOTSTRAPPER_SERVICE_PROTOCOL);
 
         }
 

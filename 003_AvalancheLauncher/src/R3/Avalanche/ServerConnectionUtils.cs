@@ -73,7 +73,7 @@ namespace R3.Avalanche
         private static IServerInfoWCF connectViaServerManager(string possible_server_manager, string alias, Action<string> statusMessageChanged, out WCFProxyFactory<ICloudManagementConsumerService> cm_proxy, out CloudConsumer consumer)
         {
             statusMessageChanged("Connecting to the cloud");
-            var service_location_proxy_factory = WCFClientBuilder.CreateProxy<IServerLocationService>(possible_server_manager, 11000, "ServerLocation.svc", WCFHosterPreset.HTTP);
+            var service_location_proxy_factory = WCFClientBuilder.CreateProxy<IServerLocationService>(possible_server_manager, NetworkConstants.SERVER_MANAGER_WCF_PORT, "ServerLocation.svc", WCFHosterPreset.HTTP);
             string server_service_id;
             System.Net.IPEndPoint server_service_endpoint;
 
@@ -188,7 +188,7 @@ namespace R3.Avalanche
         private static WcfConnector<IServerInfoWCF> getDefaultServerSystemWcf(string serverName)
         {
             // The direct connection is always HTTPS on port 40501.
-            return new WcfConnector<IServerInfoWCF>(new WCFServiceReference(WCFHosterPreset.HTTPS, serverName, 40501, "ServerInfo.svc"));
+            return new WcfConnector<IServerInfoWCF>(new WCFServiceReference(WCFHosterPreset.HTTPS, serverName, NetworkConstants.SERVER_MAIN_PORT, "ServerInfo.svc"));
         }
     }
 }
