@@ -98,10 +98,7 @@ namespace AvalancheLauncher
                         strURL = strURL.Remove(0, 1);
                     }
 
-                    System.Collections.Generic.Dictionary<string, string> d;
-                    d = parseKeyValueMethodForm(strURL);
-
-                    return d;
+                    return parseKeyValueMethodForm(strURL);
                 }
 
                 // An address without a query gives an empty dictionary, never null.

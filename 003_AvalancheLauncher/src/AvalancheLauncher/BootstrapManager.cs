@@ -399,8 +399,7 @@ namespace AvalancheLauncher
             {
             }
 
-            var customer = new Customer("", "", email, "", "", serverAddress);
-            return customer;
+            return new Customer("", "", email, "", "", serverAddress);
         }
 
         void handleAccountCreationSuccess(Customer customer)
@@ -807,16 +806,14 @@ namespace AvalancheLauncher
         {
             string appDir = getAppsDirectory_Legacy(applicationName, version);
             string appBinName = getAppBinName(applicationName);
-            var appPath = Path.Combine(appDir, appBinName);
-            return appPath;
+            return Path.Combine(appDir, appBinName);
         }
 
         string getAppPath(string applicationName, string version)
         {
             string appDir = getAppsDirectory(applicationName, version);
             string appBinName = getAppBinName(applicationName);
-            var appPath = Path.Combine(appDir, appBinName);
-            return appPath;
+            return Path.Combine(appDir, appBinName);
         }
 
         string getAppBinName(string applicationName)
@@ -926,8 +923,7 @@ namespace AvalancheLauncher
 
             var servers = new List<string>(rememberedServers ?? new List<string>()).Select(BootstrapperUtilities.SubstituteCloudDomainForStorage).ToList();
 
-            var lastServer = String.Join(",", servers.ToArray());
-            settingsTable[LAST_CONNECT_SERVER] = lastServer;
+            settingsTable[LAST_CONNECT_SERVER] = String.Join(",", servers.ToArray());
             Utilities.SetGlobalConfigValue(LOCAL_GLOBAL_CONFIG, settingsTable);
         }
 

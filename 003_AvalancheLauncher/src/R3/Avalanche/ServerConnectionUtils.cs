@@ -106,8 +106,7 @@ namespace R3.Avalanche
                     CloudServiceStatus service_status = local_consumer.ServiceStatus;
                     if (service_status != null)
                     {
-                        string status_message = CloudLogicUtils.GetServiceMessage(service_status, AVSHosterMessageConstants.GetCloudMessageEquivalent);
-                        statusMessageChanged(status_message);
+                        statusMessageChanged(CloudLogicUtils.GetServiceMessage(service_status, AVSHosterMessageConstants.GetCloudMessageEquivalent));
                     }
                 };
                 local_consumer.Start();
