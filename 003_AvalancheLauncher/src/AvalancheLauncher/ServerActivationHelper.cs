@@ -44,7 +44,7 @@ namespace AvalancheLauncher
             try
             {
                 WCFProxyFactory<ICloudManagementConsumerService> cloudFactory;
-                IServerInfoWCF serverProxy = ((WcfConnector<IServerInfoWCF, INoCallback>)ServerConnectionUtils.GetServerReference(serverUri, this.handleStatusMessageChanged, out cloudFactory, out this.activatedConsumer)).Proxy;
+                IServerInfoWCF serverProxy = ServerConnectionUtils.GetServerReference(serverUri, this.handleStatusMessageChanged, out cloudFactory, out this.activatedConsumer).Proxy;
             }
             catch(Exception ex)
             {
