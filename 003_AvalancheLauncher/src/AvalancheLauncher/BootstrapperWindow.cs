@@ -136,28 +136,28 @@ namespace AvalancheLauncher {
         /// or non-cloud ServerUri selects the private-server tab.
         /// </summary>
         void focusMostImportantEmptyInputField() {
-            var cloudAddressBoxToFocus = companyIdTextBox;
-            var cloudUserNameBoxToFocus = cloudLoginTextBox;
-            var cloudPasswordBoxToFocus = cloudPasswordTextBox;
+            var addressBoxToFocus = companyIdTextBox;
+            var userNameBoxToFocus = cloudLoginTextBox;
+            var passwordBoxToFocus = cloudPasswordTextBox;
 
             if (string.IsNullOrEmpty(_viewController.ServerUri) || !BootstrapperUtilities.IsCloudServerAddress(_viewController.ServerUri)) {
                 this.connectionModeTabControl.SelectedItem = connectToPrivateServerPage;
-                cloudAddressBoxToFocus = serverAddressTextBox;
-                cloudUserNameBoxToFocus = localServerLoginTextBox;
-                cloudPasswordBoxToFocus = localServerPasswordTextBox;
+                addressBoxToFocus = serverAddressTextBox;
+                userNameBoxToFocus = localServerLoginTextBox;
+                passwordBoxToFocus = localServerPasswordTextBox;
             }
 
-            if (string.IsNullOrWhiteSpace(cloudAddressBoxToFocus.Text)) {
-                focusComboBox(cloudAddressBoxToFocus);
+            if (string.IsNullOrWhiteSpace(addressBoxToFocus.Text)) {
+                focusComboBox(addressBoxToFocus);
                 return;
             }
 
-            if (string.IsNullOrWhiteSpace(cloudUserNameBoxToFocus.Text)) {
-                cloudUserNameBoxToFocus.Focus();
+            if (string.IsNullOrWhiteSpace(userNameBoxToFocus.Text)) {
+                userNameBoxToFocus.Focus();
                 return;
             }
 
-            cloudPasswordBoxToFocus.Focus();
+            passwordBoxToFocus.Focus();
         }
 
         /// <summary>
