@@ -21,7 +21,7 @@ namespace R3.Avalanche.Controls
       this.InitializeComponent();
             arrowX = 50;
             // These border widths must match the surround default. SetSkin keeps the two in step.
-            bubbleSkin = new Skin((Image)ControlsResources.SpeechBubble, 9, 28, 16, 17);
+            bubbleSkin = new Skin(ControlsResources.SpeechBubble, 9, 28, 16, 17);
             arrowImageTop = ControlsResources.SpeechBubbleArrowTop;
             arrowImageTopLeft = ControlsResources.SpeechBubbleArrowTopLeft;
             arrowImageTopRight = ControlsResources.SpeechBubbleArrowTopRight;
@@ -150,19 +150,19 @@ namespace R3.Avalanche.Controls
         if (value == this.contentControl)
           return;
         if (this.contentControl != null)
-          this.contentControl.Parent = (Control)null;
+          this.contentControl.Parent = null;
         this.contentControl = value;
         this.CreateControl();
         if (this.innerForm == null)
         {
-          this.innerForm = (Form) new SpeechBubbleInnerForm(this.calculateInnerFormBounds());
+          this.innerForm = new SpeechBubbleInnerForm(this.calculateInnerFormBounds());
                     this.innerForm.Name = "innerForm";
                     this.innerForm.Activated += handleEitherFormActivatedOrDeactivated;
                     this.innerForm.Deactivate += handleEitherFormActivatedOrDeactivated;
                     this.innerForm.CreateControl();
                     WindowsUtils.MoveWindow(this.innerForm, this.calculateInnerFormBounds());
         }
-        this.contentControl.Parent = (Control) this.innerForm;
+        this.contentControl.Parent = this.innerForm;
         this.contentControl.Location = Point.Empty;
         this.targetContentSize = this.contentProvider.ContentSize;
         this.performSizeAnimationCheck(firstContent);
@@ -237,14 +237,14 @@ namespace R3.Avalanche.Controls
     {
       if (this.Deactivate == null)
         return;
-      this.Deactivate((object) this, (EventArgs) null);
+      this.Deactivate(this, null);
     }
 
     private void fireActivateEvent()
     {
       if (this.Activated == null)
         return;
-      this.Activated((object) this, (EventArgs) null);
+      this.Activated(this, null);
     }
 
     private bool isEitherFormActive()
@@ -274,7 +274,7 @@ namespace R3.Avalanche.Controls
       if (disposing)
       {
         if (this.contentControl != null)
-          this.contentControl.Parent = (Control) null;
+          this.contentControl.Parent = null;
         if (this.contentProvider != null)
         {
           this.contentProvider.OnContentControlChanged -= new EventHandler(this.handleContentControlChanged);
@@ -283,7 +283,7 @@ namespace R3.Avalanche.Controls
         if (this.bitmap != null)
         {
           this.bitmap.Dispose();
-          this.bitmap = (Bitmap) null;
+          this.bitmap = null;
         }
         if (this.innerForm != null)
         {
@@ -291,19 +291,19 @@ namespace R3.Avalanche.Controls
                     this.innerForm.Deactivate -= handleEitherFormActivatedOrDeactivated;
           this.innerForm.Close();
           this.innerForm.Dispose();
-          this.innerForm = (Form) null;
+          this.innerForm = null;
         }
         if (this.activeWindowCheckTimer != null)
         {
           this.activeWindowCheckTimer.Elapsed -= new ElapsedEventHandler(this.handleActiveWindowCheckTimerElapsed);
           this.activeWindowCheckTimer.Dispose();
-          this.activeWindowCheckTimer = (Timer) null;
+          this.activeWindowCheckTimer = null;
         }
         if (this.sizeAnimationTimer != null)
         {
           this.sizeAnimationTimer.Elapsed -= new ElapsedEventHandler(this.handleSizeAnimationTimerElapsed);
           this.sizeAnimationTimer.Dispose();
-          this.sizeAnimationTimer = (Timer) null;
+          this.sizeAnimationTimer = null;
         }
       }
       base.Dispose(disposing);
@@ -402,7 +402,7 @@ namespace R3.Avalanche.Controls
           this.bitmap.Dispose();
         this.bitmap = new Bitmap(this.Width, this.Height);
       }
-      Graphics graphics = Graphics.FromImage((Image) this.bitmap);
+      Graphics graphics = Graphics.FromImage(this.bitmap);
       graphics.Clear(Color.Transparent);
       this.bubbleSkin.PaintTo(graphics, 0, 0, this.Width, this.Height);
       if (this.arrowX >= this.surround.Left && this.arrowX <= this.Width - this.surround.Right - 2)
@@ -492,7 +492,7 @@ namespace R3.Avalanche.Controls
     /// </summary>
     private void bringWindowsToFrontWithInnerFormOnTop()
     {
-            WindowsUtils.ShowWindowAndBringToFrontWithoutStealingFocus((Form) this.innerForm);
+            WindowsUtils.ShowWindowAndBringToFrontWithoutStealingFocus(this.innerForm);
             WindowsUtils.ShowWindowWithoutStealingFocus(this);
             WindowsUtils.BringForwardsToBeJustBehind(this, this.innerForm);
     }
@@ -522,7 +522,7 @@ namespace R3.Avalanche.Controls
         APIHelp.BLENDFUNCTION blend = new APIHelp.BLENDFUNCTION();
                 blend.BlendOp = 0 /*AC_SRC_OVER*/;
                 blend.BlendFlags = 0;
-                blend.SourceConstantAlpha = (byte) 255;
+                blend.SourceConstantAlpha = 255;
                 blend.AlphaFormat = 1 /*AC_SRC_ALPHA*/;
         APIHelp.UpdateLayeredWindow(this.Handle, screenDc, ref topPos, ref size, hdc, ref pointSource, 0U, ref blend, 2U);
       }
