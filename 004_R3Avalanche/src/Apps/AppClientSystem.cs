@@ -557,7 +557,7 @@ namespace R3.Avalanche.Apps
 
 			if(startMaximized)
 			{
-				((ManagedForm)window).WindowState = FormWindowState.Maximized;
+				window.WindowState = FormWindowState.Maximized;
 			}
 			initNewBrowserAppWindow(window);
 			loadAppClientBehaviour(window, window.AppDetails, false);

@@ -13,7 +13,7 @@ namespace R3.Avalanche.Apps
 		protected override void acquireValueFromParameterHolder()
 		{
 			if(appParameterValues.ParamValues.ContainsKey(paramName))
-				valueEdit.Duration = (TimeSpan) appParameterValues.GetTimeSpanParam(paramName);
+				valueEdit.Duration = appParameterValues.GetTimeSpanParam(paramName);
 			else
 				valueEdit.Duration = (System.TimeSpan) appParameterValues.ParamSpecs[paramName].DefaultValue;
 		}

@@ -193,7 +193,7 @@ namespace R3.Avalanche.Controls
 			controls.Add(control);
 			// Adding a control that is already present lists it twice and hooks its mouse handlers
 			// twice.
-			controlSizes[(object)control] = preferredSize;
+			controlSizes[control] = preferredSize;
 
 			if (autosizing)
 				updateSizing();
@@ -213,7 +213,7 @@ namespace R3.Avalanche.Controls
 		/// <param name="preferredSize"></param>
 		public void UpdateControlSize(Control control, Size preferredSize)
 		{
-			controlSizes[(object)control] = preferredSize;
+			controlSizes[control] = preferredSize;
 
 			if (autosizing)
 				updateSizing();
@@ -266,7 +266,7 @@ namespace R3.Avalanche.Controls
 			{
 				Control control = (Control)(controls[i]);
 
-				Size preferredSize = (Size)(controlSizes[(object)control]);
+				Size preferredSize = (Size)(controlSizes[control]);
 
 				// Children are laid out in a row, separated by GAP only between neighbours. For
 				// widths 100, 50, 80 the left edges are 0, 105, 160 and the total width is 240.
