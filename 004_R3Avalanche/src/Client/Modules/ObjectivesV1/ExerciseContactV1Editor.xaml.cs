@@ -18,10 +18,10 @@ namespace R3.Avalanche.Client.Modules.ObjectivesV1
 		/// </summary>
 		private static void handleViewModelChanged(DependencyObject d, DependencyPropertyChangedEventArgs e)
 		{
-			var asRealHustonWeHaveAProblem = d as ExerciseContactV1Editor;
+			var editor = d as ExerciseContactV1Editor;
 
-			if (asRealHustonWeHaveAProblem != null)
-				asRealHustonWeHaveAProblem.DataContext = e.NewValue;
+			if (editor != null)
+				editor.DataContext = e.NewValue;
 		}
 
 		public ExerciseContactV1Editor()
