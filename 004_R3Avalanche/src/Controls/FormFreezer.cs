@@ -41,16 +41,16 @@ namespace R3.Avalanche.Controls {
 				Rectangle rect = form.ClientRectangle;
 				pictureBox.Image = new System.Drawing.Bitmap(rect.Width,rect.Height, g);
 				g.Dispose();
-				System.Drawing.Graphics iV = System.Drawing.Graphics.FromImage(pictureBox.Image);
+				System.Drawing.Graphics imageGraphics = System.Drawing.Graphics.FromImage(pictureBox.Image);
 				try {
 					// If the screen cannot be copied, a solid fill is shown instead.
-					iV.CopyFromScreen(form.PointToScreen(new Point(rect.Left, rect.Top)), new Point(0, 0),
+					imageGraphics.CopyFromScreen(form.PointToScreen(new Point(rect.Left, rect.Top)), new Point(0, 0),
 						new Size(rect.Width, rect.Height));
 				} catch (System.ComponentModel.Win32Exception) {
 					// Arbitrary control color
-					iV.FillRectangle(Brushes.CornflowerBlue, 0, 0, rect.Width, rect.Height);
+					imageGraphics.FillRectangle(Brushes.CornflowerBlue, 0, 0, rect.Width, rect.Height);
 				}
-				iV.Dispose();
+				imageGraphics.Dispose();
 				succeeded = true;
 			} catch { 
 				succeeded = false;

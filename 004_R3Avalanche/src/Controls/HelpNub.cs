@@ -116,7 +116,7 @@ namespace R3.Avalanche.Controls
 			string[] words = text.Split(' ');
 			int len = 0;
 			// Initial capacity only. A maxLength of 0 throws DivideByZeroException here.
-			ArrayList ll = new ArrayList(text.Length / maxLength);
+			ArrayList lines = new ArrayList(text.Length / maxLength);
 			string line = "";
 			bool hack = false;
 
@@ -159,7 +159,7 @@ namespace R3.Avalanche.Controls
 						}
 						else
 						{
-							ll.Add(line);
+							lines.Add(line);
 							line = word;
 							len = word.Length;
 						}
@@ -170,11 +170,11 @@ namespace R3.Avalanche.Controls
 
 			if (line != "")
 			{
-				ll.Add(line);
+				lines.Add(line);
 			}
 
 			string s = "";
-			foreach (string line2 in ll)
+			foreach (string line2 in lines)
 				s += line2 + "\n";
 
 			return s;
