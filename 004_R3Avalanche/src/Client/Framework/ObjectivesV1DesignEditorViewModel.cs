@@ -197,7 +197,7 @@ namespace R3.Avalanche.Client.Framework
 			}
 
 			var capabilityView = _capabilityViews[capabilityId];
-			var objectiveView = _objectiveViews.Values.FirstOrDefault(cv => cv.CapabilityViews.Contains(capabilityView));
+			var objectiveView = _objectiveViews.Values.FirstOrDefault(ov => ov.CapabilityViews.Contains(capabilityView));
 			if (objectiveView != null)
 			{
 				objectiveView.CapabilityViews.Remove(capabilityView);

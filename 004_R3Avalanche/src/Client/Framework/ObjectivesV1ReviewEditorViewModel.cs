@@ -167,12 +167,12 @@ namespace R3.Avalanche.Client.Framework {
             var correctiveActionView = _correctiveActionViews[changedCorrectiveAction.Guid];
             // Here the parent is an improvement view, matched on ItemBeingEdited.Guid against
             // ImprovementId, not a capability view.
-            var currentCapabilityView = _improvementViews.Values.FirstOrDefault(cv => cv.CorrectiveActionViews.Contains(correctiveActionView));
-            var newCapabilityView = _improvementViews.Values.FirstOrDefault(cv => cv.ItemBeingEdited.Guid == changedCorrectiveAction.ImprovementId);
+            var currentImprovementView = _improvementViews.Values.FirstOrDefault(iv => iv.CorrectiveActionViews.Contains(correctiveActionView));
+            var newImprovementView = _improvementViews.Values.FirstOrDefault(iv => iv.ItemBeingEdited.Guid == changedCorrectiveAction.ImprovementId);
 
-            if (currentCapabilityView != newCapabilityView) {
-                if (currentCapabilityView != null) currentCapabilityView.CorrectiveActionViews.Remove(correctiveActionView);
-                if (newCapabilityView != null) newCapabilityView.CorrectiveActionViews.Add(correctiveActionView);
+            if (currentImprovementView != newImprovementView) {
+                if (currentImprovementView != null) currentImprovementView.CorrectiveActionViews.Remove(correctiveActionView);
+                if (newImprovementView != null) newImprovementView.CorrectiveActionViews.Add(correctiveActionView);
             }
         }
 
@@ -217,8 +217,8 @@ namespace R3.Avalanche.Client.Framework {
             if (_correctiveActionViews.ContainsKey(correctiveId) == false) return;
 
             var correctiveView = _correctiveActionViews[correctiveId];
-            var currentCapabilityView = _improvementViews.Values.FirstOrDefault(cv => cv.CorrectiveActionViews.Contains(correctiveView));
-            if (currentCapabilityView != null) currentCapabilityView.CorrectiveActionViews.Remove(correctiveView);
+            var currentImprovementView = _improvementViews.Values.FirstOrDefault(iv => iv.CorrectiveActionViews.Contains(correctiveView));
+            if (currentImprovementView != null) currentImprovementView.CorrectiveActionViews.Remove(correctiveView);
             correctiveView.Dispose();
             _correctiveActionViews.Remove(correctiveId);
         }
