@@ -404,8 +404,8 @@ namespace R3.Avalanche.Conversation
 
 		private void removeChoice(ConversationChoice choice)
 		{
-			ConversationSegment segd = this.GetSegmentForChoice(choice);
-			removeChoiceFromSegment(choice, segd);
+			ConversationSegment segment = this.GetSegmentForChoice(choice);
+			removeChoiceFromSegment(choice, segment);
 		}
 
 		private void removeChoiceFromSegment(ConversationChoice choice, ConversationSegment segment)

@@ -112,22 +112,22 @@ namespace R3.Avalanche.Extensibility.Reporting.ContentElements
         {
             var timeCell = new TableCell(toTimeParagraph(timeText));
 
-            var cellCell = new TableCell();
+            var itemCell = new TableCell();
             if (backgroundColor != Colors.Transparent)
             {
                 // Cell properties are appended before any paragraph, because WordprocessingML
                 // requires tcPr to be the first child of a cell.
-                cellCell.AppendChild(new TableCellProperties(new Shading() { Val = ShadingPatternValues.Clear, Color = "auto", Fill = WpfUtils.ToHexString(backgroundColor) }));
+                itemCell.AppendChild(new TableCellProperties(new Shading() { Val = ShadingPatternValues.Clear, Color = "auto", Fill = WpfUtils.ToHexString(backgroundColor) }));
             }
             if (indentationLevel > 0)
             {
                 // Left margin is 142 twips, the table's default, plus 400 per level, so level 1
                 // gives 542. The result is cast to short, so keep levels at or below 81; level 82
                 // gives 32942, which wraps.
-                var cellProperties = cellCell.GetFirstChild<TableCellProperties>() ?? cellCell.AppendChild(new TableCellProperties());
+                var cellProperties = itemCell.GetFirstChild<TableCellProperties>() ?? itemCell.AppendChild(new TableCellProperties());
                 cellProperties.AppendChild(new TableCellMargin(new TableCellLeftMargin(){Width = (short)(142+indentationLevel*400), Type = TableWidthValues.Dxa}));
             }
-            cellCell.Append(
+            itemCell.Append(
                 toItemCaptionParagraph(itemCaption, captionColor),
                 toItemDetailsParagraph(itemDetails, detailsColor)
             );
@@ -135,7 +135,7 @@ namespace R3.Avalanche.Extensibility.Reporting.ContentElements
             table.AppendChild(new TableRow(
                 createDefaultRowProperties(),
                 timeCell,
-                cellCell
+                itemCell
             ));
         }
 

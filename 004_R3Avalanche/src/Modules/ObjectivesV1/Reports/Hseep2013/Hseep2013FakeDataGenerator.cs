@@ -78,7 +78,7 @@ namespace R3.Avalanche.Modules.ObjectivesV1.Reports.Hseep2013
             });
 
             // Create a person
-            var fakePerson7 = fakePerson.Generate();
+            var person = fakePerson.Generate();
 
             var objectivesAssessmentData = new ObjectivesV1AssessmentData()
             {
@@ -87,7 +87,7 @@ namespace R3.Avalanche.Modules.ObjectivesV1.Reports.Hseep2013
                 ExerciseDetails = fakeAssessmentDetails.Generate(),
                 CorrectiveActions = correctiveActions,
                 CapabilityRatings = capabilityRatings,
-                Contacts = new List<ExerciseContactV1>() { fakePerson7 }
+                Contacts = new List<ExerciseContactV1>() { person }
             };
 
             // Item1 holds the scenario data and Item2 the assessment data;
