@@ -70,12 +70,12 @@ namespace R3.Avalanche.Controls
 
     private void handleActiveWindowCheckTimerElapsed(object sender, ElapsedEventArgs e)
     {
-      bool flag = isEitherFormActive();
-      if (lastKnownToBeActive && !flag)
+      bool isActive = isEitherFormActive();
+      if (lastKnownToBeActive && !isActive)
         fireDeactivateEvent();
-      else if (!lastKnownToBeActive && flag)
+      else if (!lastKnownToBeActive && isActive)
         fireActivateEvent();
-      lastKnownToBeActive = flag;
+      lastKnownToBeActive = isActive;
     }
 
     private void InitializeComponent()
@@ -199,16 +199,16 @@ namespace R3.Avalanche.Controls
     /// </summary>
     private void handleSizeAnimationTimerElapsed(object sender, ElapsedEventArgs e)
     {
-      Size size1 = this.calculateSizeWithBubbleSurround(this.targetContentSize);
-      if (!(this.Size != size1))
+      Size targetSize = this.calculateSizeWithBubbleSurround(this.targetContentSize);
+      if (!(this.Size != targetSize))
         return;
-      Size size2 = this.calculateSizeWithBubbleSurround(this.animateStartContentSize);
-      Size size3 = this.calculateSizeWithBubbleSurround(this.targetContentSize);
-      double num = MathUtils.ClipToRange((DateTime.UtcNow - this.animateStartTime).TotalSeconds / (double)this.animationDurationSeconds, 0.0, 1.0);
-      Size size4 = new Size((int)Utilities.InterpolateEaseInEaseOut(size2.Width, size3.Width, num), (int)Utilities.InterpolateEaseInEaseOut(size2.Height, size3.Height, num));
-      this.SetBoundsCore(this.Left, this.Top, size4.Width, size4.Height, BoundsSpecified.Size);
+      Size startSize = this.calculateSizeWithBubbleSurround(this.animateStartContentSize);
+      Size endSize = this.calculateSizeWithBubbleSurround(this.targetContentSize);
+      double progress = MathUtils.ClipToRange((DateTime.UtcNow - this.animateStartTime).TotalSeconds / (double)this.animationDurationSeconds, 0.0, 1.0);
+      Size newSize = new Size((int)Utilities.InterpolateEaseInEaseOut(startSize.Width, endSize.Width, progress), (int)Utilities.InterpolateEaseInEaseOut(startSize.Height, endSize.Height, progress));
+      this.SetBoundsCore(this.Left, this.Top, newSize.Width, newSize.Height, BoundsSpecified.Size);
       this.updateSpeechBubbleImage();
-      if (num >= 1.0)
+      if (progress >= 1.0)
         return;
       this.sizeAnimationTimer.Start();
     }
@@ -378,10 +378,10 @@ namespace R3.Avalanche.Controls
       {
         if (ControlUtils.IsHostedInFormsDesigner)
           return;
-        int num = 2;
+        int margin = 2;
         // Keeps the arrow at least 2px inside each edge. Example: value 500 with width 300 gives
         // 298.
-        this.arrowX = Math.Min(Math.Max(num, value), this.Width - num);
+        this.arrowX = Math.Min(Math.Max(margin, value), this.Width - margin);
         this.updateSpeechBubbleImage();
       }
     }
@@ -409,21 +409,21 @@ namespace R3.Avalanche.Controls
       {
         if (this.arrowX < this.surround.Left + this.arrowImageTop.Width / 2)
         {
-          int num = -3;
+          int xOffset = -3;
           Image arrowImageTopLeft = this.arrowImageTopLeft;
-          graphics.DrawImage(arrowImageTopLeft, this.arrowX + num, 0, arrowImageTopLeft.Width, arrowImageTopLeft.Height);
+          graphics.DrawImage(arrowImageTopLeft, this.arrowX + xOffset, 0, arrowImageTopLeft.Width, arrowImageTopLeft.Height);
         }
         else if (this.arrowX > this.Width - this.surround.Right - this.arrowImageTop.Width / 2)
         {
-          int num = 9;
+          int xOffset = 9;
           Image arrowImageTopRight = this.arrowImageTopRight;
-          graphics.DrawImage(arrowImageTopRight, this.arrowX - arrowImageTopRight.Width + num, 0, arrowImageTopRight.Width, arrowImageTopRight.Height);
+          graphics.DrawImage(arrowImageTopRight, this.arrowX - arrowImageTopRight.Width + xOffset, 0, arrowImageTopRight.Width, arrowImageTopRight.Height);
         }
         else
         {
-          int num = 0;
+          int xOffset = 0;
           Image arrowImageTop = this.arrowImageTop;
-          graphics.DrawImage(arrowImageTop, this.arrowX - arrowImageTop.Width / 2 + num, 0, arrowImageTop.Width, arrowImageTop.Height);
+          graphics.DrawImage(arrowImageTop, this.arrowX - arrowImageTop.Width / 2 + xOffset, 0, arrowImageTop.Width, arrowImageTop.Height);
         }
       }
       graphics.Dispose();
