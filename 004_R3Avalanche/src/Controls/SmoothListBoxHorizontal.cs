@@ -161,18 +161,18 @@ namespace R3.Avalanche.Controls
         /// </summary>
         private void setScrollOffset(int? x)
         {
-            bool flag = false;
+            bool scrolled = false;
             if (x.HasValue)
             {
                 double maximumScrollOffset = getMaximumScrollOffset();
                 currentScrollTopLeft.X = MathUtils.ClipToRange(x.Value, -(int)maximumScrollOffset, 0);
                 double d = MathUtils.ClipToRange((double)-x.Value, 0.0, maximumScrollOffset);
-                double num = maximumScrollOffset == 0.0 ? 0.0 : d / maximumScrollOffset;
-                if (hScrollBar.Value != num)
-                    hScrollBar.Value = num;
-                flag = true;
+                double fraction = maximumScrollOffset == 0.0 ? 0.0 : d / maximumScrollOffset;
+                if (hScrollBar.Value != fraction)
+                    hScrollBar.Value = fraction;
+                scrolled = true;
             }
-            if (!flag)
+            if (!scrolled)
                 return;
             Invalidate();
         }
@@ -270,10 +270,10 @@ namespace R3.Avalanche.Controls
             int position = currentScrollTopLeft.X;
             for (int index1 = 0; index1 < index; ++index1)
                 position += itemWidths[index1];
-            int num = position + itemWidths[index] / 2;
-            if (num < 0 || num > Width)
+            int midPoint = position + itemWidths[index] / 2;
+            if (midPoint < 0 || midPoint > Width)
                 return -1;
-            return num;
+            return midPoint;
         }
 
         protected override void OnKeyDown(KeyEventArgs e)
@@ -384,19 +384,19 @@ namespace R3.Avalanche.Controls
             base.BeginUpdate();
             leftItemBeforeUpdate = null;
             leftItemOffsetBeforeUpdate = 0;
-            int num = currentScrollTopLeft.X;
+            int itemX = currentScrollTopLeft.X;
             if (items.Count > 0)
             {
                 for (int index = 0; index < Items.Count; ++index)
                 {
-                    if (num >= 0)
+                    if (itemX >= 0)
                     {
                         leftItemBeforeUpdate = Items[index];
-                        leftItemOffsetBeforeUpdate = num;
+                        leftItemOffsetBeforeUpdate = itemX;
                         Console.WriteLine("Topmost item is: " + leftItemBeforeUpdate);
                         break;
                     }
-                    num += itemWidths[index];
+                    itemX += itemWidths[index];
                 }
             }
             scrollOffsetBeforeUpdate = currentScrollTopLeft.X;
@@ -417,18 +417,18 @@ namespace R3.Avalanche.Controls
                 if (leftItemBeforeUpdate != null)
                 {
                     int delta = 0;
-                    bool flag = false;
+                    bool found = false;
                     for (int index = 0; index < Items.Count; ++index)
                     {
                         if (Items[index].Equals(leftItemBeforeUpdate))
                         {
-                            flag = true;
+                            found = true;
                             delta -= leftItemOffsetBeforeUpdate;
                             break;
                         }
                         delta += itemWidths[index];
                     }
-                    if (flag)
+                    if (found)
                     {
                         setScrollOffset(-delta);
                         return;
