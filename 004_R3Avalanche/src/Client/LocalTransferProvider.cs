@@ -108,8 +108,7 @@ namespace R3.Avalanche.Client
 
             var downloadTicket = storageCapability.Remote_DownloadFromStorage(storageLocation);
 
-            var result = transferClient.DownloadData(downloadTicket);
-            return result;
+            return transferClient.DownloadData(downloadTicket);
         }
         /// <summary>
         /// No copying: the details are pointed at the file that local storage returns.

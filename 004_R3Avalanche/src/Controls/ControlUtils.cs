@@ -307,8 +307,7 @@ namespace R3.Avalanche.Controls {
 		/// equals Maximum, the result is NaN.
 		/// </summary>
 		public static double GetTrackBarValueInPercentage(TrackBar trackBar) {
-			double percentage = ((double)trackBar.Value - trackBar.Minimum) / ((double)trackBar.Maximum - trackBar.Minimum);
-			return percentage;
+			return ((double)trackBar.Value - trackBar.Minimum) / ((double)trackBar.Maximum - trackBar.Minimum);
 		}
 
 		/// <summary>

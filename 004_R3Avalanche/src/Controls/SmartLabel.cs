@@ -403,8 +403,7 @@ namespace R3.Avalanche.Controls
 			// A MaximumSize height of 0 means no cap. A 2 px margin is added. For example, a
 			// measured 47.6 gives 47, capped to 40 by a maximum of 40, then 42.
 			int desiredHeight = (MaximumSize.Height == 0) ? (int)size.Height : System.Math.Min(MaximumSize.Height, (int)size.Height);
-			Size resultSize = new Size(this.Bounds.Width, desiredHeight + 2);
-			return resultSize;
+			return new Size(this.Bounds.Width, desiredHeight + 2);
 		}
 		
 		/// <summary>

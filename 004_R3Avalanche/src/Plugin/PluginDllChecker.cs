@@ -193,8 +193,7 @@ namespace R3.Avalanche.Plugin
             {
                 var directory = new FileInfo(dll_path).DirectoryName;
                 var assemblyName = args.Name.Split(new[] { "," }, StringSplitOptions.None)[0];
-                var loadedAssembly = loadAssemblyFromPluginDllFolder(directory, assemblyName);
-                return loadedAssembly;
+                return loadAssemblyFromPluginDllFolder(directory, assemblyName);
             }
             catch (Exception)
             {

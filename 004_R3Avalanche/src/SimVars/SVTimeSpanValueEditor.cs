@@ -57,8 +57,7 @@ namespace R3.Avalanche.SimVars
 			{
 				// 1 h 2 min 3 s gives 3600 + 120 + 3 = 3723 s. The largest value is 99:59:59,
 				// which is 359999 s.
-				System.TimeSpan span = System.TimeSpan.FromSeconds((int)(hourEdit.Value * 3600 + minEdit.Value * 60 + secEdit.Value));
-				return span;
+				return System.TimeSpan.FromSeconds((int)(hourEdit.Value * 3600 + minEdit.Value * 60 + secEdit.Value));
 			}
 			set
 			{

@@ -191,8 +191,7 @@ namespace R3.Avalanche.SimVars
         public override object AnimateValue(object from, object to, double progress)
         {
             double diff = ((System.TimeSpan)to - (System.TimeSpan)from).Ticks;
-            System.TimeSpan result = System.TimeSpan.FromTicks((long)(((System.TimeSpan)from).Ticks + diff * progress));
-            return result;
+            return System.TimeSpan.FromTicks((long)(((System.TimeSpan)from).Ticks + diff * progress));
         }
 
 

@@ -314,8 +314,7 @@ namespace R3.Avalanche.Whiteboard
             // Takes the last path segment as the id. For a path ending "/images/a.png" this gives
             // "a.png". Uri.Segments throws for a relative Uri, so the argument must be absolute.
             var comps = fullUri.Segments;
-            var lastComp = comps[comps.Length - 1];
-            return lastComp;
+            return comps[comps.Length - 1];
         }
 
         public WhiteboardImageDisplayDetails GetWhiteboardImageDisplayDetails(string imageId)

@@ -366,8 +366,7 @@ namespace R3.Avalanche.Whiteboard
             try
             {
                 var lastFoundShow = kvp.Value.First(submission => submission.Value.WhiteboardAction == WhiteboardAction.Modify || submission.Value.WhiteboardAction == WhiteboardAction.Show);
-                var boardOrder = lastFoundShow.Value.WhiteboardState.BoardOrder;
-                return boardOrder;
+                return lastFoundShow.Value.WhiteboardState.BoardOrder;
             }
             catch (InvalidOperationException)
             {
