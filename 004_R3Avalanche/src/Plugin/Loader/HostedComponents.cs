@@ -299,7 +299,7 @@ namespace R3.Avalanche.Plugin.Loader
             {
                 // A new storage wrapper is built on every read. The cast throws if the inner
                 // storage is not an IInternalPluginStorage.
-                return new HostedPluginStorage(Sponsor, appCustom, (IInternalPluginStorage)((IWindowedAppClientCapabilities)windowedAppClientCapabilities).LocalStorage);
+                return new HostedPluginStorage(Sponsor, appCustom, (IInternalPluginStorage)windowedAppClientCapabilities.LocalStorage);
             }
         }
 
@@ -309,22 +309,22 @@ namespace R3.Avalanche.Plugin.Loader
 
         public void LogUserInteraction(string synopsis, ActionSignificance significance)
         {
-            ((IWindowedAppClientCapabilities)this.windowedAppClientCapabilities).LogUserInteraction(synopsis, significance);
+            this.windowedAppClientCapabilities.LogUserInteraction(synopsis, significance);
         }
 
         public void LogUserInteraction(string synopsis, Dictionary<string, object> details, ActionSignificance significance)
         {
-            ((IWindowedAppClientCapabilities)this.windowedAppClientCapabilities).LogUserInteraction(synopsis, details, significance);
+            this.windowedAppClientCapabilities.LogUserInteraction(synopsis, details, significance);
         }
 
         public void LogApplicationActivity(string synopsis, ActionSignificance significance)
         {
-            ((IWindowedAppClientCapabilities)this.windowedAppClientCapabilities).LogApplicationActivity(synopsis, significance);
+            this.windowedAppClientCapabilities.LogApplicationActivity(synopsis, significance);
         }
 
         public void LogApplicationActivity(string synopsis, Dictionary<string, object> details, ActionSignificance significance)
         {
-            ((IWindowedAppClientCapabilities)this.windowedAppClientCapabilities).LogApplicationActivity(synopsis, details, significance);
+            this.windowedAppClientCapabilities.LogApplicationActivity(synopsis, details, significance);
         }
         #endregion
     }
