@@ -412,8 +412,8 @@ namespace R3.Avalanche.Apps
 
             for (int i = collection.Count - 1; i >= 0; i--)
             {
-                IAppWindow ww = collection[i];
-                unregisterWindow(ww);
+                IAppWindow window = collection[i];
+                unregisterWindow(window);
             }
 
             // Command sending after this point is kept away from the cleared server manager by the
@@ -441,8 +441,8 @@ namespace R3.Avalanche.Apps
 
             for (int i = toBeHandled.Count - 1; i >= 0; i--)
             {
-                IAppWindow ww = toBeHandled[i];
-                ww.HandleShuttingDownWarning(proximity);
+                IAppWindow window = toBeHandled[i];
+                window.HandleShuttingDownWarning(proximity);
             }
         }
 
@@ -526,9 +526,9 @@ namespace R3.Avalanche.Apps
         public void PauseTask()
         {
             // This is a snapshot so the loop survives windows being removed while they pause.
-            List<IAppWindow> windowsAlias = new List<IAppWindow>(myWindows.Values);
+            List<IAppWindow> windowsSnapshot = new List<IAppWindow>(myWindows.Values);
 
-            foreach (IAppWindow window in windowsAlias)
+            foreach (IAppWindow window in windowsSnapshot)
             {
                 // Each window is minimized before it is paused.
                 window.WindowState = FormWindowState.Minimized;
@@ -542,9 +542,9 @@ namespace R3.Avalanche.Apps
 
         public void ResumeTask()
         {
-            List<IAppWindow> windowsAlias = new List<IAppWindow>(myWindows.Values);
+            List<IAppWindow> windowsSnapshot = new List<IAppWindow>(myWindows.Values);
 
-            foreach (IAppWindow window in windowsAlias)
+            foreach (IAppWindow window in windowsSnapshot)
             {
                 window.SetPaused(false);
             }
