@@ -130,8 +130,8 @@ namespace R3.Avalanche.SimVars
             Dictionary<string, object> result = new Dictionary<string, object>();
             foreach (string varName in variables.Keys)
             {
-                ISimVar ssv = variables[varName];
-                result[varName] = ssv.CurrentValue;
+                ISimVar simVar = variables[varName];
+                result[varName] = simVar.CurrentValue;
             }
             return result;
         }
