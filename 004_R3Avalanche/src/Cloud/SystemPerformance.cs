@@ -312,7 +312,7 @@ namespace R3.Avalanche.Cloud
                     }
                     if (queue.Count >= 1)
                     {
-                        Value = (double) totalSum/queue.Count;
+                        Value = totalSum/queue.Count;
                     }
                 }
             }

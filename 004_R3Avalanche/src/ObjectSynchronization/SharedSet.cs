@@ -59,7 +59,7 @@ namespace ObjectSynchronization
         }
         public void CustomSerialize(ref List<byte> list, SerializerDelegate serializer)
         {
-            SerializeUtilsRawElement.SerializeEnumerable<ElementType>(ref list, (IEnumerable<ElementType>)((IEnumerable<ElementType>)this), serializer);
+            SerializeUtilsRawElement.SerializeEnumerable<ElementType>(ref list, (IEnumerable<ElementType>)this, serializer);
         }
         public static SharedSet<ElementType> CustomDeserialize(byte[] value, ref int offset, DeserializerDelegate deserializer)
         {

@@ -134,7 +134,7 @@ namespace R3.Avalanche.Utils
         /// <param name="disabledImage">The image to draw when the control has been disabled.</param>
         public static void DrawListItemBackground(DrawItemEventArgs args, Image normalImage, Image selectedImage, Image disabledImage)
 		{
-			drawListItemBackground(args, (object)normalImage, (object)selectedImage, (object)disabledImage);
+			drawListItemBackground(args, normalImage, selectedImage, disabledImage);
 		}
 
 		/// <summary>
@@ -146,7 +146,7 @@ namespace R3.Avalanche.Utils
 		/// <param name="disabledBrush">The brush to draw when the control has been disabled.</param>
 		public static void DrawListItemBackground(DrawItemEventArgs args, Brush normalBrush, Image selectedImage, Brush disabledBrush)
 		{
-			drawListItemBackground(args, (object)normalBrush, (object)selectedImage, (object)disabledBrush);
+			drawListItemBackground(args, normalBrush, selectedImage, disabledBrush);
         }
 		
 		/// <summary>
@@ -780,7 +780,7 @@ namespace R3.Avalanche.Utils
                     firstContentIndex = i;
                 if (amplitude.HasValue)
                 {
-                    const int bitsPerSample = (int)Int16.MaxValue;
+                    const int bitsPerSample = Int16.MaxValue;
                     int correctedAmp = amplitude.Value;
                     // The amplitude is scaled by 32767 and then limited to 0..1. For example,
                     // 16384 gives about 0.5.
@@ -872,7 +872,7 @@ namespace R3.Avalanche.Utils
                     fmt.Alignment = StringAlignment.Center;
                     // The text stays opaque up to 90 % progress, then fades linearly to
                     // transparent at 100 %. For example, 0.95 gives alpha 128.
-                    double progToEnd = loadingProgress <= .9 ? 0 : (double)(loadingProgress - .9) / (double)(.1);
+                    double progToEnd = loadingProgress <= .9 ? 0 : (loadingProgress - .9) / .1;
                     Brush textBrush = new SolidBrush(Color.FromArgb(255 - (int)(progToEnd * 255), Color.Gold));
                     RectangleF loadBoxPaint = loadBox;
                     // Two extra pixels of height move the vertically centred text down by one
