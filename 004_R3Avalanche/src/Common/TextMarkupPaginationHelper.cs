@@ -153,7 +153,7 @@ namespace R3.Avalanche.Common {
             bool newPageWasCreated;
 
             using (new SpeedProfiler("TextMarkupPaginationHelper.getNextParagraphFittingOnCurrentPageAndAddItIfItFits - part 3")) {
-                IDocumentPaginatorSource paginatorSource = document as IDocumentPaginatorSource;
+                IDocumentPaginatorSource paginatorSource = document;
 
                 // Caution - The PageCount property does't get updated until after ComputePageCount is called.
                 DocumentPaginator paginator = paginatorSource.DocumentPaginator;

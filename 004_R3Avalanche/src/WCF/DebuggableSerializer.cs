@@ -38,8 +38,7 @@ namespace R3.Avalanche.WCF
         static void ReplaceDataContractSerializerOperationBehavior(OperationDescription description)
         {
             DataContractSerializerOperationBehavior dataContractBehavior =
-                description.Behaviors.Find<DataContractSerializerOperationBehavior>()
-                as DataContractSerializerOperationBehavior;
+                description.Behaviors.Find<DataContractSerializerOperationBehavior>();
 
             // Operations that use another serializer have no such behavior and are left unchanged.
             // The replacement is built from the description alone, so settings on the removed
