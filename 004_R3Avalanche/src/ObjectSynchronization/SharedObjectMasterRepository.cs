@@ -722,8 +722,7 @@ namespace ObjectSynchronization
             var masterCopy = registeredObjects[syncUniqueId];
             masterCopy.MarkSubscribedManagerAsLatest(localManagerId);
             // second, return the latest state from master
-            InternalSynchronizationObject toReturn = masterCopy.InternalSyncObject.Clone();
-            return toReturn;
+            return masterCopy.InternalSyncObject.Clone();
         }
 
         /// <summary>

@@ -200,8 +200,7 @@ namespace ObjectSynchronization
         private static byte[] serializeUnhandledTypeInfo(Type type)
         {
             string typeNameInfo = type.AssemblyQualifiedName;
-            byte[] unhandledTypeBinary = Encoding.UTF8.GetBytes(typeNameInfo);
-            return unhandledTypeBinary;
+            return Encoding.UTF8.GetBytes(typeNameInfo);
         }
         /// <summary>
         /// Resolution failures are logged and then reported as ArgumentException. A null lookup

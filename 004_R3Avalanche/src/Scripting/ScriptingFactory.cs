@@ -326,8 +326,7 @@ namespace R3.Avalanche.Scripting
 			if (supportedConditions.ContainsKey(t))
 			{
 				var conditionInfo = supportedConditions[t];
-				string xmlCondition = conditionInfo.ExportToXml(conditionInfo.Name, condition, writerSettings, filesToExport);
-				return xmlCondition;
+				return conditionInfo.ExportToXml(conditionInfo.Name, condition, writerSettings, filesToExport);
 			}
 
 			throw new ArgumentOutOfRangeException("condition", condition, "condition not currently registered");
@@ -420,8 +419,7 @@ namespace R3.Avalanche.Scripting
 			if (supportedEffects.ContainsKey(t))
 			{
 				var effectInfo = supportedEffects[t];
-				string xmlEffect = effectInfo.ExportToXml(effectInfo.Name, effect, writerSettings, scenarioFeatures, filesToExport);
-				return xmlEffect;
+				return effectInfo.ExportToXml(effectInfo.Name, effect, writerSettings, scenarioFeatures, filesToExport);
 			}
 
 			throw new ArgumentOutOfRangeException("effect", effect, "effect not currently registered");

@@ -362,8 +362,7 @@ namespace R3.Avalanche.Updates
                 throw new ArgumentException("Update server is down.");
             }
 
-            var package_list = parsePostResultToPackageList(packages_result);
-            return package_list;
+            return parsePostResultToPackageList(packages_result);
         }
 
         private List<UpdatePackageSharedInfo> parsePostResultToPackageList(string post_result)

@@ -202,8 +202,7 @@ namespace R3.Avalanche.Updates
         {
             var selectedItem = updateListBox.SelectedItem as MonitoredPackageListItem;
             if (selectedItem == null) return null;
-            var package = selectedItem.Package;
-            return package;
+            return selectedItem.Package;
         }
 
         private void installPackageButton_Click(object sender, EventArgs e)

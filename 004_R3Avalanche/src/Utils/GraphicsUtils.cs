@@ -572,8 +572,7 @@ namespace R3.Avalanche.Utils
             RectangleF insetBrushRect = bounds;
             // The brush rectangle is inflated by one, so HILITE_BOTTOM_COLOR reaches the last row.
             insetBrushRect.Inflate(1, 1);
-            LinearGradientBrush backing = new LinearGradientBrush(insetBrushRect, HILITE_TOP_COLOR, HILITE_BOTTOM_COLOR, 90);
-            return backing;
+            return new LinearGradientBrush(insetBrushRect, HILITE_TOP_COLOR, HILITE_BOTTOM_COLOR, 90);
         }
 
         public static string CalculateAbbreviatedTextToFitRegion(System.Drawing.Graphics g, System.Drawing.Font font, String text, int available_space_in_pixels)

@@ -238,8 +238,7 @@ namespace R3.Avalanche.Utils
                 BitmapEncoder enc = new BmpBitmapEncoder();
                 enc.Frames.Add(BitmapFrame.Create(source));
                 enc.Save(outStream);
-                System.Drawing.Bitmap bitmap = new System.Drawing.Bitmap(outStream);
-                return bitmap;
+                return new System.Drawing.Bitmap(outStream);
             }
         }
 

@@ -241,8 +241,7 @@ namespace R3.Avalanche.Utils
             XmlSerializer serializer = new XmlSerializer(typeof(InfoBank));
             try
             {
-                InfoBank bank = (InfoBank)serializer.Deserialize(xmlReader);
-                return bank;
+                return (InfoBank)serializer.Deserialize(xmlReader);
             }
             catch
             {
