@@ -451,10 +451,10 @@ namespace R3.Avalanche.Cloud
 
             Action<ICriteria> customCriteria = delegate(ICriteria _criteria)
             {
-                ICriteria _criteria1 = _criteria.CreateCriteria("Container");
-                _criteria1.Add(Restrictions.IsNotNull("AgentInfo"));
-                _criteria1.Add(Restrictions.IsNotNull("InstanceTypeId"));
-                _criteria1.CreateCriteria("AgentInfo").Add(Restrictions.Not(CloudConstants.GetIsAliveCriterion()));
+                ICriteria containerCriteria = _criteria.CreateCriteria("Container");
+                containerCriteria.Add(Restrictions.IsNotNull("AgentInfo"));
+                containerCriteria.Add(Restrictions.IsNotNull("InstanceTypeId"));
+                containerCriteria.CreateCriteria("AgentInfo").Add(Restrictions.Not(CloudConstants.GetIsAliveCriterion()));
             };
             // Second source: provisions placed on a host whose linked agent is not alive. These
             // are re-placed below.
@@ -864,8 +864,8 @@ namespace R3.Avalanche.Cloud
 
         private static void notifyServerAgentToCreateCloudNode(ISession session, CloudManagement cloudManagement, QueueLoggingHandler logger)
         {
-            var activeServerAgentTest = CloudLogic.GetAllValidServerAgentProvision(session, containsNodeOnly: true);
-            foreach (ServerAgentProvision serverAgentProvision in activeServerAgentTest)
+            var serverAgentProvisions = CloudLogic.GetAllValidServerAgentProvision(session, containsNodeOnly: true);
+            foreach (ServerAgentProvision serverAgentProvision in serverAgentProvisions)
             {
                 // Hosts last connected to a different CloudCentralUniqueId are skipped.
                 if (serverAgentProvision.AgentInfo.LastConnectedCloudUniqueId != cloudManagement.CloudCentralUniqueId)

@@ -71,38 +71,38 @@ namespace R3.Avalanche.Utils
         /// </summary>
         public static double Min(double firstValue, params double[] values)
         {
-            double someValue = firstValue;
+            double min = firstValue;
             foreach (double val in values)
-                if (val < someValue)
-                    someValue = val;
-            return someValue;
+                if (val < min)
+                    min = val;
+            return min;
         }
 
         public static int Min(int firstValue, params int[] values)
         {
-            int someValue = firstValue;
+            int min = firstValue;
             foreach (int val in values)
-                if (val < someValue)
-                    someValue = val;
-            return someValue;
+                if (val < min)
+                    min = val;
+            return min;
         }
 
         public static double Max(double firstValue, params double[] values)
         {
-            double someValue = firstValue;
+            double max = firstValue;
             foreach (double val in values)
-                if (val > someValue)
-                    someValue = val;
-            return someValue;
+                if (val > max)
+                    max = val;
+            return max;
         }
 
         public static int Max(int firstValue, params int[] values)
         {
-            int someValue = firstValue;
+            int max = firstValue;
             foreach (int val in values)
-                if (val > someValue)
-                    someValue = val;
-            return someValue;
+                if (val > max)
+                    max = val;
+            return max;
         }
 
         /// <summary>
