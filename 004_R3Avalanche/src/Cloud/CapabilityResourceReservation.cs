@@ -65,7 +65,7 @@ namespace R3.Avalanche.Cloud
             {
                 map.NotNullable(true);
                 map.Index("idx__CapabilityResourceReservation_CapabilityId");
-                map.Length(450);
+                map.Length(NHibernateUtils.MaxStringLengthForIndexedColumn);
             });
             this.MapDictionary(x => x.ServiceSettings, "SetupParameters");
             Property(x => x.Amount);

@@ -25,12 +25,12 @@ namespace R3.Avalanche.Cloud
             Property(x => x.InstanceTypeId, map =>
             {
                 map.Index("idx__CloudNodeInformation_instancetypeid");
-                map.Length(450);
+                map.Length(NHibernateUtils.MaxStringLengthForIndexedColumn);
             });
             Property(x => x.CapabilityId, map =>
             {
                 map.Index("idx__CloudNodeInformation_capabilityid");
-                map.Length(450);
+                map.Length(NHibernateUtils.MaxStringLengthForIndexedColumn);
             });
 
             Property(x => x.RelatedProvisionId, map => map.Index("idx__CloudNodeInformation_relatedprovisionid"));

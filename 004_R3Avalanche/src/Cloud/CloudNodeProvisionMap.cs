@@ -18,13 +18,13 @@ namespace R3.Avalanche.Cloud
                      map =>
                      {
                          map.Index("idx__CloudNodeProvision_instancetypeid");
-                         map.Length(450);
+                         map.Length(NHibernateUtils.MaxStringLengthForIndexedColumn);
                      });
             Property(x => x.CapabilityId,
                      map =>
                      {
                          map.Index("idx__CloudNodeProvision_capabilityid");
-                         map.Length(450);
+                         map.Length(NHibernateUtils.MaxStringLengthForIndexedColumn);
                      });
             this.MapDictionary(x => x.SetupParameter, "SetupParameter");
             Property(x => x.ShutdownRequested, map => map.Index("idx__CloudNodeProvision_ShutdownRequested"));

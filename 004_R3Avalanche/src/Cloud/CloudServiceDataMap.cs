@@ -12,7 +12,7 @@ namespace R3.Avalanche.Cloud
                      map =>
                      {
                          map.Index("idx__CloudServiceData_CapabilityId");
-                         map.Length(450);
+                         map.Length(NHibernateUtils.MaxStringLengthForIndexedColumn);
                      });
             Property(x => x.IsDestroyed, map => map.Index("idx__CloudServiceData_IsDestroyed"));
             Property(x => x.IsGarbageCollected, map => map.Index("idx__CloudServiceData_IsGarbageCollected"));

@@ -21,7 +21,7 @@ namespace R3.Avalanche.Cloud
             Property(x => x.InstanceTypeId, m =>
             {
                 m.Index("idx__ServerAgentInfo_InstanceTypeId");
-                m.Length(450);
+                m.Length(NHibernateUtils.MaxStringLengthForIndexedColumn);
             });
             Property(x => x.LastUpdateTimestamp);
             Property(x => x.LastConnectedCloudUniqueId);

@@ -145,7 +145,7 @@ namespace R3.Avalanche.Cloud
             Property(x => x.InstanceTypeId, map =>
                                        {
                                            map.Index("idx__ServerAgentProvision_InstanceTypeId");
-                                           map.Length(450);
+                                           map.Length(NHibernateUtils.MaxStringLengthForIndexedColumn);
                                        });
             // Cascade.All saves and deletes the resource rows with the provision. Max and Free are
             // kept as separate objects so they map to separate rows.

@@ -97,7 +97,7 @@ namespace R3.Avalanche.Cloud
             Property(x => x.AgentId, map =>
             {
                 map.Index("__idx_utilisationlog_agentId");
-                map.Length(450);
+                map.Length(NHibernateUtils.MaxStringLengthForIndexedColumn);
             });
             NHibernateUtils.MapBag<UtilisationLog, CloudNodeInformation>(this, x => x.NodeInformations, "NodeInformations");
         

@@ -41,7 +41,7 @@ namespace R3.Avalanche.Database.NH
     public static class NHibernateUtils
     {
         /// <summary>
-        /// Length given to dictionary key columns by MapDictionary.
+        /// Length given to indexed string columns, such as the dictionary key columns of MapDictionary.
         /// </summary>
         public const int MaxStringLengthForIndexedColumn = 450;
 
