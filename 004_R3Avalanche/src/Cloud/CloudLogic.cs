@@ -44,7 +44,7 @@ namespace R3.Avalanche.Cloud
 
         public static WCFProxyFactory<IServerAgent> GetServerAgent(ServerAgentInfo active_agent)
         {
-            return WCFClientBuilder.CreateProxy<IServerAgent>(active_agent.GatewayIP, active_agent.WCFGatewayPort, "ServerAgent.svc");
+            return WCFClientBuilder.CreateProxy<IServerAgent>(active_agent.GatewayIP, active_agent.WCFGatewayPort, CloudConstants.CLOUD_NODE_GATEWAY_INTERFACE);
         }
 
         /// <summary>

@@ -400,8 +400,8 @@ namespace R3.Avalanche.Cloud
         private void initWCF()
         {
             var contracts = new Dictionary<string, Type>();
-            contracts["Node.svc"] = typeof(ICloudManagementNodeService);
-            contracts["Consumer.svc"] = typeof(ICloudManagementConsumerService);
+            contracts[CloudConstants.CLOUD_MANAGEMENT_NODE_INTERFACE] = typeof(ICloudManagementNodeService);
+            contracts[CloudConstants.CLOUD_MANAGEMENT_CONSUMER_INTERFACE] = typeof(ICloudManagementConsumerService);
             Devel.LogInfo("Initialising hosting of cloud management on port {0}", wcfPort);
             wcfHoster = new WCFHoster(wcfPort, this, contracts);
             // The port the hoster reports is the one clients must use.

@@ -215,7 +215,7 @@ namespace R3.Avalanche.Cloud
                 var address = cmInfo.IPAddress;
                 var port = cmInfo.WCFPort;
                 // IPAddress.Parse throws on a host name, so IPAddress must hold a literal address.
-                proxy = WCFClientBuilder.CreateProxy<ICloudManagementNodeService>(new IPEndPoint(IPAddress.Parse(address), port), "Node.svc");
+                proxy = WCFClientBuilder.CreateProxy<ICloudManagementNodeService>(new IPEndPoint(IPAddress.Parse(address), port), CloudConstants.CLOUD_MANAGEMENT_NODE_INTERFACE);
                 using (var objProxy = proxy.NewProxy())
                 {
                     objProxy.Object.Ping();

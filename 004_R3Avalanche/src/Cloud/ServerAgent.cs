@@ -412,7 +412,7 @@ namespace R3.Avalanche.Cloud
 		{
 			this._localCloudManagement = localCloudManagement;
 
-			var services = new Dictionary<string, Type> {{"ServerAgent.svc", typeof(IServerAgent)}};
+			var services = new Dictionary<string, Type> {{CloudConstants.CLOUD_NODE_GATEWAY_INTERFACE, typeof(IServerAgent)}};
 			wcfHoster = new WCFHoster(wcfPort, this, services);
 			wcfPort = wcfHoster.Port;
 			IsRunning = true;

@@ -8,7 +8,7 @@ namespace R3.Avalanche.Cloud.RelayEngine {
 
     public class RelayCapabilityManager : StandardCapabilityManagerBase
     {
-        public override string CapabilityId { get { return "Relay"; } }
+        public override string CapabilityId { get { return RelayCustomFactory.CAPABILITY_ID; } }
 
         protected override bool ignoreMemoryNodesWhenPossible { get { return true; } }
         protected override bool allowDynamicScaling { get { return true; } }
