@@ -195,13 +195,11 @@ namespace R3.Avalanche.Utils
 		/// </summary>
 		/// <param name="from">object "root"</param>
 		/// <param name="to">objcet to get there from the "root"</param>
-		/// <param name="added">set of the elements of 'from' that are missing in 'to'</param>
-		/// <param name="removed">set of the elements of 'to' that are missing in 'from'</param>
+		/// <param name="added">set of the elements of 'to' that are missing in 'from'</param>
+		/// <param name="removed">set of the elements of 'from' that are missing in 'to'</param>
 		public static void CalculateDiff<T>(Types.Set<T> from, Types.Set<T> to, out Types.Set<T> added, out Types.Set<T> removed)
 		{
-			// The outputs are the reverse of what the names suggest: 'added' collects elements
-			// only in 'from', and 'removed' collects elements only in 'to'. Neither set argument
-			// is null-checked.
+			// Neither set argument is null-checked.
 			added = new Types.Set<T>();
 			removed = new Types.Set<T>();
 
@@ -209,7 +207,7 @@ namespace R3.Avalanche.Utils
 			{
 				if (!to.Contains(val))
 				{
-					added.Add(val);
+					removed.Add(val);
 				}
 			}
 
@@ -217,7 +215,7 @@ namespace R3.Avalanche.Utils
 			{
 				if (!from.Contains(val))
 				{
-					removed.Add(val);
+					added.Add(val);
 				}
 			}
 		}

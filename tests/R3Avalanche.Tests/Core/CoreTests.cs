@@ -145,7 +145,7 @@ namespace R3Avalanche.Tests.Core
         public void SetDiffReportsWhatEachSideHoldsAlone()
         {
             Set<int> onlyInFrom, onlyInTo;
-            StructureUtils.CalculateDiff(new Set<int> { 1, 2 }, new Set<int> { 2, 3 }, out onlyInFrom, out onlyInTo);
+            StructureUtils.CalculateDiff(new Set<int> { 1, 2 }, new Set<int> { 2, 3 }, out onlyInTo, out onlyInFrom);
             Assert.Equal(new[] { 1 }, onlyInFrom.ToArray());
             Assert.Equal(new[] { 3 }, onlyInTo.ToArray());
         }
