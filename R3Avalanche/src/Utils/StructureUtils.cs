@@ -740,8 +740,14 @@ namespace R3.Avalanche.Utils
 				// and recursively, and a length mismatch on either side returns false.
 				IEnumerator leftEnumerator = (right as IEnumerable).GetEnumerator();
 				// Some enumerators throw NotSupportedException from Reset, including
-				// iterator-block enumerators.
-				leftEnumerator.Reset();
+				// iterator-block enumerators; a new one already stands before its first element.
+				try
+				{
+					leftEnumerator.Reset();
+				}
+				catch (NotSupportedException)
+				{
+				}
 
 				foreach (object item in left as IEnumerable)
 				{

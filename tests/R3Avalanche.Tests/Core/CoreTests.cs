@@ -218,6 +218,13 @@ namespace R3Avalanche.Tests.Core
         }
 
         [Fact]
+        public void QueriesOfEqualElementsAreSmartEqual()
+        {
+            Assert.True(StructureUtils.SmartEquals(new[] { 1, 2 }.Select(v => v), new[] { 1, 2 }.Select(v => v)));
+            Assert.False(StructureUtils.SmartEquals(new[] { 1, 2 }.Select(v => v), new[] { 1, 3 }.Select(v => v)));
+        }
+
+        [Fact]
         public void ByteArraysAreComparedThroughTheNativeLibrary()
         {
             Assert.True(StructureUtils.IsArrayEquals(new byte[] { 1, 2, 3 }, new byte[] { 1, 2, 3 }));
