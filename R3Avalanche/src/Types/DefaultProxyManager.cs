@@ -32,6 +32,7 @@ namespace R3.Avalanche.Types
         
         public void Shutdown()
         {
+            if (_channelFactory == null) return;
             _channelFactory.Opened -= channelFactory_Opened;
             _channelFactory.Faulted -= channelFactory_Faulted;
             _channelFactory.Closed -= channelFactory_Closed;

@@ -36,6 +36,7 @@ namespace R3.Avalanche.Types
 		private Timer _pingTimer;
 		private readonly string _serviceTypeName;
 		private Dictionary<string, int> _retryDisabledMethodNames;
+		private Exception _proxyCreationException;
 
 		public event Action OnCurrentStateChanged;
 		public event Action OnServiceDisappeared;
@@ -94,7 +95,7 @@ namespace R3.Avalanche.Types
 			scanServiceTypeForRetryDisabledMethodNames(typeof(TService));
 
 			// The constructor returns before the proxy exists. If creation throws, the fields stay
-			// null and the state still becomes Connected.
+			// null, the state becomes GivenUp and Proxy throws the error.
 			System.Threading.Tasks.Task.Run(() => {
 			    CurrentState = WcfConnectorState.CreatingProxy;
 			    try
@@ -111,12 +112,13 @@ namespace R3.Avalanche.Types
 			        _proxyReconnectible = _proxy as IReconnectibleService;
 			        _proxyPingable = _proxy as IPingableService;
 			    }
-			    catch (Exception)
+			    catch (Exception ex)
 			    {
+			        _proxyCreationException = ex;
 			        Devel.DebuggerBreak();
 			    }
 			    _proxyReadyEvent.Set();
-			    CurrentState = WcfConnectorState.Connected;
+			    CurrentState = _proxyCreationException == null ? WcfConnectorState.Connected : WcfConnectorState.GivenUp;
 			    if (_connectionEstablishedBeforeProxyReady)
 			    {
 			        connectToService();
@@ -205,6 +207,8 @@ namespace R3.Avalanche.Types
 			get
 			{
 				_proxyReadyEvent.WaitOne();
+				if (_proxyCreationException != null)
+					throw _proxyCreationException;
 				return _proxy;
 			}
 		}
@@ -407,7 +411,7 @@ namespace R3.Avalanche.Types
 			{
 				WcfLog.LogError(ex, "WCFX: Could not disconnect {0} from service {1}", _clientId, typeof(TService).Name);
 			}
-			_proxyManager.Shutdown();
+			if (_proxyManager != null) _proxyManager.Shutdown();
 
 			var proxyDisposable = _proxy as IDisposable;
 			if (proxyDisposable != null) proxyDisposable.Dispose();
