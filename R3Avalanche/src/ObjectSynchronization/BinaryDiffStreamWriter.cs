@@ -24,7 +24,7 @@ namespace ObjectSynchronization {
 			if (initialState ==null) {
 				throw new ArgumentException("initialstate can't be null");
 			}
-			fileStream = File.OpenWrite(fileName);
+			fileStream = File.Create(fileName);
 			// Cloned so later changes to the caller's object do not alter the base used for the
 			// next diff.
 			lastFullObject = SerializeUtils.Clone(initialState);

@@ -170,6 +170,14 @@ namespace R3.Avalanche.Tests.Sync
                 Assert.Equal(0.5, collector.Frames[1].NewState["download"]);
                 Assert.Equal(TimeSpan.FromSeconds(1), collector.Frames[1].Time);
                 Assert.Equal(new[] { "upload" }, collector.Frames[2].NewState.Keys);
+
+                // a shorter stream written over it leaves none of the old items behind
+                writer = new BinaryDiffStreamWriter<SharedDictionary<string, double>>();
+                writer.OpenOrCreate(file, new SharedDictionary<string, double> { { "x", 2.0 } });
+                writer.Close();
+                collector = new Collector();
+                new DiffStreamProcessor<SharedDictionary<string, double>>().ProcessStream(file, collector);
+                Assert.Equal(2.0, Assert.Single(collector.Frames).NewState["x"]);
             }
             finally
             {
