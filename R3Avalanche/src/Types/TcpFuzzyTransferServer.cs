@@ -74,10 +74,13 @@ namespace R3.Avalanche.Types
             {
                 foreach (string login in logins)
                 {
-                    // The indexer throws for a login that is not registered, so one unknown
-                    // receiver makes Broadcast throw before anything is sent.
-                    ConnectionSession session = connectionSessionPerLogin[login];
-                    result.Add(session);
+                    // A login that is not registered (or whose connection has ended) is
+                    // skipped, so the other receivers still get the data.
+                    ConnectionSession session;
+                    if (connectionSessionPerLogin.TryGetValue(login, out session))
+                    {
+                        result.Add(session);
+                    }
                 }
             }
             return result;

@@ -158,5 +158,33 @@ namespace R3.Avalanche.Tests.Sync
                 server.Stop();
             }
         }
+
+        [Fact]
+        public void ATcpBroadcastReachesItsReceiversWhenAnotherReceiverHasLeft()
+        {
+            int port = NetworkUtils.GetFreeLocalPort();
+            var server = new TcpFuzzyTransferServer(port, new byte[0]);
+            server.RegisterConnectionSession("first", "alice");
+            server.Start();
+            for (int i = 0; i < 100 && !NetworkUtils.IsLocalPortOpen(port); i++) Thread.Sleep(20);
+            var client = new TcpFuzzyTransferClient("first", "127.0.0.1", port, new byte[0]);
+            var received = new BlockingCollection<byte[]>();
+            client.OnIncomingData += received.Add;
+            client.Start();
+            try
+            {
+                var data = payload(5, 100);
+                server.Broadcast("bob", new[] { "carol", "alice" }, data);
+                byte[] got;
+                Assert.True(received.TryTake(out got, 5000));
+                Assert.Equal(data, got);
+            }
+            finally
+            {
+                client.Stop();
+                server.UnregisterConnectionSession("first");
+                server.Stop();
+            }
+        }
     }
 }
