@@ -144,6 +144,12 @@ namespace R3.Avalanche.Scripting
 				}
 				else
 				{
+					// Undo this factory's registration, leaving the type with the provider that owns it.
+					foreach (var added in conditionProviders[providerId].Values)
+					{
+						if (added != effectInfo) supportedConditions.Remove(added.ConditionType);
+					}
+					conditionProviders.Remove(providerId);
 					throw new ArgumentException(string.Format("Your simulation condition factory claims to support {0} conditions multiple times. Check its SupportedConditions property to ensure that each condition type is only included once.",
 					effectInfo.ConditionType));
 				}

@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Xml;
@@ -39,6 +40,32 @@ namespace R3Avalanche.Tests.Server
                 parseCommon(navigator, xmlName, out negated);
                 return new RobotContactedCondition { RobotId = navigator.GetAttribute("RobotId", "") };
             }
+        }
+
+        // A second plug-in that lists a condition of its own and then the robot condition, which
+        // the first plug-in already owns.
+        private class ClashingConditionFactory : SimConditionFactoryBase
+        {
+            public ClashingConditionFactory() : base("Questions", new List<SimConditionInfo>
+            {
+                new SimConditionInfo("Questions", "QuestionAnswered", "A question was answered", typeof(QuestionAnswerCondition), () => new QuestionAnswerCondition(), null, null, () => null),
+                new SimConditionInfo("Questions", "RobotContacted", "A robot was contacted", typeof(RobotContactedCondition), () => new RobotContactedCondition(), null, null, () => null)
+            })
+            {
+            }
+        }
+
+        [Fact]
+        public void AConditionFactoryClaimingAnotherProvidersTypeLeavesNothingOfItRegistered()
+        {
+            var factory = new ScriptingFactory();
+            factory.RegisterFactory(new RobotConditionFactory(), true);
+
+            Assert.Throws<ArgumentException>(() => factory.RegisterFactory(new ClashingConditionFactory(), true));
+
+            Assert.False(factory.IsConditionFactoryRegistered("Questions"));
+            Assert.False(factory.IsConditionSupported(typeof(QuestionAnswerCondition)));
+            Assert.True(factory.IsConditionSupported(typeof(RobotContactedCondition)));
         }
 
         [Fact]
