@@ -605,13 +605,14 @@ namespace R3.Avalanche.Scripting
             // A null or empty index array means the condition checks that no answer was submitted.
             if (matchedAnswerIndexes == null || matchedAnswerIndexes.Length == 0)
             {
-                // If the answer indexes field is empty, the condition holds when the user has submitted no response.
-                return !questionResponses.Any(r => r.UserLogin == test_user);
+                // If the answer indexes field is empty, the condition holds when the user has submitted no response to this question.
+                return !questionResponses.Any(r => r.UserLogin == test_user && r.QuestionId == questionId);
             }
             // A null test_user matches responses from any user. Every response inspected must have
             // at least one selected index, or indexing [0] throws IndexOutOfRangeException.
             return questionResponses.Any(r =>
                                          (r.UserLogin == test_user || test_user == null)
+                                         && r.QuestionId == questionId
                                          && matchedAnswerIndexes.Contains(r.MultiChoiceIndexesSelected[0]));
         }
 

@@ -1,6 +1,8 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Runtime.Remoting.Messaging;
+using System.Runtime.Remoting.Proxies;
 using System.Xml;
 using System.Xml.XPath;
 using R3.Avalanche.Scripting;
@@ -55,6 +57,23 @@ namespace R3Avalanche.Tests.Server
             }
         }
 
+        // Hands the given exercise state to a condition; the condition reads nothing else.
+        private class ExerciseStateArena : RealProxy
+        {
+            private readonly ExerciseState state;
+
+            public ExerciseStateArena(ExerciseState state) : base(typeof(ISimulationScriptableArena))
+            {
+                this.state = state;
+            }
+
+            public override IMessage Invoke(IMessage msg)
+            {
+                var call = (IMethodCallMessage)msg;
+                return new ReturnMessage(state, null, 0, call.LogicalCallContext, call);
+            }
+        }
+
         [Fact]
         public void AConditionFactoryClaimingAnotherProvidersTypeLeavesNothingOfItRegistered()
         {
@@ -66,6 +85,17 @@ namespace R3Avalanche.Tests.Server
             Assert.False(factory.IsConditionFactoryRegistered("Questions"));
             Assert.False(factory.IsConditionSupported(typeof(QuestionAnswerCondition)));
             Assert.True(factory.IsConditionSupported(typeof(RobotContactedCondition)));
+        }
+
+        [Fact]
+        public void AnAnswerToAnotherQuestionDoesNotMeetAQuestionAnswerCondition()
+        {
+            var state = new ExerciseState();
+            state.SubmitQuestionResponse(new QuestionResponse("alice", "q2", new[] { 1 }));
+            var arena = (ISimulationScriptableArena)new ExerciseStateArena(state).GetTransparentProxy();
+
+            Assert.False(new QuestionAnswerCondition { QuestionId = "q1", MatchedAnswerIndexes = new[] { 1 } }.IsConditionMet(null, "alice", arena));
+            Assert.True(new QuestionAnswerCondition { QuestionId = "q1" }.IsConditionMet(null, "alice", arena));
         }
 
         [Fact]
