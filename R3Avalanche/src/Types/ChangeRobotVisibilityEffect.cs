@@ -182,9 +182,9 @@ namespace R3.Avalanche.Types {
         /// Called by the serializer to get the required parameters for this type.
         /// </summary>
         public override string[] RequiredParameters {
-            // Names come from the fields' runtime type names, and SetParameters expects exactly
-            // these keys.
-            get { return new[] { robotIds.GetType().Name, visible.GetType().Name, targetRoleGuids.GetType().Name }; }
+            // Names come from the fields' runtime type names, the role list's with its element type
+            // so that it differs from the robot list's, and SetParameters expects exactly these keys.
+            get { return new[] { robotIds.GetType().Name, visible.GetType().Name, targetRoleGuids.GetType().ToString() }; }
         }
 
         /// <summary>
@@ -196,7 +196,7 @@ namespace R3.Avalanche.Types {
             // reference without copying.
             string nameRobotIds = robotIds.GetType().Name;
             string nameVisible = visible.GetType().Name;
-            string nameTargetRole = targetRoleGuids.GetType().Name;
+            string nameTargetRole = targetRoleGuids.GetType().ToString();
 
             if ( !parameters.ContainsKey(nameRobotIds) ) {
                 throw new ArgumentException(string.Format("parameters doesn't contain \"{0}\"", nameRobotIds), "parameters");

@@ -49,6 +49,21 @@ namespace R3Avalanche.Tests.Types
         }
 
         [Fact]
+        public void ARobotVisibilityEffectTakesEachParameterUnderItsRequiredName()
+        {
+            var effect = new ChangeRobotVisibilityEffect();
+            string[] names = effect.RequiredParameters;
+            var robots = new List<string> { "r1" };
+            var roles = new List<Guid> { Guid.NewGuid() };
+
+            effect.SetParameters(new Dictionary<string, object> { { names[0], robots }, { names[1], true }, { names[2], roles } }, new List<string>());
+
+            Assert.Equal(robots, effect.RobotIds);
+            Assert.True(effect.Visible);
+            Assert.Equal(roles, effect.TargetRoleGuids);
+        }
+
+        [Fact]
         public void ACloneOfTheDetailsEqualsTheOriginal()
         {
             RoleSummary role;
