@@ -93,9 +93,9 @@ namespace R3.Avalanche.Types
 		/// </summary>
 		public bool IsChangeInvisibleToDesignerPreview(IScenarioEventContents other, ScenarioEventType injectType)
 		{
-			var other1 = (TimeWarpContent) other;
 			if (injectType != ScenarioEventType.Timewarp)
 				return true;
+			var other1 = (TimeWarpContent) other;
 			if (other1 == null) return false;
 			if (ReferenceEquals(this, other1)) return true;
 			if (!Equals(other1.Type, Type)

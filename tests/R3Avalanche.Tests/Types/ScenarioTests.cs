@@ -49,6 +49,12 @@ namespace R3Avalanche.Tests.Types
         }
 
         [Fact]
+        public void ATimeWarpCountsAnyChangeOfAnotherInjectTypeAsInvisible()
+        {
+            Assert.True(new TimeWarpContent().IsChangeInvisibleToDesignerPreview(new EmailData(), ScenarioEventType.Information));
+        }
+
+        [Fact]
         public void ARobotVisibilityEffectTakesEachParameterUnderItsRequiredName()
         {
             var effect = new ChangeRobotVisibilityEffect();
