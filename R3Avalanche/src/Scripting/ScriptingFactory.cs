@@ -217,6 +217,12 @@ namespace R3.Avalanche.Scripting
 					}
 					else
 					{
+						// Undo this factory's registration, leaving the type with the provider that owns it.
+						foreach (var added in effectProviders[providerId].Values)
+						{
+							if (added != effectInfo) supportedEffects.Remove(added.EffectType);
+						}
+						effectProviders.Remove(providerId);
 						throw new ArgumentException(string.Format("Your simulation effect factory claims to support {0} effects multiple times. Check its SupportedEffects property to ensure that each effect type is only included once.",
 						effectInfo.EffectType));
 					}

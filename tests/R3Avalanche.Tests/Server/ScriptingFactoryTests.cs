@@ -57,6 +57,18 @@ namespace R3Avalanche.Tests.Server
             }
         }
 
+        // The same for effects: one of its own, then one that another plug-in owns.
+        private class EffectFactory : SimEffectsFactoryBase
+        {
+            public EffectFactory(string providerId, params Type[] effectTypes) : base(providerId)
+            {
+                foreach (var effectType in effectTypes)
+                {
+                    addSupportedEffect(effectType.Name, effectType.Name, effectType, () => null, null, null, () => null);
+                }
+            }
+        }
+
         // Hands the given exercise state to a condition; the condition reads nothing else.
         private class ExerciseStateArena : RealProxy
         {
@@ -85,6 +97,19 @@ namespace R3Avalanche.Tests.Server
             Assert.False(factory.IsConditionFactoryRegistered("Questions"));
             Assert.False(factory.IsConditionSupported(typeof(QuestionAnswerCondition)));
             Assert.True(factory.IsConditionSupported(typeof(RobotContactedCondition)));
+        }
+
+        [Fact]
+        public void AnEffectFactoryClaimingAnotherProvidersTypeLeavesNothingOfItRegistered()
+        {
+            var factory = new ScriptingFactory();
+            factory.RegisterFactory(new EffectFactory("Robots", typeof(ChangeRobotVisibilityEffect)), true);
+
+            Assert.Throws<ArgumentException>(() => factory.RegisterFactory(new EffectFactory("Greetings", typeof(ChangeRobotGreetingEffect), typeof(ChangeRobotVisibilityEffect)), true));
+
+            Assert.False(factory.IsEffectFactoryRegistered("Greetings"));
+            Assert.False(factory.IsEffectSupported(typeof(ChangeRobotGreetingEffect)));
+            Assert.True(factory.IsEffectSupported(typeof(ChangeRobotVisibilityEffect)));
         }
 
         [Fact]
