@@ -74,10 +74,9 @@ namespace R3.Avalanche.Types
 			scenarioEventId=reference.scenarioEventId;
 			description=reference.description;
             internalRef = reference.internalRef;
-			// This assigns the reference, so both criteria share one TimeCriterion object, and
-			// changing its properties through either criterion shows in both. The responses guide
-			// below, by contrast, gets its own copy.
-			expectedTimeRange=reference.expectedTimeRange;
+			// The time range and the responses guide are copied, so changing either through one
+			// criterion leaves the other alone.
+			expectedTimeRange=reference.expectedTimeRange==null ? null : new TimeCriterion(reference.expectedTimeRange.TimeRange) { DurationInSeconds=reference.expectedTimeRange.DurationInSeconds };
             responsesGuide = new CriterionResponsesGuide(reference.responsesGuide);
 		}
         
@@ -342,8 +341,8 @@ namespace R3.Avalanche.Types
         /// <returns>a deep copy</returns>
         public object Clone()
         {
-            // Restoring the guid makes the clone Equals the original. The responses guide is
-            // deep-copied, but the TimeCriterion object is shared.
+            // Restoring the guid makes the clone Equals the original. The responses guide and the
+            // time range are deep-copied.
             AssessmentCriterion clone = new AssessmentCriterion(this);
             clone.guid = guid;
             return clone;

@@ -18,5 +18,16 @@ namespace R3Avalanche.Tests.Types
             Assert.Equal(61.5, loaded.TimeOfEvent);
             Assert.Equal(75.25, loaded.TimeOfMatch);
         }
+
+        [Fact]
+        public void ChangingACopysTimeRangeLeavesTheOriginalAlone()
+        {
+            var criterion = new AssessmentCriterion();
+            var copy = (AssessmentCriterion)criterion.Clone();
+
+            copy.ExpectedTimeRange.DurationInSeconds = 30;
+
+            Assert.Equal(0, criterion.ExpectedTimeRange.DurationInSeconds);
+        }
     }
 }
