@@ -649,7 +649,8 @@ namespace R3.Avalanche.Types
 
     /// <summary>
     /// Rewrites a criterion's fields in place. The criterion is tracked by its index within its
-    /// entity, not by reference.
+    /// entity, not by reference. Build it after the edit: the current criterion gives the redo
+    /// state and preEditCriterion the undo state.
     /// </summary>
     [Serializable]
     public class CriterionModifyCommand : IUndoableAvCommand
@@ -673,20 +674,20 @@ namespace R3.Avalanche.Types
         /// Resolves the criterion to its index once, here. Later moves of that criterion are not
         /// followed.
         /// </summary>
-        public CriterionModifyCommand(AssessmentGuide assessGuide, AssessableEntity entity, AssessmentCriterion criterion)
-            : this(assessGuide, entity, assessGuide.GetIndexOfAssessCriterionWithinEntity(entity, criterion))
+        public CriterionModifyCommand(AssessmentGuide assessGuide, AssessableEntity entity, AssessmentCriterion criterion, AssessmentCriterion preEditCriterion)
+            : this(assessGuide, entity, assessGuide.GetIndexOfAssessCriterionWithinEntity(entity, criterion), preEditCriterion)
         {
 
         }
 
-        public CriterionModifyCommand(AssessmentGuide assessGuide, AssessableEntity entity, int criterionIndex)
+        public CriterionModifyCommand(AssessmentGuide assessGuide, AssessableEntity entity, int criterionIndex, AssessmentCriterion preEditCriterion)
         {
             this.assessGuide = assessGuide; this.entity = entity;
             this.criterionIndex = criterionIndex;
 
             AssessmentCriterion sourceCriterion = assessGuide.GetAssessCriterionByEntityAndIndex(entity, criterionIndex);
-            // This clone keeps the state from before execution for Undo.
-            revertCriterion = (AssessmentCriterion)sourceCriterion.Clone();
+            // This clone keeps the state from before the edit for Undo.
+            revertCriterion = (AssessmentCriterion)preEditCriterion.Clone();
 
             description = sourceCriterion.Description;
             internalRef = sourceCriterion.InternalRef;

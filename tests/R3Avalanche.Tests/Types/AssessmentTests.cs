@@ -29,5 +29,22 @@ namespace R3Avalanche.Tests.Types
 
             Assert.Equal(0, criterion.ExpectedTimeRange.DurationInSeconds);
         }
+
+        [Fact]
+        public void UndoingACriterionEditPutsBackTheOldDescription()
+        {
+            var guide = new AssessmentGuide();
+            var criterion = new AssessmentCriterion();
+            criterion.Description = "Calls the fire service";
+            guide.AddAssessCriterionToEntity(AssessableEntity.ENTIRE_GROUP, criterion);
+            var preEdit = (AssessmentCriterion)criterion.Clone();
+
+            criterion.Description = "Calls the fire service within 5 minutes";
+            var command = new CriterionModifyCommand(guide, AssessableEntity.ENTIRE_GROUP, criterion, preEdit);
+            command.Execute("designer");
+            command.Undo("designer");
+
+            Assert.Equal("Calls the fire service", criterion.Description);
+        }
     }
 }
