@@ -258,8 +258,8 @@ namespace R3.Avalanche.Client
             }
 
             stopCurrentAnimation(false);
-            // Scrolls up at 20 px/s for at most 1 s, so by at most 20 px.
-            startScrollAnimation(ScrollDirection.Up, 20, TimeSpan.Zero, TimeSpan.FromSeconds(1), null);
+            // Scrolls up at pixel px/s for at most 1 s, so by at most pixel px.
+            startScrollAnimation(ScrollDirection.Up, pixel, TimeSpan.Zero, TimeSpan.FromSeconds(1), null);
         }
         public void MoveDown(double pixel)
         {
@@ -270,7 +270,7 @@ namespace R3.Avalanche.Client
             }
 
             stopCurrentAnimation(false);
-            startScrollAnimation(ScrollDirection.Down, 20, TimeSpan.Zero, TimeSpan.FromSeconds(1), null);
+            startScrollAnimation(ScrollDirection.Down, pixel, TimeSpan.Zero, TimeSpan.FromSeconds(1), null);
         }
 
         #region private methods
