@@ -135,17 +135,17 @@ namespace R3.Avalanche.Whiteboard
                 firePropertyChanged(AllKnownWhiteboardsProperty.Name);
             }
 
+            // Records the adjusted key, so LastKnownTime can exceed the latest StartTime by a few
+            // milliseconds. It is set before the refresh below, which reads it in final-states mode.
+            if (startTime > LastKnownTime)
+                LastKnownTime = startTime;
+
             // While updating, the refresh is left to EndUpdate; one flag stands for any number of
             // registrations.
             if (!isUpdating)
                 updateCurrentTimeWhiteboards();
             else
                 registeredChangesPendingUpdate = true;
-
-            // Records the adjusted key, so LastKnownTime can exceed the latest StartTime by a few
-            // milliseconds. It is set after the refresh above.
-            if (startTime > LastKnownTime)
-                LastKnownTime = startTime;
         }
 
         #endregion
