@@ -770,8 +770,14 @@ namespace AvalancheLauncher
                 Task.WaitAll(
                     Task.Run(() =>
                     {
-                        Utilities.ExecuteShellCommand(avClientTempAppFile, "/S");
-                        installerFinished = true;
+                        try
+                        {
+                            Utilities.ExecuteShellCommand(avClientTempAppFile, "/S");
+                        }
+                        finally
+                        {
+                            installerFinished = true;
+                        }
                     }),
                     Task.Run(() =>
                     {

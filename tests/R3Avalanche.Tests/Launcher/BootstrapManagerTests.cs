@@ -2,7 +2,9 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Text;
+using System.Threading.Tasks;
 using AvalancheLauncher;
 using CommandLine;
 using R3.Avalanche;
@@ -73,6 +75,19 @@ namespace R3Avalanche.Tests.Launcher
             var encryptedPassword = args.Substring(expectedStart.Length).TrimEnd('"');
             var decrypted = AesUtils.DecryptCipheredBytes(new byte[16], Convert.FromBase64String(encryptedPassword));
             Assert.Equal("pa ss\"wörd", Encoding.UTF8.GetString(decrypted));
+        }
+
+        [Fact]
+        public void AnInstallerThatCannotBeStartedFailsTheInstallInsteadOfHanging()
+        {
+            var manager = new BootstrapManager();
+            var install = typeof(BootstrapManager).GetMethod("handleAvalancheClientDownloadFinished", BindingFlags.Instance | BindingFlags.NonPublic);
+            var missingInstaller = Path.Combine(Path.GetTempPath(), Guid.NewGuid() + ".exe");
+
+            var installing = Task.Run(() => install.Invoke(manager, new object[] { missingInstaller, "Avalanche ST App", "1.0" }));
+
+            Assert.Same(installing, Task.WhenAny(installing, Task.Delay(TimeSpan.FromSeconds(10))).Result);
+            Assert.True(installing.IsFaulted);
         }
     }
 }
