@@ -363,7 +363,7 @@ namespace R3.Avalanche.Types {
 		public void CopyDirectory(FileStorageRecord fromDirectory, FileStorageRecord targetLocation) {
 			foreach (S3Object obj in getAllObjects(fromDirectory)) {
 				string part = obj.Key.Substring(fromDirectory.DirPath.Length);
-				string sourceKey = Path.Combine(targetLocation.DirPath, part);
+				string sourceKey = targetLocation.DirPath + part;
 
 				copyFile(obj.Key, sourceKey);
 			}
