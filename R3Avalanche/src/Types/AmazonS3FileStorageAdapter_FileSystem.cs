@@ -136,14 +136,7 @@ namespace R3.Avalanche.Types {
 		/// <param name="toRecord"></param>
 		/// <returns></returns>
 		public void DirectoryMove(FileStorageRecord fromRecord, FileStorageRecord toRecord) {
-			CopyObjectRequest copyRequest = new CopyObjectRequest() {
-				SourceBucket = bucketName,
-				SourceKey = fromRecord.DirPath,
-				DestinationBucket = bucketName,
-				DestinationKey = toRecord.DirPath
-			};
-
-			s3Client.CopyObject(copyRequest);
+			CopyDirectory(fromRecord, toRecord);
 
 			DirectoryDelete(fromRecord);
 		}

@@ -56,5 +56,16 @@ namespace R3Avalanche.Tests.Types
 
             Assert.Equal(new[] { "profiles/1/Files/", "profiles/1/Files/a.txt", "profiles/2/Files/", "profiles/2/Files/a.txt" }, client.Keys);
         }
+
+        [Fact]
+        public void DirectoryMoveTakesTheFilesAlong()
+        {
+            var client = new InMemoryS3Client();
+            client.Keys.UnionWith(new[] { "profiles/old/", "profiles/old/a.txt", "profiles/old/sub/b.txt" });
+
+            new AmazonS3FileStorageAdapter("bucket", client).DirectoryMove(record("profiles/old"), record("profiles/new"));
+
+            Assert.Equal(new[] { "profiles/new/", "profiles/new/a.txt", "profiles/new/sub/b.txt" }, client.Keys);
+        }
     }
 }
