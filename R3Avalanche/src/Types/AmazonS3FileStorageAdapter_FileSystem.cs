@@ -122,7 +122,7 @@ namespace R3.Avalanche.Types {
 				Prefix = path
 			};
 			ListObjectsResponse response = s3Client.ListObjects(request);
-			return response.S3Objects;
+			return response.S3Objects ?? new List<S3Object>();
 		}
 
 		private static int sortByLongestFilename(string filename1, string filename2) {
@@ -375,7 +375,7 @@ namespace R3.Avalanche.Types {
 				BucketName = bucketName
 			};
 			ListObjectsResponse response = await s3Client.ListObjectsAsync(request);
-			foreach (S3Object obj in response.S3Objects) {
+			foreach (S3Object obj in response.S3Objects ?? new List<S3Object>()) {
 				totalFileSize += obj.Size ?? 0;
 			}
 			return totalFileSize;
@@ -387,7 +387,7 @@ namespace R3.Avalanche.Types {
 				BucketName = bucketName
 			};
 			ListObjectsResponse response = s3Client.ListObjects(request);
-			return response.S3Objects;
+			return response.S3Objects ?? new List<S3Object>();
 		}
 
 		private GetPreSignedUrlRequest createPresignedURLRequest(string s3Path, HttpVerb verb) {

@@ -67,5 +67,11 @@ namespace R3Avalanche.Tests.Types
 
             Assert.Equal(new[] { "profiles/new/", "profiles/new/a.txt", "profiles/new/sub/b.txt" }, client.Keys);
         }
+
+        [Fact]
+        public void ADirectoryWithNothingInItDoesNotExist()
+        {
+            Assert.False(new AmazonS3FileStorageAdapter("bucket", new InMemoryS3Client()).DirectoryExists(record("profiles/none")));
+        }
     }
 }
