@@ -100,7 +100,7 @@ namespace R3.Avalanche.Types {
 		/// <param name="record"></param>
 		/// <returns></returns>
 		public void DirectoryDelete(FileStorageRecord record) {
-			List<string> filepaths = getAllObjectsAtDirectory(record.DirPath).ConvertAll(obj => obj.Key);
+			List<string> filepaths = getAllObjectsAtDirectory(record.DirPath.TrimEnd('/') + "/").ConvertAll(obj => obj.Key);
 
 			// Reverse sort by longest filename
 			filepaths.Sort(sortByLongestFilename);
@@ -371,7 +371,7 @@ namespace R3.Avalanche.Types {
 			long totalFileSize = 0;
 
 			ListObjectsRequest request = new ListObjectsRequest() {
-				Prefix = record.DirPath,
+				Prefix = record.DirPath.TrimEnd('/') + "/",
 				BucketName = bucketName
 			};
 			ListObjectsResponse response = await s3Client.ListObjectsAsync(request);
@@ -383,7 +383,7 @@ namespace R3.Avalanche.Types {
 
 		private IEnumerable<S3Object> getAllObjects(FileStorageRecord fromDirectory) {
 			ListObjectsRequest request = new ListObjectsRequest() {
-				Prefix = fromDirectory.DirPath,
+				Prefix = fromDirectory.DirPath.TrimEnd('/') + "/",
 				BucketName = bucketName
 			};
 			ListObjectsResponse response = s3Client.ListObjects(request);

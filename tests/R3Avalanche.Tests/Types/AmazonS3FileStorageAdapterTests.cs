@@ -73,5 +73,16 @@ namespace R3Avalanche.Tests.Types
         {
             Assert.False(new AmazonS3FileStorageAdapter("bucket", new InMemoryS3Client()).DirectoryExists(record("profiles/none")));
         }
+
+        [Fact]
+        public void DirectoryDeleteLeavesADirectoryWhoseNameStartsTheSame()
+        {
+            var client = new InMemoryS3Client();
+            client.Keys.UnionWith(new[] { "profiles/Train/", "profiles/Train/a.txt", "profiles/Training/", "profiles/Training/b.txt" });
+
+            new AmazonS3FileStorageAdapter("bucket", client).DirectoryDelete(record("profiles/Train"));
+
+            Assert.Equal(new[] { "profiles/Training/", "profiles/Training/b.txt" }, client.Keys);
+        }
     }
 }
