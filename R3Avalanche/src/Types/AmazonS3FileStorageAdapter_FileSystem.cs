@@ -100,7 +100,7 @@ namespace R3.Avalanche.Types {
 		/// <param name="record"></param>
 		/// <returns></returns>
 		public void DirectoryDelete(FileStorageRecord record) {
-			List<string> filepaths = getAllObjectsAtDirectory(record.DirPath).ConvertAll(obj => obj.Key);
+			List<string> filepaths = getAllObjectsAtDirectory(record.DirPath.TrimEnd('/') + "/").ConvertAll(obj => obj.Key);
 
 			// Reverse sort by longest filename
 			filepaths.Sort(sortByLongestFilename);
@@ -122,7 +122,7 @@ namespace R3.Avalanche.Types {
 				Prefix = path
 			};
 			ListObjectsResponse response = s3Client.ListObjects(request);
-			return response.S3Objects;
+			return response.S3Objects ?? new List<S3Object>();
 		}
 
 		private static int sortByLongestFilename(string filename1, string filename2) {
@@ -136,14 +136,7 @@ namespace R3.Avalanche.Types {
 		/// <param name="toRecord"></param>
 		/// <returns></returns>
 		public void DirectoryMove(FileStorageRecord fromRecord, FileStorageRecord toRecord) {
-			CopyObjectRequest copyRequest = new CopyObjectRequest() {
-				SourceBucket = bucketName,
-				SourceKey = fromRecord.DirPath,
-				DestinationBucket = bucketName,
-				DestinationKey = toRecord.DirPath
-			};
-
-			s3Client.CopyObject(copyRequest);
+			CopyDirectory(fromRecord, toRecord);
 
 			DirectoryDelete(fromRecord);
 		}
@@ -363,7 +356,7 @@ namespace R3.Avalanche.Types {
 		public void CopyDirectory(FileStorageRecord fromDirectory, FileStorageRecord targetLocation) {
 			foreach (S3Object obj in getAllObjects(fromDirectory)) {
 				string part = obj.Key.Substring(fromDirectory.DirPath.Length);
-				string sourceKey = Path.Combine(targetLocation.DirPath, part);
+				string sourceKey = targetLocation.DirPath + part;
 
 				copyFile(obj.Key, sourceKey);
 			}
@@ -378,11 +371,11 @@ namespace R3.Avalanche.Types {
 			long totalFileSize = 0;
 
 			ListObjectsRequest request = new ListObjectsRequest() {
-				Prefix = record.DirPath,
+				Prefix = record.DirPath.TrimEnd('/') + "/",
 				BucketName = bucketName
 			};
 			ListObjectsResponse response = await s3Client.ListObjectsAsync(request);
-			foreach (S3Object obj in response.S3Objects) {
+			foreach (S3Object obj in response.S3Objects ?? new List<S3Object>()) {
 				totalFileSize += obj.Size ?? 0;
 			}
 			return totalFileSize;
@@ -390,11 +383,11 @@ namespace R3.Avalanche.Types {
 
 		private IEnumerable<S3Object> getAllObjects(FileStorageRecord fromDirectory) {
 			ListObjectsRequest request = new ListObjectsRequest() {
-				Prefix = fromDirectory.DirPath,
+				Prefix = fromDirectory.DirPath.TrimEnd('/') + "/",
 				BucketName = bucketName
 			};
 			ListObjectsResponse response = s3Client.ListObjects(request);
-			return response.S3Objects;
+			return response.S3Objects ?? new List<S3Object>();
 		}
 
 		private GetPreSignedUrlRequest createPresignedURLRequest(string s3Path, HttpVerb verb) {

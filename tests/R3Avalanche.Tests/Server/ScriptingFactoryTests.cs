@@ -1,5 +1,8 @@
+using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Runtime.Remoting.Messaging;
+using System.Runtime.Remoting.Proxies;
 using System.Xml;
 using System.Xml.XPath;
 using R3.Avalanche.Scripting;
@@ -39,6 +42,85 @@ namespace R3Avalanche.Tests.Server
                 parseCommon(navigator, xmlName, out negated);
                 return new RobotContactedCondition { RobotId = navigator.GetAttribute("RobotId", "") };
             }
+        }
+
+        // A second plug-in that lists a condition of its own and then the robot condition, which
+        // the first plug-in already owns.
+        private class ClashingConditionFactory : SimConditionFactoryBase
+        {
+            public ClashingConditionFactory() : base("Questions", new List<SimConditionInfo>
+            {
+                new SimConditionInfo("Questions", "QuestionAnswered", "A question was answered", typeof(QuestionAnswerCondition), () => new QuestionAnswerCondition(), null, null, () => null),
+                new SimConditionInfo("Questions", "RobotContacted", "A robot was contacted", typeof(RobotContactedCondition), () => new RobotContactedCondition(), null, null, () => null)
+            })
+            {
+            }
+        }
+
+        // The same for effects: one of its own, then one that another plug-in owns.
+        private class EffectFactory : SimEffectsFactoryBase
+        {
+            public EffectFactory(string providerId, params Type[] effectTypes) : base(providerId)
+            {
+                foreach (var effectType in effectTypes)
+                {
+                    addSupportedEffect(effectType.Name, effectType.Name, effectType, () => null, null, null, () => null);
+                }
+            }
+        }
+
+        // Hands the given exercise state to a condition; the condition reads nothing else.
+        private class ExerciseStateArena : RealProxy
+        {
+            private readonly ExerciseState state;
+
+            public ExerciseStateArena(ExerciseState state) : base(typeof(ISimulationScriptableArena))
+            {
+                this.state = state;
+            }
+
+            public override IMessage Invoke(IMessage msg)
+            {
+                var call = (IMethodCallMessage)msg;
+                return new ReturnMessage(state, null, 0, call.LogicalCallContext, call);
+            }
+        }
+
+        [Fact]
+        public void AConditionFactoryClaimingAnotherProvidersTypeLeavesNothingOfItRegistered()
+        {
+            var factory = new ScriptingFactory();
+            factory.RegisterFactory(new RobotConditionFactory(), true);
+
+            Assert.Throws<ArgumentException>(() => factory.RegisterFactory(new ClashingConditionFactory(), true));
+
+            Assert.False(factory.IsConditionFactoryRegistered("Questions"));
+            Assert.False(factory.IsConditionSupported(typeof(QuestionAnswerCondition)));
+            Assert.True(factory.IsConditionSupported(typeof(RobotContactedCondition)));
+        }
+
+        [Fact]
+        public void AnEffectFactoryClaimingAnotherProvidersTypeLeavesNothingOfItRegistered()
+        {
+            var factory = new ScriptingFactory();
+            factory.RegisterFactory(new EffectFactory("Robots", typeof(ChangeRobotVisibilityEffect)), true);
+
+            Assert.Throws<ArgumentException>(() => factory.RegisterFactory(new EffectFactory("Greetings", typeof(ChangeRobotGreetingEffect), typeof(ChangeRobotVisibilityEffect)), true));
+
+            Assert.False(factory.IsEffectFactoryRegistered("Greetings"));
+            Assert.False(factory.IsEffectSupported(typeof(ChangeRobotGreetingEffect)));
+            Assert.True(factory.IsEffectSupported(typeof(ChangeRobotVisibilityEffect)));
+        }
+
+        [Fact]
+        public void AnAnswerToAnotherQuestionDoesNotMeetAQuestionAnswerCondition()
+        {
+            var state = new ExerciseState();
+            state.SubmitQuestionResponse(new QuestionResponse("alice", "q2", new[] { 1 }));
+            var arena = (ISimulationScriptableArena)new ExerciseStateArena(state).GetTransparentProxy();
+
+            Assert.False(new QuestionAnswerCondition { QuestionId = "q1", MatchedAnswerIndexes = new[] { 1 } }.IsConditionMet(null, "alice", arena));
+            Assert.True(new QuestionAnswerCondition { QuestionId = "q1" }.IsConditionMet(null, "alice", arena));
         }
 
         [Fact]
