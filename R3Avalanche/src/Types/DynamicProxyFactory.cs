@@ -1,7 +1,9 @@
 using System;
 using System.Linq;
+using System.Reflection;
 using System.Reflection.Emit;
 using System.Runtime;
+using System.Runtime.ExceptionServices;
 using R3.Avalanche.Utils;
 using System.ServiceModel;
 using Castle.DynamicProxy;
@@ -173,6 +175,18 @@ namespace R3.Avalanche.Types
 				{
 					changeProxy.ChangeInvocationTarget(Value);
 					invocation.Proceed();
+				}
+			}
+			else if(Value != null)
+			{
+				// Class proxy invocations cannot change their target, so the call is made on Value.
+				try
+				{
+					invocation.ReturnValue = invocation.GetConcreteMethod().Invoke(Value, invocation.Arguments);
+				}
+				catch(TargetInvocationException e)
+				{
+					ExceptionDispatchInfo.Capture(e.InnerException).Throw();
 				}
 			}
 			else
