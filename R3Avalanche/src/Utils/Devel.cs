@@ -430,7 +430,7 @@ namespace R3.Avalanche.Utils
         public static void WaitForDebuggerBeforeContinuing()
         {
             // Wait for debugger to attach
-            while ( !IsDebuggerAttached() )
+            while ( !Debugger.IsAttached )
             {
                 // Polls once a second with a short beep. The higher, longer beep after the loop
                 // marks that a debugger is attached.
