@@ -45,7 +45,7 @@ namespace ObjectSynchronization {
                 writeItem(diffItem);
 			} else {
                 //write fulldata
-                var keyItem = new KeyItem(TimeSpan.Zero, nextState.SmartSerialize());
+                var keyItem = new KeyItem(time, nextState.SmartSerialize());
                 writeItem(keyItem);
             }
 			// The next diff is computed against this state.

@@ -146,6 +146,40 @@ namespace R3.Avalanche.Tests.Sync
             public void ProcessFrame(DiffStreamFrame<SharedDictionary<string, double>> frame) { Frames.Add(frame); }
         }
 
+        [Serializable]
+        class FullStateOnly : IDiffValueType
+        {
+            public int Value;
+            public bool GenerateDiff(IDiffGeneratorGroup diffGenerator, CustomSerializerGroup customSerializerGroup, object toValue, out byte[] result) { result = null; return false; }
+            public object ApplyDiff(IDiffGeneratorGroup diffGenerator, CustomSerializerGroup customSerializerGroup, byte[] diff) { throw new NotSupportedException(); }
+        }
+
+        [Fact]
+        public void AStateWrittenInFullKeepsItsTime()
+        {
+            var file = System.IO.Path.GetTempFileName();
+            try
+            {
+                var writer = new BinaryDiffStreamWriter<FullStateOnly>();
+                writer.OpenOrCreate(file, new FullStateOnly { Value = 1 });
+                writer.WriteDiff(TimeSpan.FromSeconds(3), "tester", new FullStateOnly { Value = 2 });
+                writer.Close();
+
+                using (var reader = new BinaryDiffStreamReader<FullStateOnly>())
+                {
+                    reader.Open(file);
+                    Assert.Equal(TimeSpan.Zero, reader.ReadNextState().Time);
+                    var frame = reader.ReadNextState();
+                    Assert.Equal(2, frame.NewState.Value);
+                    Assert.Equal(TimeSpan.FromSeconds(3), frame.Time);
+                }
+            }
+            finally
+            {
+                System.IO.File.Delete(file);
+            }
+        }
+
         [Fact]
         public void RecordedDiffStreamPlaysBackEveryState()
         {
