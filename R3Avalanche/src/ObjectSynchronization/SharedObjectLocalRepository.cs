@@ -1418,9 +1418,9 @@ namespace ObjectSynchronization
                 // fail. This is why releaseLockBlocking releases the lock before committing.
                 assertLockIsNotHeld();
                 Dictionary<string, List<string>> changeDescriptionsPerSyncId;
-                // succeeded is DoCommit's result: true when anything was sent, even with
-                // conflicts.
-                var succeeded = localRepository.DoCommit(out changeDescriptionsPerSyncId);
+                // DoCommit is true when anything was sent, even with conflicts, so succeeded also
+                // needs this object's update among the committed ones.
+                var succeeded = localRepository.DoCommit(out changeDescriptionsPerSyncId) && changeDescriptionsPerSyncId.ContainsKey(syncUniqueId);
                 // Empty when this object was not part of the commit.
                 var description = changeDescriptionsPerSyncId.ContainsKey(syncUniqueId) ? changeDescriptionsPerSyncId[syncUniqueId] : new List<string>();
                 if (commitFinished != null)

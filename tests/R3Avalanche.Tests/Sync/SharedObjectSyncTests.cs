@@ -111,6 +111,38 @@ namespace R3.Avalanche.Tests.Sync
         }
 
         [Fact]
+        public void ABlockingReleaseWhoseCommitIsRefusedReportsFailure()
+        {
+            var master = new SharedObjectMasterRepository();
+            var first = new SharedObjectLocalRepository(master);
+            var second = new SharedObjectLocalRepository(master);
+            try
+            {
+                first.RegisterSyncObject(ExerciseState.EXERCISE_STATE_SYNC_ID, new ExerciseState(), null);
+                List<string> errors;
+                var subscribed = (ExerciseState)second.SubscribeToSyncObject(ExerciseState.EXERCISE_STATE_SYNC_ID, null, SharedAccessProtection.ReadWrite, out errors);
+
+                // the master moves to revision 1 while second's copy stays on revision 0
+                var earlier = new SynchronizationDiffUpdate(ExerciseState.EXERCISE_STATE_SYNC_ID, 0, 1);
+                earlier.FullUpdates["audioRecordingEnabled"] = new CustomSerializerGroup().ToByteArray(false);
+                Assert.Null(second.MasterRepository.Commit(second.ManagerUniqueId, new List<SynchronizationDiffUpdate> { earlier }));
+
+                subscribed.VideoConferencingEnabled = false;
+                bool? reported = null;
+                using (subscribed.SharingController.LockBlocking((success, descriptions) => reported = success))
+                {
+                }
+                Assert.False(reported);
+            }
+            finally
+            {
+                first.Dispose();
+                second.Dispose();
+                master.Dispose();
+            }
+        }
+
+        [Fact]
         public void AListenerRegisteredAgainWhileItsOldChannelFailsGetsTheUpdate()
         {
             var dispatcher = new GenericDispatcher<List<string>>();
