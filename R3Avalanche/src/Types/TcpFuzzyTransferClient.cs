@@ -84,7 +84,16 @@ namespace R3.Avalanche.Types
 	        if (!isRunning)
 	        {
 	            isRunning = true;
-	            getClient();
+	            try
+	            {
+	                getClient();
+	            }
+	            catch
+	            {
+	                // A start that cannot connect or is refused is undone, so a later Start tries again.
+	                Stop();
+	                throw;
+	            }
 	            listeningThread = new Thread(listeningMainThread);
                 listeningThread.Name = "TcpFuzzyTC Listener";
 	            listeningThread.Start();

@@ -160,6 +160,36 @@ namespace R3.Avalanche.Tests.Sync
         }
 
         [Fact]
+        public void ATcpClientWhoseStartsFoundNoServerOrWereRefusedReceivesBroadcastsWhenStartedAgain()
+        {
+            int port = NetworkUtils.GetFreeLocalPort();
+            var client = new TcpFuzzyTransferClient("first", "127.0.0.1", port, new byte[0]);
+            var received = new BlockingCollection<byte[]>();
+            client.OnIncomingData += received.Add;
+            Assert.Throws<SocketException>(() => client.Start());
+            var server = new TcpFuzzyTransferServer(port, new byte[0]);
+            server.Start();
+            for (int i = 0; i < 100 && !NetworkUtils.IsLocalPortOpen(port); i++) Thread.Sleep(20);
+            // the server does not know the connection yet, so it refuses the handshake
+            Assert.Throws<ArgumentException>(() => client.Start());
+            server.RegisterConnectionSession("first", "alice");
+            client.Start();
+            try
+            {
+                var data = payload(6, 100);
+                server.Broadcast("bob", new[] { "alice" }, data);
+                byte[] got;
+                Assert.True(received.TryTake(out got, 5000));
+                Assert.Equal(data, got);
+            }
+            finally
+            {
+                client.Stop();
+                server.Stop();
+            }
+        }
+
+        [Fact]
         public void ATcpBroadcastReachesItsReceiversWhenAnotherReceiverHasLeft()
         {
             int port = NetworkUtils.GetFreeLocalPort();
