@@ -166,6 +166,8 @@ namespace R3.Avalanche.Controls
         this.contentControl.Location = Point.Empty;
         this.targetContentSize = this.contentProvider.ContentSize;
         this.performSizeAnimationCheck(firstContent);
+        if (firstContent && this.Visible)
+          this.setContentsVisible(true);
       }
     }
 
@@ -310,11 +312,11 @@ namespace R3.Avalanche.Controls
     }
 
     /// <summary>
-    /// Requires innerForm, which exists only once a content control has been set.
+    /// Does nothing until a content control has been set, since innerForm exists only from then.
     /// </summary>
     private void setContentsVisible(bool visible)
     {
-      if (ControlUtils.IsHostedInFormsDesigner)
+      if (ControlUtils.IsHostedInFormsDesigner || this.innerForm == null)
         return;
       if (visible)
       {
@@ -441,8 +443,8 @@ namespace R3.Avalanche.Controls
     }
 
     /// <summary>
-    /// Ignored while disposing. Showing places the inner form at its bounds first, then shows this
-    /// form, then restores the stacking order.
+    /// Ignored while disposing. Showing with content places the inner form at its bounds first,
+    /// then shows this form, then restores the stacking order; without content it shows this form.
     /// </summary>
     protected override void SetVisibleCore(bool visible)
     {
@@ -454,7 +456,7 @@ namespace R3.Avalanche.Controls
       {
         if (this.Disposing || this.IsDisposed)
           return;
-        if (visible)
+        if (visible && this.innerForm != null)
         {
                     WindowsUtils.ShowWindowAndBringToFrontWithoutStealingFocus(this.innerForm, this.calculateInnerFormBounds());
           this.updateInnerFormLocation();
@@ -463,7 +465,7 @@ namespace R3.Avalanche.Controls
           this.bringWindowsToFrontWithInnerFormOnTop();
         }
         else
-          base.SetVisibleCore(false);
+          base.SetVisibleCore(visible);
         this.setContentsVisible(visible);
       }
     }

@@ -108,5 +108,22 @@ namespace R3Avalanche.Tests.Client
                 form.Close();
             }
         }
+
+        [Fact]
+        public void SpeechBubbleIsHiddenAndShownBeforeItHasContent()
+        {
+            using (var bubble = new SpeechBubble())
+            {
+                bubble.Hide();
+                Assert.False(bubble.Visible);
+
+                bubble.Visible = true;
+                Application.DoEvents();
+                Assert.True(bubble.Visible);
+
+                bubble.Visible = false;
+                Assert.False(bubble.Visible);
+            }
+        }
     }
 }
