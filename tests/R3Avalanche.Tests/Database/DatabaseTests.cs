@@ -258,6 +258,27 @@ namespace R3Avalanche.Tests.Database
         }
 
         [Fact]
+        public void TheMoveToVersion23PassesAScenarioStoredWithoutFeatures()
+        {
+            var config = newConfig(DatabaseEngineType.SQLite);
+            var profile = _profileUtils.CreateDBProfile(config, null, null, null);
+            profile.Internal_EnsureDBExists(_fileManager);
+            try
+            {
+                migrateTo(profile, 201604130022);
+                executeSql(profile, "insert into scenario (id, vernumber) values (1, 1)");
+
+                migrateTo(profile, 201604130023);
+
+                Assert.Equal(23, new StorageVersionStore(profile.CreateNewSessionFactory()).GetCurrentStorageVersion());
+            }
+            finally
+            {
+                profile.EnsureDBDeleted(_fileManager);
+            }
+        }
+
+        [Fact]
         public void TheMoveToVersion24GivesEachStoredScenarioItsUniqueIds()
         {
             var config = newConfig(DatabaseEngineType.SQLite);

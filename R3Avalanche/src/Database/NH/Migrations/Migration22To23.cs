@@ -170,7 +170,11 @@ namespace R3.Avalanche.Database.NH.Migrations
             if (details != null)
             {
                 contentIds.Include(details.Script.GetAllUsedContentIds());
-                contentIds.Include(details.Features.GetAllUsedContentIds().ToArray());
+                // A scenario stored without features reads them back as null; they name no content.
+                if (details.Features != null)
+                {
+                    contentIds.Include(details.Features.GetAllUsedContentIds().ToArray());
+                }
             }
             if (structure != null)
             {
