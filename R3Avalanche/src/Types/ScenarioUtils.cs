@@ -89,8 +89,9 @@ namespace R3.Avalanche.Types
             var contentIds = new Set<string>();
             contentIds.Include(details.Script.GetAllUsedContentIds());
 
-            // get all used ids from the feature details
-            contentIds.Include(details.Features.GetAllUsedContentIds().ToArray());
+            // get all used ids from the feature details; a scenario without features names none
+            if (details.Features != null)
+                contentIds.Include(details.Features.GetAllUsedContentIds().ToArray());
 
             if (structure != null)
             {

@@ -279,6 +279,25 @@ namespace R3Avalanche.Tests.Database
         }
 
         [Fact]
+        public void AScenarioWithoutFeaturesIsStored()
+        {
+            var config = newConfig(DatabaseEngineType.SQLite);
+            var profile = migratedProfile(config);
+            try
+            {
+                var storage = new ContentStorageService(ProfileConstants.GetFileStorageDirectory(config), null, null);
+                var scenarios = new ScenarioStore(null, profile.CreateNewSessionFactory(), storage, storage);
+                int id = scenarios.AddNewScenario(new ScenarioDetails { Id = -1, Name = "Flood drill", Category = "Drills" }, new ScenarioStructure(), new AssessmentGuide());
+
+                Assert.Equal("Flood drill", scenarios.GetScenario(new ScenarioKey(id, scenarios.GetLatestVersionNumber(id).Value)).Details.Name);
+            }
+            finally
+            {
+                profile.EnsureDBDeleted(_fileManager);
+            }
+        }
+
+        [Fact]
         public void TheMoveToVersion24GivesEachStoredScenarioItsUniqueIds()
         {
             var config = newConfig(DatabaseEngineType.SQLite);
