@@ -111,6 +111,38 @@ namespace R3.Avalanche.Tests.Sync
         }
 
         [Fact]
+        public void ABlockingReleaseWhoseCommitIsRefusedReportsFailure()
+        {
+            var master = new SharedObjectMasterRepository();
+            var first = new SharedObjectLocalRepository(master);
+            var second = new SharedObjectLocalRepository(master);
+            try
+            {
+                first.RegisterSyncObject(ExerciseState.EXERCISE_STATE_SYNC_ID, new ExerciseState(), null);
+                List<string> errors;
+                var subscribed = (ExerciseState)second.SubscribeToSyncObject(ExerciseState.EXERCISE_STATE_SYNC_ID, null, SharedAccessProtection.ReadWrite, out errors);
+
+                // the master moves to revision 1 while second's copy stays on revision 0
+                var earlier = new SynchronizationDiffUpdate(ExerciseState.EXERCISE_STATE_SYNC_ID, 0, 1);
+                earlier.FullUpdates["audioRecordingEnabled"] = new CustomSerializerGroup().ToByteArray(false);
+                Assert.Null(second.MasterRepository.Commit(second.ManagerUniqueId, new List<SynchronizationDiffUpdate> { earlier }));
+
+                subscribed.VideoConferencingEnabled = false;
+                bool? reported = null;
+                using (subscribed.SharingController.LockBlocking((success, descriptions) => reported = success))
+                {
+                }
+                Assert.False(reported);
+            }
+            finally
+            {
+                first.Dispose();
+                second.Dispose();
+                master.Dispose();
+            }
+        }
+
+        [Fact]
         public void AListenerRegisteredAgainWhileItsOldChannelFailsGetsTheUpdate()
         {
             var dispatcher = new GenericDispatcher<List<string>>();
@@ -144,6 +176,40 @@ namespace R3.Avalanche.Tests.Sync
         {
             public readonly List<DiffStreamFrame<SharedDictionary<string, double>>> Frames = new List<DiffStreamFrame<SharedDictionary<string, double>>>();
             public void ProcessFrame(DiffStreamFrame<SharedDictionary<string, double>> frame) { Frames.Add(frame); }
+        }
+
+        [Serializable]
+        class FullStateOnly : IDiffValueType
+        {
+            public int Value;
+            public bool GenerateDiff(IDiffGeneratorGroup diffGenerator, CustomSerializerGroup customSerializerGroup, object toValue, out byte[] result) { result = null; return false; }
+            public object ApplyDiff(IDiffGeneratorGroup diffGenerator, CustomSerializerGroup customSerializerGroup, byte[] diff) { throw new NotSupportedException(); }
+        }
+
+        [Fact]
+        public void AStateWrittenInFullKeepsItsTime()
+        {
+            var file = System.IO.Path.GetTempFileName();
+            try
+            {
+                var writer = new BinaryDiffStreamWriter<FullStateOnly>();
+                writer.OpenOrCreate(file, new FullStateOnly { Value = 1 });
+                writer.WriteDiff(TimeSpan.FromSeconds(3), "tester", new FullStateOnly { Value = 2 });
+                writer.Close();
+
+                using (var reader = new BinaryDiffStreamReader<FullStateOnly>())
+                {
+                    reader.Open(file);
+                    Assert.Equal(TimeSpan.Zero, reader.ReadNextState().Time);
+                    var frame = reader.ReadNextState();
+                    Assert.Equal(2, frame.NewState.Value);
+                    Assert.Equal(TimeSpan.FromSeconds(3), frame.Time);
+                }
+            }
+            finally
+            {
+                System.IO.File.Delete(file);
+            }
         }
 
         [Fact]
