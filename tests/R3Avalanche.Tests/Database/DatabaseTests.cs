@@ -236,8 +236,11 @@ namespace R3Avalanche.Tests.Database
             }
         }
 
-        [Fact]
-        public void TheMoveToVersion23PassesAScenarioWhoseFeaturesCannotBeRead()
+        // features that cannot be read, and a scenario stored without features
+        [Theory]
+        [InlineData("insert into scenario (id, vernumber, features) values (1, 1, 'not serialized features')")]
+        [InlineData("insert into scenario (id, vernumber) values (1, 1)")]
+        public void TheMoveToVersion23PassesAScenarioWhoseFeaturesCannotBeReadOrAreMissing(string insertScenario)
         {
             var config = newConfig(DatabaseEngineType.SQLite);
             var profile = _profileUtils.CreateDBProfile(config, null, null, null);
@@ -245,28 +248,7 @@ namespace R3Avalanche.Tests.Database
             try
             {
                 migrateTo(profile, 201604130022);
-                executeSql(profile, "insert into scenario (id, vernumber, features) values (1, 1, 'not serialized features')");
-
-                migrateTo(profile, 201604130023);
-
-                Assert.Equal(23, new StorageVersionStore(profile.CreateNewSessionFactory()).GetCurrentStorageVersion());
-            }
-            finally
-            {
-                profile.EnsureDBDeleted(_fileManager);
-            }
-        }
-
-        [Fact]
-        public void TheMoveToVersion23PassesAScenarioStoredWithoutFeatures()
-        {
-            var config = newConfig(DatabaseEngineType.SQLite);
-            var profile = _profileUtils.CreateDBProfile(config, null, null, null);
-            profile.Internal_EnsureDBExists(_fileManager);
-            try
-            {
-                migrateTo(profile, 201604130022);
-                executeSql(profile, "insert into scenario (id, vernumber) values (1, 1)");
+                executeSql(profile, insertScenario);
 
                 migrateTo(profile, 201604130023);
 
